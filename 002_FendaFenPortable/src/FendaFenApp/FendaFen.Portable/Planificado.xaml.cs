@@ -1,0 +1,186 @@
+using Newtonsoft.Json;
+using System.Net.Http;
+using System.Net.Http.Headers;
+using System;
+using FendaFen.Portable.Models.AsignarOFModel;
+using FendaFen.Portable.Models.RepuestoModel;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+using FendaFen.Portable.Idiomas;
+using FendaFen.Portable.Models.GestorDocumental;
+using FendaFen.Portable.Metodos.GestorDocumental;
+using FendaFen.Portable.Models.AsignarOFModel;
+using ZXing.Mobile;
+using Xamarin.Essentials;
+
+namespace FendaFen.Portable
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class Planificado : ContentPage
+    {
+        public Planificado()
+        {
+            InitializeComponent();
+        }
+
+        private void GestorDocumental_Clicked(object sender, EventArgs e)
+        {
+            Dispositivo disMediano = new Dispositivo();
+            disMediano.TipoDispositivo = "Tablet";
+            ((StackLayout)this.FindByName("PopUpCargaStack")).IsVisible = true;
+
+            ((ActivityIndicator)this.FindByName("PopUpCarga")).IsRunning = true;
+
+            GestorFichaModel oFAsignada = new GestorFichaModel();
+
+            oFAsignada.FicheroPath = ((OFAsignada)ParametroDe(sender)).FicheroPath;
+            oFAsignada.ID = ((OFAsignada)ParametroDe(sender)).Id;
+            oFAsignada.CodMaquina = ((OFAsignada)ParametroDe(sender)).CodMaquina;
+            oFAsignada.CodOF = ((OFAsignada)ParametroDe(sender)).CodOF;
+            oFAsignada.DescMaquina = ((OFAsignada)ParametroDe(sender)).DescMaquina;
+            oFAsignada.DescOF = ((OFAsignada)ParametroDe(sender)).DescOF;
+            oFAsignada.MinProd = ((OFAsignada)ParametroDe(sender)).MinProd;
+
+            if (Xamarin.Forms.Device.Idiom == TargetIdiom.Tablet)
+            {
+                Navigation.PushAsync(new CuadroMandosMaquinariaTablet("3", null, disMediano, null, null, false, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, oFAsignada, null, null));
+
+                ((StackLayout)this.FindByName("PopUpCargaStack")).IsVisible = false;
+                ((ActivityIndicator)this.FindByName("PopUpCarga")).IsRunning = false;
+            }
+            else
+            {
+                Navigation.PushAsync(new CuadroMandosMaquinaria2("3", null, disMediano, null, null, false, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, oFAsignada, null, null));
+
+                ((StackLayout)this.FindByName("PopUpCargaStack")).IsVisible = false;
+                ((ActivityIndicator)this.FindByName("PopUpCarga")).IsRunning = false;
+            }
+        }
+
+        private void abrirObservacion(object sender, EventArgs e)
+        {
+            if((ParametroDe(sender) as Tareas).ObservacionesJFP != null)
+            {
+                ((Telerik.XamarinForms.Primitives.RadPopup)this.FindByName("popUpObservacion")).IsOpen = true;
+                ((StackLayout)this.FindByName("stackPopUpObservacion")).IsVisible = true;
+
+                ((Label)this.FindByName("labelObservacion")).Text = (ParametroDe(sender) as Tareas).ObservacionesJFP;
+            }
+        }
+
+        private void salirObservacion(object sender, EventArgs e)
+        {
+            ((Telerik.XamarinForms.Primitives.RadPopup)this.FindByName("popUpObservacion")).IsOpen = false;
+            ((StackLayout)this.FindByName("stackPopUpObservacion")).IsVisible = false;
+
+            ((Label)this.FindByName("labelObservacion")).Text = "";
+        }
+
+        private void Consumible_Clicked(object sender, EventArgs e)
+        {
+            if((((Button)sender).CommandParameter as Tareas).ObservacionesJFP != null)
+            {
+                ((Telerik.XamarinForms.Primitives.RadPopup)this.FindByName("popUpObservacion")).IsOpen = true;
+                ((StackLayout)this.FindByName("stackPopUpObservacion")).IsVisible = true;
+
+                ((Label)this.FindByName("labelObservacion")).Text = (((Button)sender).CommandParameter as Tareas).ObservacionesJFP;
+
+                ((Button)this.FindByName("Btn_salir")).IsVisible = false;
+            }
+        }
+
+        /// <summary>
+        /// Navegar hacía tras el botón "Atrás" de la aplicación.
+        /// </summary>
+        /// <param name="sender">Objeto llama al método</param>
+        /// <param name="e">Argumentos de la función</param>
+        private void Back_pressed(object sender, EventArgs e)
+        {
+            Navigation.PopAsync();
+        }
+
+        /// <summary>
+        /// Devuelve el parámetro del botón o del gesto que ha lanzado el evento.
+        /// </summary>
+        private static object ParametroDe(object sender)
+        {
+            if (sender is Button boton)
+                return boton.CommandParameter;
+            return (sender as TapGestureRecognizer)?.CommandParameter;
+        }
+
+        /// <summary>
+        /// Estilo de los iconos de las filas de la tabla.
+        /// </summary>
+        private Style EstiloBotonesMaquina()
+        {
+            object estilo;
+            if (Resources != null && Resources.TryGetValue("img-botones-maquina_key", out estilo))
+                return (Style)estilo;
+            return (Style)Application.Current.Resources["img-botones-maquina_key"];
+        }
+
+        /// <summary>
+        /// Plantilla de la celda con el icono del gestor documental.
+        /// </summary>
+        private DataTemplate PlantillaGestorDocumental()
+        {
+            return new DataTemplate(() =>
+            {
+                Image imagen = new Image();
+                Grid.SetColumn(imagen, 0);
+                imagen.Source = ImageSource.FromFile("documentoicono.png");
+                imagen.Style = EstiloBotonesMaquina();
+
+                TapGestureRecognizer toque = new TapGestureRecognizer();
+                toque.SetBinding(TapGestureRecognizer.CommandParameterProperty, ".");
+                toque.Tapped += GestorDocumental_Clicked;
+                imagen.GestureRecognizers.Add(toque);
+
+                return imagen;
+            });
+        }
+
+        /// <summary>
+        /// Plantilla de la celda con el botón de consumibles.
+        /// </summary>
+        private DataTemplate PlantillaConsumible()
+        {
+            return new DataTemplate(() =>
+            {
+                Telerik.XamarinForms.Input.RadButton boton = new Telerik.XamarinForms.Input.RadButton();
+                boton.SetBinding(VisualElement.BackgroundColorProperty, "colorConsumible");
+                boton.Clicked += Consumible_Clicked;
+                boton.SetBinding(Button.CommandParameterProperty, ".");
+                boton.SetValue(Button.CornerRadiusProperty, 5);
+                boton.HeightRequest = 50d;
+                boton.HorizontalOptions = LayoutOptions.CenterAndExpand;
+                boton.SetValue(Button.ImageSourceProperty, ImageSource.FromFile("herramientablanca"));
+                boton.VerticalOptions = LayoutOptions.CenterAndExpand;
+
+                return boton;
+            });
+        }
+
+        /// <summary>
+        /// Plantilla de la celda con el icono de observaciones.
+        /// </summary>
+        private DataTemplate PlantillaObservacion()
+        {
+            return new DataTemplate(() =>
+            {
+                Image imagen = new Image();
+                imagen.Aspect = Aspect.AspectFit;
+                imagen.Source = ImageSource.FromFile("ObservacionesMantenimiento.png");
+                imagen.Style = EstiloBotonesMaquina();
+
+                TapGestureRecognizer toque = new TapGestureRecognizer();
+                toque.SetBinding(TapGestureRecognizer.CommandParameterProperty, ".");
+                toque.Tapped += abrirObservacion;
+                imagen.GestureRecognizers.Add(toque);
+
+                return imagen;
+            });
+        }
+    }
+}

@@ -1,0 +1,17 @@
+using FendaFen.Portable.Auxiliares;
+using FendaFen.Portable.Models;
+using FendaFen.Portable.Models.Buscador;
+using FendaFen.Portable.Models.Herramientas;
+using FendaFen.Portable.Models.Locales;
+using Telerik.XamarinForms.DataControls.ListView;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+
+namespace FendaFen.Portable
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class Roturadeherramienta_ListView : ContentPage
+    {
+    }
+}

@@ -1,0 +1,12 @@
+using FendaFen.Portable.ServicioWebClient;
+using Xamarin.Forms;
+
+namespace FendaFen.Portable.Auxiliares
+{
+	public class DocumentHelper
+    {
+        public DocumentHelper()
+        {
+        }
+    }
+}

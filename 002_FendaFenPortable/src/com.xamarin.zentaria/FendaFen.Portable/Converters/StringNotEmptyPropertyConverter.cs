@@ -1,0 +1,22 @@
+using System;
+using Xamarin.Forms;
+using FendaFen.Portable.Services;
+using FendaFen.Portable.Auxiliares;
+using FendaFen.Portable.Idiomas;
+using FendaFen.Portable.ServicioWebClient;
+
+namespace FendaFen.Portable.Converters
+{
+	public class StringNotEmptyPropertyConverter : IValueConverter
+    {
+        public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
+        {
+            return !string.IsNullOrEmpty((string)value);
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
+        {
+            throw new NotSupportedException();
+        }
+    }
+}
