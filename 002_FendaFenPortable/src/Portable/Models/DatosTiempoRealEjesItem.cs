@@ -142,6 +142,7 @@ namespace FendaFen.Portable
             }
         }
 
+        private Color Donut_Color;
         public Color donut_Color
         {
             get { return Donut_Color; }
