@@ -8,7 +8,6 @@ using Xamarin.Essentials;
 using Plugin.LocalNotifications;
 using static FendaFen.Portable.Enumeraciones;
 using static FendaFen.Portable.App;
-using Plugin.LocalNotifications.Model;
 using ZXing.Mobile;
 using ZXing;
 using Plugin.Media;

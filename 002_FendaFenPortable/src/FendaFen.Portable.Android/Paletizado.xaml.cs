@@ -9,7 +9,6 @@ using FendaFen.Portable.Clases;
 using Plugin.Connectivity;
 using FendaFen.Portable.Auxiliares;
 using Telerik.XamarinForms.DataControls.ListView;
-using EzSmbCs;
 using Telerik.XamarinForms.PdfViewer;
 using Telerik.XamarinForms.DataGrid;
 

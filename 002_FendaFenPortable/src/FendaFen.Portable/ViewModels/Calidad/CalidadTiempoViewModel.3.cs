@@ -10,7 +10,6 @@ using FendaFen.Portable.Services;
 using FendaFen.Portable.Views;
 using FendaFen.Portable.Views.Calidad;
 using Plugin.LocalNotifications;
-using SharpCifs.Dcerpc;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

@@ -49,7 +49,6 @@ using Plugin.Connectivity;
 using Plugin.Connectivity.Abstractions;
 using Plugin.Media;
 using Plugin.Media.Abstractions;
-using SharpCifs.Std;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using static FendaFen.Portable.Models.MaquinaModel.MaquinaModel;

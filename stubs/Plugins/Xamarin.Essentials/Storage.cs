@@ -1,0 +1,66 @@
+// Stand-in for Xamarin.Essentials: Preferences, FilePicker and Permissions.
+// Host-facing: FilePicker.Files is the queue of local file paths that the user "picks": PickAsync takes the next one
+// (none queued: the user cancelled, null). Preferences persist in preferences.txt in the app's data folder
+// (<LocalApplicationData>/FendaFen). This head grants the permissions the app asks for.
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+
+namespace Xamarin.Essentials
+{
+    public static class Preferences
+    {
+        static readonly object sync = new object();
+
+        static string FilePath => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "FendaFen", "preferences.txt");
+
+        // One "key=value" line per preference, both escaped.
+        public static void Set(string key, string value)
+        {
+            lock (sync)
+            {
+                var values = new Dictionary<string, string>();
+                if (File.Exists(FilePath))
+                    foreach (var line in File.ReadAllLines(FilePath).Where(l => l.Contains('=')))
+                        values[Uri.UnescapeDataString(line.Substring(0, line.IndexOf('=')))] = Uri.UnescapeDataString(line.Substring(line.IndexOf('=') + 1));
+                values[key] = value ?? "";
+                Directory.CreateDirectory(Path.GetDirectoryName(FilePath));
+                File.WriteAllLines(FilePath, values.Select(p => Uri.EscapeDataString(p.Key) + "=" + Uri.EscapeDataString(p.Value)));
+            }
+        }
+    }
+
+    public class FileResult
+    {
+        public FileResult(string fullPath) => FullPath = fullPath;
+        public string FullPath { get; }
+        public string FileName => Path.GetFileName(FullPath);
+        public Task<Stream> OpenReadAsync() => Task.FromResult<Stream>(File.OpenRead(FullPath));
+    }
+
+    public static class FilePicker
+    {
+        public static readonly ConcurrentQueue<string> Files = new ConcurrentQueue<string>();
+
+        public static Task<FileResult> PickAsync() =>
+            Task.FromResult(Files.TryDequeue(out var path) ? new FileResult(Path.GetFullPath(path)) : null);
+    }
+
+    public enum PermissionStatus { Unknown, Denied, Disabled, Granted, Restricted }
+
+    public static class Permissions
+    {
+        public abstract class BasePermission { }
+
+        public class Camera : BasePermission { }
+
+        public static Task<PermissionStatus> CheckStatusAsync<TPermission>() where TPermission : BasePermission, new() =>
+            Task.FromResult(PermissionStatus.Granted);
+
+        public static Task<PermissionStatus> RequestAsync<TPermission>() where TPermission : BasePermission, new() =>
+            Task.FromResult(PermissionStatus.Granted);
+    }
+}
