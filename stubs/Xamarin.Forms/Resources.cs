@@ -55,6 +55,15 @@ namespace Xamarin.Forms
 
         public void Add(ResourceDictionary mergedResourceDictionary) => merged.Add(mergedResourceDictionary);
 
+        // CSS style sheets: their rules go to the elements below the owner of this dictionary.
+        internal readonly List<StyleSheets.StyleSheet> Sheets = new List<StyleSheets.StyleSheet>();
+
+        public void Add(StyleSheets.StyleSheet styleSheet)
+        {
+            Sheets.Add(styleSheet);
+            ValuesChanged?.Invoke(this, EventArgs.Empty);
+        }
+
         public bool ContainsKey(string key) => TryGetValue(key, out _);
 
         public bool TryGetValue(string key, out object value)

@@ -147,6 +147,7 @@ namespace Xamarin.Forms
             if (Parent == null) return;
             if (Style == null) ApplyImplicitStyle();
             ApplyClassStyles();
+            StyleSheets.StyleSheet.Apply(this);
             RefreshDynamicResources();
         }
 

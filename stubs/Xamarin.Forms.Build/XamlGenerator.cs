@@ -1,0 +1,145 @@
+// Stand-in for the Xamarin.Forms XAML build step: for each .xaml handed in as AdditionalFiles that names an x:Class,
+// writes the partial class with its root type, one field per x:Name (outside templates) and InitializeComponent(),
+// which loads the embedded XAML and then fills the fields from the page's name scope. A class that already has a
+// written InitializeComponent() is left alone.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+using System.Xml.Linq;
+using Microsoft.CodeAnalysis;
+using Microsoft.CodeAnalysis.Text;
+
+namespace Xamarin.Forms.Build
+{
+    [Generator(LanguageNames.CSharp)]
+    public sealed class XamlGenerator : IIncrementalGenerator
+    {
+        const string FormsNs = "http://xamarin.com/schemas/2014/forms";
+        static readonly string[] XamlNs = { "http://schemas.microsoft.com/winfx/2009/xaml", "http://schemas.microsoft.com/winfx/2006/xaml" };
+
+        static readonly Dictionary<string, string> XTypes = new Dictionary<string, string>
+        {
+            ["Object"] = "object", ["Boolean"] = "bool", ["Byte"] = "byte", ["Int16"] = "short", ["Int32"] = "int", ["Int64"] = "long",
+            ["Single"] = "float", ["Double"] = "double", ["Decimal"] = "decimal", ["Char"] = "char", ["String"] = "string",
+            ["TimeSpan"] = "global::System.TimeSpan", ["DateTime"] = "global::System.DateTime", ["Uri"] = "global::System.Uri", ["Array"] = "global::System.Array",
+        };
+
+        sealed class Page
+        {
+            public string Path, ClassName, BaseType;
+            public List<(string Name, string Type, string Modifier)> Fields = new List<(string, string, string)>();
+            public string Error;
+        }
+
+        public void Initialize(IncrementalGeneratorInitializationContext context)
+        {
+            var pages = context.AdditionalTextsProvider
+                .Where(t => t.Path.EndsWith(".xaml", StringComparison.OrdinalIgnoreCase))
+                .Select((t, ct) => Read(t.Path, t.GetText(ct)?.ToString()))
+                .Where(p => p != null);
+            context.RegisterSourceOutput(pages.Combine(context.CompilationProvider), (spc, pair) => Emit(spc, pair.Left, pair.Right));
+        }
+
+        static Page Read(string path, string text)
+        {
+            if (text == null) return null;
+            var page = new Page { Path = path };
+            try
+            {
+                var root = XDocument.Parse(text).Root;
+                var cls = XAttr(root, "Class");
+                if (cls == null) return null;
+                page.ClassName = cls;
+                page.BaseType = TypeName(root, root);
+                foreach (var e in root.Descendants())
+                {
+                    var name = XAttr(e, "Name");
+                    if (name == null || InTemplate(e, root)) continue;
+                    var modifier = (XAttr(e, "FieldModifier") ?? "private").ToLowerInvariant();
+                    if (modifier == "notpublic") modifier = "internal";
+                    page.Fields.Add((name, TypeName(e, e), modifier));
+                }
+            }
+            catch (Exception ex)
+            {
+                page.Error = ex.Message;
+            }
+            return page;
+        }
+
+        static string XAttr(XElement e, string local)
+            => XamlNs.Select(ns => (string)e.Attribute(XName.Get(local, ns))).FirstOrDefault(v => v != null);
+
+        // Names inside a DataTemplate or ControlTemplate belong to each instance of the template, not to the page.
+        static bool InTemplate(XElement e, XElement root)
+        {
+            for (var p = e.Parent; p != null && p != root; p = p.Parent)
+                if (p.Name.LocalName == "DataTemplate" || p.Name.LocalName == "ControlTemplate") return true;
+            return false;
+        }
+
+        // The C# type of an element: its xmlns gives the namespace, x:TypeArguments the generic arguments.
+        static string TypeName(XElement e, XElement scope)
+        {
+            var type = ClrName(e.Name, scope);
+            var args = XAttr(e, "TypeArguments");
+            if (args == null) return type;
+            var names = args.Split(',').Select(a => a.Trim()).Select(a =>
+            {
+                int colon = a.IndexOf(':');
+                var ns = colon < 0 ? scope.GetDefaultNamespace() : scope.GetNamespaceOfPrefix(a.Substring(0, colon));
+                return ClrName(ns + a.Substring(colon + 1), scope);
+            });
+            return type + "<" + string.Join(", ", names) + ">";
+        }
+
+        static string ClrName(XName name, XElement scope)
+        {
+            var ns = name.NamespaceName;
+            if (XamlNs.Contains(ns)) return XTypes.TryGetValue(name.LocalName, out var x) ? x : "global::System." + name.LocalName;
+            if (ns == FormsNs || ns.Length == 0) return "global::Xamarin.Forms." + name.LocalName;
+            if (ns.StartsWith("clr-namespace:", StringComparison.Ordinal))
+            {
+                var clr = ns.Substring(14);
+                int semi = clr.IndexOf(';');
+                if (semi >= 0) clr = clr.Substring(0, semi);
+                return "global::" + clr.Trim() + "." + name.LocalName;
+            }
+            if (ns.StartsWith("using:", StringComparison.Ordinal)) return "global::" + ns.Substring(6) + "." + name.LocalName;
+            return "global::" + ns + "." + name.LocalName;
+        }
+
+        static void Emit(SourceProductionContext spc, Page page, Compilation compilation)
+        {
+            if (page.Error != null)
+            {
+                spc.ReportDiagnostic(Diagnostic.Create(new DiagnosticDescriptor("XFG001", "XAML not read", "{0}: {1}", "Xaml",
+                    DiagnosticSeverity.Warning, true), Location.None, page.Path, page.Error));
+                return;
+            }
+            var existing = compilation.GetTypeByMetadataName(page.ClassName);
+            if (existing != null && existing.GetMembers("InitializeComponent").OfType<IMethodSymbol>().Any(m => m.Parameters.Length == 0)) return;
+
+            int dot = page.ClassName.LastIndexOf('.');
+            var ns = dot < 0 ? null : page.ClassName.Substring(0, dot);
+            var name = page.ClassName.Substring(dot + 1);
+            var sb = new StringBuilder();
+            sb.AppendLine("// <auto-generated>written from " + System.IO.Path.GetFileName(page.Path) + "</auto-generated>");
+            sb.AppendLine("#nullable disable");
+            if (ns != null) sb.AppendLine("namespace " + ns + "\n{");
+            sb.AppendLine("    partial class " + name + " : " + page.BaseType + "\n    {");
+            var fields = page.Fields.Where(f => existing == null || existing.GetMembers(f.Name).IsEmpty).GroupBy(f => f.Name).Select(g => g.First()).ToList();
+            foreach (var f in fields)
+                sb.AppendLine("        " + f.Modifier + " " + f.Type + " " + f.Name + ";");
+            sb.AppendLine();
+            sb.AppendLine("        private void InitializeComponent()\n        {");
+            sb.AppendLine("            global::Xamarin.Forms.Xaml.Extensions.LoadFromXaml(this, typeof(" + name + "));");
+            foreach (var f in fields)
+                sb.AppendLine("            " + f.Name + " = global::Xamarin.Forms.NameScopeExtensions.FindByName<" + f.Type + ">(this, \"" + f.Name + "\");");
+            sb.AppendLine("        }\n    }");
+            if (ns != null) sb.AppendLine("}");
+            spc.AddSource(page.ClassName + ".xaml.g.cs", SourceText.From(sb.ToString(), Encoding.UTF8));
+        }
+    }
+}
