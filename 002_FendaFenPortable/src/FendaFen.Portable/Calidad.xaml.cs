@@ -1,5 +1,4 @@
 using FendaFen.Portable.Auxiliares;
-using FendaFen.Portable.Helper;
 using FendaFen.Portable.Idiomas;
 using FendaFen.Portable.ViewModels.Calidad;
 using System;

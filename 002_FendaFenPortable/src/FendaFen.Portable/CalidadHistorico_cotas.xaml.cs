@@ -1,5 +1,4 @@
 using System;
-using FendaFen.Portable.Helpers;
 using FendaFen.Portable.Models.HistoricoCalidad;
 using FendaFen.Portable.ViewModels;
 using FendaFen.Portable.ViewModels.HistoricoCalidad;

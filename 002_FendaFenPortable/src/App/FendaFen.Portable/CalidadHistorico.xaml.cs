@@ -10,11 +10,6 @@ namespace FendaFen.Portable
 
 		private static readonly DataTemplate CorrectasTemplate = new DataTemplate (() => CreateTemplateGrid ("correctas"));
 
-		public CalidadHistorico ()
-		{
-			InitializeComponent ();
-		}
-
 		private static Grid CreateTemplateGrid (string path)
 		{
 			var header = new Label {

@@ -3,7 +3,6 @@ using FendaFen.Portable.Idiomas;
 using FendaFen.Portable.Models;
 using FendaFen.Portable.Models.Calidad;
 using FendaFen.Portable.Models.HistoricoCalidad;
-using FendaFen.Portable.Models.Mantenimientos;
 using Newtonsoft.Json;
 using Plugin.Media.Abstractions;
 using System;

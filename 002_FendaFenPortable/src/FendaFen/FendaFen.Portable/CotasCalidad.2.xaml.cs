@@ -10,7 +10,6 @@ using Telerik.XamarinForms.DataGrid;
 using Telerik.XamarinForms.Input;
 using Telerik.XamarinForms.Primitives;
 using Telerik.XamarinForms.Primitives.SideDrawer;
-using FendaFen.Portable.Navegacion;
 
 namespace FendaFen.Portable
 {
@@ -32,11 +31,6 @@ namespace FendaFen.Portable
         private RadButton LecturaEscritura_Menu_button;
         private RadButton Ajustes_Menu_button;
         private RadButton CerrarSesion_Menu_button;
-
-        public CotasCalidad()
-        {
-            this.InitializeComponent();
-        }
 
         private void InitializeComponent()
         {
@@ -210,74 +204,6 @@ namespace FendaFen.Portable
             };
             boton.Clicked += pulsado;
             return boton;
-        }
-
-        private void Back(object sender, EventArgs e)
-        {
-            Navigation.Anterior(Navigation);
-        }
-
-        private void Turnos_clicked(object sender, EventArgs e)
-        {
-            Navigation.go("Turnos", Navigation);
-
-        }
-
-        private void Maquina_clicked(object sender, EventArgs e)
-        {
-            Navigation.go("Maquina", Navigation);
-
-        }
-        private void Manuales_clicked(object sender, EventArgs e)
-        {
-            Navigation.go("Manuales", Navigation);
-
-        }
-        private void Mantenimiento_clicked(object sender, EventArgs e)
-        {
-            Navigation.go("Mantenimientos", Navigation);
-
-        }
-
-        private void FueraTaller_clicked(object sender, EventArgs e)
-        {
-            Navigation.go("FueraTaller", Navigation);
-
-        }
-
-        private void Notas_clicked(object sender, EventArgs e)
-        {
-
-            Navigation.go("Notas", Navigation);
-
-        }
-
-        private void HProcesos_clicked(object sender, EventArgs e)
-        {
-            Navigation.go("Procesos", Navigation);
-
-        }
-
-        private void MaquinasActivas_clicked(object sender, EventArgs e)
-        {
-            Navigation.go("Maquinas", Navigation);
-        }
-
-        private void LecturaEscritura_Clicked(object sender, EventArgs e)
-        {
-            Navigation.go("LecturaEscritura", Navigation);
-        }
-
-        private void Ajustes_Clicked(object sender, EventArgs e)
-        {
-            Navigation.go("Ajustes", Navigation);
-        }
-
-        private void CerrarSesion_Clicked(object sender, EventArgs e)
-        {
-            Preferences.Set("contrasena", "");
-            Navigation.go("PaginaPrincipal", this.Navigation);
-            Navigation.url = "PaginaPrincipal";
         }
     }
 

@@ -16,8 +16,6 @@ using Telerik.XamarinForms.Input;
 using Telerik.XamarinForms.PdfViewer;
 using ZXing;
 using ZXing.Net.Mobile.Forms;
-using AutodesError;
-using FendaFen.Portable.Models.InformacionMaquinaModel;
 using System.Threading.Tasks;
 using Xamarin.Essentials;
 using Telerik.XamarinForms.DataGrid;

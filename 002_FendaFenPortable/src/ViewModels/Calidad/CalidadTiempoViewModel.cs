@@ -9,20 +9,13 @@ using FendaFen.Portable.Models.Calidad;
 using FendaFen.Portable.Auxiliares;
 using Xamarin.Forms;
 using System.Timers;
-using FendaFen.Portable.Servicios;
 using Xamarin.Essentials;
 using Telerik.XamarinForms.Input;
-using FendaFen.Portable.Interfaces;
-using FendaFen.Portable.Views.Calidad;
 using EzSmb;
 using Telerik.XamarinForms.PdfViewer;
 using Telerik.XamarinForms.PdfViewer.Localization;
 using Telerik.XamarinForms.PdfViewerInternal;
-using SocketClient.Servicios;
 using Telerik.XamarinForms.DataVisualization;
-using FendaFen.Portable.Models.Mantenimiento;
-using FendaFen.Portable.Interfaces.Response;
-using FendaFen.Portable.ViewModels.UserControl;
 using FendaFen.Portable.Idiomas;
 
 namespace FendaFen.Portable.ViewModels.Calidad

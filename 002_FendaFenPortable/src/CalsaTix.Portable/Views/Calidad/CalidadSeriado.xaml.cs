@@ -1,14 +1,10 @@
 using FendaFen.Portable.Auxiliares;
-using FendaFen.Portable.Enumerados;
 using FendaFen.Portable.Idiomas;
-using FendaFen.Portable.Recursos;
 using FendaFen.Portable.ViewModels.Calidad;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using FendaFen.Portable.Views;
 
-using AuxiliarEnum = FendaFen.Portable.Auxiliares.AuxiliarEnum;
 
 namespace FendaFen.Portable
 {

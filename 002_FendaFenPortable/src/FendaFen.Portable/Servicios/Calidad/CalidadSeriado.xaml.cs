@@ -1,12 +1,6 @@
-using CalibrationPortable;
-using FendaFen.Portable.Controladores.Calidad;
-using FendaFen.Portable.Data;
-using FendaFen.Portable.Enums.Calidad;
 using FendaFen.Portable.Idiomas;
 using FendaFen.Portable.Models;
 using FendaFen.Portable.Models.Calidad;
-using FendaFen.Portable.Servicios.Dialog;
-using FendaFen.Portable.Servicios.Offline;
 using FendaFen.Portable.ViewModels.Calidad;
 using System;
 using System.Collections.Generic;
@@ -17,7 +11,6 @@ using Telerik.XamarinForms.Input;
 using Xamarin.Forms;
 using Xamarin.Forms.PlatformConfiguration;
 using Xamarin.Forms.Xaml;
-using HProductionNOW;
 namespace FendaFen.Portable
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]

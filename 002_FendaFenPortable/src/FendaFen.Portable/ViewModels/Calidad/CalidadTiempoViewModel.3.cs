@@ -1,14 +1,7 @@
-using FendaFen.Portable.Abstracts;
 using FendaFen.Portable.Auxiliares;
-using FendaFen.Portable.Dtos_y_Objetos;
-using FendaFen.Portable.Helpers;
-using FendaFen.Portable.Helpers.Query;
 using FendaFen.Portable.Models;
 using FendaFen.Portable.Models.Calidad;
-using FendaFen.Portable.Models.Cuenta;
 using FendaFen.Portable.Services;
-using FendaFen.Portable.Views;
-using FendaFen.Portable.Views.Calidad;
 using Plugin.LocalNotifications;
 using System;
 using System.Collections.Generic;
@@ -20,31 +13,8 @@ using Xamarin.Forms;
 
 namespace FendaFen.Portable.ViewModels.Calidad
 {
-    public class CalidadTiempoViewModel : BaseModel
+    public partial class CalidadTiempoViewModel : BaseModel
     {
-        readonly CalidadService _calidadService;
-        public ObservableCollection<ValorCalidad> ListaTab1 { get; set; }
-        public bool IsBusy { get; set; }
-        DatosMaquina maquinaActual;
-        //lista auxiliar de todos los valores de calidad
-        ObservableCollection<ValorCalidad> cotasCalidadTodas;
-        public bool TodasCotasSeleccionado { get; set; }
-        bool inputarSoloDecimales;
-
-        //lsita de valores actuales
-        ObservableCollection<ValorCalidad> listaValores;
-        //lista de valores de histórico
-        ObservableCollection<ValorHistoricoCalidad> listaHistoricoValores;
-
-        int idOperario;
-
-        //lista de la listaNumSerieUtillajeParaAsociar
-        List<ListaNumSerieUtillajeParaAsociar> listaUtillajes;
-
-        //diccionario para controlar las cotas que combinan las funciones
-        Dictionary<int, List<ValorCalidad>> dictValoresFuncion;
-
-
         public async void CargarTodasCotasCalidad()
         {
             try

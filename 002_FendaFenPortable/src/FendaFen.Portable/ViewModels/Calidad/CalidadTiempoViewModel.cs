@@ -1,11 +1,7 @@
-using FendaFen.Portable.DataBase;
-using FendaFen.Portable.EzClasses;
-using FendaFen.Portable.Helpers;
 using FendaFen.Portable.Idiomas;
 using FendaFen.Portable.Models;
 using FendaFen.Portable.Models.Calidad;
 using FendaFen.Portable.Services;
-using FendaFen.Portable.Views.Calidad;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

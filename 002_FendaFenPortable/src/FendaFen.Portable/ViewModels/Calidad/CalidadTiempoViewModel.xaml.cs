@@ -7,8 +7,6 @@ using System.Runtime.CompilerServices;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using FendaFen.Portable.Auxiliares;
-using FendaFen.Portable.Exceptions;
-using FendaFen.Portable.Helpers;
 using FendaFen.Portable.Idiomas;
 using FendaFen.Portable.Models;
 using FendaFen.Portable.Models.Calidad;

@@ -10,7 +10,6 @@ using System.Text.RegularExpressions;
 using FendaFen.Portable.Services;
 using FendaFen.Portable.Idiomas;
 using Xamarin.Forms;
-using FendaFen.Portable.Views.Maquina;
 using System.Globalization;
 
 namespace FendaFen.Portable.ViewModels.Calidad

@@ -1,26 +1,15 @@
-using FendaFen.Portable.Helpers;
 using FendaFen.Portable.Models.Calidad;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Globalization;
 using System.Linq;
-using FendaFen.Portable.Utils;
 using System.Runtime.CompilerServices;
 using FendaFen.Portable.Idiomas;
 using Xamarin.Forms;
-using FendaFen.Portable.Models.EquiposMedicionModel;
-using FendaFen.Portable.Views.Calidad.Flujo;
 using System.Text.RegularExpressions;
-using static FendaFen.Portable.Utils.EasyTabbedPage;
-using static FendaFen.Portable.Utils.FooterButtonsView;
-using static FendaFen.Portable.PeldeZo.ApiRestSaveOF;
 using FendaFen.Portable.Models;
-using FendaFen.Portable.PeldeZo;
-using FendaFen.Portable.Services.Calidad;
 using Newtonsoft.Json;
-using FendaFen.Portable.Views.Controls;
-using FendaFen.Portable.Models.Utiles;
 
 namespace FendaFen.Portable.ViewModels.Calidad
 {

@@ -7,10 +7,8 @@ using FendaFen.Portable.Models;
 using FendaFen.Portable.Services;
 using Xamarin.Forms;
 using System.Text.RegularExpressions;
-using FendaFen.Portable.Models.OperacionProduccion;
 using Newtonsoft.Json;
 using Plugin.Connectivity;
-using FendaFen.Portable.Views.Calidad;
 using System.Globalization;
 
 namespace FendaFen.Portable.ViewModels.Calidad

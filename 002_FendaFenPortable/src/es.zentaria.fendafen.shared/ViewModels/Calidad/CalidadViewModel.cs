@@ -1,8 +1,5 @@
-using FendaFen.Portable.helper;
-using FendaFen.Portable.Interfaces;
 using FendaFen.Portable.Models;
 using FendaFen.Portable.Models.Calidad;
-using FendaFen.Portable.Models.Impresion;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;

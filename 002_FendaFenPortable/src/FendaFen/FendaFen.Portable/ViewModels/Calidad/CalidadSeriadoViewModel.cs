@@ -3,7 +3,6 @@ using FendaFen.Portable.Idiomas;
 using FendaFen.Portable.Models;
 using FendaFen.Portable.Models.Calidad;
 using FendaFen.Portable.Services;
-using FendaFen.Portable.Services.HTTPAuxiliares;
 using Plugin.Media;
 using Plugin.Media.Abstractions;
 using System;

@@ -1,7 +1,5 @@
-using FendaFen.Portable.Behaviors;
 using FendaFen.Portable.Models;
 using FendaFen.Portable.Models.Calidad;
-using FendaFen.Portable.Models.Enums;
 using FendaFen.Portable.Auxiliares;
 using System;
 using System.Collections.Generic;
@@ -12,8 +10,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using FendaFen.Portable.Idiomas;
 using EzSmb;
-using FendaFen.Portable.Auxiliares.CustomRish;
-using static FendaFen.Portable.StaticVariables;
 using Newtonsoft.Json.Linq;
 using FendaFen.Portable.Services;
 using Plugin.LocalNotifications;

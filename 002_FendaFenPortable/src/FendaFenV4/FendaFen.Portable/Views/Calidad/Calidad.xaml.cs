@@ -1,9 +1,7 @@
 using FendaFen.Portable.Auxiliares;
-using FendaFen.Portable.DataBase;
 using FendaFen.Portable.Idiomas;
 using FendaFen.Portable.Models;
 using FendaFen.Portable.ViewModels.Calidad;
-using FendaFen.Portable.ViewModels.Operaciones;
 using System;
 using System.Collections.Generic;
 using System.Linq;

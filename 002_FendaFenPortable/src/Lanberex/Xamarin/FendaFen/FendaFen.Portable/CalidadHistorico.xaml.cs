@@ -5,12 +5,6 @@ using Xamarin.Forms.Xaml;
 namespace FendaFen.Portable {
     [XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class CalidadHistorico : ContentPage {
-		public CalidadHistorico()
-		{
-			InitializeComponent ();
-		}
-
-
         View LoadDataTemplate()
         {
             var c1 = new Label

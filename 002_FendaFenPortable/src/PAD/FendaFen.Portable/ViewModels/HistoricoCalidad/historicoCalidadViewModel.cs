@@ -16,12 +16,7 @@ using Telerik.XamarinForms.DataGrid;
 using FendaFen.Portable.Services;
 using FendaFen.Portable.Models;
 using FendaFen.Portable.Models.HistoricoCalidad;
-using FendaFen.Portable.Aplicación;
-using FendaFen.Portable.Interfaces;
-using static FendaFen.Portable.Enumerations.GlobalEnums;
-using FendaFen.Portable.Messages;
 using FendaFen.Portable.Idiomas;
-using FendaFen.Portable.Servicios;
 using Plugin.Media;
 using Plugin.Media.Abstractions;
 

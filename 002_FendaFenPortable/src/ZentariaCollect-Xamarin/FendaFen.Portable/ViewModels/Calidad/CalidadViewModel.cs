@@ -1,8 +1,5 @@
-using FendaFen.Portable.Auxiliares.Enumeradores;
 using System.Linq;
 using System.Threading.Tasks;
-using FendaFen.Portable.API;
-using FendaFen.Portable.ViewModels.Calidad.FuncionesAuxiliaresAgregarFalta;
 using System.Collections.ObjectModel;
 using Plugin.Connectivity;
 using FendaFen.Portable.Idiomas;
@@ -11,17 +8,9 @@ using FendaFen.Portable.Models;
 using System;
 using System.Globalization;
 using FendaFen.Portable.Models.Calidad;
-using FendaFen.Portable.Popups;
-using FendaFen.Portable.Validaciones;
 using System.Collections.Generic;
-using FendaFen.Portable.Pages;
 using ZXing.Mobile;
-using FendaFen.Portable.Controles;
-using FendaFen.Portable.ViewModels.MaquinaEnProceso.Datos;
-using static FendaFen.Portable.Pages.Calidad.CalidadPage;
-using FendaFen.Portable.Impresion;
 using System.Runtime.InteropServices.ComTypes;
-using FendaFen.Portable.ViewModels.Calidad.Consumibles;
 using Telerik.XamarinForms.DataGrid.Commands;
 using FendaFen.Portable.Auxiliares;
 namespace FendaFen.Portable.ViewModels.Calidad

@@ -2,7 +2,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using FendaFen.Portable.Models.Calidad;
 using FendaFen.Portable.Idiomas;
-using FendaFen.Portable.Models.Riesgos;
 
 namespace FendaFen.Portable
 {

@@ -5,11 +5,9 @@ using FendaFen.Portable.Idiomas;
 using System.Collections.Generic;
 using System;
 using System.Collections.ObjectModel;
-using FendaFen.Portable.Models.Operaciones;
 using System.Collections;
 using Xamarin.Forms;
 using System.Linq;
-using FendaFen.Portable.Models.Maquinas;
 using System.Globalization;
 
 namespace FendaFen.Portable.ViewModels.Calidad

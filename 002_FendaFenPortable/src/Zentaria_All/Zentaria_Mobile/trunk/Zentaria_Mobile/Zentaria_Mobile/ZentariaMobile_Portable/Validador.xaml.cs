@@ -1,10 +1,6 @@
 using FendaFen.Portable.Auxiliares;
-using FendaFen.Portable.Helpers;
 using FendaFen.Portable.Idiomas;
 using FendaFen.Portable.Models;
-using FendaFen.Portable.Models.AccesosModel;
-using FendaFen.Portable.Models.MasterReportModel;
-using FendaFen.Portable.Models.RegistrosModel;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
