@@ -1,7 +1,4 @@
 using System.Collections.Generic;
-using FendaFen.Portable.DTO.MCA;
-using FendaFen.Portable.Dto.MCU;
-using FendaFen.Portable.Utiles;
 using Telerik.XamarinForms.Chart;
 using Telerik.XamarinForms.DataControls.ListView;
 using Telerik.XamarinForms.DataVisualization.Gauges;

@@ -256,21 +256,11 @@ namespace FendaFen.Portable
             };
         }
 
-        private object BuscarRecurso(string clave)
-        {
-            object valor;
-            if (Resources != null && Resources.TryGetValue(clave, out valor))
-            {
-                return valor;
-            }
-            return Application.Current.Resources[clave];
-        }
-
         private void inicializaGrid()
         {
 			test_Menu_button.Text = IconFont.MenuHamburguesa;
 
-            test_datagird.AutoGenerateColumns = false;
+            gridHMICantidades.AutoGenerateColumns = false;
 
             #region columnas
 
@@ -390,7 +380,7 @@ namespace FendaFen.Portable
 					DataTemplate template10 = new DataTemplate(() => { return new DatePickerControl { Date = input.Date }; });
 					column.CellContentTemplate = template10;
 				}
-                test_datagird.Columns.Add(column);
+                gridHMICantidades.Columns.Add(column);
             }
 
         }

@@ -24,6 +24,7 @@ namespace FendaFen.Portable
         public HMIExtrusoras(MaquinaData ext)
         {
             InitializeComponent();
+            CapasListView.ItemTemplate = CrearPlantillaExtrusora();
             maquinaActual = ext;
             NombreOperario.Text = GlobalObject.UserData.Nombre + " " + GlobalObject.UserData.Apellido1;
             Nito.AsyncEx.AsyncContext.Run(() => {

@@ -88,11 +88,6 @@ namespace FendaFen.Portable
             }
         }
 
-        public void activarGuardar(Object sender, EventArgs e)
-        {
-            btn_guardar.IsEnabled = true;
-        }
-
         /// <summary>
         /// Plantilla de cada parámetro de la lista: fecha, nombre, valor y botón de validar.
         /// </summary>

@@ -1,7 +1,5 @@
 using FendaFen.Portable.Models;
-using FendaFen.Portable.Models.Globals;
 using FendaFen.Portable.Models.MaquinaModel;
-using FendaFen.Portable.Models.OEEModel;
 using FendaFen.Portable.ViewModels;
 using FendaFen.Portable.ViewModels.Maquinas;
 using Newtonsoft.Json;
@@ -19,6 +17,8 @@ namespace FendaFen.Portable
         public InstalacionesSinProceso(MaquinaModel.MaquinaData datosMaquina)
         {
             InitializeComponent();
+            parentLayout.ItemTemplate = new DataTemplate(new lw { root = this, parentValues = new object[] { this } }.LoadDataTemplate);
+            listaParametros.ItemTemplate = CrearPlantillaParametro();
             vm = new InstalacionesViewModel(datosMaquina.id, false);
 
             BindingContext = vm;

@@ -1,7 +1,5 @@
 using FendaFen.Portable.Models;
-using FendaFen.Portable.Models.LogCnnModel;
 using FendaFen.Portable.Models.MaquinaModel;
-using FendaFen.Portable.Models.SharedFunctions;
 using FendaFen.Portable.ViewModels.Maquinas;
 using System;
 using System.Collections.Generic;
@@ -21,6 +19,8 @@ namespace FendaFen.Portable
             proceso2Color = new Dictionary<int, Color> { { 1, Color.FromHex("#00D6BE") }, { 2, Color.FromHex("#E7CB68") }, { 3, Color.FromHex("#096844") }, { 4, Color.FromHex("#99AFC6") }, { 5, Color.FromHex("#CF8729") }, { 6, Color.FromHex("#D33737") }, { 7, Color.FromHex("#424242") }, { 8, Color.FromHex("#424242") } };
             
             InitializeComponent();
+            parentLayout.ItemTemplate = new DataTemplate(CrearPlantillaInstalacion);
+            listaParametros.ItemTemplate = CrearPlantillaParametro();
             vm = new FendaFen.Portable.ViewModels.Maquinas.InstalacionesViewModel(datosMaquina.id);            
             BindingContext = vm;
                

@@ -15,11 +15,6 @@ namespace FendaFen.Portable
 		private static readonly Color ColorFondoBarra = Color.FromRgb(37, 39, 50);
 		private static readonly Color ColorUnidad = Color.FromRgb(124, 133, 147);
 
-		public Instalaciones()
-		{
-			InitializeComponent();
-		}
-
 		private View CrearPlantillaInstalacion()
 		{
 			var marco = new Frame

@@ -1,12 +1,8 @@
 using FendaFen.Portable.Auxiliares;
 using FendaFen.Portable.Idiomas;
 using FendaFen.Portable.Models;
-using FendaFen.Portable.Models.AlarmasModel;
-using FendaFen.Portable.Models.BBDDModel;
 using FendaFen.Portable.Models.MaquinaModel;
 using FendaFen.Portable.Models.MaquinasModel;
-using FendaFen.Portable.Popups;
-using FendaFen.Portable.Popups.Pdf;
 using FendaFen.Portable.Services;
 using System;
 using System.Collections.ObjectModel;

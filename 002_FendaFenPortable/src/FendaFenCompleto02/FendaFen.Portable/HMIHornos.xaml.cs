@@ -1,8 +1,6 @@
 using FendaFen.Portable.Auxiliares;
-using FendaFen.Portable.Conectividad;
 using FendaFen.Portable.Idiomas;
 using FendaFen.Portable.Models;
-using FendaFen.Portable.AuxiliaresXamarin;
 using FendaFen.Portable.Models.MaquinaModel;
 using Newtonsoft.Json;
 using Plugin.Connectivity;

@@ -10,7 +10,6 @@ using FendaFen.Portable.Auxiliares;
 using FendaFen.Portable.Idiomas;
 using FendaFen.Portable.Models;
 using FendaFen.Portable.Models.Instalaciones;
-using FendaFen.Portable.Models.Paros;
 using Newtonsoft.Json;
 using Telerik.XamarinForms.Primitives;
 using Nito.AsyncEx;

@@ -13,7 +13,6 @@ using System.Net.Http.Headers;
 
 using Newtonsoft.Json;
 using Nito.AsyncEx;
-using FendaFen.Portable.Services.MaquinasHistoricoService;
 using Telerik.XamarinForms.DataGridInternal;
 using Telerik.XamarinForms.DataGrid;
 using Telerik.XamarinForms.Primitives;
@@ -45,6 +44,7 @@ namespace FendaFen.Portable
         {
 
             this.InitializeComponent();
+            EjeslistView.ItemTemplate = new DataTemplate(new kd().LoadDataTemplate);
 
             maquinaActual = maq;
 

@@ -42,12 +42,6 @@ namespace FendaFen.Portable
 
 
         #region Constructor
-        public HMIHornos()
-        {
-            __InitComponentRuntime();
-
-        }
-
 
         protected override void OnAppearing()
         {

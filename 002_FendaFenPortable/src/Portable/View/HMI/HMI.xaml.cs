@@ -6,17 +6,14 @@ using Xamarin.Forms.Xaml;
 using ZXing.Net.Mobile.Forms;
 using FendaFen.Portable.Models;
 using FendaFen.Portable.ViewModels;
-using FendaFen.Portable.Resources;
 using ZXing;
 using FendaFen.Portable.Models.MaquinaModel;
-using FendaFen.Portable.Helpers;
 using Xamarin.Essentials;
 
 namespace FendaFen.Portable
 {
     public partial class HMI : ContentPage
     {
-        public MaquinaModel.MaquinaData maquinaActual;
 
         private bool MaquinaFiltro(TiempoMaquina tiempo)
         {

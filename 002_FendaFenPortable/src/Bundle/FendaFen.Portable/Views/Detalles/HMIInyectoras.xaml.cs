@@ -7,7 +7,6 @@ using Xamarin.Forms.Xaml;
 using FendaFen.Portable.Models;
 using FendaFen.Portable.Auxiliares;
 using FendaFen.Portable.Idiomas;
-using FendaFen.Portable.ServicioCSharp;
 using System.Globalization;
 using FendaFen.Portable.Models.MaquinaModel;
 

@@ -1,9 +1,5 @@
 using FendaFen.Portable.Auxiliares;
-using FendaFen.Portable.Datos;
-using FendaFen.Portable.Delegados;
-using FendaFen.Portable.IdentidadServicio;
 using FendaFen.Portable.Idiomas;
-using FendaFen.Portable.Imagenes;
 using System;
 using Telerik.XamarinForms.Input;
 using Xamarin.Essentials;
@@ -23,24 +19,6 @@ namespace FendaFen.Portable
             Fecha.MinimumDate = InstalacionesSinProcesoViewModel.fechaPrueba;
             Fecha.MaximumDate = DateTime.Now;
             this.Appearing += InstalacionesSinProceso_Appearing;
-        }
-
-        void activarGuardar(object sender, EventArgs e)
-        {
-            if(((BindingContext as InstalacionesSinProcesoViewModel).ListaParametros!=null))
-            {
-                (BindingContext as InstalacionesSinProcesoViewModel).Parametros();
-                if ((BindingContext as InstalacionesSinProcesoViewModel).guardarActivado == true)
-                {
-                    labelGuardarInstalacion.Text = LangFile.Validado;
-                    labelGuardarInstalacion.IsEnabled = true;
-                }
-                else
-                {
-                    labelGuardarInstalacion.Text = LangFile.Validar;
-                    labelGuardarInstalacion.IsEnabled = false;
-                }
-            }
         }
 
         object ObtenerRecurso(string clave)

@@ -26,6 +26,12 @@ namespace FendaFen.Portable
         public EditarHMICantidades(DatosMaquina maquinaActual, string idsHP, DateTime fechaini, DateTime fechafin)
         {
             InitializeComponent();
+            HMICantidades_fecha.CellContentTemplate = CrearPlantillaFecha();
+            HMICantidades_maquina.CellContentTemplate = plantillaNombreMaquina;
+            HMICantidades_operario.CellContentTemplate = plantillaNombreOperario;
+            HMICantidades_terminadas.CellContentTemplate = plantillaCantidadTerminada;
+            HMICantidades_achatarradas.CellContentTemplate = plantillaCantidadAchatarrada;
+            HMICantidades_apartadas.CellContentTemplate = plantillaCantidadApartada;
             this.maquinaActual = maquinaActual;
             this.idsHP = idsHP;
             this.fechaini = fechaini;

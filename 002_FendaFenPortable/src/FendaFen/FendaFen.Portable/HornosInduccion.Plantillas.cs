@@ -1,0 +1,9 @@
+namespace FendaFen.Portable
+{
+    public partial class HornosInduccion : global::Xamarin.Forms.ContentPage
+    {
+        private sealed partial class kq {
+            internal HornosInduccion root;
+        }
+    }
+}
