@@ -35,10 +35,13 @@ namespace Xamarin.Forms
     }
 
     [ContentProperty("Setters")]
-    // Base of the triggers: each kind decides when it is active; while it is, its setters' values stand on the element.
+    // Base of the triggers: each kind gives the conditions under which it is active; while they all hold, its setters'
+    // values stand on the element, and when they stop holding the element's former values come back.
     public abstract class TriggerBase : BindableObject, IAttachedObject
     {
-        readonly Dictionary<BindableObject, Dictionary<BindableProperty, object>> saved = new Dictionary<BindableObject, Dictionary<BindableProperty, object>>();
+        readonly Dictionary<BindableObject, List<(BindableProperty property, bool wasSet, object value)>> saved =
+            new Dictionary<BindableObject, List<(BindableProperty, bool, object)>>();
+        IList<Condition> conditions;
 
         protected TriggerBase(Type targetType) => TargetType = targetType;
 
@@ -46,25 +49,50 @@ namespace Xamarin.Forms
         public IList<Setter> Setters { get; } = new List<Setter>();
         public IList<TriggerAction> EnterActions { get; } = new List<TriggerAction>();
         public IList<TriggerAction> ExitActions { get; } = new List<TriggerAction>();
+        public bool IsSealed { get; private set; }
+
+        // The conditions of the trigger, made when it is first attached (its values are set by then).
+        internal virtual IList<Condition> CreateConditions() => null;
 
         void IAttachedObject.AttachTo(BindableObject bindable) => OnAttachedTo(bindable);
         void IAttachedObject.DetachFrom(BindableObject bindable) => OnDetachingFrom(bindable);
 
-        internal virtual void OnAttachedTo(BindableObject bindable) { }
-        internal virtual void OnDetachingFrom(BindableObject bindable) => Deactivate(bindable);
+        internal virtual void OnAttachedTo(BindableObject bindable)
+        {
+            IsSealed = true;
+            conditions = conditions ?? CreateConditions();
+            if (conditions == null) return;
+            foreach (var condition in conditions) condition.Attach(bindable, () => Evaluate(bindable));
+            Evaluate(bindable);
+        }
+
+        internal virtual void OnDetachingFrom(BindableObject bindable)
+        {
+            if (conditions != null) foreach (var condition in conditions) condition.Detach(bindable);
+            Deactivate(bindable);
+        }
+
+        void Evaluate(BindableObject bindable)
+        {
+            bool met = true;
+            foreach (var condition in conditions) met &= condition.IsMet(bindable);
+            if (met) Activate(bindable);
+            else Deactivate(bindable);
+        }
 
         internal void Activate(BindableObject bindable)
         {
             if (saved.ContainsKey(bindable)) return;
-            var old = new Dictionary<BindableProperty, object>();
+            var old = new List<(BindableProperty, bool, object)>();
+            saved[bindable] = old;
             foreach (var setter in Setters)
             {
-                if (setter.Property == null) continue;
-                old[setter.Property] = bindable.GetValue(setter.Property);
-                if (setter.Value is BindingBase binding) bindable.SetBinding(setter.Property, binding);
-                else bindable.SetValue(setter.Property, setter.Value);
+                var target = setter.TargetName == null ? bindable : (bindable as Element)?.FindByName(setter.TargetName) as BindableObject;
+                if (setter.Property == null || target == null) continue;
+                old.Add((setter.Property, target.IsSet(setter.Property), target.GetValue(setter.Property)));
+                if (setter.Value is BindingBase binding) target.SetBinding(setter.Property, binding);
+                else target.SetValue(setter.Property, setter.Value);
             }
-            saved[bindable] = old;
             foreach (var action in EnterActions) action.DoInvoke(bindable);
         }
 
@@ -72,10 +100,15 @@ namespace Xamarin.Forms
         {
             if (!saved.TryGetValue(bindable, out var old)) return;
             saved.Remove(bindable);
-            foreach (var pair in old)
+            int i = 0;
+            foreach (var setter in Setters)
             {
-                bindable.RemoveBinding(pair.Key);
-                bindable.SetValue(pair.Key, pair.Value);
+                var target = setter.TargetName == null ? bindable : (bindable as Element)?.FindByName(setter.TargetName) as BindableObject;
+                if (setter.Property == null || target == null || i >= old.Count) continue;
+                var (property, wasSet, value) = old[i++];
+                if (setter.Value is BindingBase) target.RemoveBinding(property);
+                if (wasSet) target.SetValue(property, value);
+                else target.ClearValue(property);
             }
             foreach (var action in ExitActions) action.DoInvoke(bindable);
         }
@@ -102,6 +135,34 @@ namespace Xamarin.Forms
 
     public class GestureRecognizer : Element, IGestureRecognizer
     {
+    }
+
+    public class TappedEventArgs : EventArgs
+    {
+        public TappedEventArgs(object parameter) => Parameter = parameter;
+        public object Parameter { get; }
+    }
+
+    // Tapping: the platform calls SendTapped with the view tapped; Tapped is raised with the CommandParameter and the
+    // Command runs.
+    public sealed class TapGestureRecognizer : GestureRecognizer
+    {
+        public static readonly BindableProperty CommandProperty = BindableProperty.Create(nameof(Command), typeof(System.Windows.Input.ICommand), typeof(TapGestureRecognizer), null);
+        public static readonly BindableProperty CommandParameterProperty = BindableProperty.Create(nameof(CommandParameter), typeof(object), typeof(TapGestureRecognizer), null);
+        public static readonly BindableProperty NumberOfTapsRequiredProperty = BindableProperty.Create(nameof(NumberOfTapsRequired), typeof(int), typeof(TapGestureRecognizer), 1);
+
+        public System.Windows.Input.ICommand Command { get => (System.Windows.Input.ICommand)GetValue(CommandProperty); set => SetValue(CommandProperty, value); }
+        public object CommandParameter { get => GetValue(CommandParameterProperty); set => SetValue(CommandParameterProperty, value); }
+        public int NumberOfTapsRequired { get => (int)GetValue(NumberOfTapsRequiredProperty); set => SetValue(NumberOfTapsRequiredProperty, value); }
+
+        public event EventHandler Tapped;
+
+        public void SendTapped(View sender)
+        {
+            var parameter = CommandParameter;
+            if (Command?.CanExecute(parameter) ?? false) Command.Execute(parameter);
+            Tapped?.Invoke(sender, new TappedEventArgs(parameter));
+        }
     }
 }
 

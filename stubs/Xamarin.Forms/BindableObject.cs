@@ -109,6 +109,8 @@ namespace Xamarin.Forms
         public event PropertyChangingEventHandler PropertyChanging;
         public event EventHandler BindingContextChanged;
 
+        public IDispatcher Dispatcher => MainThreadDispatcher.Instance;
+
         public object BindingContext
         {
             get => contextSetExplicitly ? GetValue(BindingContextProperty) : inheritedContext;

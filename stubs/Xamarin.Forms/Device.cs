@@ -3,6 +3,7 @@
 // a time, as on a device.
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
 using Xamarin.Forms.Platform;
@@ -86,6 +87,62 @@ namespace Xamarin.Forms
         }
 
         public static double GetNamedSize(NamedSize size, Element targetElement) => GetNamedSize(size, targetElement?.GetType());
+    }
+}
+
+namespace Xamarin.Forms
+{
+    // The main thread as an element sees it (BindableObject.Dispatcher).
+    public interface IDispatcher
+    {
+        void BeginInvokeOnMainThread(Action action);
+        bool IsInvokeRequired { get; }
+    }
+
+    sealed class MainThreadDispatcher : IDispatcher
+    {
+        public static readonly MainThreadDispatcher Instance = new MainThreadDispatcher();
+        public void BeginInvokeOnMainThread(Action action) => Device.BeginInvokeOnMainThread(action);
+        public bool IsInvokeRequired => Device.IsInvokeRequired;
+    }
+
+    // Runs work on the dispatcher's thread and completes when it has run.
+    public static class DispatcherExtensions
+    {
+        public static Task InvokeAsync(this IDispatcher dispatcher, Action action) => Device.InvokeOnMainThreadAsync(action);
+        public static Task<T> InvokeAsync<T>(this IDispatcher dispatcher, Func<T> func) => Device.InvokeOnMainThreadAsync(func);
+        public static Task InvokeAsync(this IDispatcher dispatcher, Func<Task> func) => Device.InvokeOnMainThreadAsync(func);
+        public static Task<T> InvokeAsync<T>(this IDispatcher dispatcher, Func<Task<T>> func) => Device.InvokeOnMainThreadAsync(func);
+    }
+
+    // Platform services: the platform (the start, the tests) registers what it provides; Get gives one shared instance
+    // of each, or null when nothing provides it.
+    public static class DependencyService
+    {
+        static readonly Dictionary<Type, Type> types = new Dictionary<Type, Type>();
+        static readonly Dictionary<Type, object> instances = new Dictionary<Type, object>();
+
+        public static void Register<T>() where T : class => Register<T, T>();
+
+        public static void Register<T, TImpl>() where T : class where TImpl : class, T
+        {
+            lock (types) types[typeof(T)] = typeof(TImpl);
+        }
+
+        public static void RegisterSingleton<T>(T instance) where T : class
+        {
+            lock (types) instances[typeof(T)] = instance;
+        }
+
+        public static T Get<T>() where T : class
+        {
+            lock (types)
+            {
+                if (instances.TryGetValue(typeof(T), out var instance)) return (T)instance;
+                if (!types.TryGetValue(typeof(T), out var type)) return null;
+                return (T)(instances[typeof(T)] = Activator.CreateInstance(type));
+            }
+        }
     }
 }
 

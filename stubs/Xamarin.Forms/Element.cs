@@ -7,13 +7,6 @@ using Xamarin.Forms.Internals;
 
 namespace Xamarin.Forms
 {
-    public interface INameScope
-    {
-        object FindByName(string name);
-        void RegisterName(string name, object scopedElement);
-        void UnregisterName(string name);
-    }
-
     public class ElementEventArgs : EventArgs
     {
         public ElementEventArgs(Element element) => Element = element;
@@ -155,6 +148,20 @@ namespace Xamarin.Forms
 
 namespace Xamarin.Forms.Internals
 {
+    public interface INameScope
+    {
+        object FindByName(string name);
+        void RegisterName(string name, object scopedElement);
+        void UnregisterName(string name);
+    }
+
+    // The arguments of an event that carries one value.
+    public class EventArg<T> : EventArgs
+    {
+        public EventArg(T data) => Data = data;
+        public T Data { get; }
+    }
+
     public class NameScope : INameScope
     {
         public static readonly BindableProperty NameScopeProperty = BindableProperty.CreateAttached("NameScope", typeof(INameScope), typeof(NameScope), null);

@@ -180,6 +180,7 @@ namespace Xamarin.Forms
         public override string ToString() => $"{Value.ToString(CultureInfo.InvariantCulture)}.{GridUnitType}";
     }
 
+    [TypeConverter(typeof(PointTypeConverter))]
     public struct Point
     {
         public Point(double x, double y) { X = x; Y = y; }

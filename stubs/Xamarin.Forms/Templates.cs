@@ -1,12 +1,13 @@
 // Stand-in for Xamarin.Forms: templates. DataTemplate.CreateContent() builds a new element tree each time, from a
 // type or a function (XAML gives the function); a selector picks the template for each item.
 using System;
+using Xamarin.Forms.Internals;
 
 namespace Xamarin.Forms
 {
-    public class ElementTemplate
+    public class ElementTemplate : IDataTemplate
     {
-        readonly Func<object> loadTemplate;
+        Func<object> loadTemplate;
 
         protected ElementTemplate() { }
         protected ElementTemplate(Type type) : this(() => Activator.CreateInstance(type)) { }
@@ -16,6 +17,13 @@ namespace Xamarin.Forms
         {
             if (loadTemplate == null) throw new InvalidOperationException("LoadTemplate should not be null");
             return loadTemplate();
+        }
+
+        // Generated code gives a template its function after making it.
+        Func<object> IDataTemplate.LoadTemplate
+        {
+            get => loadTemplate;
+            set => loadTemplate = value;
         }
     }
 
@@ -57,5 +65,13 @@ namespace Xamarin.Forms
             if (content is BindableObject bindable) bindable.BindingContext = item;
             return content;
         }
+    }
+}
+
+namespace Xamarin.Forms.Internals
+{
+    public interface IDataTemplate
+    {
+        Func<object> LoadTemplate { get; set; }
     }
 }

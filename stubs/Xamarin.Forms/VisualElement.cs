@@ -46,7 +46,7 @@ namespace Xamarin.Forms
         IList<string> styleClass;
 
         public bool IsVisible { get => (bool)GetValue(IsVisibleProperty); set => SetValue(IsVisibleProperty, value); }
-        public bool IsEnabled { get => (bool)GetValue(IsEnabledProperty); set => SetValue(IsEnabledProperty, value); }
+        public bool IsEnabled { get => (bool)GetValue(IsEnabledProperty) && CommandCanExecute; set => SetValue(IsEnabledProperty, value); }
         public double Opacity { get => (double)GetValue(OpacityProperty); set => SetValue(OpacityProperty, value); }
         public Color BackgroundColor { get => (Color)GetValue(BackgroundColorProperty); set => SetValue(BackgroundColorProperty, value); }
         public Brush Background { get => (Brush)GetValue(BackgroundProperty); set => SetValue(BackgroundProperty, value); }
@@ -63,12 +63,27 @@ namespace Xamarin.Forms
         public Style Style { get => (Style)GetValue(StyleProperty); set => SetValue(StyleProperty, value); }
         public bool IsFocused => (bool)GetValue(IsFocusedProperty);
 
+        // False while the control's Command cannot execute: the control is then disabled.
+        internal bool CommandCanExecute
+        {
+            get => commandCanExecute;
+            set
+            {
+                if (commandCanExecute == value) return;
+                commandCanExecute = value;
+                OnPropertyChanged(nameof(IsEnabled));
+            }
+        }
+
+        bool commandCanExecute = true;
+
         public double X { get; private set; }
         public double Y { get; private set; }
         public double Width => WidthRequest;
         public double Height => HeightRequest;
         public Rectangle Bounds => new Rectangle(X, Y, Width, Height);
 
+        [TypeConverter(typeof(ListStringTypeConverter))]
         public IList<string> StyleClass
         {
             get => styleClass ?? (styleClass = new List<string>());
@@ -78,6 +93,10 @@ namespace Xamarin.Forms
                 ApplyClassStyles();
             }
         }
+
+        // XAML's short name for StyleClass.
+        [TypeConverter(typeof(ListStringTypeConverter))]
+        public IList<string> @class { get => StyleClass; set => StyleClass = value; }
 
 
         public IList<Behavior> Behaviors { get; } = new AttachedCollection<Behavior>();
@@ -279,5 +298,13 @@ namespace Xamarin.Forms
         public static readonly Easing CubicOut = new Easing(x => Math.Pow(x - 1, 3) + 1);
         public static readonly Easing SinIn = new Easing(x => 1 - Math.Cos(x * Math.PI / 2));
         public static readonly Easing SinOut = new Easing(x => Math.Sin(x * Math.PI / 2));
+    }
+}
+
+namespace Xamarin.Forms
+{
+    // Visual states: the app imports the class (using static) and uses none of its members.
+    public static class VisualStateManager
+    {
     }
 }
