@@ -1,6 +1,5 @@
 using FendaFen.Portable.Idiomas;
 using FendaFen.Portable.Models;
-using FendaFen.Portable.Models.MaquinaModel.MaquinaModel;
 using FendaFen.Portable.Models.MaquinaModels;
 using FendaFen.Portable.Models.OperacionesModel;
 using FendaFen.Portable.Models.PerdidasModel;

@@ -2,7 +2,7 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using FendaFen.Portable.Extensions;
 using FendaFen.Portable.Models.IncidenciasXaml;
-using FendaFen.Portable.Models.MaquinaModel.MaquinaModel;
+using static FendaFen.Portable.Models.MaquinaModel.MaquinaModel;
 using FendaFen.Portable.Herramientas;
 
 namespace FendaFen.Portable

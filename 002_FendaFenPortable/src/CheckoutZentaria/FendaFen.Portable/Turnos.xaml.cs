@@ -12,7 +12,7 @@ using FendaFen.Portable.Helpers;
 using System.Threading.Tasks;
 using System.Collections.ObjectModel;
 using FendaFen.Portable.Models.MaquinaModels;
-using FendaFen.Portable.Models.MaquinaModel.MaquinaModel;
+using static FendaFen.Portable.Models.MaquinaModel.MaquinaModel;
 using FendaFen.Portable.Services.MaquinasService;
 using FendaFen.Portable.Models.DistribucionTiempos;
 using System.Net.Http.Headers;

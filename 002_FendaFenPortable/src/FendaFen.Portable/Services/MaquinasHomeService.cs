@@ -2,6 +2,7 @@ using FendaFen.Portable.Models.MaquinasModel;
 using FendaFen.Portable.Auxiliares;
 using FendaFen.Portable.Models.MaquinaModels;
 using FendaFen.Portable.Models.MaquinaModel;
+using MaquinaModel = FendaFen.Portable.Models.MaquinaModel;
 using Newtonsoft.Json;
 using Telerik.XamarinForms.DataControls.ListView;
 using Xamarin.Forms;

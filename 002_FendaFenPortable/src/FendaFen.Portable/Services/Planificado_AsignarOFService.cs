@@ -6,7 +6,6 @@ using FendaFen.Portable.Models;
 using FendaFen.Portable.Models.AsignarOFModel;
 using FendaFen.Portable.Models.DistribucionTiempos;
 using FendaFen.Portable.Models.FinalizarPararOperacion;
-using FendaFen.Portable.Models.MaquinaModel.MaquinaModel;
 using Newtonsoft.Json;
 using Xamarin.Forms;
 using FendaFen.Portable.Auxiliares;

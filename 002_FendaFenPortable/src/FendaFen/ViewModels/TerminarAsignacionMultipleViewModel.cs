@@ -6,6 +6,7 @@ using System.Windows.Input;
 using FendaFen.Portable.Funcionalidades;
 using FendaFen.Portable.FuncionalidadesMaquina;
 using FendaFen.Portable.Models;
+using FendaFen.Portable.Models.MaquinaModel;
 using FendaFen.Portable.Idiomas;
 using FendaFen.Portable.Models.MaquinaModels;
 using FendaFen.Portable.Services;

@@ -1,4 +1,5 @@
 using FendaFen.Portable.ViewModels;
+using FendaFen.Portable.Models.MaquinaModel;
 using FendaFen.Portable.ViewModels.Calidad;
 using FendaFen.Portable.ViewModels.Maquina;
 using FendaFen.Portable.ViewModels.Mantenimiento;

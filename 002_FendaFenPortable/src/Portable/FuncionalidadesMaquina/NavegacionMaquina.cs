@@ -6,6 +6,7 @@ using Xamarin.Forms;
 using static FendaFen.Portable.Models.MaquinaModel.MaquinaModel;
 using static FendaFen.Portable.Models.MaquinaModels.Asignacion;
 using FendaFen.Portable.Models;
+using FendaFen.Portable.Models.MaquinaModel;
 using FendaFen.Portable.Models.AsignarOF.Parada;
 using System.Collections.ObjectModel;
 using FendaFen.Portable.Models.AsignarOF;

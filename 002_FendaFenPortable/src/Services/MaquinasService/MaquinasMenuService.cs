@@ -15,7 +15,7 @@ using FendaFen.Portable.Models.AsignarOFModel;
 using FendaFen.Portable.Models.PerdidasModel;
 using FendaFen.Portable.Models.FinalizarPararOperacion;
 using FendaFen.Portable.Models.MaquinaModel;
-using FendaFen.Portable.Models.MaquinaModel.MaquinaModel;
+using static FendaFen.Portable.Models.MaquinaModel.MaquinaModel;
 using FendaFen.Portable.Models.MenuModel;
 
 namespace FendaFen.Portable.Services.MaquinasService

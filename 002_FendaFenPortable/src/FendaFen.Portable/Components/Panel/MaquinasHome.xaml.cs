@@ -10,7 +10,7 @@ using FendaFen.Portable.Idiomas;
 using FendaFen.Portable.Models;
 using System.Diagnostics;
 using FendaFen.Portable.Models;
-using FendaFen.Portable.Models.MaquinaModel.MaquinaModel;
+using static FendaFen.Portable.Models.MaquinaModel.MaquinaModel;
 
 namespace FendaFen.Portable
 {

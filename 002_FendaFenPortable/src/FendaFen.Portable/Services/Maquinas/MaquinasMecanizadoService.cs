@@ -1,6 +1,6 @@
 using FendaFen.Portable.Auxiliares;
 using FendaFen.Portable.Models;
-using FendaFen.Portable.Models.MaquinaModel.MaquinaModel;
+using static FendaFen.Portable.Models.MaquinaModel.MaquinaModel;
 using FendaFen.Portable.Models.MaquinasModel.MaquinasModel;
 using Newtonsoft.Json;
 using System;

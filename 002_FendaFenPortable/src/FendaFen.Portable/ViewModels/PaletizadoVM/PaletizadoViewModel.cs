@@ -1,6 +1,7 @@
 using System;
 using FendaFen.Portable.Idiomas;
 using FendaFen.Portable.Models;
+using FendaFen.Portable.Models.MaquinaModel;
 using FendaFen.Portable.Models.AsignarOFModel;
 using FendaFen.Portable.Models.DistribucionTiempos;
 using FendaFen.Portable.Models.Paletizado;

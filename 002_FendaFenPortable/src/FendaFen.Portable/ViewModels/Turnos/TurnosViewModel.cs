@@ -5,7 +5,6 @@ using FendaFen.Portable.Models;
 using System.Linq;
 using Xamarin.Forms;
 using System.Collections.ObjectModel;
-using FendaFen.Portable.Models.MaquinaModel.MaquinaModel;
 using FendaFen.Portable.Models.Calidad;
 using Nito.AsyncEx;
 

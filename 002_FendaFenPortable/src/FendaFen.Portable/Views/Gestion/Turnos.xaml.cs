@@ -2,7 +2,7 @@ using FendaFen.Portable.Auxiliares;
 using FendaFen.Portable.Idiomas;
 using FendaFen.Portable.Models;
 using FendaFen.Portable.Models.MaquinaModel;
-using FendaFen.Portable.Models.MaquinaModel.MaquinaModel;
+using static FendaFen.Portable.Models.MaquinaModel.MaquinaModel;
 using FendaFen.Portable.Models.MaquinaModels;
 using FendaFen.Portable.Models.PerdidasModel;
 using FendaFen.Portable.Services;

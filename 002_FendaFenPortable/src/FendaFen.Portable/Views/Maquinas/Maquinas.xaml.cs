@@ -1,7 +1,7 @@
 using FendaFen.Portable.Idiomas;
 using FendaFen.Portable.Models;
 using FendaFen.Portable.Models.Instalaciones.InstalacionesModel;
-using FendaFen.Portable.Models.MaquinaModel.MaquinaModel;
+using static FendaFen.Portable.Models.MaquinaModel.MaquinaModel;
 using FendaFen.Portable.Services;
 using FendaFen.Portable.ViewModels.Maquinas;
 using Nito.AsyncEx;

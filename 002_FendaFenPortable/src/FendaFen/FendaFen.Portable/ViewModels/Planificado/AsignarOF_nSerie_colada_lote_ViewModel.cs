@@ -7,6 +7,7 @@ using System.Windows.Input;
 using FendaFen.Portable.FuncionalidadesMaquina;
 using FendaFen.Portable.Idiomas;
 using FendaFen.Portable.Models;
+using FendaFen.Portable.Models.MaquinaModel;
 using FendaFen.Portable.Models.AsignarOF_nSerieModel;
 using FendaFen.Portable.Models.AsignarOFModel;
 using FendaFen.Portable.Models.Calidad;

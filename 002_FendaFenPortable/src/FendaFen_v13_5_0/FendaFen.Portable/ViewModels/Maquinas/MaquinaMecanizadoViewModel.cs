@@ -34,6 +34,7 @@ using FendaFen.Portable.FuncionalidadesCalidad;
 using FendaFen.Portable.FuncionalidadesMaquina;
 using FendaFen.Portable.Idiomas;
 using FendaFen.Portable.Models;
+using FendaFen.Portable.Models.MaquinaModel;
 using FendaFen.Portable.Models.Calidad;
 using FendaFen.Portable.Models.MaquinasModel;
 using FendaFen.Portable.Models.PerdidasModel;
