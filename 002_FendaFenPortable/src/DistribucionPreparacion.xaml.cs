@@ -16,6 +16,23 @@ namespace FendaFen.Portable
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class DistribucionPreparacion : ContentPage
     {
+        private Grid main;
+        private RadButton back_button;
+        private StackLayout Operario;
+        private Label NombreOperario;
+        private RadDataGrid gridAsignacionMultiple;
+        private DataGridTemplateColumn columna_orden;
+        private DataGridTemplateColumn columnaRefOF_2lineas;
+        private DataGridTemplateColumn columna_nSerie;
+        private DataGridTemplateColumn columna_colada;
+        private DataGridTemplateColumn columna_lote;
+        private DataGridTemplateColumn columna_porcentaje;
+        private DataGridTemplateColumn columna_accion;
+        private DataGridTemplateColumn columna_cantidadTerminada;
+        private DataGridTemplateColumn columna_cantidadAchatarrada;
+        private DataGridTemplateColumn columna_cantidadApartada;
+        private StackLayout PopUpCargaStack;
+
         public DistribucionPreparacion()
         { 
             InitializeComponent();
@@ -149,19 +166,19 @@ namespace FendaFen.Portable
             gridAsignacionMultiple.SetBinding(RadDataGrid.ItemsSourceProperty, "GridAsignacionMultiple");
 
             columna_orden = CrearColumna(LangFile.orden, myStyleSelector);
-            columna_orden.CellContentTemplate = CrearPlantilla(columna_orden, bloqueTabla, valores => new PlantillaOrden { parentValues = valores, root = this }.LoadDataTemplate());
+            columna_orden.CellContentTemplate = PlantillaColumnaOrden();
             gridAsignacionMultiple.Columns.Add(columna_orden);
 
             columnaRefOF_2lineas = CrearColumna(LangFile.referencia, myStyleSelector);
-            columnaRefOF_2lineas.CellContentTemplate = CrearPlantilla(columnaRefOF_2lineas, bloqueTabla, valores => new PlantillaReferencia { parentValues = valores, root = this }.LoadDataTemplate());
+            columnaRefOF_2lineas.CellContentTemplate = PlantillaColumnaRefOF2Lineas();
             gridAsignacionMultiple.Columns.Add(columnaRefOF_2lineas);
 
             columna_nSerie = CrearColumna(LangFile.Nserie, myStyleSelector);
-            columna_nSerie.CellContentTemplate = CrearPlantilla(columna_nSerie, bloqueTabla, valores => new PlantillaNSerie { parentValues = valores, root = this }.LoadDataTemplate());
+            columna_nSerie.CellContentTemplate = PlantillaColumnaNSerie();
             gridAsignacionMultiple.Columns.Add(columna_nSerie);
 
             columna_colada = CrearColumna(LangFile.Colada, myStyleSelector);
-            columna_colada.CellContentTemplate = CrearPlantilla(columna_colada, bloqueTabla, valores => new PlantillaColada { parentValues = valores, root = this }.LoadDataTemplate());
+            columna_colada.CellContentTemplate = PlantillaColumnaColada();
             gridAsignacionMultiple.Columns.Add(columna_colada);
 
             columna_lote = CrearColumna(LangFile.Lote, myStyleSelector);
@@ -173,19 +190,19 @@ namespace FendaFen.Portable
             gridAsignacionMultiple.Columns.Add(columna_porcentaje);
 
             columna_accion = CrearColumna(LangFile.Accion, myStyleSelector);
-            columna_accion.CellContentTemplate = CrearPlantilla(columna_accion, bloqueTabla, valores => new PlantillaAccion { parentValues = valores, root = this }.LoadDataTemplate());
+            columna_accion.CellContentTemplate = pCrearPlantillaAcciones();
             gridAsignacionMultiple.Columns.Add(columna_accion);
 
             columna_cantidadTerminada = CrearColumna(LangFile.Terminadas, myStyleSelector);
-            columna_cantidadTerminada.CellContentTemplate = CrearPlantilla(columna_cantidadTerminada, bloqueTabla, valores => new PlantillaCantidadTerminada { parentValues = valores, root = this }.LoadDataTemplate());
+            columna_cantidadTerminada.CellContentTemplate = new DataTemplate(CrearPlantillaCantidadTerminada);
             gridAsignacionMultiple.Columns.Add(columna_cantidadTerminada);
 
             columna_cantidadAchatarrada = CrearColumna(LangFile.Achatarradas, myStyleSelector);
-            columna_cantidadAchatarrada.CellContentTemplate = CrearPlantilla(columna_cantidadAchatarrada, bloqueTabla, valores => new PlantillaCantidadAchatarrada { parentValues = valores, root = this }.LoadDataTemplate());
+            columna_cantidadAchatarrada.CellContentTemplate = CrearPlantillaCantidadAchatarrada();
             gridAsignacionMultiple.Columns.Add(columna_cantidadAchatarrada);
 
             columna_cantidadApartada = CrearColumna(LangFile.Apartadas, myStyleSelector);
-            columna_cantidadApartada.CellContentTemplate = CrearPlantilla(columna_cantidadApartada, bloqueTabla, valores => new PlantillaCantidadApartada { parentValues = valores, root = this }.LoadDataTemplate());
+            columna_cantidadApartada.CellContentTemplate = CrearPlantillaCantidadApartada();
             gridAsignacionMultiple.Columns.Add(columna_cantidadApartada);
 
             bloqueTabla.Children.Add(gridAsignacionMultiple);
@@ -296,6 +313,8 @@ namespace FendaFen.Portable
             main.Children.Add(PopUpCargaStack);
 
             Content = main;
+            Xamarin.Forms.Internals.NameScope.SetNameScope(this, new Xamarin.Forms.Internals.NameScope());
+            Xamarin.Forms.Internals.NameScope.GetNameScope(this).RegisterName("main", main);
         }
 
         private object ObtenerRecurso(string clave)

@@ -2,17 +2,14 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Telerik.XamarinForms.Common;
 using Telerik.XamarinForms.DataGrid;
-using FendaFen.Portable.Helpers;
 using Newtonsoft.Json;
 using Xamarin.Essentials;
 using Plugin.LocalNotifications;
-using static FendaFen.Portable.Enumeraciones;
 using static FendaFen.Portable.App;
 using ZXing.Mobile;
 using ZXing;
 using Plugin.Media;
 using Plugin.Media.Abstractions;
-using FendaFen.Portable.Helpers.Rest;
 using Xamarin.Essentials;
 using FendaFen.Portable.Idiomas;
 using FendaFen.Portable.Controls;
@@ -24,20 +21,6 @@ namespace FendaFen.Portable
         public Paletizado()
         {
             InitializeComponent();
-        }
-        private void CheckBox_CheckedChanged(object sender, CheckedChangedEventArgs e)
-        {
-            if (CurrentUser.idPedidoLeer == 0)
-            {
-                DataGridRow dataGridRow = (sender as CheckBox).GetVisualParentOfType<DataGridRow>(); ;
-                OrdenFabricacion ordenFabricacion = ((dataGridRow as DataGridRow).BindingContext as OrdenFabricacion);
-                CurrentUser.idPedidoLeer = ordenFabricacion.id;
-
-            }
-            else
-            {
-                CurrentUser.idPedidoLeer = 0;
-            }
         }
         async void OnIconPositionChanged(object sender, Xamarin.Forms.Internals.EventArg<EntryIconPosition> e)
         {

@@ -4,8 +4,6 @@ using FendaFen.Portable.Idiomas;
 using Plugin.Media;
 using Plugin.Media.Abstractions;
 using System.Net.Sockets;
-using MyExtensionsCS;
-using FendaFen.Portable.Clases;
 using Plugin.Connectivity;
 using FendaFen.Portable.Auxiliares;
 using Telerik.XamarinForms.DataControls.ListView;

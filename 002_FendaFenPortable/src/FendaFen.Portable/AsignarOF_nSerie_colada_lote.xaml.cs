@@ -1,12 +1,9 @@
 using Xamarin.Forms;
 using FendaFen.Portable.Models;
-using FendaFen.Portable.Models.ZENTARIA_APIModel;
 using FendaFen.Portable.ViewModels.Planificado;
-using FendaFen.Portable.InteropServices;
 using Telerik.XamarinForms.DataGrid;
 using FendaFen.Portable.Auxiliares;
 using Xamarin.Forms.Xaml;
-using FendaFen.Portable.Error_Managment;
 using Telerik.XamarinForms.DataGrid.Commands;
 using FendaFen.Portable.Models.AsignarOF_nSerieModel;
 

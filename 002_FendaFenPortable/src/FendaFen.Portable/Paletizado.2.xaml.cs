@@ -1,19 +1,9 @@
 using FendaFen.Portable.Idiomas;
-using ZentariaDataAccess;
-using ZentariaApp;
-using FendaFen.Portable.OrdenFabricacion.CL;
-using FendaFen.Portable.clGen;
 using ZXing.Net.Mobile.Forms;
-using FendaFen.Portable.Componentes.CL;
 using Xamarin.Essentials;
 using Plugin.Media.Abstractions;
 using Xamarin.Forms;
 using FendaFen.Portable.Auxiliares;
-using FendaFen.Portable.Ajustes.CL;
-using FendaFen.Portable.Produccion.CL;
-using FendaFen.Portable.PopsUp.CL;
-using FendaFen.Portable.Produccion;
-using FendaFen.Portable.Informa.CL;
 using System.Runtime.CompilerServices;
 using System.IO.Compression;
 

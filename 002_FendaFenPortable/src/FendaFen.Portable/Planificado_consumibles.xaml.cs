@@ -10,6 +10,12 @@ namespace FendaFen.Portable
 {
     public partial class Planificado_consumibles : ContentPage
     {
+        private RadButton test_Menu_button;
+        private Label lbl_tituloVentana;
+        private RadDataGrid gridConsumibles;
+        private StackLayout PopUpCargaStack;
+        private RadPopup PopUpCarga;
+
         private void InitializeComponent()
         {
             Resources.Add(StyleSheet.FromResource("Styles/estilos.css", typeof(Planificado_consumibles).GetTypeInfo().Assembly));

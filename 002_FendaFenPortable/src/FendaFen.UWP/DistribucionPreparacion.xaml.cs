@@ -10,11 +10,6 @@ namespace FendaFen.Portable
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class DistribucionPreparacion : ContentPage
     {
-        public DistribucionPreparacion()
-        {
-            InitializeComponent();
-        }
-
         // Row cell with the finished-quantity inputs: one free, one capped at the remaining pieces.
         private View CrearPlantillaCantidadTerminada()
         {

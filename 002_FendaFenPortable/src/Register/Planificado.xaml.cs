@@ -2,7 +2,6 @@ using System;
 using FendaFen.Portable.Idiomas;
 using FendaFen.Portable.Models;
 using FendaFen.Portable.Models.AsignarOFModel;
-using FendaFen.Portable.Services.DataService;
 using FendaFen.Portable.ViewModels.Planificado;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

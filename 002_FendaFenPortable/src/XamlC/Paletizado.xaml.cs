@@ -24,8 +24,6 @@ namespace FendaFen.Portable {
 		private DataGridTemplateColumn columna_accion;
 		private StackLayout PopUpCargaStack;
 
-		public Paletizado() => InitializeComponent();
-
 		private static T Recurso<T>(string clave) => (T)Application.Current.Resources[clave];
 
 		private void InitializeComponent() {
@@ -129,8 +127,8 @@ namespace FendaFen.Portable {
 				HeaderStyle = cabeceraCentrada,
 				CellDecorationStyleSelector = selectorEstilos,
 				SizeMode = DataGridColumnSizeMode.Auto,
-				HeaderContentTemplate = new DataTemplate(CrearCabeceraColumnaInicial),
-				CellContentTemplate = new DataTemplate(CrearCeldaColumnaInicial)
+				HeaderContentTemplate = PlantillaCheckBoxPedido(),
+				CellContentTemplate = PlantillaSeleccionPaletizado()
 			};
 			gridPaletizado.Columns.Add(columnaInicial);
 
@@ -139,7 +137,7 @@ namespace FendaFen.Portable {
 				CellDecorationStyleSelector = selectorEstilos,
 				HeaderText = LangFile.Posicion,
 				Width = 100,
-				CellContentTemplate = new DataTemplate(CrearCeldaPosicion)
+				CellContentTemplate = PlantillaPosicion()
 			};
 			gridPaletizado.Columns.Add(columna_posicion);
 
@@ -148,7 +146,7 @@ namespace FendaFen.Portable {
 				CellDecorationStyleSelector = selectorEstilos,
 				HeaderText = LangFile.referencia,
 				Width = 500,
-				CellContentTemplate = new DataTemplate(CrearCeldaReferencia)
+				CellContentTemplate = CreateOrderReferenceTemplate()
 			};
 			gridPaletizado.Columns.Add(columnaRefOF_2lineas);
 
@@ -157,7 +155,7 @@ namespace FendaFen.Portable {
 				CellDecorationStyleSelector = selectorEstilos,
 				HeaderText = LangFile.Nserie,
 				Width = 100,
-				CellContentTemplate = new DataTemplate(CrearCeldaNSerie)
+				CellContentTemplate = CreateSerialNumberTemplate()
 			};
 			gridPaletizado.Columns.Add(columna_nSerie);
 
@@ -166,7 +164,7 @@ namespace FendaFen.Portable {
 				CellDecorationStyleSelector = selectorEstilos,
 				HeaderText = LangFile.Maquina,
 				Width = 200,
-				CellContentTemplate = new DataTemplate(CrearCeldaMaquina)
+				CellContentTemplate = CreateMachineTemplate()
 			};
 			columna_maquina.SetBinding(DataGridColumn.IsVisibleProperty, new Binding("BindingContext.MaquinaVisible", source: main));
 			gridPaletizado.Columns.Add(columna_maquina);
@@ -176,7 +174,7 @@ namespace FendaFen.Portable {
 				CellDecorationStyleSelector = selectorEstilos,
 				HeaderText = LangFile.Prioridad,
 				Width = 50,
-				CellContentTemplate = new DataTemplate(CrearCeldaPrioridad)
+				CellContentTemplate = CrearPlantillaOrden()
 			};
 			gridPaletizado.Columns.Add(columna_prioridad);
 
@@ -185,7 +183,7 @@ namespace FendaFen.Portable {
 				CellDecorationStyleSelector = selectorEstilos,
 				HeaderText = LangFile.Estado,
 				Width = 50,
-				CellContentTemplate = new DataTemplate(CrearCeldaEstado)
+				CellContentTemplate = new DataTemplate(LoadEstadoTemplate)
 			};
 			gridPaletizado.Columns.Add(columna_estado);
 
@@ -193,7 +191,7 @@ namespace FendaFen.Portable {
 				HeaderStyle = Recurso<DataGridColumnHeaderStyle>("Cabecera-datagrid"),
 				CellDecorationStyleSelector = selectorEstilos,
 				HeaderText = "%",
-				CellContentTemplate = new DataTemplate(CrearCeldaPorcentaje)
+				CellContentTemplate = new DataTemplate(() => new pp { parentValues = new object[] { this }, root = this }.LoadDataTemplate())
 			};
 			gridPaletizado.Columns.Add(columna_porcentaje);
 
@@ -202,7 +200,7 @@ namespace FendaFen.Portable {
 				CellDecorationStyleSelector = selectorEstilos,
 				HeaderText = LangFile.Accion,
 				Width = 50,
-				CellContentTemplate = new DataTemplate(CrearCeldaAccion)
+				CellContentTemplate = new DataTemplate(() => new pq { parentValues = new object[] { this }, root = this }.LoadDataTemplate())
 			};
 			gridPaletizado.Columns.Add(columna_accion);
 
@@ -247,6 +245,8 @@ namespace FendaFen.Portable {
 			main.Children.Add(PopUpCargaStack, 0, 0);
 
 			Content = main;
+			Xamarin.Forms.Internals.NameScope.SetNameScope(this, new Xamarin.Forms.Internals.NameScope());
+			Xamarin.Forms.Internals.NameScope.GetNameScope(this).RegisterName("main", main);
 		}
 
 		private static Frame CrearMarcoBoton(string texto, string comando, Color colorTexto, string visibilidad) {

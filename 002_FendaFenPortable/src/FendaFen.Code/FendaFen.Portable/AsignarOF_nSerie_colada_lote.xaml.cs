@@ -110,7 +110,7 @@ namespace FendaFen.Portable
             }
         }
 
-        public void Comprobar_Seleccionados(object sender, Telerik.XamarinForms.DataGrid.DataGridSelectionChangedEventArgs e)
+        public void Comprobar_Seleccionados(object sender, EventArgs e)
         {
             try
             {

@@ -1,6 +1,5 @@
 using FendaFen.Portable.Auxiliares;
 using FendaFen.Portable.Models;
-using FendaFen.Portable.Models.NuevaOperativa;
 using FendaFen.Portable.Models.Paletizado;
 using Newtonsoft.Json;
 using System;

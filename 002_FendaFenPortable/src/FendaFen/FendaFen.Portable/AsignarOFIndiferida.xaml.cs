@@ -1,5 +1,4 @@
 using FendaFen.Portable.Auxiliares;
-using FendaFen.Portable.Home.SeleccionOF;
 using FendaFen.Portable.Idiomas;
 using System;
 using System.Collections.Generic;
@@ -292,20 +291,6 @@ namespace FendaFen.Portable
             };
             Grid.SetColumn(contador, columna);
             return contador;
-        }
-
-        async void Back(object sender, EventArgs e)
-        {
-            await Navigation.PopAsync();
-        }
-
-        async void asingarOFIndiferida(object sender, EventArgs e)
-        {
-            if (validar())
-            {
-                await DisplayAlert("Operación Asignada", "Se ha asingado la operacion " + Recursos.Singleton.ofSeleccionada.CODIGO + " correctamente", "OK");
-                await Navigation.PopToRootAsync();
-            }
         }
 
         bool validar()

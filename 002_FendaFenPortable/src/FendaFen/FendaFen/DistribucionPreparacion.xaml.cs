@@ -3,11 +3,8 @@ using FendaFen.Portable.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Telerik.XamarinForms.DataGrid;
-using FendaFen.Portable.Models.BufferMessage;
-using FendaFen.Portable.ViewModels.BufferMessage;
 using Xamarin.Forms.Internals;
 using Xamarin.Essentials;
-using FendaFen.Portable.Models.Estacion;
 using Telerik.XamarinForms.Primitives;
 using FendaFen.Portable.Idiomas;
 using Telerik.XamarinForms.Chart;
@@ -21,10 +18,6 @@ using FendaFen.Portable.Auxiliares;
 using SkiaSharp;
 using Plugin.DeviceInfo;
 using Telerik.XamarinForms.DataVisualization.Annotations;
-using FendaFen.Portable.Models.Configuracion;
-using FendaFen.Portable.Servicios;
-using FendaFen.Portable.Models.RepartoPreparacion;
-using FendaFen.Portable.Utilidades;
 using Newtonsoft.Json;
 
 

@@ -3,12 +3,9 @@ using System.Net.Http;
 using System.Net.Http.Headers;
 using System;
 using FendaFen.Portable.Models.AsignarOFModel;
-using FendaFen.Portable.Models.RepuestoModel;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using FendaFen.Portable.Idiomas;
-using FendaFen.Portable.Models.GestorDocumental;
-using FendaFen.Portable.Metodos.GestorDocumental;
 using FendaFen.Portable.Models.AsignarOFModel;
 using ZXing.Mobile;
 using Xamarin.Essentials;
@@ -23,70 +20,12 @@ namespace FendaFen.Portable
             InitializeComponent();
         }
 
-        private void GestorDocumental_Clicked(object sender, EventArgs e)
-        {
-            Dispositivo disMediano = new Dispositivo();
-            disMediano.TipoDispositivo = "Tablet";
-            ((StackLayout)this.FindByName("PopUpCargaStack")).IsVisible = true;
-
-            ((ActivityIndicator)this.FindByName("PopUpCarga")).IsRunning = true;
-
-            GestorFichaModel oFAsignada = new GestorFichaModel();
-
-            oFAsignada.FicheroPath = ((OFAsignada)ParametroDe(sender)).FicheroPath;
-            oFAsignada.ID = ((OFAsignada)ParametroDe(sender)).Id;
-            oFAsignada.CodMaquina = ((OFAsignada)ParametroDe(sender)).CodMaquina;
-            oFAsignada.CodOF = ((OFAsignada)ParametroDe(sender)).CodOF;
-            oFAsignada.DescMaquina = ((OFAsignada)ParametroDe(sender)).DescMaquina;
-            oFAsignada.DescOF = ((OFAsignada)ParametroDe(sender)).DescOF;
-            oFAsignada.MinProd = ((OFAsignada)ParametroDe(sender)).MinProd;
-
-            if (Xamarin.Forms.Device.Idiom == TargetIdiom.Tablet)
-            {
-                Navigation.PushAsync(new CuadroMandosMaquinariaTablet("3", null, disMediano, null, null, false, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, oFAsignada, null, null));
-
-                ((StackLayout)this.FindByName("PopUpCargaStack")).IsVisible = false;
-                ((ActivityIndicator)this.FindByName("PopUpCarga")).IsRunning = false;
-            }
-            else
-            {
-                Navigation.PushAsync(new CuadroMandosMaquinaria2("3", null, disMediano, null, null, false, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, oFAsignada, null, null));
-
-                ((StackLayout)this.FindByName("PopUpCargaStack")).IsVisible = false;
-                ((ActivityIndicator)this.FindByName("PopUpCarga")).IsRunning = false;
-            }
-        }
-
-        private void abrirObservacion(object sender, EventArgs e)
-        {
-            if((ParametroDe(sender) as Tareas).ObservacionesJFP != null)
-            {
-                ((Telerik.XamarinForms.Primitives.RadPopup)this.FindByName("popUpObservacion")).IsOpen = true;
-                ((StackLayout)this.FindByName("stackPopUpObservacion")).IsVisible = true;
-
-                ((Label)this.FindByName("labelObservacion")).Text = (ParametroDe(sender) as Tareas).ObservacionesJFP;
-            }
-        }
-
         private void salirObservacion(object sender, EventArgs e)
         {
             ((Telerik.XamarinForms.Primitives.RadPopup)this.FindByName("popUpObservacion")).IsOpen = false;
             ((StackLayout)this.FindByName("stackPopUpObservacion")).IsVisible = false;
 
             ((Label)this.FindByName("labelObservacion")).Text = "";
-        }
-
-        private void Consumible_Clicked(object sender, EventArgs e)
-        {
-            if((((Button)sender).CommandParameter as Tareas).ObservacionesJFP != null)
-            {
-                ((Telerik.XamarinForms.Primitives.RadPopup)this.FindByName("popUpObservacion")).IsOpen = true;
-                ((StackLayout)this.FindByName("stackPopUpObservacion")).IsVisible = true;
-
-                ((Label)this.FindByName("labelObservacion")).Text = (((Button)sender).CommandParameter as Tareas).ObservacionesJFP;
-
-                ((Button)this.FindByName("Btn_salir")).IsVisible = false;
-            }
         }
 
         /// <summary>

@@ -1,5 +1,4 @@
 using FendaFen.Portable.Models;
-using FendaFen.Portable.Servicios;
 using FendaFen.Portable.ViewModels.PaletizadoVM;
 using Plugin.LocalNotifications;
 using System;

@@ -1,8 +1,5 @@
 using FendaFen.Portable.Auxiliares;
 using FendaFen.Portable.Idiomas;
-using FendaFen.Portable.Main.Validations;
-using FendaFen.Portable.Main.Validations.GestorBaseDatos;
-using FendaFen.Portable.Main.Validations.GestorBaseDatos.Model;
 using FendaFen.Portable.ViewModels.Planificado;
 using System.Drawing;
 using Telerik.XamarinForms.DataGrid;

@@ -5,9 +5,6 @@ using FendaFen.Portable.Models;
 using FendaFen.Portable.Models.AsignarOFIndiferidaRequest;
 using FendaFen.Portable.Models.AsignarOFModel;
 using FendaFen.Portable.Services;
-using FendaFen.Portable.Views.Incidencias;
-using FendaFen.Portable.Views.Modales.AsignarOFModal;
-using FendaFen.Portable.Views.OperacionesSiguientes;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 

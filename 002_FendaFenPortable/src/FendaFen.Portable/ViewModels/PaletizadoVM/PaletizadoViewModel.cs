@@ -8,7 +8,6 @@ using FendaFen.Portable.Models.Paletizado;
 using FendaFen.Portable.Services;
 using FendaFen.Portable.ViewModels.Maquina;
 using FendaFen.Portable.ViewModels.Planificado;
-using FendaFen.Portable.ViewModels.SAT;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;

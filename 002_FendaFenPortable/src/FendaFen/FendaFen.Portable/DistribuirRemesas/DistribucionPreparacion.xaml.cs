@@ -7,6 +7,9 @@ namespace FendaFen.Portable  {
 
         private sealed partial class PlantillaLote
         {
+            internal object[] parentValues;
+            internal DistribucionPreparacion root;
+
             internal object LoadDataTemplate()
             {
                 BindingExtension be;

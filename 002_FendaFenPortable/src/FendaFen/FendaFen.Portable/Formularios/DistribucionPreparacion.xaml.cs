@@ -1,18 +1,12 @@
-using FendaFen.Portable.Helper;
 using FendaFen.Portable.Idiomas;
 using Telerik.XamarinForms.Input;
-using ZentariaSegundaFase.Portable.Impresion.Generico.Comunicacion;
-using FendaFen.Portable.Controles.Generico;
 using FendaFen;
 using Plugin.Media;
 using Newtonsoft.Json;
-using FendaFen.Portable.Comunicacion.Webservice;
-using FendaFen.Portable.Helper.BBDD;
 using Xamarin.Forms;
 using static Telerik.XamarinForms.DataGrid.Commands.EventCommand;
 using Plugin.LocalNotifications;
 using Telerik.XamarinForms.DataGrid;
-using FendaFen.Portable.Transacciones;
 
 namespace FendaFen.Portable
 {

@@ -11,6 +11,9 @@ namespace FendaFen.Portable
 	{
         private sealed partial class pp
         {
+            internal object[] parentValues;
+            internal Paletizado root;
+
             internal object LoadDataTemplate()
             {
                 Grid grid = new Grid();

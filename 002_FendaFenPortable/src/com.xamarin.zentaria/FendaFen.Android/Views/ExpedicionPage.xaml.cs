@@ -6,7 +6,6 @@ using ZXing.QrCode;
 using ZXing.Common;
 
 using FendaFen.Portable;
-using FendaFen.Portable.ServicioWebClient;
 using System.Security.Cryptography;
 using FendaFen.Portable.Idiomas;
 using System.Resources;

@@ -12,8 +12,6 @@ using System.Threading.Tasks;
 using System.Net.Http;
 using FendaFen.Portable.Auxiliares;
 using FendaFen.Portable.Models.AsignarOFModel;
-using FendaFen.Portable.Models.Mantenimiento;
-using FendaFen.Portable.Pages.FabricacionPage.Fichajes;
 using System.Collections.ObjectModel;
 
 namespace FendaFen.Portable
@@ -44,7 +42,7 @@ namespace FendaFen.Portable
             EnseñarPaneles();
             if (ensenarContinuar)
             {
-                EnseñarTercerBoton();
+                CrearBotonContinuar();
             }
         }
 
