@@ -1,4 +1,4 @@
-// Stand-in for Xamarin.Forms: the plain controls (Label with its spans, Button, ImageButton, Image, BoxView,
+// Stand-in for Xamarin.Forms: the plain controls (Label, Button, ImageButton, Image, BoxView,
 // ActivityIndicator, Switch, CheckBox) and their event args. They keep their values and raise their events; the
 // platform's side (the start, the tests) clicks, toggles and checks them through the Send... members and
 // SetValueFromRenderer, as a renderer does.
@@ -14,8 +14,6 @@ namespace Xamarin.Forms
     public enum TextAlignment { Start, Center, End }
     public enum LineBreakMode { NoWrap, WordWrap, CharacterWrap, HeadTruncation, TailTruncation, MiddleTruncation }
     public enum TextTransform { None, Default, Lowercase, Uppercase }
-    [Flags]
-    public enum TextDecorations { None = 0, Underline = 1, Strikethrough = 2 }
     public enum Aspect { AspectFit, AspectFill, Fill }
     public enum TextType { Text, Html }
 
@@ -32,13 +30,6 @@ namespace Xamarin.Forms
     public class Label : View
     {
         public static readonly BindableProperty TextProperty = BindableProperty.Create(nameof(Text), typeof(string), typeof(Label), null);
-        public static readonly BindableProperty FormattedTextProperty = BindableProperty.Create(nameof(FormattedText), typeof(FormattedString), typeof(Label), null,
-            propertyChanged: (b, o, n) =>
-            {
-                var label = (Label)b;
-                label.RemoveLogicalChild((Element)o);
-                label.AddLogicalChild((Element)n);
-            });
         public static readonly BindableProperty TextColorProperty = FontProps.TextColor<Label>();
         public static readonly BindableProperty FontSizeProperty = FontProps.Size<Label>();
         public static readonly BindableProperty FontFamilyProperty = FontProps.Family<Label>();
@@ -46,15 +37,11 @@ namespace Xamarin.Forms
         public static readonly BindableProperty HorizontalTextAlignmentProperty = BindableProperty.Create(nameof(HorizontalTextAlignment), typeof(TextAlignment), typeof(Label), TextAlignment.Start);
         public static readonly BindableProperty VerticalTextAlignmentProperty = BindableProperty.Create(nameof(VerticalTextAlignment), typeof(TextAlignment), typeof(Label), TextAlignment.Start);
         public static readonly BindableProperty LineBreakModeProperty = BindableProperty.Create(nameof(LineBreakMode), typeof(LineBreakMode), typeof(Label), LineBreakMode.WordWrap);
-        public static readonly BindableProperty MaxLinesProperty = BindableProperty.Create(nameof(MaxLines), typeof(int), typeof(Label), -1);
         public static readonly BindableProperty TextTransformProperty = BindableProperty.Create(nameof(TextTransform), typeof(TextTransform), typeof(Label), TextTransform.Default);
-        public static readonly BindableProperty TextDecorationsProperty = BindableProperty.Create(nameof(TextDecorations), typeof(TextDecorations), typeof(Label), TextDecorations.None);
         public static readonly BindableProperty PaddingProperty = BindableProperty.Create(nameof(Padding), typeof(Thickness), typeof(Label), default(Thickness));
         public static readonly BindableProperty TextTypeProperty = BindableProperty.Create(nameof(TextType), typeof(TextType), typeof(Label), TextType.Text);
 
-        // With formatted text, the text shown is its spans'.
-        public string Text { get => (string)GetValue(TextProperty) ?? FormattedText?.ToString(); set => SetValue(TextProperty, value); }
-        public FormattedString FormattedText { get => (FormattedString)GetValue(FormattedTextProperty); set => SetValue(FormattedTextProperty, value); }
+        public string Text { get => (string)GetValue(TextProperty); set => SetValue(TextProperty, value); }
         public Color TextColor { get => (Color)GetValue(TextColorProperty); set => SetValue(TextColorProperty, value); }
         [TypeConverter(typeof(FontSizeConverter))]
         public double FontSize { get => (double)GetValue(FontSizeProperty); set => SetValue(FontSizeProperty, value); }
@@ -63,72 +50,9 @@ namespace Xamarin.Forms
         public TextAlignment HorizontalTextAlignment { get => (TextAlignment)GetValue(HorizontalTextAlignmentProperty); set => SetValue(HorizontalTextAlignmentProperty, value); }
         public TextAlignment VerticalTextAlignment { get => (TextAlignment)GetValue(VerticalTextAlignmentProperty); set => SetValue(VerticalTextAlignmentProperty, value); }
         public LineBreakMode LineBreakMode { get => (LineBreakMode)GetValue(LineBreakModeProperty); set => SetValue(LineBreakModeProperty, value); }
-        public int MaxLines { get => (int)GetValue(MaxLinesProperty); set => SetValue(MaxLinesProperty, value); }
         public TextTransform TextTransform { get => (TextTransform)GetValue(TextTransformProperty); set => SetValue(TextTransformProperty, value); }
-        public TextDecorations TextDecorations { get => (TextDecorations)GetValue(TextDecorationsProperty); set => SetValue(TextDecorationsProperty, value); }
         public Thickness Padding { get => (Thickness)GetValue(PaddingProperty); set => SetValue(PaddingProperty, value); }
         public TextType TextType { get => (TextType)GetValue(TextTypeProperty); set => SetValue(TextTypeProperty, value); }
-    }
-
-    [ContentProperty("Spans")]
-    public class FormattedString : Element
-    {
-        readonly ObservableCollection<Span> spans = new ObservableCollection<Span>();
-
-        public FormattedString()
-        {
-            spans.CollectionChanged += (s, e) =>
-            {
-                if (e.OldItems != null) foreach (Span old in e.OldItems) RemoveLogicalChild(old);
-                if (e.NewItems != null) foreach (Span added in e.NewItems) AddLogicalChild(added);
-                OnPropertyChanged(nameof(Spans));
-            };
-        }
-
-        public IList<Span> Spans => spans;
-
-        public override string ToString() => string.Concat(System.Linq.Enumerable.Select(spans, s => s.Text));
-
-        public static implicit operator FormattedString(string text) => new FormattedString { Spans = { new Span { Text = text } } };
-        public static explicit operator string(FormattedString formatted) => formatted?.ToString();
-    }
-
-    [ContentProperty("Text")]
-    public class Span : GestureElement
-    {
-        public static readonly BindableProperty TextProperty = BindableProperty.Create(nameof(Text), typeof(string), typeof(Span), "");
-        public static readonly BindableProperty TextColorProperty = FontProps.TextColor<Span>();
-        public static readonly BindableProperty BackgroundColorProperty = BindableProperty.Create(nameof(BackgroundColor), typeof(Color), typeof(Span), Color.Default);
-        public static readonly BindableProperty FontSizeProperty = FontProps.Size<Span>();
-        public static readonly BindableProperty FontFamilyProperty = FontProps.Family<Span>();
-        public static readonly BindableProperty FontAttributesProperty = FontProps.Attributes<Span>();
-        public static readonly BindableProperty TextDecorationsProperty = BindableProperty.Create(nameof(TextDecorations), typeof(TextDecorations), typeof(Span), TextDecorations.None);
-
-        public string Text { get => (string)GetValue(TextProperty); set => SetValue(TextProperty, value); }
-        public Color TextColor { get => (Color)GetValue(TextColorProperty); set => SetValue(TextColorProperty, value); }
-        public Color BackgroundColor { get => (Color)GetValue(BackgroundColorProperty); set => SetValue(BackgroundColorProperty, value); }
-        [TypeConverter(typeof(FontSizeConverter))]
-        public double FontSize { get => (double)GetValue(FontSizeProperty); set => SetValue(FontSizeProperty, value); }
-        public string FontFamily { get => (string)GetValue(FontFamilyProperty); set => SetValue(FontFamilyProperty, value); }
-        public FontAttributes FontAttributes { get => (FontAttributes)GetValue(FontAttributesProperty); set => SetValue(FontAttributesProperty, value); }
-        public TextDecorations TextDecorations { get => (TextDecorations)GetValue(TextDecorationsProperty); set => SetValue(TextDecorationsProperty, value); }
-    }
-
-    // An element that can carry gesture recognizers without being a view (a span).
-    public class GestureElement : Element
-    {
-        readonly ObservableCollection<IGestureRecognizer> gestureRecognizers = new ObservableCollection<IGestureRecognizer>();
-
-        public GestureElement()
-        {
-            gestureRecognizers.CollectionChanged += (s, e) =>
-            {
-                if (e.NewItems != null) foreach (var g in e.NewItems) AddLogicalChild(g as Element);
-                if (e.OldItems != null) foreach (var g in e.OldItems) RemoveLogicalChild(g as Element);
-            };
-        }
-
-        public IList<IGestureRecognizer> GestureRecognizers => gestureRecognizers;
     }
 
     // "Large", "Medium" ... become the named sizes; numbers stay numbers.
@@ -143,7 +67,7 @@ namespace Xamarin.Forms
         }
     }
 
-    // Clicking: the platform calls SendClicked (SendPressed/SendReleased around it); the button raises Clicked and runs
+    // Clicking: the platform calls SendClicked; the button raises Clicked and runs
     // its Command with CommandParameter, only while it is enabled. A Command that cannot execute disables the button.
     public class Button : View
     {
@@ -183,8 +107,6 @@ namespace Xamarin.Forms
         public TextTransform TextTransform { get => (TextTransform)GetValue(TextTransformProperty); set => SetValue(TextTransformProperty, value); }
 
         public event EventHandler Clicked;
-        public event EventHandler Pressed;
-        public event EventHandler Released;
 
         public void SendClicked()
         {
@@ -192,9 +114,6 @@ namespace Xamarin.Forms
             Clicked?.Invoke(this, EventArgs.Empty);
             commandState.Execute();
         }
-
-        public void SendPressed() { if (IsEnabled) Pressed?.Invoke(this, EventArgs.Empty); }
-        public void SendReleased() { if (IsEnabled) Released?.Invoke(this, EventArgs.Empty); }
     }
 
     // A control's command: it follows CanExecuteChanged and keeps the control disabled while the command cannot execute.
@@ -316,12 +235,8 @@ namespace Xamarin.Forms
     {
         public static readonly BindableProperty IsToggledProperty = BindableProperty.Create(nameof(IsToggled), typeof(bool), typeof(Switch), false, BindingMode.TwoWay,
             propertyChanged: (b, o, n) => ((Switch)b).Toggled?.Invoke(b, new ToggledEventArgs((bool)n)));
-        public static readonly BindableProperty OnColorProperty = BindableProperty.Create(nameof(OnColor), typeof(Color), typeof(Switch), Color.Default);
-        public static readonly BindableProperty ThumbColorProperty = BindableProperty.Create(nameof(ThumbColor), typeof(Color), typeof(Switch), Color.Default);
 
         public bool IsToggled { get => (bool)GetValue(IsToggledProperty); set => SetValue(IsToggledProperty, value); }
-        public Color OnColor { get => (Color)GetValue(OnColorProperty); set => SetValue(OnColorProperty, value); }
-        public Color ThumbColor { get => (Color)GetValue(ThumbColorProperty); set => SetValue(ThumbColorProperty, value); }
 
         public event EventHandler<ToggledEventArgs> Toggled;
     }
@@ -339,16 +254,13 @@ namespace Xamarin.Forms
         public event EventHandler<CheckedChangedEventArgs> CheckedChanged;
     }
 
-    // Checking: the platform sets IsChecked with SetValueFromRenderer; a checked button unchecks the others of its group
-    // (the radio buttons with the same GroupName under the same parent, or the same parent without a name).
+    // Checking: the platform sets IsChecked with SetValueFromRenderer; a checked button unchecks the others beside it.
     public class RadioButton : View
     {
         public static readonly BindableProperty IsCheckedProperty = BindableProperty.Create(nameof(IsChecked), typeof(bool), typeof(RadioButton), false, BindingMode.TwoWay,
             propertyChanged: (b, o, n) => ((RadioButton)b).OnIsCheckedChanged((bool)n));
-        public static readonly BindableProperty GroupNameProperty = BindableProperty.Create(nameof(GroupName), typeof(string), typeof(RadioButton), null);
 
         public bool IsChecked { get => (bool)GetValue(IsCheckedProperty); set => SetValue(IsCheckedProperty, value); }
-        public string GroupName { get => (string)GetValue(GroupNameProperty); set => SetValue(GroupNameProperty, value); }
 
         public event EventHandler<CheckedChangedEventArgs> CheckedChanged;
 
@@ -356,7 +268,7 @@ namespace Xamarin.Forms
         {
             if (value && Parent != null)
                 foreach (var other in System.Linq.Enumerable.OfType<RadioButton>(Parent.LogicalChildren))
-                    if (other != this && other.GroupName == GroupName) other.IsChecked = false;
+                    if (other != this) other.IsChecked = false;
             CheckedChanged?.Invoke(this, new CheckedChangedEventArgs(value));
         }
     }

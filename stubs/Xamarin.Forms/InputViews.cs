@@ -1,4 +1,4 @@
-// Stand-in for Xamarin.Forms: the text inputs (Entry, Editor). Every change of Text raises TextChanged with the old
+// Stand-in for Xamarin.Forms: the inputs (Entry, Editor, DatePicker). Every change of Text raises TextChanged with the old
 // and new text. The platform types text with SetValueFromRenderer(TextProperty, ...) (two-way bindings carry it back)
 // and ends the input with SendCompleted(), as a renderer does.
 using System;
@@ -69,5 +69,22 @@ namespace Xamarin.Forms
         public static readonly BindableProperty AutoSizeProperty = BindableProperty.Create(nameof(AutoSize), typeof(EditorAutoSizeOption), typeof(Editor), EditorAutoSizeOption.Disabled);
 
         public EditorAutoSizeOption AutoSize { get => (EditorAutoSizeOption)GetValue(AutoSizeProperty); set => SetValue(AutoSizeProperty, value); }
+    }
+
+    // Picking a date: the platform sets Date with SetValueFromRenderer; the date stays between MinimumDate and MaximumDate.
+    public class DatePicker : View
+    {
+        public static readonly BindableProperty DateProperty = BindableProperty.Create(nameof(Date), typeof(DateTime), typeof(DatePicker), default(DateTime), BindingMode.TwoWay,
+            coerceValue: (b, v) => ((DatePicker)b).Clamp((DateTime)v), defaultValueCreator: b => DateTime.Today);
+        public static readonly BindableProperty MinimumDateProperty = BindableProperty.Create(nameof(MinimumDate), typeof(DateTime), typeof(DatePicker), new DateTime(1900, 1, 1),
+            propertyChanged: (b, o, n) => ((DatePicker)b).Date = ((DatePicker)b).Date);
+        public static readonly BindableProperty MaximumDateProperty = BindableProperty.Create(nameof(MaximumDate), typeof(DateTime), typeof(DatePicker), new DateTime(2100, 12, 31),
+            propertyChanged: (b, o, n) => ((DatePicker)b).Date = ((DatePicker)b).Date);
+
+        public DateTime Date { get => (DateTime)GetValue(DateProperty); set => SetValue(DateProperty, value); }
+        public DateTime MinimumDate { get => (DateTime)GetValue(MinimumDateProperty); set => SetValue(MinimumDateProperty, value); }
+        public DateTime MaximumDate { get => (DateTime)GetValue(MaximumDateProperty); set => SetValue(MaximumDateProperty, value); }
+
+        DateTime Clamp(DateTime date) => date < MinimumDate ? MinimumDate : date > MaximumDate ? MaximumDate : date;
     }
 }

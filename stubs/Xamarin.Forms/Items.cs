@@ -41,13 +41,7 @@ namespace Xamarin.Forms
 
     public class ItemsViewScrolledEventArgs : EventArgs
     {
-        public double HorizontalDelta { get; set; }
-        public double VerticalDelta { get; set; }
-        public double HorizontalOffset { get; set; }
-        public double VerticalOffset { get; set; }
         public int FirstVisibleItemIndex { get; set; }
-        public int CenterItemIndex { get; set; }
-        public int LastVisibleItemIndex { get; set; }
     }
 
     public class ItemTappedEventArgs : EventArgs
@@ -72,17 +66,13 @@ namespace Xamarin.Forms
             propertyChanged: (b, o, n) => ((ItemsView)b).Rebuild());
         public static readonly BindableProperty ItemsUpdatingScrollModeProperty = BindableProperty.Create(nameof(ItemsUpdatingScrollMode), typeof(ItemsUpdatingScrollMode), typeof(ItemsView), ItemsUpdatingScrollMode.KeepItemsInView);
 
-        readonly List<(object item, Element view)> rows = new List<(object, Element)>();
-        int firstVisible;
+        readonly List<Element> rows = new List<Element>();
 
         public IEnumerable ItemsSource { get => (IEnumerable)GetValue(ItemsSourceProperty); set => SetValue(ItemsSourceProperty, value); }
         public DataTemplate ItemTemplate { get => (DataTemplate)GetValue(ItemTemplateProperty); set => SetValue(ItemTemplateProperty, value); }
         public ItemsUpdatingScrollMode ItemsUpdatingScrollMode { get => (ItemsUpdatingScrollMode)GetValue(ItemsUpdatingScrollModeProperty); set => SetValue(ItemsUpdatingScrollModeProperty, value); }
 
         public event EventHandler<ItemsViewScrolledEventArgs> Scrolled;
-
-        // The views built for the items, in their order.
-        public IReadOnlyList<Element> ItemViews => rows.Select(r => r.view).ToList();
 
         void OnItemsSourceChanged(IEnumerable oldSource, IEnumerable newSource)
         {
@@ -103,12 +93,12 @@ namespace Xamarin.Forms
             {
                 case NotifyCollectionChangedAction.Add when e.NewStartingIndex >= 0 && e.NewStartingIndex <= rows.Count:
                     int at = e.NewStartingIndex;
-                    foreach (var item in e.NewItems) rows.Insert(at++, (item, Realize(item)));
+                    foreach (var item in e.NewItems) rows.Insert(at++, Realize(item));
                     break;
                 case NotifyCollectionChangedAction.Remove when e.OldStartingIndex >= 0 && e.OldStartingIndex + e.OldItems.Count <= rows.Count:
                     for (int i = 0; i < e.OldItems.Count; i++)
                     {
-                        RemoveLogicalChild(rows[e.OldStartingIndex].view);
+                        RemoveLogicalChild(rows[e.OldStartingIndex]);
                         rows.RemoveAt(e.OldStartingIndex);
                     }
                     break;
@@ -116,16 +106,14 @@ namespace Xamarin.Forms
                     Rebuild();
                     return;
             }
-            OnPropertyChanged(nameof(ItemViews));
         }
 
         void Rebuild()
         {
-            foreach (var row in rows) RemoveLogicalChild(row.view);
+            foreach (var row in rows) RemoveLogicalChild(row);
             rows.Clear();
             if (ItemsSource != null)
-                foreach (var item in ItemsSource.Cast<object>().ToList()) rows.Add((item, Realize(item)));
-            OnPropertyChanged(nameof(ItemViews));
+                foreach (var item in ItemsSource.Cast<object>().ToList()) rows.Add(Realize(item));
         }
 
         // The item's view: its template's content, or a label with the item's text.
@@ -143,32 +131,18 @@ namespace Xamarin.Forms
             SendScrolled(index);
         }
 
-        public void ScrollTo(object item, object group = null, ScrollToPosition position = ScrollToPosition.MakeVisible, bool animate = true)
-            => ScrollTo(rows.FindIndex(r => Equals(r.item, item)), -1, position, animate);
-
         // The list now shows its rows from the one given: Scrolled tells which rows are visible.
         public void SendScrolled(int firstVisibleItemIndex)
-        {
-            int old = firstVisible;
-            firstVisible = firstVisibleItemIndex;
-            Scrolled?.Invoke(this, new ItemsViewScrolledEventArgs
-            {
-                FirstVisibleItemIndex = firstVisibleItemIndex,
-                CenterItemIndex = firstVisibleItemIndex,
-                LastVisibleItemIndex = Math.Max(firstVisibleItemIndex, rows.Count - 1),
-                VerticalDelta = firstVisibleItemIndex - old,
-                VerticalOffset = firstVisibleItemIndex,
-            });
-        }
+            => Scrolled?.Invoke(this, new ItemsViewScrolledEventArgs { FirstVisibleItemIndex = firstVisibleItemIndex });
 
         int IRowsView.RowCount => rows.Count;
 
-        string IRowsView.RowText(int index) => ElementText.Of(rows[index].view);
+        string IRowsView.RowText(int index) => ElementText.Of(rows[index]);
 
         // A tap on a row reaches the tap gestures of its view: the row's own, else the first view inside it that has one.
         void IRowsView.TapRow(int index)
         {
-            var view = rows[index].view;
+            var view = rows[index];
             var target = new[] { view }.Concat(view.Descendants()).OfType<View>()
                 .FirstOrDefault(v => v.IsVisible && v.GestureRecognizers.OfType<TapGestureRecognizer>().Any());
             if (target == null) return;

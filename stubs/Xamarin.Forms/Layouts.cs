@@ -7,41 +7,31 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
 using System.Linq;
-using System.Threading.Tasks;
 
 namespace Xamarin.Forms
 {
-    public interface IDefinition
+    public sealed class RowDefinition : BindableObject
     {
-        event EventHandler SizeChanged;
-    }
-
-    public sealed class RowDefinition : BindableObject, IDefinition
-    {
-        public static readonly BindableProperty HeightProperty = BindableProperty.Create(nameof(Height), typeof(GridLength), typeof(RowDefinition), GridLength.Star,
-            propertyChanged: (b, o, n) => ((RowDefinition)b).SizeChanged?.Invoke(b, EventArgs.Empty));
+        public static readonly BindableProperty HeightProperty = BindableProperty.Create(nameof(Height), typeof(GridLength), typeof(RowDefinition), GridLength.Star);
 
         public RowDefinition() { }
         public RowDefinition(GridLength height) => Height = height;
 
         public GridLength Height { get => (GridLength)GetValue(HeightProperty); set => SetValue(HeightProperty, value); }
-        public event EventHandler SizeChanged;
     }
 
-    public sealed class ColumnDefinition : BindableObject, IDefinition
+    public sealed class ColumnDefinition : BindableObject
     {
-        public static readonly BindableProperty WidthProperty = BindableProperty.Create(nameof(Width), typeof(GridLength), typeof(ColumnDefinition), GridLength.Star,
-            propertyChanged: (b, o, n) => ((ColumnDefinition)b).SizeChanged?.Invoke(b, EventArgs.Empty));
+        public static readonly BindableProperty WidthProperty = BindableProperty.Create(nameof(Width), typeof(GridLength), typeof(ColumnDefinition), GridLength.Star);
 
         public ColumnDefinition() { }
         public ColumnDefinition(GridLength width) => Width = width;
 
         public GridLength Width { get => (GridLength)GetValue(WidthProperty); set => SetValue(WidthProperty, value); }
-        public event EventHandler SizeChanged;
     }
 
     // The definitions of a grid; they take the grid's BindingContext, as its children do.
-    public class DefinitionCollection<T> : ObservableCollection<T> where T : BindableObject, IDefinition
+    public class DefinitionCollection<T> : ObservableCollection<T> where T : BindableObject
     {
         internal object Context;
 
@@ -84,9 +74,6 @@ namespace Xamarin.Forms
     public interface IGridList<T> : IList<T> where T : View
     {
         void Add(View view, int left, int top);
-        void Add(View view, int left, int right, int top, int bottom);
-        void AddHorizontal(View view);
-        void AddVertical(View view);
     }
 
     public class Grid : Layout<View>
@@ -142,29 +129,11 @@ namespace Xamarin.Forms
             readonly IList<View> inner;
             public GridChildren(IList<View> inner) => this.inner = inner;
 
-            public void Add(View view, int left, int top) => Add(view, left, left + 1, top, top + 1);
-
-            public void Add(View view, int left, int right, int top, int bottom)
+            public void Add(View view, int left, int top)
             {
-                if (right <= left) throw new ArgumentOutOfRangeException(nameof(right));
-                if (bottom <= top) throw new ArgumentOutOfRangeException(nameof(bottom));
                 SetColumn(view, left);
                 SetRow(view, top);
-                SetColumnSpan(view, right - left);
-                SetRowSpan(view, bottom - top);
                 inner.Add(view);
-            }
-
-            public void AddHorizontal(View view)
-            {
-                int column = inner.Count == 0 ? 0 : inner.Max(v => GetColumn(v) + GetColumnSpan(v));
-                Add(view, column, 0);
-            }
-
-            public void AddVertical(View view)
-            {
-                int row = inner.Count == 0 ? 0 : inner.Max(v => GetRow(v) + GetRowSpan(v));
-                Add(view, 0, row);
             }
 
             public View this[int index] { get => inner[index]; set => inner[index] = value; }
@@ -219,14 +188,17 @@ namespace Xamarin.Forms
 
     public enum FlexDirection { Row, RowReverse, Column, ColumnReverse }
     public enum FlexWrap { NoWrap, Wrap, Reverse }
+    public enum FlexJustify { Start = 1, Center, End, SpaceBetween, SpaceAround, SpaceEvenly }
 
     public class FlexLayout : Layout<View>
     {
         public static readonly BindableProperty DirectionProperty = BindableProperty.Create(nameof(Direction), typeof(FlexDirection), typeof(FlexLayout), FlexDirection.Row);
         public static readonly BindableProperty WrapProperty = BindableProperty.Create(nameof(Wrap), typeof(FlexWrap), typeof(FlexLayout), FlexWrap.NoWrap);
+        public static readonly BindableProperty JustifyContentProperty = BindableProperty.Create(nameof(JustifyContent), typeof(FlexJustify), typeof(FlexLayout), FlexJustify.Start);
 
         public FlexDirection Direction { get => (FlexDirection)GetValue(DirectionProperty); set => SetValue(DirectionProperty, value); }
         public FlexWrap Wrap { get => (FlexWrap)GetValue(WrapProperty); set => SetValue(WrapProperty, value); }
+        public FlexJustify JustifyContent { get => (FlexJustify)GetValue(JustifyContentProperty); set => SetValue(JustifyContentProperty, value); }
     }
 
     public enum ScrollOrientation { Vertical, Horizontal, Both, Neither }
@@ -244,7 +216,6 @@ namespace Xamarin.Forms
         public double ScrollY { get; }
     }
 
-    // Scrolling moves ScrollX/ScrollY and raises Scrolled, whether the app or the platform (SendScrolled) scrolls.
     [ContentProperty("Content")]
     public class ScrollView : Layout
     {
@@ -264,20 +235,7 @@ namespace Xamarin.Forms
 
         public event EventHandler<ScrolledEventArgs> Scrolled;
 
-        public Task ScrollToAsync(double x, double y, bool animated)
-        {
-            SendScrolled(x, y);
-            return Task.CompletedTask;
-        }
-
-        // Scrolls so that the element is at the position asked: its place is its Y (or X) in the content.
-        public Task ScrollToAsync(Element element, ScrollToPosition position, bool animated)
-        {
-            var visual = element as VisualElement;
-            return ScrollToAsync(Orientation == ScrollOrientation.Horizontal ? visual?.X ?? 0 : ScrollX,
-                Orientation == ScrollOrientation.Horizontal ? ScrollY : visual?.Y ?? 0, animated);
-        }
-
+        // The user scrolls the content to the offsets given.
         public void SendScrolled(double x, double y)
         {
             ScrollX = x;
