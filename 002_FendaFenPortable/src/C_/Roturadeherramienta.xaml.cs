@@ -1,7 +1,6 @@
 using Plugin.LocalNotifications;
 using Telerik.XamarinForms.DataControls.ListView;
 using static FendaFen.Portable.Roturadeherramienta;
-using Telerik.XamarinForms.DataVisualization.Charting;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using ZXing;

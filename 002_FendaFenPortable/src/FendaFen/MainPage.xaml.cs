@@ -1,6 +1,5 @@
 using Plugin.DeviceInfo;
 using Plugin.LocalNotifications;
-using Telerik.XamarinForms.DataGridRuntime;
 using Xamarin.Forms;
 
 namespace FendaFen.Portable

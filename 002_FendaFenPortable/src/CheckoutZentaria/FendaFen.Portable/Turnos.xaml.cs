@@ -17,7 +17,6 @@ using FendaFen.Portable.Services.MaquinasService;
 using FendaFen.Portable.Models.DistribucionTiempos;
 using System.Net.Http.Headers;
 using static FendaFen.Portable.Models.GlobalObject;
-using Telerik.XamarinForms.DataControls.Styles;
 using Telerik.XamarinForms.DataGrid;
 using FendaFen.Portable.Idiomas;
 

@@ -6,8 +6,6 @@ using Xamarin.Forms.Xaml;
 using Plugin.LocalNotifications;
 using Newtonsoft.Json;
 using Telerik.XamarinForms.Input;
-using Telerik.XamarinForms.ConversionOperators;
-using Telerik.XamarinForms.Common.Data;
 using FendaFen.Portable.Auxiliares;
 using System.Collections.ObjectModel;
 using System.Runtime.CompilerServices;

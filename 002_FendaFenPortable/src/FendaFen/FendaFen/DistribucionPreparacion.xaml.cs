@@ -8,7 +8,6 @@ using Xamarin.Essentials;
 using Telerik.XamarinForms.Primitives;
 using FendaFen.Portable.Idiomas;
 using Telerik.XamarinForms.Chart;
-using Telerik.XamarinForms.DataControls.Legends;
 using Telerik.XamarinForms.Common;
 using Telerik.XamarinForms.DataVisualization;
 using Telerik.XamarinForms.Input;
@@ -17,7 +16,6 @@ using FendaFen.Portable.Models.DistribucionTiempos;
 using FendaFen.Portable.Auxiliares;
 using SkiaSharp;
 using Plugin.DeviceInfo;
-using Telerik.XamarinForms.DataVisualization.Annotations;
 using Newtonsoft.Json;
 
 

@@ -13,8 +13,6 @@ using Xamarin.Essentials;
 using Telerik.XamarinForms.Input;
 using EzSmb;
 using Telerik.XamarinForms.PdfViewer;
-using Telerik.XamarinForms.PdfViewer.Localization;
-using Telerik.XamarinForms.PdfViewerInternal;
 using Telerik.XamarinForms.DataVisualization;
 using FendaFen.Portable.Idiomas;
 

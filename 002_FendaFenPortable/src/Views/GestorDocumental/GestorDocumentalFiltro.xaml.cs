@@ -1,7 +1,6 @@
 using Telerik.XamarinForms.Common;
 using Telerik.XamarinForms.DataGrid;
 using Telerik.XamarinForms.DataGrid.Commands;
-using Telerik.XamarinForms.DataGrid.Events;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using FendaFen.Portable.ViewModels.GestionDocumental;

@@ -4,7 +4,6 @@ using FendaFen;
 using Plugin.Media;
 using Newtonsoft.Json;
 using Xamarin.Forms;
-using static Telerik.XamarinForms.DataGrid.Commands.EventCommand;
 using Plugin.LocalNotifications;
 using Telerik.XamarinForms.DataGrid;
 

@@ -13,7 +13,6 @@ using System.Net.Http.Headers;
 
 using Newtonsoft.Json;
 using Nito.AsyncEx;
-using Telerik.XamarinForms.DataGridInternal;
 using Telerik.XamarinForms.DataGrid;
 using Telerik.XamarinForms.Primitives;
 using Telerik.XamarinForms.DataControls;

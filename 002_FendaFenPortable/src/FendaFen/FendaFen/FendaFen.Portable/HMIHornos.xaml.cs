@@ -15,8 +15,6 @@ using Telerik.XamarinForms.Common;
 using Telerik.XamarinForms.DataControls;
 using Xamarin.Essentials;
 using Xamarin.Forms.Internals;
-using Telerik.XamarinForms.Input.Calendar;
-using Telerik.XamarinForms.PopupControl;
 using Telerik.XamarinForms.Primitives;
 using Telerik.XamarinForms.Chart;
 using Plugin.LocalNotifications;

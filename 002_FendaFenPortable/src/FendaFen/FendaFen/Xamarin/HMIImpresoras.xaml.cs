@@ -2,13 +2,11 @@ using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Xamarin.Forms.Shapes;
-using Telerik.XamarinForms.DataVisualization.Map;
 
 using Xamarin.Essentials;
 using Newtonsoft.Json;
 using System.Net.Http;
 using Telerik.XamarinForms.DataVisualization.Gauges;
-using Telerik.Charting;
 
 
 namespace FendaFen.Portable

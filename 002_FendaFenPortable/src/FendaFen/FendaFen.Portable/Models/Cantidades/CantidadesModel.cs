@@ -4,7 +4,6 @@ using Telerik.XamarinForms.DataGrid;
 using Telerik.XamarinForms.DataGrid.Commands;
 using Xamarin.Forms;
 using Telerik.XamarinForms.DataControls.ListView;
-using Telerik.XamarinForms.DataControls.ListView.Commands;
 
 
 
