@@ -14,7 +14,6 @@ using Xamarin.Forms.Xaml;
 
 namespace FendaFen.Portable
 {
-	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class Calidad_UltimasValidadas : ContentPage
 	{
 		

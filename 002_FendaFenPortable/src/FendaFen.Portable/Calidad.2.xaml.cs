@@ -4,7 +4,6 @@ using Xamarin.Forms.Xaml;
 
 namespace FendaFen.Portable
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class Calidad : ContentPage
     {
         private const string EstiloValoresListado = "valores-listado_key";

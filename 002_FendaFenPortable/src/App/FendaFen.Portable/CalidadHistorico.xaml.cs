@@ -3,7 +3,6 @@ using Xamarin.Forms.Xaml;
 
 namespace FendaFen.Portable
 {
-	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class CalidadHistorico : ContentPage
 	{
 		private static readonly DataTemplate SerieTemplate = new DataTemplate (() => CreateTemplateGrid ("NSerie"));

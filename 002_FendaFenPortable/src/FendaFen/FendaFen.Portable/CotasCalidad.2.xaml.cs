@@ -13,7 +13,6 @@ using Telerik.XamarinForms.Primitives.SideDrawer;
 
 namespace FendaFen.Portable
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class CotasCalidad : ContentPage
     {
         private RadSideDrawer Drawer;

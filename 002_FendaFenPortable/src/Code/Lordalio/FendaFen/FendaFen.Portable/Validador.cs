@@ -7,7 +7,6 @@ using Xamarin.Forms.Xaml;
 
 namespace FendaFen.Portable
 {
-	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class Validador : ContentPage
 	{
 		private static DataTemplate CreateTextoTemplate()

@@ -4,7 +4,6 @@ namespace FendaFen.Portable {
     
     
     [Xamarin.Forms.Xaml.XamlFilePathAttribute("Validador.xaml")]
-    [global::Xamarin.Forms.Xaml.XamlCompilationAttribute(global::Xamarin.Forms.Xaml.XamlCompilationOptions.Compile)]
     public partial class Validador : global::Xamarin.Forms.ContentPage {
         
         private void __InitComponentRuntime() {

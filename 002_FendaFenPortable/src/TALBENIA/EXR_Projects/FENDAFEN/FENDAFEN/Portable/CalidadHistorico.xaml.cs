@@ -5,7 +5,6 @@ using FendaFen.Portable.Idiomas;
 
 namespace FendaFen.Portable
 {
-	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class CalidadHistorico : ContentPage
 	{
 		private DataTemplate CrearPlantillaParte()
