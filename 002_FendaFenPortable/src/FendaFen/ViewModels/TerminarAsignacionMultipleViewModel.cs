@@ -13,7 +13,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 using FendaFen.Portable.Models.DistribucionTiempos;
 using System.Collections.ObjectModel;
-using System.Drawing.Printing;
 using FendaFen.Portable.Services.MaquinasService;
 using FendaFen.Portable.Models.AsignarOF_nSerieModel;
 using FendaFen.Portable.Models.AsignarOFModel;
