@@ -58,6 +58,8 @@ namespace Xamarin.Forms
 
         public static Color FromArgb(int a, int r, int g, int b) => FromRgba(r, g, b, a);
 
+        public static implicit operator Color(System.Drawing.Color color) => color.IsEmpty ? Default : FromRgba(color.R, color.G, color.B, color.A);
+
         public string ToHex() => $"#{(int)(A * 255):X2}{(int)(R * 255):X2}{(int)(G * 255):X2}{(int)(B * 255):X2}";
 
         public Color MultiplyAlpha(double alpha) => new Color(R, G, B, A * alpha);
