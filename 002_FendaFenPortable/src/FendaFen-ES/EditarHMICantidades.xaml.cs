@@ -135,6 +135,31 @@ namespace FendaFen.Portable
             gridHMICantidades.Columns.Insert(0, (Telerik.XamarinForms.DataGrid.DataGridColumn)tempColTipo);
         }
 
+        public void Comprobar_Seleccionados(object sender, CheckedChangedEventArgs e)
+        {
+            CheckBox check = (CheckBox)sender;
+            modelo_equipo_cantidad cantidad1;
+            if (check.Parent == null)
+            {
+                cantidad1 = (modelo_equipo_cantidad)null;
+            }
+            else
+            {
+                object parent = check.Parent;
+                cantidad1 = !(parent is Grid) ? (modelo_equipo_cantidad)null : (modelo_equipo_cantidad)((Element)parent).BindingContext;
+            }
+            modelo_equipo_cantidad cantidad = cantidad1;
+            if (cantidad == null)
+                return;
+            cantidad.seleccionado = e.Value;
+            HMICantidadesViewModel.cant_selecciona = gridHMICantidades.SelectedItems.Count;
+            foreach (modelo_equipo_cantidad modeloEquipoCantidad in listModelocantidad)
+            {
+                if (modeloEquipoCantidad.id == cantidad.id)
+                    modeloEquipoCantidad.seleccionado = e.Value;
+            }
+        }
+
         private async void Annadir_HMICantidades_OnClicked(object sender, EventArgs e)
         {
             if (!CrossConnectivity.Current.IsConnected)
