@@ -3,8 +3,6 @@
 // platform's side (the start, the tests) clicks, toggles and checks them through the Send... members and
 // SetValueFromRenderer, as a renderer does.
 using System;
-using System.Collections.Generic;
-using System.Collections.ObjectModel;
 using System.Windows.Input;
 
 namespace Xamarin.Forms

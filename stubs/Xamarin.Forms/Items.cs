@@ -81,9 +81,11 @@ namespace Xamarin.Forms
             Rebuild();
         }
 
+        // A change made on another thread reaches the UI loop later, when the source may have changed again: the rows are
+        // then built anew from what the source holds.
         void OnCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
-            if (Device.IsInvokeRequired) Device.BeginInvokeOnMainThread(() => Apply(e));
+            if (Device.IsInvokeRequired) Device.BeginInvokeOnMainThread(Rebuild);
             else Apply(e);
         }
 

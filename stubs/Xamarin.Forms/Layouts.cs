@@ -5,8 +5,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using System.Collections.Specialized;
-using System.Linq;
 
 namespace Xamarin.Forms
 {
@@ -230,18 +228,11 @@ namespace Xamarin.Forms
 
         public View Content { get => (View)GetValue(ContentProperty); set => SetValue(ContentProperty, value); }
         public ScrollOrientation Orientation { get => (ScrollOrientation)GetValue(OrientationProperty); set => SetValue(OrientationProperty, value); }
-        public double ScrollX { get; private set; }
-        public double ScrollY { get; private set; }
 
         public event EventHandler<ScrolledEventArgs> Scrolled;
 
         // The user scrolls the content to the offsets given.
-        public void SendScrolled(double x, double y)
-        {
-            ScrollX = x;
-            ScrollY = y;
-            Scrolled?.Invoke(this, new ScrolledEventArgs(x, y));
-        }
+        public void SendScrolled(double x, double y) => Scrolled?.Invoke(this, new ScrolledEventArgs(x, y));
     }
 
     public class Frame : ContentView
