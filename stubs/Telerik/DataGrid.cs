@@ -184,10 +184,10 @@ namespace Telerik.XamarinForms.DataGrid
                 .Select(p => new DataGridTextColumn { PropertyName = p.Name, HeaderText = p.Name });
         }
 
-        // A row's views: one per template column, built from its cell template with the item as BindingContext.
+        // A row's views: one per column with a cell template, built from it with the item as BindingContext.
         IList<Element> BuildCells(object item)
-            => Columns.OfType<DataGridTemplateColumn>()
-                .Select(c => (c.CellContentTemplate?.CreateContent(item, this) as Element) ?? new ContentView())
+            => Columns.Where(c => c.CellContentTemplate != null)
+                .Select(c => (c.CellContentTemplate.CreateContent(item, this) as Element) ?? new ContentView())
                 .ToList();
 
         // What the platform reads and does: the rows, their cells' texts by column, and a user's taps (a double tap too).
@@ -197,10 +197,9 @@ namespace Telerik.XamarinForms.DataGrid
         {
             var item = rows.Items[index];
             var cells = rows.ViewsOf(index);
-            var templates = Columns.OfType<DataGridTemplateColumn>().ToList();
+            var templated = Columns.Where(c => c.CellContentTemplate != null).ToList();
             return string.Join(" | ", ShownColumns(item).Select(column =>
-                column is DataGridTemplateColumn template ? ElementText.Of(cells[templates.IndexOf(template)])
-                : column.FormatValue(item)));
+                column.CellContentTemplate != null ? ElementText.Of(cells[templated.IndexOf(column)]) : column.FormatValue(item)));
         }
 
         void IRowsView.TapRow(int index)

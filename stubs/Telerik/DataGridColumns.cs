@@ -1,6 +1,6 @@
 // Stand-in for Telerik UI for Xamarin: the data grid's columns, styles and style selectors
 // (Telerik.XamarinForms.DataGrid). A typed column shows its item's property; a template column builds its cell from
-// its template; styles and selectors are kept for the grid.
+// its CellContentTemplate (any column that has one), with the row's item as BindingContext; styles and selectors are kept.
 using System;
 using Telerik.XamarinForms.Common;
 using Xamarin.Forms;
@@ -13,6 +13,8 @@ namespace Telerik.XamarinForms.DataGrid
     {
         public static readonly BindableProperty PropertyNameProperty = Prop.Of<DataGridColumn, string>(nameof(PropertyName));
         public static readonly BindableProperty HeaderProperty = Prop.Of<DataGridColumn, object>(nameof(Header));
+        public static readonly BindableProperty BindingExpressionProperty = Prop.Of<DataGridColumn, string>(nameof(BindingExpression));
+        public static readonly BindableProperty CellContentTemplateProperty = Prop.Of<DataGridColumn, DataTemplate>(nameof(CellContentTemplate));
         public static readonly BindableProperty HeaderTextProperty = Prop.Of<DataGridColumn, string>(nameof(HeaderText));
         public static readonly BindableProperty IsVisibleProperty = Prop.Of<DataGridColumn, bool>(nameof(IsVisible), true);
         public static readonly BindableProperty SizeModeProperty = Prop.Of<DataGridColumn, DataGridColumnSizeMode>(nameof(SizeMode), DataGridColumnSizeMode.Stretch);
@@ -23,6 +25,8 @@ namespace Telerik.XamarinForms.DataGrid
 
         public string PropertyName { get => (string)GetValue(PropertyNameProperty); set => SetValue(PropertyNameProperty, value); }
         public object Header { get => GetValue(HeaderProperty); set => SetValue(HeaderProperty, value); }
+        public string BindingExpression { get => (string)GetValue(BindingExpressionProperty); set => SetValue(BindingExpressionProperty, value); }
+        public DataTemplate CellContentTemplate { get => (DataTemplate)GetValue(CellContentTemplateProperty); set => SetValue(CellContentTemplateProperty, value); }
         public string HeaderText { get => (string)GetValue(HeaderTextProperty); set => SetValue(HeaderTextProperty, value); }
         public bool IsVisible { get => (bool)GetValue(IsVisibleProperty); set => SetValue(IsVisibleProperty, value); }
         public DataGridColumnSizeMode SizeMode { get => (DataGridColumnSizeMode)GetValue(SizeModeProperty); set => SetValue(SizeModeProperty, value); }
@@ -55,8 +59,6 @@ namespace Telerik.XamarinForms.DataGrid
 
     public class DataGridTextColumn : DataGridTypedColumn
     {
-        public static readonly BindableProperty CellContentTemplateProperty = Prop.Of<DataGridTextColumn, DataTemplate>(nameof(CellContentTemplate));
-        public DataTemplate CellContentTemplate { get => (DataTemplate)GetValue(CellContentTemplateProperty); set => SetValue(CellContentTemplateProperty, value); }
     }
 
     public class DataGridNumericalColumn : DataGridTypedColumn
@@ -67,11 +69,9 @@ namespace Telerik.XamarinForms.DataGrid
     {
     }
 
-    // A column whose cells are built from its template, with the row's item as their BindingContext.
+    // A column whose cells are built from its CellContentTemplate.
     public class DataGridTemplateColumn : DataGridColumn
     {
-        public static readonly BindableProperty CellContentTemplateProperty = Prop.Of<DataGridTemplateColumn, DataTemplate>(nameof(CellContentTemplate));
-        public DataTemplate CellContentTemplate { get => (DataTemplate)GetValue(CellContentTemplateProperty); set => SetValue(CellContentTemplateProperty, value); }
     }
 
     public class DataGridStyle : BindableObject

@@ -1,7 +1,7 @@
 // Stand-in for Telerik UI for Xamarin: the primitives (Telerik.XamarinForms.Primitives): RadBorder, RadPopup (also
-// hung on a view through the attached RadPopup.Popup), RadSideDrawer and RadTabView. They keep their content as logical
-// children, so that it takes their BindingContext and its page's names; nothing is drawn (the platform shows a popup's
-// content while IsOpen).
+// hung on a view through the attached RadPopup.Popup), RadSideDrawer, RadTabView and SvgImage. They keep their content
+// as logical children, so that it takes their BindingContext and its page's names; nothing is drawn (the platform
+// shows a popup's content while IsOpen).
 using System;
 using System.Collections.ObjectModel;
 using System.Windows.Input;
@@ -98,6 +98,16 @@ namespace Telerik.XamarinForms.Primitives
         }
     }
 
+    // An SVG picture, kept by its address and colour.
+    public class SvgImage : View
+    {
+        public static readonly BindableProperty UriProperty = Prop.Of<SvgImage, string>(nameof(Uri));
+        public static readonly BindableProperty ColorProperty = Prop.Of<SvgImage, Color>(nameof(Color), Color.Default);
+
+        public string Uri { get => (string)GetValue(UriProperty); set => SetValue(UriProperty, value); }
+        public Color Color { get => (Color)GetValue(ColorProperty); set => SetValue(ColorProperty, value); }
+    }
+
     public class TabViewHeader : View
     {
         public static readonly BindableProperty IsScrollableProperty = Prop.Of<TabViewHeader, bool>(nameof(IsScrollable));
@@ -113,11 +123,18 @@ namespace Telerik.XamarinForms.Primitives
         public string Text { get => (string)GetValue(TextProperty); set => SetValue(TextProperty, value); }
     }
 
+    // A tab: its header and content; IsSelected follows its tab view's SelectedItem.
     [ContentProperty(nameof(Content))]
-    public class TabViewItem : Element
+    public class TabViewItem : VisualElement
     {
         public static readonly BindableProperty HeaderTextProperty = Prop.Of<TabViewItem, string>(nameof(HeaderText));
         public static readonly BindableProperty HeaderProperty = Prop.Of<TabViewItem, TabViewHeaderItem>(nameof(Header));
+        public static readonly BindableProperty IsSelectedProperty = Prop.Of<TabViewItem, bool>(nameof(IsSelected), false, (t, o, n) =>
+        {
+            if (!(t.Parent is RadTabView view)) return;
+            if ((bool)n) view.SelectedItem = t;
+            else if (view.SelectedItem == t) view.SelectedItem = null;
+        });
         public static readonly BindableProperty ContentProperty = Prop.Of<TabViewItem, View>(nameof(Content), null, (t, o, n) =>
         {
             t.RemoveLogicalChild((View)o);
@@ -126,6 +143,7 @@ namespace Telerik.XamarinForms.Primitives
 
         public string HeaderText { get => (string)GetValue(HeaderTextProperty); set => SetValue(HeaderTextProperty, value); }
         public TabViewHeaderItem Header { get => (TabViewHeaderItem)GetValue(HeaderProperty); set => SetValue(HeaderProperty, value); }
+        public bool IsSelected { get => (bool)GetValue(IsSelectedProperty); set => SetValue(IsSelectedProperty, value); }
         public View Content { get => (View)GetValue(ContentProperty); set => SetValue(ContentProperty, value); }
     }
 
@@ -137,8 +155,11 @@ namespace Telerik.XamarinForms.Primitives
         public static readonly BindableProperty HeaderProperty = Prop.Of<RadTabView, TabViewHeader>(nameof(Header));
         public static readonly BindableProperty SelectedIndexProperty = Prop.Of<RadTabView, int>(nameof(SelectedIndex), -1,
             (t, o, n) => t.SelectedItem = (int)n >= 0 && (int)n < t.Items.Count ? t.Items[(int)n] : null, BindingMode.TwoWay);
-        public static readonly BindableProperty SelectedItemProperty = Prop.Of<RadTabView, TabViewItem>(nameof(SelectedItem), null,
-            (t, o, n) => t.SelectedIndex = t.Items.IndexOf((TabViewItem)n), BindingMode.TwoWay);
+        public static readonly BindableProperty SelectedItemProperty = Prop.Of<RadTabView, TabViewItem>(nameof(SelectedItem), null, (t, o, n) =>
+        {
+            t.SelectedIndex = t.Items.IndexOf((TabViewItem)n);
+            foreach (var item in t.Items) item.IsSelected = item == n;
+        }, BindingMode.TwoWay);
 
         public RadTabView()
         {

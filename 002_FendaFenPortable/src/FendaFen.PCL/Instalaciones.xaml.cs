@@ -20,7 +20,6 @@ using static Xamarin.Forms.ColumnDefinition;
 using static Xamarin.Forms.Application;
 using static Plugin.LocalNotifications.CrossLocalNotifications;
 using Telerik.XamarinForms.DataControls.ListView;
-using ListView = Telerik.XamarinForms.DataControls.ListView.RadListView;
 
 namespace FendaFen.Portable
 {
