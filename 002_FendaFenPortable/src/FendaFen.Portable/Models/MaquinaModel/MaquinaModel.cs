@@ -171,6 +171,28 @@ namespace FendaFen.Portable.Models.MaquinaModel
             public int numValoresValidadosCalidad { get; set; }
             public int tRestanteCalidad { get; set; }
 
+            public MaquinaData()
+            {
+            }
+
+            public MaquinaData(MaquinaData maq)
+            {
+                copy(maq);
+            }
+
+            // Desde la pantalla de inicio: los datos que la maquina comparte con su DatosHome.
+            public MaquinaData(Home.DatosHome datos)
+            {
+                foreach (var propiedad in typeof(MaquinaData).GetProperties())
+                {
+                    var origen = typeof(Home.DatosHome).GetProperty(propiedad.Name);
+                    if (origen != null && propiedad.PropertyType.IsAssignableFrom(origen.PropertyType))
+                    {
+                        propiedad.SetValue(this, origen.GetValue(datos));
+                    }
+                }
+            }
+
             public void copy(MaquinaData maq)
             {
                 foreach (var propiedad in typeof(MaquinaData).GetProperties())
