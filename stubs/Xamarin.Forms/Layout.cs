@@ -19,12 +19,32 @@ namespace Xamarin.Forms
         public bool IsClippedToBounds { get => (bool)GetValue(IsClippedToBoundsProperty); set => SetValue(IsClippedToBoundsProperty, value); }
         public bool CascadeInputTransparent { get => (bool)GetValue(CascadeInputTransparentProperty); set => SetValue(CascadeInputTransparentProperty, value); }
 
+        int heavyLoading;
+        bool changedWhileLoading;
+
         public event EventHandler LayoutChanged;
 
-        public void ForceLayout() => LayoutChanged?.Invoke(this, EventArgs.Empty);
-        protected void UpdateChildrenLayout() => LayoutChanged?.Invoke(this, EventArgs.Empty);
+        public void ForceLayout() => OnLayoutChanged();
+        protected void UpdateChildrenLayout() => OnLayoutChanged();
         protected virtual void LayoutChildren(double x, double y, double width, double height) { }
-        protected virtual void InvalidateLayout() => LayoutChanged?.Invoke(this, EventArgs.Empty);
+        protected virtual void InvalidateLayout() => OnLayoutChanged();
+
+        // While the app loads much into the layout (BeginHeavyLoading ... EndHeavyLoading) the layout holds its changes
+        // and tells them once at the end.
+        public void BeginHeavyLoading() => heavyLoading++;
+
+        public void EndHeavyLoading()
+        {
+            if (heavyLoading == 0 || --heavyLoading > 0 || !changedWhileLoading) return;
+            changedWhileLoading = false;
+            OnLayoutChanged();
+        }
+
+        void OnLayoutChanged()
+        {
+            if (heavyLoading > 0) changedWhileLoading = true;
+            else LayoutChanged?.Invoke(this, EventArgs.Empty);
+        }
         protected virtual void OnChildMeasureInvalidated() { }
     }
 
@@ -40,10 +60,12 @@ namespace Xamarin.Forms
                 if (e.Action == NotifyCollectionChangedAction.Reset)
                 {
                     foreach (var old in LogicalChildren.OfType<T>().ToList()) { RemoveLogicalChild(old); OnRemoved(old); }
+                    InvalidateLayout();
                     return;
                 }
                 if (e.OldItems != null) foreach (T old in e.OldItems) { RemoveLogicalChild(old); OnRemoved(old); }
                 if (e.NewItems != null) foreach (T added in e.NewItems) { AddLogicalChild(added); OnAdded(added); }
+                InvalidateLayout();
             };
         }
 
