@@ -99,6 +99,16 @@ namespace Telerik.XamarinForms.DataGrid
         public Color BackgroundColor { get => (Color)GetValue(BackgroundColorProperty); set => SetValue(BackgroundColorProperty, value); }
     }
 
+    // The look of a text column's cells (the application's styles give one).
+    public class DataGridTextCellStyle : DataGridStyle
+    {
+        public static readonly BindableProperty TextColorProperty = Prop.Of<DataGridTextCellStyle, Color>(nameof(TextColor), Color.Default);
+        public static readonly BindableProperty FontSizeProperty = Prop.Of<DataGridTextCellStyle, double>(nameof(FontSize), 14d);
+
+        public Color TextColor { get => (Color)GetValue(TextColorProperty); set => SetValue(TextColorProperty, value); }
+        public double FontSize { get => (double)GetValue(FontSizeProperty); set => SetValue(FontSizeProperty, value); }
+    }
+
     // Chooses a cell's style from its DataGridCellInfo.
     public class DataGridStyleSelector
     {

@@ -86,6 +86,7 @@ namespace Xamarin.Forms
         public static readonly Color Red = FromRgb(255, 0, 0);
         public static readonly Color Green = FromRgb(0, 128, 0);
         public static readonly Color Blue = FromRgb(0, 0, 255);
+        public static readonly Color GhostWhite = FromRgb(248, 248, 255);
         public static readonly Color Yellow = FromRgb(255, 255, 0);
         public static readonly Color Orange = FromRgb(255, 165, 0);
         public static readonly Color DarkOrange = FromRgb(255, 140, 0);

@@ -168,7 +168,13 @@ namespace Xamarin.Forms.Xaml
 
         public object ProvideValue(IServiceProvider serviceProvider)
             => Services.Get<IReferenceProvider>(serviceProvider)?.FindByName(Name)
-               ?? throw new XamlParseException($"Can not find the object referenced by `{Name}`", Services.Get<IXmlLineInfoProvider>(serviceProvider)?.XmlLineInfo);
+               ?? throw new UnresolvedReferenceException($"Can not find the object referenced by `{Name}`", Services.Get<IXmlLineInfoProvider>(serviceProvider)?.XmlLineInfo);
+    }
+
+    // A name not (yet) in the name scopes: XAML tries again once the whole tree is built.
+    sealed class UnresolvedReferenceException : XamlParseException
+    {
+        public UnresolvedReferenceException(string message, IXmlLineInfo xmlInfo) : base(message, xmlInfo) { }
     }
 
     [ContentProperty("TypeName")]

@@ -95,6 +95,7 @@ namespace Xamarin.Forms.Xaml
         };
         static readonly string[] FormsNamespaces = { "Xamarin.Forms", "Xamarin.Forms.Xaml", "Xamarin.Forms.Shapes", "Xamarin.Forms.StyleSheets" };
         static readonly Dictionary<string, Type> typeCache = new Dictionary<string, Type>();
+        static bool probed;
 
         readonly object root;
         readonly Assembly assembly;
@@ -103,6 +104,9 @@ namespace Xamarin.Forms.Xaml
         readonly List<object> nodes;
         // The name scopes in force, innermost first: a template instance has its own, then the page's.
         readonly List<INameScope> scopes;
+        // Attributes that name an x:Reference further down: set once the whole tree is built.
+        readonly List<Action> deferred = new List<Action>();
+        bool deferring = true;
 
         XamlLoader(object root, Assembly assembly, string path, List<object> nodes, List<INameScope> scopes)
         {
@@ -124,7 +128,9 @@ namespace Xamarin.Forms.Xaml
                 scope = new NameScope();
                 if (view is BindableObject b) NameScope.SetNameScope(b, scope);
             }
-            new XamlLoader(view, assembly, path, new List<object>(), new List<INameScope> { scope }).Fill(view, document.Root);
+            var loader = new XamlLoader(view, assembly, path, new List<object>(), new List<INameScope> { scope });
+            loader.Fill(view, document.Root);
+            loader.ApplyDeferred();
         }
 
         // ---- elements
@@ -163,8 +169,10 @@ namespace Xamarin.Forms.Xaml
                 Fill(obj, e, consumed, link);
             }
             catch (XamlParseException) { throw; }
-            catch (Exception ex) { throw new XamlParseException(ex.Message, e, ex); }
+            catch (Exception ex) { throw new XamlParseException(Inner(ex).Message, e, Inner(ex)); }
         }
+
+        static Exception Inner(Exception e) => e is TargetInvocationException && e.InnerException != null ? Inner(e.InnerException) : e;
 
         static bool IsValueType(Type type)
             => type == typeof(string) || type.IsPrimitive || type.IsEnum || type == typeof(decimal) || type == typeof(TimeSpan)
@@ -176,6 +184,7 @@ namespace Xamarin.Forms.Xaml
             var loader = new XamlLoader(root, assembly, path, new List<object>(nodes), new[] { (INameScope)scope }.Concat(scopes).ToList());
             object result = null;
             loader.Create(content, v => result = v);
+            loader.ApplyDeferred();
             if (result is BindableObject bindable && NameScope.GetNameScope(bindable) == null) NameScope.SetNameScope(bindable, scope);
             return result;
         }
@@ -198,17 +207,22 @@ namespace Xamarin.Forms.Xaml
                 var content = new List<XElement>();
                 foreach (var child in children)
                 {
-                    if (XNs.Contains(child.Name.NamespaceName)) continue;
+                    if (XNs.Contains(child.Name.NamespaceName) && child.Name.LocalName == "Arguments") continue;
                     if (!IsPropertyElement(child)) content.Add(child);
                     else if (!child.Name.LocalName.EndsWith(".Resources")) ApplyPropertyElement(obj, child);
                 }
                 if (content.Count > 0) ApplyContent(obj, content, e);
                 else if (!e.HasElements && e.Value.Trim().Length > 0 && ContentMember(obj.GetType()) is Member text)
                     SetMember(obj, text, e.Value.Trim(), e);
-                if (!early) link?.Invoke(obj);
+                if (!early) link?.Invoke(Simplify(obj));
             }
             finally { nodes.RemoveAt(nodes.Count - 1); }
         }
+
+        // An OnPlatform gives way to its value for the platform the app runs on.
+        static object Simplify(object obj)
+            => obj != null && obj.GetType().IsGenericType && obj.GetType().GetGenericTypeDefinition() == typeof(OnPlatform<>)
+                ? obj.GetType().GetMethod("op_Implicit").Invoke(null, new[] { obj }) : obj;
 
         void Register(XElement e, object obj)
         {
@@ -322,11 +336,23 @@ namespace Xamarin.Forms.Xaml
                     }
                     var member = MemberOf(obj, attribute.Name.Namespace == XNamespace.None ? e.GetDefaultNamespace() : attribute.Name.Namespace, name, e)
                         ?? throw new XamlParseException($"No property, bindable property, or event found for '{name}'", attribute);
-                    var value = member.Event != null ? attribute.Value : Evaluate(attribute.Value, obj, member, e);
-                    SetMember(obj, member, value, e);
+                    var nodesHere = new List<object>(nodes);
+                    Action apply = () => SetMember(obj, member, member.Event != null ? attribute.Value : Evaluate(attribute.Value, obj, member, e), e);
+                    try { apply(); }
+                    catch (UnresolvedReferenceException) when (deferring)
+                    {
+                        deferred.Add(() =>
+                        {
+                            var saved = new List<object>(nodes);
+                            nodes.Clear();
+                            nodes.AddRange(nodesHere);
+                            try { apply(); }
+                            finally { nodes.Clear(); nodes.AddRange(saved); }
+                        });
+                    }
                 }
                 catch (XamlParseException) { throw; }
-                catch (Exception ex) { throw new XamlParseException($"{name}: {ex.Message}", attribute, ex); }
+                catch (Exception ex) { throw new XamlParseException($"{name}: {Inner(ex).Message}", attribute, Inner(ex)); }
             }
         }
 
@@ -496,7 +522,7 @@ namespace Xamarin.Forms.Xaml
                 return XamlValues.ConvertTo(value, type);
             }
             catch (XamlParseException) { throw; }
-            catch (Exception ex) { throw new XamlParseException($"Cannot convert \"{value}\" into {type}: {ex.Message}", line, ex); }
+            catch (Exception ex) { throw new XamlParseException($"Cannot convert \"{value}\" into {type}: {Inner(ex).Message}", line, Inner(ex)); }
         }
 
         // A setter's or trigger's property: "Name" of the nearest TargetType, or "Owner.Name".
@@ -583,8 +609,15 @@ namespace Xamarin.Forms.Xaml
                         catch (Exception) { }
                         if (found != null) break;
                     }
-                if (found == null)
+                if (found == null) found = AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(fullName)).FirstOrDefault(t => t != null);
+                // an assembly that nothing has loaded yet: those beside the application
+                if (found == null && !probed)
+                {
+                    probed = true;
+                    foreach (var file in System.IO.Directory.GetFiles(AppContext.BaseDirectory, "*.dll"))
+                        try { Assembly.LoadFrom(file); } catch (Exception) { }
                     found = AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(fullName)).FirstOrDefault(t => t != null);
+                }
                 if (found != null) typeCache[fullName] = found;
                 return found;
             }
@@ -602,6 +635,13 @@ namespace Xamarin.Forms.Xaml
             }
             value = null;
             return false;
+        }
+
+        void ApplyDeferred()
+        {
+            deferring = false;
+            foreach (var action in deferred) action();
+            deferred.Clear();
         }
 
         internal object FindByName(string name)
