@@ -1,4 +1,3 @@
-using FendaFen.Portable.ServicioWebClient;
 using Xamarin.Forms;
 
 namespace FendaFen.Portable.Auxiliares
