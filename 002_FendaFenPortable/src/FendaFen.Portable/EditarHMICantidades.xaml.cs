@@ -16,7 +16,6 @@ using FendaFen.Portable.Auxiliares;
 
 namespace FendaFen.Portable
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class EditarHMICantidades : ContentPage
     {
         EditarHMICantidadesDeGridSource dataSource;

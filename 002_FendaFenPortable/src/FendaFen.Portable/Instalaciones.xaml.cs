@@ -10,7 +10,6 @@ using Xamarin.Forms.Xaml;
 
 namespace FendaFen.Portable
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class Instalaciones : ContentPage
     {
         public Instalaciones()

@@ -8,10 +8,10 @@ using Xamarin.Forms.Xaml;
 
 namespace FendaFen.Portable
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class Instalaciones : ContentPage
     {
         InstalacionesViewModel vm;
+        Dictionary<int, Color> proceso2Color;
         
 
         public Instalaciones(MaquinaModel.MaquinaData datosMaquina)

@@ -22,7 +22,6 @@ using Plugin.Connectivity.Abstractions;
 
 namespace FendaFen.Portable
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class HMIHornos : ContentPage
     {
         #region Atributos

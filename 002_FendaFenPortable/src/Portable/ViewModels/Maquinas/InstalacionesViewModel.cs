@@ -609,6 +609,7 @@ namespace FendaFen.Portable.ViewModels.Maquinas
             set { _labelNombre = value; OnPropertyChanged("LabelNombre"); }
         }
 
+        private Xamarin.Forms.Color _labelNombreTextColor;
         public Xamarin.Forms.Color LabelNombreTextColor
         {
             get { return _labelNombreTextColor; }
@@ -1049,6 +1050,10 @@ namespace FendaFen.Portable.ViewModels.Maquinas
         #endregion
 
         #region Constructor
+
+        public InstalacionesViewModel(int id) : this(id, true)
+        {
+        }
 
         public InstalacionesViewModel(int id, bool tieneHP)
         {

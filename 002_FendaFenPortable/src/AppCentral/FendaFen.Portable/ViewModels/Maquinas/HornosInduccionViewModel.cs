@@ -2786,7 +2786,7 @@ namespace FendaFen.Portable.ViewModels.Maquinas
                             DateTime dateNow = DateTime.Now;
 
 
-                            if (await _maquinaService.asignarEstado(hornoActual.id, "3", LangFile.Preparacion, fechaOriginal, dateNow, hornoActual.idOperacion.ToString(), "-1", "-1", hornoActual.nombrePrograma, hornoActual.puestoOffline, "0", dateNow) == 1)
+                            if (await _maquinaService.asignarEstado(hornoActual.id, "3", LangFile.Preparacion, fechaOriginal, dateNow, hornoActual.idOperacion.ToString(), "-1", "-1", hornoActual.nombrePrograma, hornoActual.puestoOffline, "0", dateNow, 4) == 1)
                             {
                                 onAppearing();
                             }

@@ -52,6 +52,11 @@ namespace FendaFen.Portable
             }
         }
 
+        public CampoInstalacion(bool esInstalacion, bool esCampo, int idReferencia, string nombre, string nombreCampo, int min, int max, double valor, string valorStr)
+            : this(esInstalacion, esCampo, idReferencia, nombre, nombreCampo, min, max, valor, valorStr, null)
+        {
+        }
+
         public ObservableCollection<InstalacionesModel.CategoricalData> GetCategoricalData(ObservableCollection<double> arrayValores)
         {
             ObservableCollection<InstalacionesModel.CategoricalData> data = new ObservableCollection<InstalacionesModel.CategoricalData>();

@@ -13,7 +13,6 @@ using Xamarin.Forms.Xaml;
 
 namespace FendaFen.Portable
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class EditarHMICantidades : ContentPage
     {
         #region Constructor
