@@ -1,20 +1,18 @@
 // Stand-in for Telerik UI for Xamarin: the charts (Telerik.XamarinForms.Chart). A chart keeps its series, axes and
-// palette; each series keeps its items and reads a point's value and category through its data point bindings.
+// palette; each series keeps its items and the data point bindings that read a point's value and category.
 // The series are the chart's logical children, so they take its BindingContext. Nothing is drawn.
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using System.Globalization;
-using System.Linq;
 using Telerik.XamarinForms.Common;
 using Xamarin.Forms;
 
 namespace Telerik.XamarinForms.Chart
 {
     public enum AxisLabelFitMode { None, MultiLine, Rotate }
-    public enum AxisPlotMode { BetweenTicks, OnTicks }
-    public enum AxisLocation { Left, Right }
+    public enum AxisPlotMode { OnTicks }
+    public enum AxisLocation { Left }
 
     public class PaletteEntry
     {
@@ -111,10 +109,6 @@ namespace Telerik.XamarinForms.Chart
         public DataPointBinding ValueBinding { get => (DataPointBinding)GetValue(ValueBindingProperty); set => SetValue(ValueBindingProperty, value); }
         public bool ShowLabels { get => (bool)GetValue(ShowLabelsProperty); set => SetValue(ShowLabelsProperty, value); }
         public bool AllowSelect { get => (bool)GetValue(AllowSelectProperty); set => SetValue(AllowSelectProperty, value); }
-
-        // The values of the points, in the items' order.
-        public IReadOnlyList<double> Values => (ItemsSource?.Cast<object>() ?? Enumerable.Empty<object>())
-            .Select(item => Convert.ToDouble(ValueBinding?.GetValue(item) ?? 0d, CultureInfo.InvariantCulture)).ToList();
     }
 
     public class PieSeries : ChartSeries

@@ -18,10 +18,10 @@ namespace Telerik.XamarinForms.DataGrid
     public enum DataGridSelectionMode { None, Single, Multiple }
     public enum DataGridSelectionUnit { Row }
     public enum DataGridUserEditMode { None, Cell }
-    public enum DataGridUserFilterMode { Auto, Enabled, Disabled }
-    public enum DataGridUserGroupMode { Auto, Enabled, Disabled }
-    public enum DataGridUserSortMode { None, Single, Multiple }
-    public enum DataGridColumnDataOperationsMode { None, Inline, Flyout }
+    public enum DataGridUserFilterMode { Auto, Disabled }
+    public enum DataGridUserGroupMode { Auto, Disabled }
+    public enum DataGridUserSortMode { Single }
+    public enum DataGridColumnDataOperationsMode { None }
 
     public class DataGridSelectionChangedEventArgs : EventArgs
     {
@@ -63,12 +63,11 @@ namespace Telerik.XamarinForms.DataGrid
         public static readonly BindableProperty UserEditModeProperty = Prop.Of<RadDataGrid, DataGridUserEditMode>(nameof(UserEditMode));
         public static readonly BindableProperty UserFilterModeProperty = Prop.Of<RadDataGrid, DataGridUserFilterMode>(nameof(UserFilterMode));
         public static readonly BindableProperty UserGroupModeProperty = Prop.Of<RadDataGrid, DataGridUserGroupMode>(nameof(UserGroupMode));
-        public static readonly BindableProperty UserSortModeProperty = Prop.Of<RadDataGrid, DataGridUserSortMode>(nameof(UserSortMode), DataGridUserSortMode.Single);
+        public static readonly BindableProperty UserSortModeProperty = Prop.Of<RadDataGrid, DataGridUserSortMode>(nameof(UserSortMode));
         public static readonly BindableProperty ColumnDataOperationsModeProperty = Prop.Of<RadDataGrid, DataGridColumnDataOperationsMode>(nameof(ColumnDataOperationsMode));
         public static readonly BindableProperty RowBackgroundStyleProperty = Prop.Of<RadDataGrid, DataGridBorderStyle>(nameof(RowBackgroundStyle));
         public static readonly BindableProperty AlternateRowBackgroundStyleProperty = Prop.Of<RadDataGrid, DataGridBorderStyle>(nameof(AlternateRowBackgroundStyle));
         public static readonly BindableProperty SelectionStyleProperty = Prop.Of<RadDataGrid, DataGridBorderStyle>(nameof(SelectionStyle));
-        public static readonly BindableProperty EmptyTextProperty = Prop.Of<RadDataGrid, string>(nameof(EmptyText));
 
         readonly Rows rows;
         readonly ObservableCollection<object> selectedItems = new ObservableCollection<object>();
@@ -104,18 +103,16 @@ namespace Telerik.XamarinForms.DataGrid
         public DataGridBorderStyle RowBackgroundStyle { get => (DataGridBorderStyle)GetValue(RowBackgroundStyleProperty); set => SetValue(RowBackgroundStyleProperty, value); }
         public DataGridBorderStyle AlternateRowBackgroundStyle { get => (DataGridBorderStyle)GetValue(AlternateRowBackgroundStyleProperty); set => SetValue(AlternateRowBackgroundStyleProperty, value); }
         public DataGridBorderStyle SelectionStyle { get => (DataGridBorderStyle)GetValue(SelectionStyleProperty); set => SetValue(SelectionStyleProperty, value); }
-        public string EmptyText { get => (string)GetValue(EmptyTextProperty); set => SetValue(EmptyTextProperty, value); }
 
         public ObservableCollection<DataGridColumn> Columns { get; } = new ObservableCollection<DataGridColumn>();
         public ObservableCollection<DataGridCommand> Commands { get; } = new ObservableCollection<DataGridCommand>();
-        public ObservableCollection<object> GroupDescriptors { get; } = new ObservableCollection<object>();
         public ObservableCollection<object> SelectedItems => selectedItems;
         public DataGridCommandService CommandService { get; }
 
         public event EventHandler<DataGridSelectionChangedEventArgs> SelectionChanged;
 
         public void SelectItem(object item) => Select(SelectionMode == DataGridSelectionMode.Multiple ? selectedItems.Concat(new[] { item }) : new[] { item });
-        public void DeselectItem(object item) => Select(selectedItems.Where(i => !Equals(i, item)));
+        void DeselectItem(object item) => Select(selectedItems.Where(i => !Equals(i, item)));
         public void DeselectAll() => Select(Enumerable.Empty<object>());
 
         protected override void OnBindingContextChanged()

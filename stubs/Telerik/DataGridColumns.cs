@@ -35,7 +35,7 @@ namespace Telerik.XamarinForms.DataGrid
         public DataTemplate HeaderContentTemplate { get => (DataTemplate)GetValue(HeaderContentTemplateProperty); set => SetValue(HeaderContentTemplateProperty, value); }
         public DataGridStyleSelector CellDecorationStyleSelector { get => (DataGridStyleSelector)GetValue(CellDecorationStyleSelectorProperty); set => SetValue(CellDecorationStyleSelectorProperty, value); }
 
-        public object GetValueForInstance(object instance) => Prop.Read(instance, PropertyName);
+        internal object GetValueForInstance(object instance) => Prop.Read(instance, PropertyName);
 
         // The cell's text: the item's property, formatted.
         internal virtual string FormatValue(object item) => GetValueForInstance(item)?.ToString() ?? "";

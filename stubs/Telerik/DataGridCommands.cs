@@ -27,7 +27,7 @@ namespace Telerik.XamarinForms.DataGrid.Commands
         internal DataGridCommandService(RadDataGrid owner) => this.owner = owner;
 
         // Runs the app's command with this Id if there is one, else the built-in one.
-        public void ExecuteCommand(DataGridCommandId id, object parameter)
+        internal void ExecuteCommand(DataGridCommandId id, object parameter)
         {
             var command = owner.Commands.LastOrDefault(c => c.Id == id);
             if (command == null) ExecuteDefaultCommand(id, parameter);

@@ -56,13 +56,9 @@ namespace Telerik.XamarinForms.Input
         public event EventHandler<ValueChangedEventArgs> ValueChanged;
 
         double? Clamp(double? value) => value == null ? null : (double?)Math.Max(Minimum, Math.Min(Maximum, value.Value));
-
-        // The user's buttons: one Step up or down.
-        public void SendIncrease() => SetValueFromRenderer(ValueProperty, (Value ?? 0) + Step);
-        public void SendDecrease() => SetValueFromRenderer(ValueProperty, (Value ?? 0) - Step);
     }
 
-    // A row of segments, one per item of ItemsSource; the user's tap on one sets SelectedIndex.
+    // A row of segments, one per item of ItemsSource; the platform picks one with SetValueFromRenderer(SelectedIndexProperty, ...).
     public class RadSegmentedControl : View
     {
         public static readonly BindableProperty ItemsSourceProperty = Prop.Of<RadSegmentedControl, IEnumerable>(nameof(ItemsSource));
@@ -72,8 +68,6 @@ namespace Telerik.XamarinForms.Input
         public IEnumerable ItemsSource { get => (IEnumerable)GetValue(ItemsSourceProperty); set => SetValue(ItemsSourceProperty, value); }
         public int SelectedIndex { get => (int)GetValue(SelectedIndexProperty); set => SetValue(SelectedIndexProperty, value); }
         public Color SegmentTextColor { get => (Color)GetValue(SegmentTextColorProperty); set => SetValue(SegmentTextColorProperty, value); }
-
-        public void SendSegmentTapped(int index) => SetValueFromRenderer(SelectedIndexProperty, index);
     }
 
     public class CalendarCellStyle : BindableObject

@@ -50,9 +50,6 @@ namespace Telerik.XamarinForms.Primitives
                 host.AddLogicalChild((RadPopup)n);
             });
 
-        public static RadPopup GetPopup(BindableObject view) => (RadPopup)view.GetValue(PopupProperty);
-        public static void SetPopup(BindableObject view, RadPopup popup) => view.SetValue(PopupProperty, popup);
-
         public View Content { get => (View)GetValue(ContentProperty); set => SetValue(ContentProperty, value); }
         public bool IsOpen { get => (bool)GetValue(IsOpenProperty); set => SetValue(IsOpenProperty, value); }
         public bool IsModal { get => (bool)GetValue(IsModalProperty); set => SetValue(IsModalProperty, value); }
@@ -67,12 +64,6 @@ namespace Telerik.XamarinForms.Primitives
         {
             if (open || ClosedCommand == null || !ClosedCommand.CanExecute(CommandParameter)) return;
             ClosedCommand.Execute(CommandParameter);
-        }
-
-        // What the platform does when the user taps outside a popup that is not modal: it closes.
-        public void SendOutsideTapped()
-        {
-            if (IsOpen && !IsModal) SetValueFromRenderer(IsOpenProperty, false);
         }
     }
 
@@ -187,7 +178,7 @@ namespace Telerik.XamarinForms.Primitives.CheckBox
 
 namespace Telerik.XamarinForms.Primitives.SideDrawer
 {
-    public enum SideDrawerLocation { Left, Top, Right, Bottom }
+    public enum SideDrawerLocation { Left, Right, Bottom }
 }
 
 namespace Telerik.XamarinForms.DataControls.Primitives
