@@ -13,7 +13,6 @@ using Telerik.XamarinForms.DataGrid;
 
 namespace FendaFen.Portable
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class DistribucionPreparacion : ContentPage
     {
         private Grid main;

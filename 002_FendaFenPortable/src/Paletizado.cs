@@ -15,7 +15,6 @@ using FendaFen.Portable.Idiomas;
 using FendaFen.Portable.Controls;
 namespace FendaFen.Portable
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class Paletizado : ContentPage
     {
         public Paletizado()

@@ -12,7 +12,6 @@ using Telerik.XamarinForms.DataGrid;
 
 namespace FendaFen.Portable
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class Paletizado : ContentPage
     {
         private DataTemplate CrearPlantillaOrden()

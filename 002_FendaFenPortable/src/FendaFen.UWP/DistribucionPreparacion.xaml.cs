@@ -7,7 +7,6 @@ using FendaFen.Portable.Idiomas;
 
 namespace FendaFen.Portable
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class DistribucionPreparacion : ContentPage
     {
         // Row cell with the finished-quantity inputs: one free, one capped at the remaining pieces.

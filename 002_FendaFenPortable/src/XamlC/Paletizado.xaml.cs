@@ -9,7 +9,6 @@ using Xamarin.Forms.StyleSheets;
 using Xamarin.Forms.Xaml;
 
 namespace FendaFen.Portable {
-	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class Paletizado : ContentPage {
 		private Grid main;
 		private Label NombreOperario;

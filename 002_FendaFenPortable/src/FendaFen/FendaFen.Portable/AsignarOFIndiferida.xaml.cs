@@ -8,7 +8,6 @@ using Xamarin.Forms.Xaml;
 
 namespace FendaFen.Portable
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class AsignarOFIndiferida : ContentPage
     {
         RadButton menu_button;

@@ -12,7 +12,6 @@ using Xamarin.Essentials;
 
 namespace FendaFen.Portable
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class Planificado : ContentPage
     {
         public Planificado()
