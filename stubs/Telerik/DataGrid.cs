@@ -52,6 +52,12 @@ namespace Telerik.XamarinForms.DataGrid
         internal bool Selected;
     }
 
+    // A row of the grid: the item it shows.
+    public class DataGridRow
+    {
+        public object Item { get; set; }
+    }
+
     [ContentProperty(nameof(Columns))]
     public class RadDataGrid : View, IRowsView
     {

@@ -22,6 +22,12 @@ namespace Xamarin.Forms
 
     public class VisualElement : NavigableElement, IResourcesProvider
     {
+        // Reads "true"/"false" (any case) for IsVisible, as a setter written in code does.
+        public class VisibilityConverter : TypeConverter
+        {
+            public override object ConvertFromInvariantString(string value) => bool.Parse(value.Trim());
+        }
+
         public static readonly BindableProperty IsVisibleProperty = BindableProperty.Create(nameof(IsVisible), typeof(bool), typeof(VisualElement), true);
         public static readonly BindableProperty IsEnabledProperty = BindableProperty.Create(nameof(IsEnabled), typeof(bool), typeof(VisualElement), true);
         public static readonly BindableProperty OpacityProperty = BindableProperty.Create(nameof(Opacity), typeof(double), typeof(VisualElement), 1d);

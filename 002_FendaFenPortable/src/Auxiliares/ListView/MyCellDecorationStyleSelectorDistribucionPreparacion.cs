@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using FendaFen.Portable.Models.MaquinaModels;
 using Telerik.XamarinForms.DataGrid;
 using Xamarin.Forms;
 

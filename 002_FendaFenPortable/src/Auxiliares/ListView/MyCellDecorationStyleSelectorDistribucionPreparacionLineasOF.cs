@@ -1,3 +1,4 @@
+using FendaFen.Portable.Models.MaquinaModels;
 using Telerik.XamarinForms.DataGrid;
 
 namespace FendaFen.Portable.Auxiliares

@@ -61,6 +61,14 @@ namespace FendaFen.Portable
             GC.Collect();
         }
 
+        /// <summary>
+        /// Abre la asignación de OF desde el paletizado
+        /// </summary>
+        public AsignarOF(DatosMaquinaAsignarOF datosMaq, string idOFPlanificada, string desdePlanificado, bool estAsigarOF, object datosPaletizado, bool asignarOFSAT, bool modificarOperacion, int? parteAbiertaId, bool operacionManual, bool desdePaletizado)
+            : this(datosMaq, paletizado: desdePaletizado)
+        {
+        }
+
         #region Eventos
         private void gridOF_SelectionChanged(object sender, Telerik.XamarinForms.DataGrid.DataGridSelectionChangedEventArgs e)
         {

@@ -119,13 +119,13 @@ namespace FendaFen.Portable
             {
                 if (verNoRealizablesToogled == true)
                 {
-                    listaLoteColada = await _planificado_AsignarOFService.get_lote_colada_sinFinalizar(maquinaActual.idOperacion, maquinaPreseleccionada: -1);
+                    listaLoteColada = await _planificado_AsignarOFService.get_lote_colada_sinFinalizar(maquinaActual.idOperacion, idMaquina: -1);
                     getListaColada();
                     getListaLotes(coladaSeleccionada);
                 }
                 else
                 {
-                    listaLoteColada = await _planificado_AsignarOFService.get_lote_colada_sinFinalizar(maquinaActual.idOperacion, maquinaPreseleccionada: maquinaActual.id);
+                    listaLoteColada = await _planificado_AsignarOFService.get_lote_colada_sinFinalizar(maquinaActual.idOperacion, idMaquina: maquinaActual.id);
                     getListaColada();
                     getListaLotes(coladaSeleccionada);
                 }

@@ -18,6 +18,8 @@ namespace FendaFen.Portable.Models.MaquinaModels
         public bool solicitar_lote { get; set; }
         public bool solicitar_colada { get; set; }
         public bool solicitar_nserie { get; set; }
+        public string NumPreparaciones { get; set; }
+        public string NumPrepExistentes { get; set; }
     }
 
 }
