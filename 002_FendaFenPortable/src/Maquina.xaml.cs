@@ -1,5 +1,3 @@
-using FendaFen.WS;
-using FendaFen.WSDTO;
 using Xamarin.Forms;
 using Xamarin.Essentials;
 using System.Net.Http;
@@ -12,19 +10,13 @@ using Plugin.LocalNotifications;
 using Plugin.DeviceInfo;
 
 
-using FendaFen.Localizations;
 
 
-using FendaFen.scripts;
-using FendaFen.Servicio;
-using FendaFen.SQLite;
-using FendaFen.Models;
 using FendaFen.Portable;
 using ZXing.Mobile;
 
 namespace FendaFen.Portable
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class Maquina : ContentPage
     {
     }

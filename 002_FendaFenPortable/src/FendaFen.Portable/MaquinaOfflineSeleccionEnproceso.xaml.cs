@@ -2,11 +2,7 @@ using FendaFen.Portable.Auxiliares;
 using FendaFen.Portable.Idiomas;
 using FendaFen.Portable.Models;
 using FendaFen.Portable.Models.AsignarOFModel;
-using FendaFen.Portable.Models.AsignaPalet;
 using FendaFen.Portable.Models.MaquinaModel;
-using FendaFen.Portable.Models.OfflineModel;
-using FendaFen.Portable.Models.ProcesosModel;
-using FendaFen.Portable.Models.ReubicacionPalet;
 using Newtonsoft.Json;
 using System;
 using System.Net.Http;
@@ -15,8 +11,6 @@ using Telerik.XamarinForms.DataGrid;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using static FendaFen.Portable.Models.MaquinaModel.MaquinaModel;
-using static FendaFen.Portable.Models.MaquinaModel.PendientesRevisonModel;
-using static FendaFen.Portable.Models.ProcesosModel.ProcesosModel;
 
 namespace FendaFen.Portable
 {

@@ -5,7 +5,7 @@ namespace SharpCifs.Util.Sharpen
 {
     public static class Extensions
     {
-        // Milliseconds since 1970-01-01 UTC, as Java's Date.getTime(); a time of unspecified kind is local.
-        public static long GetTime(DateTime dateTime) => new DateTimeOffset(dateTime).ToUnixTimeMilliseconds();
+        // Milliseconds since 1970-01-01 UTC, as Java's Date.getTime() (also called as date.GetTime()); a time of unspecified kind is local.
+        public static long GetTime(this DateTime dateTime) => new DateTimeOffset(dateTime).ToUnixTimeMilliseconds();
     }
 }

@@ -3,7 +3,6 @@ using System;
 using Xamarin.Forms;
 using Xamarin.Essentials;
 using System.Collections.Generic;
-using FendaFen.Portable.Clases;
 using Telerik.XamarinForms.Input;
 using Telerik.XamarinForms.Primitives;
 using Telerik.XamarinForms.Primitives.SideDrawer;
@@ -12,12 +11,6 @@ namespace FendaFen.Portable
 {
     public partial class Maquinas : ContentPage
     {
-        public Maquinas()
-        {
-            InitializeComponent();
-            dispositivo.Text = Constantes.NumeroSerie;
-        }
-
         private void InitializeComponent()
         {
             var convertirAGridLength = new Auxiliares.convertirAGridLength();

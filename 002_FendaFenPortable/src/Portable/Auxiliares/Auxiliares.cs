@@ -105,7 +105,7 @@ namespace FendaFen.Portable.Auxiliares
             }
         }
 
-        public static DateTime stringToDate(string datstr)
+        public static DateTime stringToDate(this string datstr)
         {
             try
             {

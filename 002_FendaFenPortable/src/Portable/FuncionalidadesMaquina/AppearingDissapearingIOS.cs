@@ -2,11 +2,8 @@ using FendaFen.Portable.ViewModels;
 using FendaFen.Portable.Models.MaquinaModel;
 using FendaFen.Portable.ViewModels.Calidad;
 using FendaFen.Portable.ViewModels.Maquina;
-using FendaFen.Portable.ViewModels.Mantenimiento;
 using FendaFen.Portable.ViewModels.PaletizadoVM;
 using FendaFen.Portable.ViewModels.Planificado;
-using FendaFen.Portable.ViewModels.RFID;
-using FendaFen.Portable.ViewModels.Roturadeherramienta;
 
 using System;
 using Xamarin.Forms;
@@ -144,7 +141,7 @@ namespace FendaFen.Portable.FuncionalidadesMaquina
                 onAppearingIOS();
             });
 
-            MessagingCenter.Subscribe<VisorProgramas>(this, "volviendoAtras", (sender) =>
+            MessagingCenter.Subscribe<VisorDescargarPrograma>(this, "volviendoAtras", (sender) =>
             {
                 onAppearingIOS();
             });
@@ -188,7 +185,7 @@ namespace FendaFen.Portable.FuncionalidadesMaquina
             MessagingCenter.Unsubscribe<PaletizadoViewModel>(this, "volviendoAtras");
             MessagingCenter.Unsubscribe<TerminarAsignacionMultipleViewModel>(this, "volviendoAtras");
             MessagingCenter.Unsubscribe<AsignarOF_nSerie_colada_lote_ViewModel>(this, "volviendoAtras");
-            MessagingCenter.Unsubscribe<VisorProgramas>(this, "volviendoAtras");
+            MessagingCenter.Unsubscribe<VisorDescargarPrograma>(this, "volviendoAtras");
             MessagingCenter.Unsubscribe<ViewModels.DistribucionTiempos.DistribucionPreparacionViewModel>(this, "volviendoAtras");
             MessagingCenter.Unsubscribe<Maquinas>(this, "dispose");
             MessagingCenter.Unsubscribe<MaquinaViewModel>(this, "dispose");

@@ -14,6 +14,18 @@ namespace FendaFen.Portable.Models.MaquinasModel
         {
         }
 
+        // Tipos de maquina (tipo_maquina): cada uno abre su panel de control y su HMI.
+        public enum MachineType
+        {
+            NormalMachine = 1,
+            ExtrusionMachines = 2,
+            PrintingMachines = 3,
+            InjectionMachines = 4,
+            InductionOvens = 5,
+            Facilities = 13,
+            FacilitiesWithoutProcess = 14
+        }
+
         public class MaquinaDataList
         {
             public List<MaquinaModel.MaquinaModel.MaquinaData> data { get; set; }

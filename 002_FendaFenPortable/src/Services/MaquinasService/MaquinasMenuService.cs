@@ -16,7 +16,6 @@ using FendaFen.Portable.Models.PerdidasModel;
 using FendaFen.Portable.Models.FinalizarPararOperacion;
 using FendaFen.Portable.Models.MaquinaModel;
 using static FendaFen.Portable.Models.MaquinaModel.MaquinaModel;
-using FendaFen.Portable.Models.MenuModel;
 
 namespace FendaFen.Portable.Services.MaquinasService
 {

@@ -15,7 +15,6 @@ using FendaFen.Portable.Models.MaquinasModel;
 using FendaFen.Portable.Models.PerdidasModel;
 using FendaFen.Portable.Services;
 using FendaFen.Portable.Services.MaquinasService;
-using FendaFen.Portable.Views.Maquinas;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

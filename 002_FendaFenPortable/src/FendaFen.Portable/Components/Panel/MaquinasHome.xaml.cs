@@ -5,7 +5,6 @@ using Nito.AsyncEx;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using FendaFen.Portable.Idiomas;
-using FendaFen.Portable.Servicios_Extrernos;
 using FendaFen.Portable.Idiomas;
 using FendaFen.Portable.Models;
 using System.Diagnostics;
@@ -22,21 +21,21 @@ namespace FendaFen.Portable
 
         private readonly Dictionary<int, Func<MaquinaData, Page>> panelMaquinas = new Dictionary<int, Func<MaquinaData, Page>>()
         {
-            { (int)FendaFen.Portable.Models.Maquinas.Maquinas.MachineType.NormalMachine, (maq) => { return new Maquina(maq); } },
-            { (int)FendaFen.Portable.Models.Maquinas.Maquinas.MachineType.InductionOvens, (maq) => { return new HornosInduccion(maq); } },
-            { (int)FendaFen.Portable.Models.Maquinas.Maquinas.MachineType.Facilities, (maq) => { return new Instalaciones(maq); } },
-            { (int)FendaFen.Portable.Models.Maquinas.Maquinas.MachineType.FacilitiesWithoutProcess, (maq) => { return new InstalacionesSinProceso(maq); } },
+            { (int)FendaFen.Portable.Models.MaquinasModel.MaquinasModel.MachineType.NormalMachine, (maq) => { return new Maquina(maq); } },
+            { (int)FendaFen.Portable.Models.MaquinasModel.MaquinasModel.MachineType.InductionOvens, (maq) => { return new HornosInduccion(maq); } },
+            { (int)FendaFen.Portable.Models.MaquinasModel.MaquinasModel.MachineType.Facilities, (maq) => { return new Instalaciones(maq); } },
+            { (int)FendaFen.Portable.Models.MaquinasModel.MaquinasModel.MachineType.FacilitiesWithoutProcess, (maq) => { return new InstalacionesSinProceso(maq); } },
         };
 
 		private readonly Dictionary<int, Func<MaquinaData, Page>> HmiMaquinas = new Dictionary<int, Func<MaquinaData, Page>>()
 		{
-			{ (int)FendaFen.Portable.Models.Maquinas.Maquinas.MachineType.NormalMachine, (maq) => { return new HMI(maq); } },
-			{ (int)FendaFen.Portable.Models.Maquinas.Maquinas.MachineType.ExtrusionMachines, (maq) => { return new HMIExtrusoras(maq); } },
-			{ (int)FendaFen.Portable.Models.Maquinas.Maquinas.MachineType.PrintingMachines, (maq) => { return new HMIImpresoras(maq); } },
-			{ (int)FendaFen.Portable.Models.Maquinas.Maquinas.MachineType.InjectionMachines, (maq) => { return new HMIInyectoras(maq); } },
-			{ (int)FendaFen.Portable.Models.Maquinas.Maquinas.MachineType.InductionOvens, (maq) => { return new HMIHornos(maq); } },
-			{ (int)FendaFen.Portable.Models.Maquinas.Maquinas.MachineType.Facilities, (maq) => { return new HMIInstalaciones(new Models.Instalaciones.InstalacionesModel.Instalacion()); } },
-			{ (int)FendaFen.Portable.Models.Maquinas.Maquinas.MachineType.FacilitiesWithoutProcess, (maq) => { return new HMIInstalaciones(new Models.Instalaciones.InstalacionesModel.Instalacion()); } },
+			{ (int)FendaFen.Portable.Models.MaquinasModel.MaquinasModel.MachineType.NormalMachine, (maq) => { return new HMI(maq); } },
+			{ (int)FendaFen.Portable.Models.MaquinasModel.MaquinasModel.MachineType.ExtrusionMachines, (maq) => { return new HMIExtrusoras(maq); } },
+			{ (int)FendaFen.Portable.Models.MaquinasModel.MaquinasModel.MachineType.PrintingMachines, (maq) => { return new HMIImpresoras(maq); } },
+			{ (int)FendaFen.Portable.Models.MaquinasModel.MaquinasModel.MachineType.InjectionMachines, (maq) => { return new HMIInyectoras(maq); } },
+			{ (int)FendaFen.Portable.Models.MaquinasModel.MaquinasModel.MachineType.InductionOvens, (maq) => { return new HMIHornos(maq); } },
+			{ (int)FendaFen.Portable.Models.MaquinasModel.MaquinasModel.MachineType.Facilities, (maq) => { return new HMIInstalaciones(new Models.Instalaciones.InstalacionesModel.Instalacion()); } },
+			{ (int)FendaFen.Portable.Models.MaquinasModel.MaquinasModel.MachineType.FacilitiesWithoutProcess, (maq) => { return new HMIInstalaciones(new Models.Instalaciones.InstalacionesModel.Instalacion()); } },
 		};
 		public MaquinasHome()
         {
@@ -148,7 +147,7 @@ namespace FendaFen.Portable
         void Cambiar_Servidor_Clicked(object sender, EventArgs e)
         {
             Drawer.IsOpen = false;
-            var CambiarServidor = new Servicios_Extrernos.CambiarServidor();
+            var CambiarServidor = new CambiarServidor();
 
             NavigationPage.SetHasNavigationBar(CambiarServidor, false);
 			OnDisappearingIOS();
@@ -342,7 +341,7 @@ namespace FendaFen.Portable
                 OnAppearingIOS();
             });
 
-            MessagingCenter.Subscribe<Servicios_Extrernos.CambiarServidor>(this, "volviendoAtras", (sender) =>
+            MessagingCenter.Subscribe<CambiarServidor>(this, "volviendoAtras", (sender) =>
             {
                 OnAppearingIOS();
             });
@@ -380,7 +379,7 @@ namespace FendaFen.Portable
             MessagingCenter.Unsubscribe<HMIInyectoras>(this, "volviendoAtras");
             MessagingCenter.Unsubscribe<HMIHornos>(this, "volviendoAtras");
             MessagingCenter.Unsubscribe<Ajustes>(this, "volviendoAtras");
-            MessagingCenter.Unsubscribe<Servicios_Extrernos.CambiarServidor>(this, "volviendoAtras");
+            MessagingCenter.Unsubscribe<CambiarServidor>(this, "volviendoAtras");
             MessagingCenter.Unsubscribe<ReadWrite>(this, "volviendoAtras");
             MessagingCenter.Unsubscribe<MaquinasActivas>(this, "volviendoAtras");
             MessagingCenter.Unsubscribe<Turnos>(this, "volviendoAtras");

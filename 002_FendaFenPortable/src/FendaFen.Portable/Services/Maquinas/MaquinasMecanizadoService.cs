@@ -1,7 +1,7 @@
 using FendaFen.Portable.Auxiliares;
 using FendaFen.Portable.Models;
 using static FendaFen.Portable.Models.MaquinaModel.MaquinaModel;
-using FendaFen.Portable.Models.MaquinasModel.MaquinasModel;
+using static FendaFen.Portable.Models.MaquinasModel.MaquinasModel;
 using Newtonsoft.Json;
 using System;
 using System.Net.Http;

@@ -1,6 +1,6 @@
 using FendaFen.Portable.Idiomas;
 using FendaFen.Portable.Models;
-using FendaFen.Portable.Models.Instalaciones.InstalacionesModel;
+using static FendaFen.Portable.Models.Instalaciones.InstalacionesModel;
 using static FendaFen.Portable.Models.MaquinaModel.MaquinaModel;
 using FendaFen.Portable.Services;
 using FendaFen.Portable.ViewModels.Maquinas;

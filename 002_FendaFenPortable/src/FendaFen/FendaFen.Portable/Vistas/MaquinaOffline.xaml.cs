@@ -1,11 +1,8 @@
 using System;
-using FendaFen.Portable.Models.BaseDatos;
-using FendaFen.Portable.Models.Numerico.Micelaneos;
 using FendaFen.Portable.ViewModels.Maquinas;
 using Telerik.XamarinForms.Input;
 using Telerik.XamarinForms.Primitives;
 using ZXing.Aztec.Internal;
-using EAbout = FendaFen.Portable.Idiomas.Enums.EAbout;
 using Xamarin.Forms;
 using Xamarin.Forms.Shapes;
 using Xamarin.Forms.Xaml;

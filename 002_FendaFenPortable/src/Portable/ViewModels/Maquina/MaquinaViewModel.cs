@@ -15,7 +15,6 @@ using FendaFen.Portable.Auxiliares;
 using FendaFen.Portable.FuncionalidadesMaquina;
 using FendaFen.Portable.Idiomas;
 using FendaFen.Portable.Models;
-using FendaFen.Portable.Models.Alarmas;
 using FendaFen.Portable.Models.AsignarOFModel;
 using FendaFen.Portable.Models.Calidad;
 using FendaFen.Portable.Models.DistribucionTiempos;
@@ -4062,7 +4061,7 @@ namespace FendaFen.Portable.ViewModels.Maquina
 				return;
 			}
 			onDisappearing();
-			var visor = new VisorProgramas(datosMaquina.id, RepositorioMaquina.idRepositorio );
+			var visor = new VisorDescargarPrograma(datosMaquina.id, RepositorioMaquina.idRepositorio );
 			NavigationPage.SetHasNavigationBar(visor, false);
 			await Application.Current.MainPage.Navigation.PushModalAsync(visor);
 			AbrirPopupVisor = false;
@@ -4116,7 +4115,7 @@ namespace FendaFen.Portable.ViewModels.Maquina
 				return;
 			}
 			onDisappearing();
-			var planificado = new Planificado(datosMaquina);
+			var planificado = new FendaFen.Portable.Planificado(datosMaquina);
 			NavigationPage.SetHasNavigationBar(planificado, false);
 			await Application.Current.MainPage.Navigation.PushModalAsync(planificado);
 		}

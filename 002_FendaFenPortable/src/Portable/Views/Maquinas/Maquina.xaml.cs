@@ -7,7 +7,6 @@ using Xamarin.Forms.Xaml;
 
 namespace FendaFen.Portable
 {
-	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class Maquina : ContentPage
 	{
 		private object CargarPlantillaFoto()

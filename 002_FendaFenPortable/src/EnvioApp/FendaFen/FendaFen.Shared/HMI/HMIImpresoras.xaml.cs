@@ -3,6 +3,7 @@
 using FendaFen.Portable.Auxiliares;
 using FendaFen.Portable.Idiomas;
 using FendaFen.Portable.Models;
+using MaquinaModel = FendaFen.Portable.Models.MaquinaModel;
 using Newtonsoft.Json;
 using System;
 using System.Globalization;

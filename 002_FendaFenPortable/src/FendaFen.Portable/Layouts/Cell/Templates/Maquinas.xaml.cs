@@ -1,11 +1,4 @@
-using FendaFen.Portable.Helpers.Base;
-using FendaFen.Portable.Interfaces.Redes;
-using FendaFen.Portable.Layouts.Modales;
-using FendaFen.Portable.Layouts.Modales.Turnos.Templates.Cells;
-using FendaFen.Portable.Layouts.Modales.Turnos.Templates.Reports;
-using FendaFen.Portable.FennotroLayouts.Templates.Cells;
 using FendaFen.Portable.Models;
-using FendaFen.Portable.Models.Layouts;
 using FendaFen.Portable.ViewModels.Maquina;
 using Plugin.Media.Abstractions;
 using System;

@@ -586,6 +586,7 @@ namespace FendaFen.Portable.ViewModels.Maquinas
             }
         }
 
+        private Color _labelNombreTextColor;
         public Color LabelNombreTextColor
         {
             get => _labelNombreTextColor;

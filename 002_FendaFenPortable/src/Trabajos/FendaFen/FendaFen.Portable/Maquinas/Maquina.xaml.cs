@@ -1,7 +1,5 @@
 using FendaFen.Portable.Auxiliares;
 using FendaFen.Portable.Idiomas;
-using FendaFen.Portable.Modelo_de_datos;
-using FendaFen.Portable.Proxies;
 using FendaFen.Portable.ViewModels.Maquinas;
 using Telerik.XamarinForms.DataGrid;
 using Xamarin.Forms;

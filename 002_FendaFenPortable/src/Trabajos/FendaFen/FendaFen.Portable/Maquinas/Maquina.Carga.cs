@@ -1,0 +1,30 @@
+using FendaFen.Portable.ViewModels.Maquina;
+using Xamarin.Forms;
+using static FendaFen.Portable.Models.MaquinaModel.MaquinaModel;
+
+namespace FendaFen.Portable
+{
+    public partial class Maquina : ContentPage
+    {
+        private MaquinaViewModel vm;
+
+        // Panel de control de la maquina: su ViewModel carga y refresca los datos.
+        public Maquina(MaquinaData maq) : this()
+        {
+            vm = new MaquinaViewModel(maq);
+            BindingContext = vm;
+        }
+
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+            vm?.onAppearing();
+        }
+
+        protected override void OnDisappearing()
+        {
+            base.OnDisappearing();
+            vm?.onDisappearing();
+        }
+    }
+}
