@@ -530,9 +530,9 @@ namespace FendaFen.Portable.Models
 
         public List<itemMaquinas> permisosMaquinasApartados { get; set; }
 
-        public string mainPath = "https://appapi.example/";
-        public string server1 = "https://api1.example/";
-        public string server2 = "https://api2.example/";
+        public string mainPath = Environment.GetEnvironmentVariable("FENDAFEN_SERVIDOR") ?? "https://appapi.example/";
+        public string server1 = Environment.GetEnvironmentVariable("FENDAFEN_SERVIDOR") ?? "https://api1.example/";
+        public string server2 = Environment.GetEnvironmentVariable("FENDAFEN_SERVIDOR2") ?? "https://api2.example/";
         public string versionApp = "25/09/2024";
         public int numeroVersionApp = 101;
     }
