@@ -1,9 +1,10 @@
 // Stand-in for Telerik UI for Xamarin: the input controls (Telerik.XamarinForms.Input): RadButton and RadEntry (the
 // Xamarin.Forms button and entry with Telerik's extra properties, so the platform clicks and types into them the
 // same way: SendClicked(), SetValueFromRenderer(TextProperty, ...), SendCompleted()), RadNumericInput,
-// RadSegmentedControl, RadCalendar and the entry's BorderStyle.
+// RadSegmentedControl, RadCalendar, the entry's BorderStyle and the validation outcome.
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using Telerik.XamarinForms.Common;
 using Xamarin.Forms;
 
@@ -68,6 +69,27 @@ namespace Telerik.XamarinForms.Input
         public IEnumerable ItemsSource { get => (IEnumerable)GetValue(ItemsSourceProperty); set => SetValue(ItemsSourceProperty, value); }
         public int SelectedIndex { get => (int)GetValue(SelectedIndexProperty); set => SetValue(SelectedIndexProperty, value); }
         public Color SegmentTextColor { get => (Color)GetValue(SegmentTextColorProperty); set => SetValue(SegmentTextColorProperty, value); }
+    }
+
+    // The outcome of validating entries: whether all are valid, and each failing entry with its message.
+    public class ValidatedEventArgs : EventArgs
+    {
+        public ValidatedEventArgs(IList<ValidationError> errors) => Errors = errors;
+
+        public IList<ValidationError> Errors { get; }
+        public bool IsValid => Errors.Count == 0;
+    }
+
+    public class ValidationError
+    {
+        public ValidationError(Entry entry, string message)
+        {
+            Entry = entry;
+            Message = message;
+        }
+
+        public Entry Entry { get; }
+        public string Message { get; }
     }
 
     public class CalendarCellStyle : BindableObject
