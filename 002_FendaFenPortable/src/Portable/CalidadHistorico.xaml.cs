@@ -219,7 +219,7 @@ namespace FendaFen.Portable
                 HeaderStyle = Recurso<DataGridColumnHeaderStyle>("Cabecera-datagrid-SinFiltro")
             };
             var plantillaSinCabecera = new DataTemplate();
-            ((IDataTemplate)plantillaSinCabecera).LoadTemplate = new ff { parentValues = new object[] { plantillaSinCabecera, columnaSinCabecera, gridPadre, gridPrincipal, this }, root = this }.LoadDataTemplate;
+            ((IDataTemplate)plantillaSinCabecera).LoadTemplate = templateSeleccionados.CreateContent;
             columnaSinCabecera.CellContentTemplate = plantillaSinCabecera;
             gridPadre.Columns.Add(columnaSinCabecera);
 
@@ -230,7 +230,7 @@ namespace FendaFen.Portable
                 SizeMode = DataGridColumnSizeMode.Stretch
             };
             var plantillaOf = new DataTemplate();
-            ((IDataTemplate)plantillaOf).LoadTemplate = new fg { parentValues = new object[] { plantillaOf, columnaOf, gridPadre, gridPrincipal, this }, root = this }.LoadDataTemplate;
+            ((IDataTemplate)plantillaOf).LoadTemplate = templateDosLabel.CreateContent;
             columnaOf.CellContentTemplate = plantillaOf;
             gridPadre.Columns.Add(columnaOf);
 
@@ -241,7 +241,7 @@ namespace FendaFen.Portable
                 SizeMode = DataGridColumnSizeMode.Stretch
             };
             var plantillaPieza = new DataTemplate();
-            ((IDataTemplate)plantillaPieza).LoadTemplate = new fh { parentValues = new object[] { plantillaPieza, columnaPieza, gridPadre, gridPrincipal, this }, root = this }.LoadDataTemplate;
+            ((IDataTemplate)plantillaPieza).LoadTemplate = templateDosLabel2.CreateContent;
             columnaPieza.CellContentTemplate = plantillaPieza;
             gridPadre.Columns.Add(columnaPieza);
 
@@ -253,7 +253,7 @@ namespace FendaFen.Portable
             };
             columnaParte.SetBinding(DataGridColumn.IsVisibleProperty, "MostrarParte");
             var plantillaParte = new DataTemplate();
-            ((IDataTemplate)plantillaParte).LoadTemplate = new fi { parentValues = new object[] { plantillaParte, columnaParte, gridPadre, gridPrincipal, this }, root = this }.LoadDataTemplate;
+            ((IDataTemplate)plantillaParte).LoadTemplate = CrearPlantillaParte().CreateContent;
             columnaParte.CellContentTemplate = plantillaParte;
             gridPadre.Columns.Add(columnaParte);
 
@@ -264,7 +264,7 @@ namespace FendaFen.Portable
                 SizeMode = DataGridColumnSizeMode.Stretch
             };
             var plantillaOperacion = new DataTemplate();
-            ((IDataTemplate)plantillaOperacion).LoadTemplate = new fj { parentValues = new object[] { plantillaOperacion, columnaOperacion, gridPadre, gridPrincipal, this }, root = this }.LoadDataTemplate;
+            ((IDataTemplate)plantillaOperacion).LoadTemplate = CrearPlantillaOperacion().CreateContent;
             columnaOperacion.CellContentTemplate = plantillaOperacion;
             gridPadre.Columns.Add(columnaOperacion);
 
@@ -276,7 +276,7 @@ namespace FendaFen.Portable
             };
             columnaLote.SetBinding(DataGridColumn.IsVisibleProperty, "MostrarLote");
             var plantillaLote = new DataTemplate();
-            ((IDataTemplate)plantillaLote).LoadTemplate = new fk { parentValues = new object[] { plantillaLote, columnaLote, gridPadre, gridPrincipal, this }, root = this }.LoadDataTemplate;
+            ((IDataTemplate)plantillaLote).LoadTemplate = LoadDataTemplate;
             columnaLote.CellContentTemplate = plantillaLote;
             gridPadre.Columns.Add(columnaLote);
 
@@ -288,7 +288,7 @@ namespace FendaFen.Portable
             };
             columnaColada.SetBinding(DataGridColumn.IsVisibleProperty, "MostrarColada");
             var plantillaColada = new DataTemplate();
-            ((IDataTemplate)plantillaColada).LoadTemplate = new fl { parentValues = new object[] { plantillaColada, columnaColada, gridPadre, gridPrincipal, this }, root = this }.LoadDataTemplate;
+            ((IDataTemplate)plantillaColada).LoadTemplate = LoadColadaDataTemplate;
             columnaColada.CellContentTemplate = plantillaColada;
             gridPadre.Columns.Add(columnaColada);
 
@@ -300,7 +300,7 @@ namespace FendaFen.Portable
             };
             columnaNserie.SetBinding(DataGridColumn.IsVisibleProperty, "MostrarNSerie");
             var plantillaNserie = new DataTemplate();
-            ((IDataTemplate)plantillaNserie).LoadTemplate = new fm { parentValues = new object[] { plantillaNserie, columnaNserie, gridPadre, gridPrincipal, this }, root = this }.LoadDataTemplate;
+            ((IDataTemplate)plantillaNserie).LoadTemplate = SerieTemplate.CreateContent;
             columnaNserie.CellContentTemplate = plantillaNserie;
             gridPadre.Columns.Add(columnaNserie);
 
@@ -311,7 +311,7 @@ namespace FendaFen.Portable
                 SizeMode = DataGridColumnSizeMode.Stretch
             };
             var plantillaCorrectos = new DataTemplate();
-            ((IDataTemplate)plantillaCorrectos).LoadTemplate = new fn { parentValues = new object[] { plantillaCorrectos, columnaCorrectos, gridPadre, gridPrincipal, this }, root = this }.LoadDataTemplate;
+            ((IDataTemplate)plantillaCorrectos).LoadTemplate = CorrectasTemplate.CreateContent;
             columnaCorrectos.CellContentTemplate = plantillaCorrectos;
             gridPadre.Columns.Add(columnaCorrectos);
 
@@ -322,7 +322,7 @@ namespace FendaFen.Portable
                 SizeMode = DataGridColumnSizeMode.Stretch
             };
             var plantillaOperario = new DataTemplate();
-            ((IDataTemplate)plantillaOperario).LoadTemplate = new fo { parentValues = new object[] { plantillaOperario, columnaOperario, gridPadre, gridPrincipal, this }, root = this }.LoadDataTemplate;
+            ((IDataTemplate)plantillaOperario).LoadTemplate = new OperarioTemplate { parentValues = new object[] { plantillaOperario, columnaOperario, gridPadre, gridPrincipal, this }, root = this }.LoadDataTemplate;
             columnaOperario.CellContentTemplate = plantillaOperario;
             gridPadre.Columns.Add(columnaOperario);
 
@@ -333,7 +333,7 @@ namespace FendaFen.Portable
                 SizeMode = DataGridColumnSizeMode.Stretch
             };
             var plantillaFechaFin = new DataTemplate();
-            ((IDataTemplate)plantillaFechaFin).LoadTemplate = new fp { parentValues = new object[] { plantillaFechaFin, columnaFechaFin, gridPadre, gridPrincipal, this }, root = this }.LoadDataTemplate;
+            ((IDataTemplate)plantillaFechaFin).LoadTemplate = new FechaFinTemplate { parentValues = new object[] { plantillaFechaFin, columnaFechaFin, gridPadre, gridPrincipal, this }, root = this }.LoadDataTemplate;
             columnaFechaFin.CellContentTemplate = plantillaFechaFin;
             gridPadre.Columns.Add(columnaFechaFin);
 

@@ -71,6 +71,11 @@ namespace FendaFen.Portable.Auxiliares
             return observableCollection;
         }
 
+        public static System.Collections.ObjectModel.ObservableCollection<T> ToObservableCollection<T>(this IEnumerable<T> enumerable)
+        {
+            return new System.Collections.ObjectModel.ObservableCollection<T>(enumerable);
+        }
+
         public static TimeSpan stringDateFormatToDate(string datstr)
         {
             if (datstr.Contains("dia"))

@@ -6,7 +6,6 @@ using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using System.Collections.ObjectModel;
 using Telerik.XamarinForms.DataGrid;
-using FendaFen.Portable.Persistencia;
 using FendaFen.Portable.Auxiliares;
 using FendaFen.Portable.Models;
 using Telerik.XamarinForms.DataGrid.Commands;

@@ -11,6 +11,7 @@ using Telerik.XamarinForms.Input;
 using Xamarin.Forms;
 using Xamarin.Forms.PlatformConfiguration;
 using Xamarin.Forms.Xaml;
+using Switch = Xamarin.Forms.Switch;
 namespace FendaFen.Portable
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]

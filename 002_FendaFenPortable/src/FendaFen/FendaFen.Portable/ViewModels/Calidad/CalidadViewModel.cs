@@ -206,7 +206,7 @@ namespace FendaFen.Portable.ViewModels.Calidad
                                 {
                                     if (((i - ultimaValidadaOperarioAnterior + 1) % valor.cambioOperario_porcen2) < valor.cambioOperario_porcen1)
                                     {
-                                        var valoresCal2 = new ValorHistoricoCalidad(id: -1, idMaquina: maquinaActual.id, idHistorico_operaciones: valor.idHistoricoOperaciones, idValor: valor.idOFs_Operaciones_Valor, imagen: null, imagen_obj: "", valorFueraLimites: false, comentario: "", comentario_Obj: "", fechaValidacion: DateTime.Now, idOperario: -1, valorFrecuencia: i.ToString(), idOperarioValidacion: -1, esPrimera: false, fechaPrimera: null, version: -1, SoloDecimales: inputarSoloDecimales, tipoFrecuencia: valor.tipoFrecuencia);
+                                        var valoresCal2 = new ValorHistoricoCalidad(-1, maquinaActual.id, valor.idHistoricoOperaciones, valor.idOFs_Operaciones_Valor, null, "", false, "", "", DateTime.Now, -1, i.ToString(), -1, false, null, -1, inputarSoloDecimales, valor.tipoFrecuencia);
                                         listaHistoricoCalidadAuxilia.Add(valoresCal2);
                                     }
                                 }
@@ -215,7 +215,7 @@ namespace FendaFen.Portable.ViewModels.Calidad
                                 {
                                     if (((i - valorComienzoCalFrec1 + 1) % valor.frecuencia1_porcen2) < valor.frecuencia1_porcen1)
                                     {
-                                        var valoresCal = new ValorHistoricoCalidad(id: -1, idMaquina: maquinaActual.id, idHistorico_operaciones: valor.idHistoricoOperaciones, idValor: valor.idOFs_Operaciones_Valor, imagen: null, imagen_obj: "", valorFueraLimites: false, comentario: "", comentario_Obj: "", fechaValidacion: DateTime.Now, idOperario: -1, valorFrecuencia: i.ToString(), idOperarioValidacion: -1, esPrimera: false, fechaPrimera: null, version: -1, SoloDecimales: inputarSoloDecimales, tipoFrecuencia: valor.tipoFrecuencia);
+                                        var valoresCal = new ValorHistoricoCalidad(-1, maquinaActual.id, valor.idHistoricoOperaciones, valor.idOFs_Operaciones_Valor, null, "", false, "", "", DateTime.Now, -1, i.ToString(), -1, false, null, -1, inputarSoloDecimales, valor.tipoFrecuencia);
                                         listaHistoricoCalidadAuxilia.Add(valoresCal);
                                     }
                                 }
@@ -223,7 +223,7 @@ namespace FendaFen.Portable.ViewModels.Calidad
                                 {
                                     if (((i - valorComienzoCalFrec2 + 1) % valor.frecuencia2_porcen2) < valor.frecuencia2_porcen1)
                                     {
-                                        var valoresCal3 = new ValorHistoricoCalidad(id: -1, idMaquina: maquinaActual.id, idHistorico_operaciones: valor.idHistoricoOperaciones, idValor: valor.idOFs_Operaciones_Valor, imagen: null, imagen_obj: "", valorFueraLimites: false, comentario: "", comentario_Obj: "", fechaValidacion: DateTime.Now, idOperario: -1, valorFrecuencia: i.ToString(), idOperarioValidacion: -1, esPrimera: false, fechaPrimera: null, version: -1, SoloDecimales: inputarSoloDecimales, tipoFrecuencia: valor.tipoFrecuencia);
+                                        var valoresCal3 = new ValorHistoricoCalidad(-1, maquinaActual.id, valor.idHistoricoOperaciones, valor.idOFs_Operaciones_Valor, null, "", false, "", "", DateTime.Now, -1, i.ToString(), -1, false, null, -1, inputarSoloDecimales, valor.tipoFrecuencia);
                                         listaHistoricoCalidadAuxilia.Add(valoresCal3);
                                     }
                                 }
@@ -231,7 +231,7 @@ namespace FendaFen.Portable.ViewModels.Calidad
                                 {
                                     if (((i - valorComienzoCalFrec3 + 1) % valor.frecuencia3_porcen2) < valor.frecuencia3_porcen1)
                                     {
-                                        var valoresCal4 = new ValorHistoricoCalidad(id: -1, idMaquina: maquinaActual.id, idHistorico_operaciones: valor.idHistoricoOperaciones, idValor: valor.idOFs_Operaciones_Valor, imagen: null, imagen_obj: "", valorFueraLimites: false, comentario: "", comentario_Obj: "", fechaValidacion: DateTime.Now, idOperario: -1, valorFrecuencia: i.ToString(), idOperarioValidacion: -1, esPrimera: false, fechaPrimera: null, version: -1, SoloDecimales: inputarSoloDecimales, tipoFrecuencia: valor.tipoFrecuencia);
+                                        var valoresCal4 = new ValorHistoricoCalidad(-1, maquinaActual.id, valor.idHistoricoOperaciones, valor.idOFs_Operaciones_Valor, null, "", false, "", "", DateTime.Now, -1, i.ToString(), -1, false, null, -1, inputarSoloDecimales, valor.tipoFrecuencia);
                                         listaHistoricoCalidadAuxilia.Add(valoresCal4);
                                     }
                                 }
@@ -239,7 +239,7 @@ namespace FendaFen.Portable.ViewModels.Calidad
                                 {
                                     if (((i - valorComienzoCalFrec4 + 1) % valor.frecuencia4_porcen2) < valor.frecuencia4_porcen1)
                                     {
-                                        var valoresCal5 = new ValorHistoricoCalidad(id: -1, idMaquina: maquinaActual.id, idHistorico_operaciones: valor.idHistoricoOperaciones, idValor: valor.idOFs_Operaciones_Valor, imagen: null, imagen_obj: "", valorFueraLimites: false, comentario: "", comentario_Obj: "", fechaValidacion: DateTime.Now, idOperario: -1, valorFrecuencia: i.ToString(), idOperarioValidacion: -1, esPrimera: false, fechaPrimera: null, version: -1, SoloDecimales: inputarSoloDecimales, tipoFrecuencia: valor.tipoFrecuencia);
+                                        var valoresCal5 = new ValorHistoricoCalidad(-1, maquinaActual.id, valor.idHistoricoOperaciones, valor.idOFs_Operaciones_Valor, null, "", false, "", "", DateTime.Now, -1, i.ToString(), -1, false, null, -1, inputarSoloDecimales, valor.tipoFrecuencia);
                                         listaHistoricoCalidadAuxilia.Add(valoresCal5);
                                     }
                                 }
@@ -247,7 +247,7 @@ namespace FendaFen.Portable.ViewModels.Calidad
                                 {
                                     if (((i - valorComienzoCalFrec5 + 1) % valor.frecuencia5_porcen2) < valor.frecuencia5_porcen1)
                                     {
-                                        var valoresCal6 = new ValorHistoricoCalidad(id: -1, idMaquina: maquinaActual.id, idHistorico_operaciones: valor.idHistoricoOperaciones, idValor: valor.idOFs_Operaciones_Valor, imagen: null, imagen_obj: "", valorFueraLimites: false, comentario: "", comentario_Obj: "", fechaValidacion: DateTime.Now, idOperario: -1, valorFrecuencia: i.ToString(), idOperarioValidacion: -1, esPrimera: false, fechaPrimera: null, version: -1, SoloDecimales: inputarSoloDecimales, tipoFrecuencia: valor.tipoFrecuencia);
+                                        var valoresCal6 = new ValorHistoricoCalidad(-1, maquinaActual.id, valor.idHistoricoOperaciones, valor.idOFs_Operaciones_Valor, null, "", false, "", "", DateTime.Now, -1, i.ToString(), -1, false, null, -1, inputarSoloDecimales, valor.tipoFrecuencia);
                                         listaHistoricoCalidadAuxilia.Add(valoresCal6);
                                     }
                                 }
@@ -256,7 +256,7 @@ namespace FendaFen.Portable.ViewModels.Calidad
                                     if (((i - valorComienzoCalResto + 1) % valor.resto_porcen2) < valor.resto_porcen1)
                                     {
 
-                                        var valoresCal7 = new ValorHistoricoCalidad(id: -1, idMaquina: maquinaActual.id, idHistorico_operaciones: valor.idHistoricoOperaciones, idValor: valor.idOFs_Operaciones_Valor, imagen: null, imagen_obj: "", valorFueraLimites: false, comentario: "", comentario_Obj: "", fechaValidacion: DateTime.Now, idOperario: -1, valorFrecuencia: i.ToString(), idOperarioValidacion: -1, esPrimera: false, fechaPrimera: null, version: -1, SoloDecimales: inputarSoloDecimales, tipoFrecuencia: valor.tipoFrecuencia);
+                                        var valoresCal7 = new ValorHistoricoCalidad(-1, maquinaActual.id, valor.idHistoricoOperaciones, valor.idOFs_Operaciones_Valor, null, "", false, "", "", DateTime.Now, -1, i.ToString(), -1, false, null, -1, inputarSoloDecimales, valor.tipoFrecuencia);
                                         listaHistoricoCalidadAuxilia.Add(valoresCal7);
                                     }
                                 }
@@ -403,7 +403,7 @@ namespace FendaFen.Portable.ViewModels.Calidad
                                                     {
                                                         if (listaHistoricoValores.Any(x => x.idHistorico_operaciones == val.idHistoricoOperaciones && x.idOFs_Operaciones_Valor == val.idOFs_Operaciones_Valor && x.frecuencia == i.ToString()) == false)
                                                         {
-                                                            var valoresCal = new ValorHistoricoCalidad(id: -1, idMaquina: maquinaActual.id, idHistorico_operaciones: val.idHistoricoOperaciones, idValor: val.idOFs_Operaciones_Valor, imagen: null, imagen_obj: "", valorFueraLimites: false, comentario: "", comentario_Obj: "", fechaValidacion: DateTime.Now, idOperario: -1, valorFrecuencia: i.ToString(), idOperarioValidacion: -1, esPrimera: false, fechaPrimera: null, version: -1, SoloDecimales: inputarSoloDecimales, tipoFrecuencia: val.tipoFrecuencia);
+                                                            var valoresCal = new ValorHistoricoCalidad(-1, maquinaActual.id, val.idHistoricoOperaciones, val.idOFs_Operaciones_Valor, null, "", false, "", "", DateTime.Now, -1, i.ToString(), -1, false, null, -1, inputarSoloDecimales, val.tipoFrecuencia);
                                                             listaCalidadFrecuenciaSaltada.Add(valoresCal);
                                                             listaHistoricoValores.Add(valoresCal);
                                                         }
@@ -439,7 +439,7 @@ namespace FendaFen.Portable.ViewModels.Calidad
                                                 {
                                                     if (listaHistoricoValores.Any(x => x.idHistorico_operaciones == val.idHistoricoOperaciones && x.idOFs_Operaciones_Valor == val.idOFs_Operaciones_Valor && x.frecuencia == i.ToString()) == false)
                                                     {
-                                                        var valoresCal = new ValorHistoricoCalidad(id: -1, idMaquina: maquinaActual.id, idHistorico_operaciones: val.idHistoricoOperaciones, idValor: val.idOFs_Operaciones_Valor, imagen: null, imagen_obj: "", valorFueraLimites: false, comentario: "", comentario_Obj: "", fechaValidacion: DateTime.Now, idOperario: -1, valorFrecuencia: i.ToString(), idOperarioValidacion: -1, esPrimera: false, fechaPrimera: null, version: -1, SoloDecimales: inputarSoloDecimales, tipoFrecuencia: val.tipoFrecuencia);
+                                                        var valoresCal = new ValorHistoricoCalidad(-1, maquinaActual.id, val.idHistoricoOperaciones, val.idOFs_Operaciones_Valor, null, "", false, "", "", DateTime.Now, -1, i.ToString(), -1, false, null, -1, inputarSoloDecimales, val.tipoFrecuencia);
                                                         listaCalidadFrecuenciaSaltada.Add(valoresCal);
                                                         listaHistoricoValores.Add(valoresCal);
                                                     }
@@ -467,7 +467,7 @@ namespace FendaFen.Portable.ViewModels.Calidad
                                                     {
                                                         if (listaHistoricoValores.Any(x => x.idHistorico_operaciones == val.idHistoricoOperaciones && x.idOFs_Operaciones_Valor == val.idOFs_Operaciones_Valor && x.frecuencia == i.ToString()) == false)
                                                         {
-                                                            var valoresCal = new ValorHistoricoCalidad(id: -1, idMaquina: maquinaActual.id, idHistorico_operaciones: val.idHistoricoOperaciones, idValor: val.idOFs_Operaciones_Valor, imagen: null, imagen_obj: "", valorFueraLimites: false, comentario: "", comentario_Obj: "", fechaValidacion: DateTime.Now, idOperario: -1, valorFrecuencia: i.ToString(), idOperarioValidacion: -1, esPrimera: false, fechaPrimera: null, version: -1, SoloDecimales: inputarSoloDecimales, tipoFrecuencia: val.tipoFrecuencia);
+                                                            var valoresCal = new ValorHistoricoCalidad(-1, maquinaActual.id, val.idHistoricoOperaciones, val.idOFs_Operaciones_Valor, null, "", false, "", "", DateTime.Now, -1, i.ToString(), -1, false, null, -1, inputarSoloDecimales, val.tipoFrecuencia);
                                                             listaCalidadFrecuenciaSaltada.Add(valoresCal);
                                                             listaHistoricoValores.Add(valoresCal);
                                                         }
@@ -499,7 +499,7 @@ namespace FendaFen.Portable.ViewModels.Calidad
                                                     {
                                                         if (listaHistoricoValores.Any(x => x.idHistorico_operaciones == val.idHistoricoOperaciones && x.idOFs_Operaciones_Valor == val.idOFs_Operaciones_Valor && x.frecuencia == i.ToString()) == false)
                                                         {
-                                                            var valoresCal = new ValorHistoricoCalidad(id: -1, idMaquina: maquinaActual.id, idHistorico_operaciones: val.idHistoricoOperaciones, idValor: val.idOFs_Operaciones_Valor, imagen: null, imagen_obj: "", valorFueraLimites: false, comentario: "", comentario_Obj: "", fechaValidacion: DateTime.Now, idOperario: -1, valorFrecuencia: i.ToString(), idOperarioValidacion: -1, esPrimera: false, fechaPrimera: null, version: -1, SoloDecimales: inputarSoloDecimales, tipoFrecuencia: val.tipoFrecuencia);
+                                                            var valoresCal = new ValorHistoricoCalidad(-1, maquinaActual.id, val.idHistoricoOperaciones, val.idOFs_Operaciones_Valor, null, "", false, "", "", DateTime.Now, -1, i.ToString(), -1, false, null, -1, inputarSoloDecimales, val.tipoFrecuencia);
                                                             listaCalidadFrecuenciaSaltada.Add(valoresCal);
                                                             listaHistoricoValores.Add(valoresCal);
                                                         }
@@ -534,7 +534,7 @@ namespace FendaFen.Portable.ViewModels.Calidad
                                                 {
                                                     if (listaHistoricoValores.Any(x => x.idHistorico_operaciones == val.idHistoricoOperaciones && x.idOFs_Operaciones_Valor == val.idOFs_Operaciones_Valor && x.frecuencia == i.ToString()) == false)
                                                     {
-                                                        var valoresCal = new ValorHistoricoCalidad(id: -1, idMaquina: maquinaActual.id, idHistorico_operaciones: val.idHistoricoOperaciones, idValor: val.idOFs_Operaciones_Valor, imagen: null, imagen_obj: "", valorFueraLimites: false, comentario: "", comentario_Obj: "", fechaValidacion: DateTime.Now, idOperario: -1, valorFrecuencia: i.ToString(), idOperarioValidacion: -1, esPrimera: false, fechaPrimera: null, version: -1, SoloDecimales: inputarSoloDecimales, tipoFrecuencia: val.tipoFrecuencia);
+                                                        var valoresCal = new ValorHistoricoCalidad(-1, maquinaActual.id, val.idHistoricoOperaciones, val.idOFs_Operaciones_Valor, null, "", false, "", "", DateTime.Now, -1, i.ToString(), -1, false, null, -1, inputarSoloDecimales, val.tipoFrecuencia);
                                                         listaCalidadFrecuenciaSaltada.Add(valoresCal);
                                                         listaHistoricoValores.Add(valoresCal);
                                                     }
@@ -562,7 +562,7 @@ namespace FendaFen.Portable.ViewModels.Calidad
                                                     {
                                                         if (listaHistoricoValores.Any(x => x.idHistorico_operaciones == val.idHistoricoOperaciones && x.idOFs_Operaciones_Valor == val.idOFs_Operaciones_Valor && x.frecuencia == i.ToString()) == false)
                                                         {
-                                                            var valoresCal = new ValorHistoricoCalidad(id: -1, idMaquina: maquinaActual.id, idHistorico_operaciones: val.idHistoricoOperaciones, idValor: val.idOFs_Operaciones_Valor, imagen: null, imagen_obj: "", valorFueraLimites: false, comentario: "", comentario_Obj: "", fechaValidacion: DateTime.Now, idOperario: -1, valorFrecuencia: i.ToString(), idOperarioValidacion: -1, esPrimera: false, fechaPrimera: null, version: -1, SoloDecimales: inputarSoloDecimales, tipoFrecuencia: val.tipoFrecuencia);
+                                                            var valoresCal = new ValorHistoricoCalidad(-1, maquinaActual.id, val.idHistoricoOperaciones, val.idOFs_Operaciones_Valor, null, "", false, "", "", DateTime.Now, -1, i.ToString(), -1, false, null, -1, inputarSoloDecimales, val.tipoFrecuencia);
                                                             listaCalidadFrecuenciaSaltada.Add(valoresCal);
                                                             listaHistoricoValores.Add(valoresCal);
                                                         }
@@ -623,7 +623,7 @@ namespace FendaFen.Portable.ViewModels.Calidad
 
                             for (int i = ultimaFrecuenciaValidada; i < piezasMasParaProcesar + ultimaFrecuenciaValidada; i++)
                             {
-                                var valoresCal2 = new ValorHistoricoCalidad(id: -1, idMaquina: maquinaActual.id, idHistorico_operaciones: valorCa.idHistoricoOperaciones, idValor: valorCa.idOFs_Operaciones_Valor, imagen: null, imagen_obj: "", valorFueraLimites: false, comentario: "", comentario_Obj: "", fechaValidacion: DateTime.Now, idOperario: -1, valorFrecuencia: i.ToString(), idOperarioValidacion: -1, esPrimera: false, fechaPrimera: null, version: -1, SoloDecimales: inputarSoloDecimales, tipoFrecuencia: valorCa.tipoFrecuencia);
+                                var valoresCal2 = new ValorHistoricoCalidad(-1, maquinaActual.id, valorCa.idHistoricoOperaciones, valorCa.idOFs_Operaciones_Valor, null, "", false, "", "", DateTime.Now, -1, i.ToString(), -1, false, null, -1, inputarSoloDecimales, valorCa.tipoFrecuencia);
                                 if (listaHistoricoValores.Any(x => x.frecuencia == i.ToString() && x.idOFs_Operaciones_Valor == valorCa.idOFs_Operaciones_Valor && x.idHistorico_operaciones == valorCa.idHistoricoOperaciones) == false)
                                 {
                                     listaHistoricoCalidadAuxilia2.Add(valoresCal2);

@@ -249,10 +249,10 @@ namespace FendaFen.Portable.ViewModels.Calidad
                     //si contiene una imagen, se sube la imagen y la devolucion se guarda en la variable foto
                     if (valor.myMediaFile != null)
                     {
-                        string retorno = await _calidadService.uploadImage(valor.myMediaFile);
-                        if (!string.IsNullOrEmpty(retorno))
+                        string retornoFoto = await _calidadService.uploadImage(valor.myMediaFile);
+                        if (!string.IsNullOrEmpty(retornoFoto))
                         {
-                            valor.foto = retorno;
+                            valor.foto = retornoFoto;
                         }
                         else
                         {
