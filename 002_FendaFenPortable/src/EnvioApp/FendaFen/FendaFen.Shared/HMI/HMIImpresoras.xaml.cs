@@ -12,7 +12,6 @@ using System.Net.Http;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using MaquinaModel = FendaFen.Portable.Models.MaquinaModel;
 
 namespace FendaFen.Portable
 {
