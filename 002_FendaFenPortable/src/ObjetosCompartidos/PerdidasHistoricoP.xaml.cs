@@ -31,9 +31,9 @@ namespace FendaFen.Portable
         public string refOF { get; set; }
         public string numeroPlano { get; set; }
         public string nombrePrograma { get; set; }
-        [JsonConverter(typeof(LocalDateTimeConverter2))]
+        [JsonConverter(typeof(LocalDateTimeConverter))]
         public DateTime fechaini { get; set; }
-        [JsonConverter(typeof(LocalDateTimeConverter2))]
+        [JsonConverter(typeof(LocalDateTimeConverter))]
         public DateTime fechafin { get; set; }
         public Double tiempoEstimado { get; set; }
         public String descripcion { get; set; }

@@ -4,16 +4,9 @@ using Xamarin.Forms;
 using System.Threading.Tasks;
 using Telerik.XamarinForms.Primitives;
 using Telerik.XamarinForms.Common;
-using FendaFen.Portable.ViewModels.Procesos;
 using System.Net.Http;
-using FendaFen.Portable.Models.ProcesoModel;
-using FendaFen.Portable.Helpers;
-using FendaFen.Portable.DataBase.DataBaseClasses;
-using FendaFen.Portable.ViewModels.WelcomePages;
-using FendaFen.Portable.Services.SignalRClass;
 using static Telerik.XamarinForms.Primitives.RadSideDrawer;
 using Plugin.DeviceInfo;
-using FendaFen.Portable.Models.GlobalObject;
 using Xamarin.Essentials;
 using FendaFen.Portable.Services;
 using FendaFen.Portable.ViewModels.Maquinas;
@@ -46,6 +39,7 @@ namespace FendaFen.Portable
         public MaquinasOffline(MaquinaModel.MaquinaData datosMaquina)
         {
             InitializeComponent();
+            listaParametros.ItemTemplate = new DataTemplate(new om { root = this }.LoadDataTemplate);
             vm = new MaquinaOfflineViewModel(datosMaquina);
             BindingContext = vm;
             int reference = (int)(Application.Current.MainPage.Height*0.9);

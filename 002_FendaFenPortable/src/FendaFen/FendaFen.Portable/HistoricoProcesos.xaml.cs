@@ -2,7 +2,6 @@ using FendaFen.Portable.Auxiliares;
 using FendaFen.Portable.Idiomas;
 using FendaFen.Portable.Models;
 using FendaFen.Portable.Models.MaquinaModel;
-using FendaFen.Portable.Models.MantenimientoModel;
 using FendaFen.Portable.Models.PerdidasModel;
 using Nito.AsyncEx;
 using Plugin.LocalNotifications;
@@ -15,8 +14,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Plugin.Connectivity;
 using Telerik.XamarinForms.DataGrid;
-using FendaFen.Portable.Modelos;
-using FendaFen.Portable.Models.NotasModel;
 using Telerik.XamarinForms.Input;
 using Xamarin.Forms.Internals;
 

@@ -1,6 +1,5 @@
 using FendaFen.Portable.Auxiliares;
 using FendaFen.Portable.Idiomas;
-using FendaFen.Portable.Servicios;
 using Telerik.XamarinForms.Input;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -8,7 +7,6 @@ using Xamarin.Forms.Xaml;
 
 namespace FendaFen.Portable
 {
-	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class MaquinasMecanizado : ContentPage
 	{
 		private object BuscarRecurso(string clave)

@@ -7,7 +7,6 @@ using Telerik.XamarinForms.Chart;
 using FendaFen.Portable.ViewModels.Maquinas;
 using static FendaFen.Portable.Models.MaquinaModel.MaquinaModel;
 using FendaFen.Portable.Models;
-using FendaFen.Portable.Models.GlobalObject;
 using System.Globalization;
 
 namespace FendaFen.Portable
@@ -32,6 +31,7 @@ namespace FendaFen.Portable
 
 
             InitializeComponent();
+            listaParametros.ItemTemplate = new DataTemplate(CrearFilaParametro);
 
             vm = new MaquinaMecanizadoViewModel(datosMaquina);
             BindingContext = vm;
@@ -84,7 +84,7 @@ namespace FendaFen.Portable
 
         void CerrarSesion_Clicked(object sender, EventArgs e)
         {
-            Maquinas.CerrarSesion_Clicked(sender, e);
+            GlobalObject.Maquinas.CerrarSesion_Clicked(sender, e);
         }
 
         protected override void OnDisappearing()

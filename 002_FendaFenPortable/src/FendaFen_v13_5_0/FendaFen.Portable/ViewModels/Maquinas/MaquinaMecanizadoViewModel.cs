@@ -30,7 +30,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using FendaFen.Portable.Auxiliares;
-using FendaFen.Portable.FuncionalidadesCalidad;
 using FendaFen.Portable.FuncionalidadesMaquina;
 using FendaFen.Portable.Idiomas;
 using FendaFen.Portable.Models;
@@ -40,10 +39,7 @@ using FendaFen.Portable.Models.MaquinasModel;
 using FendaFen.Portable.Models.PerdidasModel;
 using FendaFen.Portable.Services;
 using FendaFen.Portable.Services.MaquinasService;
-using FendaFen.Portable.Views.Mantenimientos;
-using FendaFen.Portable.Views.Maquinas;
 using FendaFen.Portable.ViewModels.Maquina;
-using FendaFen.Portable.Views;
 using EzSmb;
 using Newtonsoft.Json;
 using Plugin.Connectivity;
@@ -54,7 +50,6 @@ using Xamarin.Essentials;
 using Xamarin.Forms;
 using static FendaFen.Portable.Models.MaquinaModel.MaquinaModel;
 using static FendaFen.Portable.Models.MaquinasModel.MaquinasModel;
-using static FendaFen.Portable.Views.Maquinas.MaquinasMecanizado;
 
 namespace FendaFen.Portable.ViewModels.Maquinas
 {
@@ -2241,6 +2236,7 @@ namespace FendaFen.Portable.ViewModels.Maquinas
             }
         }
 
+        private Color _bloqueOperacionObservacionesBackgroundColor;
         public Color BloqueOperacionObservacionesBackgroundColor
         {
             get
@@ -2531,6 +2527,7 @@ namespace FendaFen.Portable.ViewModels.Maquinas
                 OnPropertyChanged("LabelNombreIsVisible");
             }
         }
+        private Color _labelNombreTextColor;
         public Color LabelNombreTextColor
         {
             get
