@@ -129,8 +129,15 @@ namespace Xamarin.Forms.Xaml
                 if (view is BindableObject b) NameScope.SetNameScope(b, scope);
             }
             var loader = new XamlLoader(view, assembly, path, new List<object>(), new List<INameScope> { scope });
-            loader.Fill(view, document.Root);
-            loader.ApplyDeferred();
+            try
+            {
+                loader.Fill(view, document.Root);
+                loader.ApplyDeferred();
+            }
+            catch (XamlParseException e) when (path != null && !e.Message.StartsWith(path, StringComparison.Ordinal))
+            {
+                throw new XamlParseException(path + ": " + e.Message, null, e);
+            }
         }
 
         // ---- elements
