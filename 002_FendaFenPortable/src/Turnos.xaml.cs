@@ -1,9 +1,7 @@
 using FendaFen.Portable.Idiomas;
 using FendaFen.Portable.Models;
 using FendaFen.Portable.Models.MaquinaModels;
-using FendaFen.Portable.Models.OperacionesModel;
 using FendaFen.Portable.Models.PerdidasModel;
-using FendaFen.Portable.Models.RangoFechasModel;
 using FendaFen.Portable.Services.MaquinasService;
 using FendaFen.Portable.ViewModels;
 using Newtonsoft.Json;
@@ -83,7 +81,7 @@ namespace FendaFen.Portable
 			}
 			if (tieneOperaciones)
 			{
-				this.TieneOperacionesAbiertas(fichajePos, idMaquina);
+				this.ACCIONcerrarOrden(fichajePos, idMaquina);
 			}
 			else
 			{
@@ -161,7 +159,7 @@ namespace FendaFen.Portable
 					}
 					if (perdidasPendientesGenerales || tieneOperaciones)
 					{
-						alertaMaquina_TienePerdidas_TieneOperaciones(fichajePos, perdidasGenerales, tieneOperaciones);
+						ACCIONJustificar(perdidasGenerales, tieneOperaciones, fichajePos);
 						iniciandoTurno = false;
 						return;
 					}

@@ -59,7 +59,7 @@ namespace Telerik.XamarinForms.Input
 
     public class RadListPicker : RadPickerBase, IRowsView
     {
-        public static readonly BindableProperty ItemsSourceProperty = Prop.Of<RadListPicker, IEnumerable>(nameof(ItemsSource));
+        public static readonly BindableProperty ItemsSourceProperty = Prop.Of<RadListPicker, IList>(nameof(ItemsSource));
         public static readonly BindableProperty SelectedItemProperty = Prop.Of<RadListPicker, object>(nameof(SelectedItem), null, (p, o, n) => p.OnSelectionChanged(), BindingMode.TwoWay);
         public static readonly BindableProperty DisplayMemberPathProperty = Prop.Of<RadListPicker, string>(nameof(DisplayMemberPath));
         public static readonly BindableProperty ItemTemplateProperty = Prop.Of<RadListPicker, DataTemplate>(nameof(ItemTemplate));
@@ -67,7 +67,7 @@ namespace Telerik.XamarinForms.Input
         public static readonly BindableProperty SelectedItemStyleProperty = Prop.Of<RadListPicker, Style>(nameof(SelectedItemStyle));
         public static readonly BindableProperty SelectionHighlightStyleProperty = Prop.Of<RadListPicker, Style>(nameof(SelectionHighlightStyle));
 
-        public IEnumerable ItemsSource { get => (IEnumerable)GetValue(ItemsSourceProperty); set => SetValue(ItemsSourceProperty, value); }
+        public IList ItemsSource { get => (IList)GetValue(ItemsSourceProperty); set => SetValue(ItemsSourceProperty, value); }
         public object SelectedItem { get => GetValue(SelectedItemProperty); set => SetValue(SelectedItemProperty, value); }
         public string DisplayMemberPath { get => (string)GetValue(DisplayMemberPathProperty); set => SetValue(DisplayMemberPathProperty, value); }
         public DataTemplate ItemTemplate { get => (DataTemplate)GetValue(ItemTemplateProperty); set => SetValue(ItemTemplateProperty, value); }

@@ -1,4 +1,3 @@
-using FendaFen.Portable.Models.ZentariaModel;
 using System;
 using System.Collections.Generic;
 using Xamarin.Forms;

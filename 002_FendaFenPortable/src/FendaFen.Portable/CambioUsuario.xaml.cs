@@ -10,7 +10,6 @@ using FendaFen.Portable.Services;
 using Xamarin.Essentials;
 using Nito.AsyncEx;
 using System.Linq;
-using Login;
 using FendaFen.Portable.Models;
 
 namespace FendaFen.Portable

@@ -1,9 +1,6 @@
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using FendaFen.Portable.Extensions;
-using FendaFen.Portable.Models.IncidenciasXaml;
 using static FendaFen.Portable.Models.MaquinaModel.MaquinaModel;
-using FendaFen.Portable.Herramientas;
 
 namespace FendaFen.Portable
 {

@@ -345,7 +345,7 @@ namespace FendaFen.Portable
 
                     if (!Device.RuntimePlatform.Equals("UWP"))
                     {
-                        List<versionesCompatibles> configMaquinas = await configuracionMaquinasService.obtenerActualizacionesCompatibles();
+                        ObservableCollection<versionesCompatibles> configMaquinas = await configuracionMaquinasService.obtenerActualizacionesCompatibles();
 
                         if (configMaquinas.Where(element => element.version.Equals(GlobalObject.UserData.versionApp)).Count() <= 0)
                         {
@@ -564,46 +564,6 @@ namespace FendaFen.Portable
             }
                 
                
-        }
-        public class permisos
-        {
-            public List<itemPermisos> d;
-            public List<itemMaquinas> maquinas;
-        }
-        public class itemPermisos
-        {
-
-            public string idMaquinas;
-            public string permisoMaquinas;
-        }
-        public class itemMaquinas
-        {
-            public Int32 id;
-            public Int32 idMaquina;
-            public bool menuInicio;
-            public bool menuFueraTaller;
-            public bool menuCambioMonitor;
-            public bool menuMes;
-            public bool menuHerramientas;
-            public bool menuMantenimiento;
-            public bool menuManualUsuario;
-            public bool menuVisualizadorPlanos;
-            public bool menuLibrerias;
-            public bool menuAutodiagnostico;
-            public bool roturaHerramienta;
-            public bool cambioPlaca;
-            public bool progPlanificados;
-            public bool herramientaPlanificada;
-            public bool mantenimiento;
-            public bool preparacion;
-            public bool alarma;
-            public bool ejecucion;
-            public bool controlRepeticiones;
-            public bool asignarOperaciones;
-            public Int32 notas;
-            public Int32 adminHMI;
-            public bool ocultarParte;
-            public bool avisoProcesoSinIdentificar;
         }
         class Token
         {

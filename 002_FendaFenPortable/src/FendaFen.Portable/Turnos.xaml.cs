@@ -9,7 +9,6 @@ using Telerik.XamarinForms.Primitives;
 using Telerik.XamarinForms.Input;
 using Telerik.XamarinForms.DataControls;
 using System.Collections.ObjectModel;
-using FendaFen.Portable.ClasesJson;
 using System.Net.Http;
 using FendaFen.Portable.Helpers;
 using Plugin.Media;
@@ -17,18 +16,13 @@ using Plugin.Media.Abstractions;
 using Xamarin.Essentials;
 using Plugin.Connectivity;
 using FendaFen.Portable.Clases;
-using FendaFen.Portable.ModelosBBDD;
 using Telerik.XamarinForms.DataControls.ListView;
 using System.Net.WebSockets;
 using Newtonsoft.Json;
 using System.Runtime.Serialization;
-using FendaFen.Portable.ClasesJson.ZENTARIA2;
-using static FendaFen.Portable.MenuArmazonero;
-using FendaFen.Portable.Popup;
 using Xamarin.Forms.StyleSheets;
 
 using FendaFen.Portable.Auxiliares;
-using FendaFen.Portable.ClasesJson.Models;
 
 namespace FendaFen.Portable
 {
@@ -47,7 +41,6 @@ namespace FendaFen.Portable
         }
     }
 
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class Turnos : ContentPage
     {
         Grid MaquinasTurnos;
@@ -88,7 +81,7 @@ namespace FendaFen.Portable
             Style selectionHighlightStyle = new Style(typeof(RadBorder));
             selectionHighlightStyle.Setters.Add(new Setter { Property = RadBorder.BorderColorProperty, Value = Color.FromHex("#00B5DC") });
             selectionHighlightStyle.Setters.Add(new Setter { Property = RadBorder.BorderThicknessProperty, Value = new Thickness(1) });
-            selectionHighlightStyle.Setters.Add(new Setter { Property = Layout.PaddingProperty, Value = new Thickness(0, 6, 0, 6) });
+            selectionHighlightStyle.Setters.Add(new Setter { Property = Xamarin.Forms.Layout.PaddingProperty, Value = new Thickness(0, 6, 0, 6) });
             selectionHighlightStyle.Setters.Add(new Setter { Property = VisualElement.HeightRequestProperty, Value = 40d });
             selectionHighlightStyle.Setters.Add(new Setter { Property = View.VerticalOptionsProperty, Value = LayoutOptions.Center });
             Resources.Add("selectionHighlightStyle", selectionHighlightStyle);
@@ -126,7 +119,7 @@ namespace FendaFen.Portable
                     Span = 3,
                     VerticalItemSpacing = 5
                 },
-                ItemTemplate = new DataTemplate(new PlantillaTurnoMaquina { root = this }.LoadDataTemplate)
+                ItemTemplate = new DataTemplate(new wf { root = this }.LoadDataTemplate)
             };
             MaquinaslogueableslistView.SetBinding(ItemsView.ItemsSourceProperty, "TurnosMaquina");
             ContenidoGrid.Children.Add(MaquinaslogueableslistView);
@@ -301,18 +294,6 @@ namespace FendaFen.Portable
             return null;
         }
 
-        async void handle_cambio_tipo(object sender, EventArgs e)
-        {
-            comboFechaIni.SelectionHighlightStyle = spinnerStyle;
-            comboFechaFin.SelectedItemStyle = spinnerStyle;
-        }
-
-        async void handle_cambio_tipo_fin(object sender, EventArgs e)
-        {
-            comboFechaFin.SelectionHighlightStyle = spinnerStyle;
-            comboFechaIni.SelectedItemStyle = spinnerStyle;
-        }
-
         string idmaquinaturnos = "";
 
         //---------------------------------------------------
@@ -361,12 +342,6 @@ namespace FendaFen.Portable
 
             PopUpCargaStack.IsVisible = false;
             PopUpCarga.IsRunning = false;
-        }
-
-        private void Handle_Cancelar_Turnos(object sender, EventArgs e)
-        {
-            //ocultar popUp
-            PopUpHoras.IsVisible = false;
         }
     }
 }

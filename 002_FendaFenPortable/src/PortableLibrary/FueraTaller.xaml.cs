@@ -13,8 +13,6 @@ using FendaFen.Portable.Clases;
 
 namespace FendaFen.Portable
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
-
     public partial class FueraTaller : ContentPage
     {
         #region Variables
@@ -47,11 +45,6 @@ namespace FendaFen.Portable
         #endregion
 
         #region constructor
-
-        public FueraTaller()
-        {
-            InitializeComponent();
-        }
 
         #endregion
 
@@ -165,11 +158,7 @@ namespace FendaFen.Portable
             {
                 HeaderStyle = (DataGridColumnHeaderStyle)Recurso("Cabecera-datagrid-SinFiltro")
             };
-            var plantilla = new PlantillaCelda();
-            var plantillaCelda = new DataTemplate(plantilla.LoadDataTemplate);
-            plantilla.parentValues = new object[] { plantillaCelda, columnaPlantilla, gridFueraTaller, gridDatos, contenedorFilas, contenedor, gridPrincipal, Drawer, this };
-            plantilla.root = this;
-            columnaPlantilla.CellContentTemplate = plantillaCelda;
+            columnaPlantilla.CellContentTemplate = SeleccionadoTemplate;
             gridFueraTaller.Columns.Add(columnaPlantilla);
 
             gridFueraTaller.Columns.Add(CrearColumnaTexto("refOF", Idiomas.LangFile.OF));
@@ -339,168 +328,9 @@ namespace FendaFen.Portable
 
         #region Botones
 
-        /// <summary>
-        /// Al pulsar el boton se hara una operacion que dependera de la seleccion en el datagrid para dar la entradad a la operacion de fuera(funcion en Fuera.cs)
-        /// si hay 0 lineas en el datagrid se mostrara un mensaje
-        /// si hay mas de una mensaje de solo se puede seleccionar 1 operacion para entrar en operacion
-        /// </summary>
-        /// <param name="sender"></param>
-        /// <param name="e"></param>
-        public void DarEntrada(object sender, EventArgs e)
-        {
-
-            //si la cantidad de lineas en el datagrid es 0
-            if (gridFueraTaller.ItemsSource == null || ((IEnumerable)gridFueraTaller.ItemsSource).Cast<object>().Count() == 0)
-            {
-                DisplayAlert("Error", "No hay ninguna operación en el taller", "Ok");
-            }
-            else
-            {
-                //tratamos de hacerlo en un try para manetener en caso de fallo no cerrar la aplicacion
-                try
-                {
-                    //recogemos la selecionada entre las filas mostradas
-                    var _Fuera =
-                        (FendaFen.Portable.Clases.Fuera)gridFueraTaller.SelectedItem;
-                    //llamamos a la funcion que dara entrada a la operacion
-                    _Fuera.EntrarEnOperacion();
-
-                    //llamamos al popup que mostrara la pagina que dara en entrada a seleccionar derivacion
-                    var master = Navigation.NavigationStack[0];
-                    Navigation.InsertPageBefore(master, this);
-                    this.Navigation.PopModalAsync();
-                }
-                catch (Exception e2)
-                {
-                    DisplayAlert("Error", "No ha seleccionado operación", "Ok");
-                }
-            }
-        }
-
-        /// <summary>
-        /// Al pulsar el boton se hara una operacion que dependera de la seleccion en el datagrid para dar la entradad a la operacion de fuera (funcion en Fuera.cs)
-        /// si hay 0 lineas en el datagrid se mostrara un mensaje
-        /// si hay mas de una mensaje de solo se puede seleccionar 1 operacion para sacar de operacion
-        /// </summary>
-        /// <param name="sender"></param>
-        /// <param name="e"></param>
-        public void DarSalida(object sender, EventArgs e)
-        {
-
-            //si la cantidad de lineas en el datagrid es 0
-            if (gridFueraTaller.ItemsSource == null || ((IEnumerable)gridFueraTaller.ItemsSource).Cast<object>().Count() == 0)
-            {
-                DisplayAlert("Error", "No hay ninguna operación en el taller", "Ok");
-            }
-            else
-            {
-                //tratamos de hacerlo en un try para manetener en caso de fallo no cerrar la aplicacion
-                try
-                {
-                    //recogemos la selecionada entre las filas mostradas
-
-                    var _Fuera =
-                        (FendaFen.Portable.Clases.Fuera)gridFueraTaller.SelectedItem;
-                    //llamamos a la funcion que sacara de operacion
-                    _Fuera.SacarDeOperacion();
-                    DisplayAlert("Atención", "Operación dada como finalizada", "Ok");
-                }
-                catch (Exception e2)
-                {
-                    DisplayAlert("Error", "No ha seleccionado operación", "Ok");
-                }
-            }
-        }
-
         #endregion
 
-        /// <summary>
-        /// Funcion que se ejecuta al cambiar el valor de los switch y dependiendo del
-        /// valor car4ga la lista activa de objetos fuera y la mete en el datagrid
-        /// </summary>
-        /// <param name="sender"></param>
-        /// <param name="e"></param>
-        void aplicarFiltro(object sender, ToggledEventArgs e)
-        {
-            if (ToggleSinSalida.IsToggled && ToggleFuera.IsToggled)
-                Fueras = BBDD.BBDD.GetOpensBySalidaNula();
-            if (ToggleSinSalida.IsToggled && !ToggleFuera.IsToggled)
-                Fueras = BBDD.BBDD.GetOpensBySalidaNulaSinSalida();
-            if (!ToggleSinSalida.IsToggled && ToggleFuera.IsToggled)
-                Fueras = BBDD.BBDD.GetOpensBySalidaSinSalida();
-            if (!ToggleSinSalida.IsToggled && !ToggleFuera.IsToggled)
-                Fueras = null;
-            gridFueraTaller.ItemsSource = Fueras;
-        }
-
-
         #region Menú
-
-        /// <summary>
-        /// Funciones que se ejecutan al pulsar en cada una de las seciones del menu
-        /// </summary>
-        /// <param name="sender"></param>
-        /// <param name="e"></param>
-        // Método que se ejecuta al pulsar LecturaEscritura en el slider
-        public void LecturaEscritura_Clicked(object sender, EventArgs e)
-        {
-            Drawer.IsOpen = !Drawer.IsOpen;
-            Navigation.PushAsync(new LecturaEscritura());
-        }
-        // Método que se ejecuta al pulsar Turnos en el slider
-        public void Turnos_clicked(object sender, EventArgs e)
-        {
-            Drawer.IsOpen = !Drawer.IsOpen;
-            Navigation.PushAsync(new Turnos());
-        }
-        // Método que se ejecuta al pulsar Maquinas en el slider
-        public void Maquina_clicked(object sender, EventArgs e)
-        {
-            Drawer.IsOpen = !Drawer.IsOpen;
-            Navigation.PushAsync(new Maquinas());
-        }
-        // Método que se ejecuta al pulsar Manuales en el slider
-        public void Manuales_clicked(object sender, EventArgs e)
-        {
-            Drawer.IsOpen = !Drawer.IsOpen;
-            Navigation.PushAsync(new Manuales());
-        }
-        // Método que se ejecuta al pulsar Alarmas en el slider
-        public void Alarmas_clicked(object sender, EventArgs e)
-        {
-            Drawer.IsOpen = !Drawer.IsOpen;
-            Navigation.PushAsync(new Alarmas());
-        }
-        // Método que se ejecuta al pulsar Mantenimientos en el slider
-        public void Mantenimiento_clicked(object sender, EventArgs e)
-        {
-            Drawer.IsOpen = !Drawer.IsOpen;
-            Navigation.PushAsync(new Mantenimientos());
-        }
-        // Método que se ejecuta al pulsar Procesos en el slider
-        public void HProcesos_clicked(object sender, EventArgs e)
-        {
-            Drawer.IsOpen = !Drawer.IsOpen;
-            Navigation.PushAsync(new Procesos());
-        }
-        // Método que se ejecuta al pulsar Notas en el slider
-        public void Notas_clicked(object sender, EventArgs e)
-        {
-            Drawer.IsOpen = !Drawer.IsOpen;
-            Navigation.PushAsync(new Notas());
-        }
-        // Método que se ejecuta al pulsar Maquinas en el slider
-        public void MaquinasActivas_clicked(object sender, EventArgs e)
-        {
-            Drawer.IsOpen = !Drawer.IsOpen;
-            Navigation.PushAsync(new Maquinas());
-        }
-        // Método que se ejecuta al pulsar Ajustes en el slider
-        public void Ajustes_Clicked(object sender, EventArgs e)
-        {
-            Drawer.IsOpen = !Drawer.IsOpen;
-            Navigation.PushAsync(new Ajustes());
-        }
 
         #endregion
 

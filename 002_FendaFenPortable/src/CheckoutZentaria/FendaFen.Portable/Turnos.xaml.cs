@@ -260,7 +260,7 @@ namespace FendaFen.Portable
                         GlobalObject.ListaFichajes.data[indexAux].activoTemp = false;
 
                         Device.BeginInvokeOnMainThread(() => {
-                            AlertasCerrarTurnoOtro(aviso, terminados, idMaquinas, notas, operario);
+                            alertaTurnoOccupado(indexAux, aviso, operario, terminados, idMaquinas, notas);
                         });
                     }
                 }

@@ -847,6 +847,12 @@ namespace FendaFen.Portable.Idiomas {
             }
         }
         
+        public static string DatosPartes {
+            get {
+                return ResourceManager.GetString("DatosPartes", resourceCulture);
+            }
+        }
+        
         public static string DebeCompletarInformacion {
             get {
                 return ResourceManager.GetString("DebeCompletarInformacion", resourceCulture);

@@ -1,4 +1,3 @@
-using FendaFen.Portable.Api;
 using FendaFen.Portable.Idiomas;
 using FendaFen.Portable.Models;
 using Nito.AsyncEx;

@@ -1,6 +1,5 @@
 using FendaFen.Portable.Auxiliares;
 using FendaFen.Portable.Idiomas;
-using FendaFen.Portable.Model;
 using FendaFen.Portable.modelo.cargadores;
 using FendaFen.Portable.modelo;
 using Plugin.Media;
@@ -26,23 +25,6 @@ namespace FendaFen.Portable
         StackLayout CerrarSesion_Cancelar;
         StackLayout CerrarSesion_Aceptar;
         StackLayout PopUpCargaStack;
-
-        public CerrarSesionMaquinas()
-        {
-            width = Constantes.width;
-            height = Constantes.height;
-
-            InitializeComponent();
-
-            this.Title = LangFile.DatosPartes;
-
-            NavigationPage.SetHasNavigationBar(this, false);
-
-            this.BindingContext = this;
-            MaquinaslistView.ItemsSource = CIS.servicioCIS.testtttttt;
-            CargarOperario();
-            cargarMaquinasCerr();
-        }
 
         public CerrarSesionMaquinas(int sinOperario)
         {
@@ -161,7 +143,7 @@ namespace FendaFen.Portable
                     Span = 1,
                     VerticalItemSpacing = 7
                 },
-                ItemTemplate = new DataTemplate(CrearPlantillaMaquina)
+                ItemTemplate = new DataTemplate(new gt { root = this }.LoadDataTemplate)
             };
             MaquinaslistView.SetBinding(ItemsView.ItemsSourceProperty, new Binding("MaquinasGrid"));
             bloqueMaquinas.Children.Add(MaquinaslistView);

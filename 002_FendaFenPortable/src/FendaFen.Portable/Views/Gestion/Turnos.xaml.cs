@@ -9,10 +9,6 @@ using FendaFen.Portable.Services;
 using FendaFen.Portable.Services.MaquinasService;
 using FendaFen.Portable.ViewModels;
 using FendaFen.Portable.ViewModels.TurnosViewModel;
-using FendaFen.Portable.Views.Maquinas.Extrusoras;
-using FendaFen.Portable.Views.Maquinas.HornosInduccion;
-using FendaFen.Portable.Views.Maquinas.Impresoras;
-using FendaFen.Portable.Views.Maquinas.Inyectoras;
 using Newtonsoft.Json;
 using Nito.AsyncEx;
 using System;
@@ -142,7 +138,7 @@ namespace FendaFen.Portable
                     }
                     if (tieneOperacionesAbiertas)
                     {
-                        TieneOperacionesAbiertas(indexMaquina, idMaquina);
+                        ACCIONcerrarOrden(indexMaquina, idMaquina);
                     }
                     else
                     {
@@ -295,7 +291,7 @@ namespace FendaFen.Portable
                         aviso = aviso + " " + LangFile.CerrarAOtro;
                         Device.BeginInvokeOnMainThread(() =>
                         {
-                            AlertasCerrarTurnoOtro(aviso, new List<int> { idMaquinaSeleccionada }, new List<int> { idMaquinaSeleccionada }, new List<string>(), resp.operario);
+                            alertaTurnoOccupado(GlobalObject.ListaFichajes.data.FindIndex(x => x.idMaquina == idMaquinaSeleccionada), aviso, resp.operario, new List<int> { idMaquinaSeleccionada }, new List<int> { idMaquinaSeleccionada }, new List<string>());
                         });
                         iniciandoTurno = false;
                     }
@@ -315,7 +311,7 @@ namespace FendaFen.Portable
             {
                 Auxiliares.Timer.GetInstance(300);
                 PopUpHoras.IsVisible = false;
-                AceptarTerminarTurnos(objGlobal);
+                AceptarTerminarTurnos(objGlobal, false);
             }
         }
 

@@ -1,4 +1,3 @@
-using FendaFen.Portable.Expansiones;
 using FendaFen.Portable.Idiomas;
 using FendaFen.Portable.Models;
 using FendaFen.Portable.Models.CerrarSesion;
@@ -7,7 +6,6 @@ using FendaFen.Portable.Models.PerdidasModel;
 using FendaFen.Portable.Models.TurnosModel;
 using FendaFen.Portable.Services;
 using FendaFen.Portable.Services.MaquinasService;
-using FendaFen.Portable.Vistas;
 using Plugin.LocalNotifications;
 using Plugin.LocalNotifications.Abstractions;
 using System;

@@ -1,7 +1,5 @@
-using FendaFen.Portable.Comunicaciones;
-using FendaFen.Portable.Comunicaciones.Multi;
 using FendaFen.Portable.Idiomas;
-using FendaFen.Portable.Interface;
+using PerdidasModel = FendaFen.Portable.Models.PerdidasModel;
 using FendaFen.Portable.Models;
 using Newtonsoft.Json;
 using System;
@@ -142,7 +140,7 @@ namespace FendaFen.Portable
             if (tieneOperacionesAbiertas)
             {
                 int idMaquina1 = ListaFichajes.data[indexMaquina].idMaquina;
-                TieneOperacionesAbiertas(indexMaquina, idMaquina1);
+                ACCIONcerrarOrden(indexMaquina, idMaquina1);
             }
         }
     }

@@ -1,4 +1,4 @@
-using FendaFen.Portable.Models.GlobalObject;
+using static FendaFen.Portable.Models.GlobalObject;
 using FendaFen.Portable.ViewModels.CerrarSesion;
 using System;
 using Xamarin.Forms;

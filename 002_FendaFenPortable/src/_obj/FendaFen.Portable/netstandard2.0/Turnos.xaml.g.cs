@@ -8,6 +8,8 @@ namespace FendaFen.Portable {
 
     public partial class Turnos : ContentPage {
         private sealed partial class wf {
+            internal Turnos root;
+
             internal object LoadDataTemplate() {
                 var gridContenedor = new Grid();
                 var nameScope = new NameScope();

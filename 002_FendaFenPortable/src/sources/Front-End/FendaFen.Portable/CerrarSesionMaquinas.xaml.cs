@@ -10,6 +10,8 @@ namespace FendaFen.Portable
   {
     private sealed partial class gt
     {
+      internal CerrarSesionMaquinas root;
+
       internal object LoadDataTemplate()
       {
         var parentView = new Grid() {
