@@ -38,7 +38,19 @@ namespace Xamarin.Forms.Build
                 .Where(t => t.Path.EndsWith(".xaml", StringComparison.OrdinalIgnoreCase))
                 .Select((t, ct) => Read(t.Path, t.GetText(ct)?.ToString()))
                 .Where(p => p != null);
-            context.RegisterSourceOutput(pages.Combine(context.CompilationProvider), (spc, pair) => Emit(spc, pair.Left, pair.Right));
+            context.RegisterSourceOutput(pages.Collect().Combine(context.CompilationProvider), (spc, pair) =>
+            {
+                // one class from one file: a second XAML for the same x:Class is reported, not built
+                foreach (var group in pair.Left.GroupBy(p => p.ClassName ?? p.Path))
+                {
+                    var files = group.OrderBy(p => p.Path, StringComparer.Ordinal).ToList();
+                    if (files.Count > 1)
+                        spc.ReportDiagnostic(Diagnostic.Create(new DiagnosticDescriptor("XFG002", "Two XAML files for one class",
+                            "{0} is the x:Class of {1}; only the first is built", "Xaml", DiagnosticSeverity.Error, true), Location.None,
+                            group.Key, string.Join(", ", files.Select(f => f.Path))));
+                    Emit(spc, files[0], pair.Right);
+                }
+            });
         }
 
         static Page Read(string path, string text)
