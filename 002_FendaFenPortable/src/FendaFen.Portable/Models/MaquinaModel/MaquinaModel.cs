@@ -207,6 +207,7 @@ namespace FendaFen.Portable.Models.MaquinaModel
             public int id { get; set; }
             public int idMaquinas_parametros { get; set; }
             public int idOperario { get; set; }
+            public string nombre { get; set; }
             public string valor { get; set; }
             public string valorAntiguo { get; set; }
             public DateTime fecha { get; set; }
