@@ -24,6 +24,12 @@ namespace Telerik.XamarinForms.Primitives
         public Thickness CornerRadius { get => (Thickness)GetValue(CornerRadiusProperty); set => SetValue(CornerRadiusProperty, value); }
     }
 
+    // The popups' base: its IsOpen is the popup's.
+    public abstract class PopupBase : View
+    {
+        public static BindableProperty IsOpenProperty => RadPopup.IsOpenProperty;
+    }
+
     [ContentProperty(nameof(Content))]
     public class RadPopup : View
     {

@@ -155,6 +155,14 @@ namespace Xamarin.Forms.Internals
         void UnregisterName(string name);
     }
 
+    public static class EnumerableExtensions
+    {
+        public static void ForEach<T>(this IEnumerable<T> enumeration, Action<T> action)
+        {
+            foreach (var item in enumeration) action(item);
+        }
+    }
+
     // The arguments of an event that carries one value.
     public class EventArg<T> : EventArgs
     {

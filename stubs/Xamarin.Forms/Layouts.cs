@@ -169,6 +169,11 @@ namespace Xamarin.Forms
         All = PositionProportional | SizeProportional
     }
 
+    public interface IAbsoluteList<T> : IList<T> where T : View
+    {
+        void Add(View view, Rectangle bounds, AbsoluteLayoutFlags flags = AbsoluteLayoutFlags.None);
+    }
+
     public class AbsoluteLayout : Layout<View>
     {
         // A width or height that the child's own size gives.
@@ -182,6 +187,40 @@ namespace Xamarin.Forms
         public static void SetLayoutBounds(BindableObject bindable, Rectangle bounds) => bindable.SetValue(LayoutBoundsProperty, bounds);
         public static AbsoluteLayoutFlags GetLayoutFlags(BindableObject bindable) => (AbsoluteLayoutFlags)bindable.GetValue(LayoutFlagsProperty);
         public static void SetLayoutFlags(BindableObject bindable, AbsoluteLayoutFlags flags) => bindable.SetValue(LayoutFlagsProperty, flags);
+
+        readonly AbsoluteChildren children;
+
+        public AbsoluteLayout() => children = new AbsoluteChildren(base.Children);
+
+        public new IAbsoluteList<View> Children => children;
+
+        // The children of an absolute layout, with the way to add a child at its bounds.
+        sealed class AbsoluteChildren : IAbsoluteList<View>
+        {
+            readonly IList<View> inner;
+            public AbsoluteChildren(IList<View> inner) => this.inner = inner;
+
+            public void Add(View view, Rectangle bounds, AbsoluteLayoutFlags flags = AbsoluteLayoutFlags.None)
+            {
+                SetLayoutBounds(view, bounds);
+                SetLayoutFlags(view, flags);
+                inner.Add(view);
+            }
+
+            public View this[int index] { get => inner[index]; set => inner[index] = value; }
+            public int Count => inner.Count;
+            public bool IsReadOnly => false;
+            public void Add(View item) => inner.Add(item);
+            public void Clear() => inner.Clear();
+            public bool Contains(View item) => inner.Contains(item);
+            public void CopyTo(View[] array, int arrayIndex) => inner.CopyTo(array, arrayIndex);
+            public IEnumerator<View> GetEnumerator() => inner.GetEnumerator();
+            public int IndexOf(View item) => inner.IndexOf(item);
+            public void Insert(int index, View item) => inner.Insert(index, item);
+            public bool Remove(View item) => inner.Remove(item);
+            public void RemoveAt(int index) => inner.RemoveAt(index);
+            IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+        }
     }
 
     public enum FlexDirection { Row, RowReverse, Column, ColumnReverse }
