@@ -69,7 +69,7 @@ namespace FendaFen.Portable
                 },
                 ItemTemplate = new DataTemplate(() =>
                 {
-                    return new Grid();
+                    return LoadDataTemplate();
                 }),
             };
             RadList_ValoresPieza1.SetBinding(RadListView.ItemsSourceProperty, "ListaHistoricoCotas");
