@@ -29,6 +29,8 @@ namespace Xamarin.Forms.Build
         {
             public string Path, ClassName, BaseType;
             public List<(string Name, string Type, string Modifier)> Fields = new List<(string, string, string)>();
+            // attributes that may name a handler: element type, attribute, method, line, column
+            public List<(string Type, string Event, string Method, int Line, int Column)> Handlers = new List<(string, string, string, int, int)>();
             public string Error;
         }
 
@@ -59,13 +61,21 @@ namespace Xamarin.Forms.Build
             var page = new Page { Path = path };
             try
             {
-                var root = XDocument.Parse(text).Root;
+                var root = XDocument.Parse(text, LoadOptions.SetLineInfo).Root;
                 var cls = XAttr(root, "Class");
                 if (cls == null) return null;
                 page.ClassName = cls;
                 page.BaseType = TypeName(root, root);
-                foreach (var e in root.Descendants())
+                foreach (var e in root.DescendantsAndSelf())
                 {
+                    if (!e.Name.LocalName.Contains("."))
+                        foreach (var a in e.Attributes().Where(a => a.Name.Namespace == XNamespace.None && !a.Name.LocalName.Contains(".")
+                            && System.Text.RegularExpressions.Regex.IsMatch(a.Value, @"^[A-Za-z_]\w*$")))
+                        {
+                            var line = (System.Xml.IXmlLineInfo)a;
+                            page.Handlers.Add((ClrName(e.Name, e).Substring(8), a.Name.LocalName, a.Value, line.LineNumber, line.LinePosition));
+                        }
+                    if (e == root) continue;
                     var name = XAttr(e, "Name");
                     if (name == null || InTemplate(e, root)) continue;
                     var modifier = (XAttr(e, "FieldModifier") ?? "private").ToLowerInvariant();
@@ -122,6 +132,26 @@ namespace Xamarin.Forms.Build
             return "global::" + ns + "." + name.LocalName;
         }
 
+        // An event named in XAML is bound to a method of the class: a method missing there is reported (warning XFG003),
+        // as the page would fail to load.
+        static void CheckHandlers(SourceProductionContext spc, Page page, INamedTypeSymbol cls, Compilation compilation)
+        {
+            foreach (var h in page.Handlers)
+            {
+                var type = compilation.GetTypeByMetadataName(h.Type);
+                bool isEvent = false;
+                for (var t = type; t != null && !isEvent; t = t.BaseType) isEvent = t.GetMembers(h.Event).OfType<IEventSymbol>().Any();
+                if (!isEvent) continue;
+                bool found = false;
+                for (var t = (INamedTypeSymbol)cls; t != null && !found; t = t.BaseType) found = t.GetMembers(h.Method).OfType<IMethodSymbol>().Any();
+                if (found) continue;
+                var position = new LinePosition(h.Line - 1, h.Column - 1);
+                spc.ReportDiagnostic(Diagnostic.Create(new DiagnosticDescriptor("XFG003", "Handler not found",
+                    "No method {0} found on type {1} for the event {2}", "Xaml", DiagnosticSeverity.Warning, true),
+                    Location.Create(page.Path, new TextSpan(0, 0), new LinePositionSpan(position, position)), h.Method, page.ClassName, h.Event));
+            }
+        }
+
         static void Emit(SourceProductionContext spc, Page page, Compilation compilation)
         {
             if (page.Error != null)
@@ -131,6 +161,7 @@ namespace Xamarin.Forms.Build
                 return;
             }
             var existing = compilation.GetTypeByMetadataName(page.ClassName);
+            if (existing != null) CheckHandlers(spc, page, existing, compilation);
             if (existing != null && existing.GetMembers("InitializeComponent").OfType<IMethodSymbol>().Any(m => m.Parameters.Length == 0)) return;
 
             int dot = page.ClassName.LastIndexOf('.');
