@@ -6,7 +6,7 @@ namespace FendaFen.Portable
 {
     public partial class Maquina : ContentPage
     {
-        private MaquinaViewModel vm;
+        public MaquinaViewModel vm;
 
         // Panel de control de la maquina: su ViewModel carga y refresca los datos.
         public Maquina(MaquinaData maq) : this()
