@@ -1,4 +1,3 @@
-using MES.BLL.Clases;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;

@@ -1,11 +1,3 @@
-using Erp.BLL.Clases.Mantenimiento;
-using FendaFen.Portable.Interfaces;
-using MES.BLL.Clases;
-using MES.BLL.Clases.Actividades;
-using MES.BLL.Clases.Actividades.Old_Intervenciones;
-using MES.BLL.Clases.Actividades.Order;
-using MES.BLL.Clases.Autorizaciones;
-using MES.BLL.Clases.Mantenimiento;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Xamarin.Forms;

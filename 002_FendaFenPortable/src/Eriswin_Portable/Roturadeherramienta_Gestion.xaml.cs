@@ -9,7 +9,6 @@ using Xamarin.Forms.Xaml;
 
 namespace FendaFen.Portable
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class Roturadeherramienta_Gestion : ContentPage
     {
         private DataTemplate CrearPlantillaSeleccionado()

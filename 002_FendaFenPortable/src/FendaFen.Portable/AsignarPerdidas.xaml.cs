@@ -1,15 +1,12 @@
 using FendaFen.Portable.Models;
 using FendaFen.Portable.Models.AsignarOFIndiferidaRequest;
 using FendaFen.Portable.Models.AsignarOFModel;
-using FendaFen.Portable.Models.DatosVariose;
 using FendaFen.Portable.Models.MaquinaModels;
 using FendaFen.Portable.Models.PerdidasModel;
 using FendaFen.Portable.Services;
-using FendaFen.Portable.Services.ManualesService;
 using FendaFen.Portable.Services.MaquinasService;
-using FendaFen.Portable.Services.PerdidasService;
 using FendaFen.Portable.ViewModels.Planificado;
-using FendaFen.Portable.ViewModels.Planificado.Planificado_AsignarOF_ViewModel;
+using static FendaFen.Portable.ViewModels.Planificado.Planificado_AsignarOF_ViewModel;
 using System;
 using System.Collections.ObjectModel;
 using System.Linq;

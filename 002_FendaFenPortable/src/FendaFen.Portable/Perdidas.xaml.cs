@@ -1,12 +1,7 @@
-using FendaFen.Portable.Clases;
 using FendaFen.Portable.Idiomas;
 using FendaFen.Portable.Models;
 using FendaFen.Portable.Models.AsignarOFModel;
-using FendaFen.Portable.Models.ConfigurarEquipoModel;
 using FendaFen.Portable.Models.PerdidasModel;
-using FendaFen.Portable.Models.RepetirOperacionModel;
-using FendaFen.Portable.Models.RespuestaModel;
-using FendaFen.Portable.Utils;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -15,11 +10,8 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Plugin.LocalNotifications;
 using Plugin.LocalNotifications.Abstractions;
-using FendaFen.Portable.Models.CompeModel;
-using FendaFen.Portable.Servicios;
 using Telerik.XamarinForms.DataGrid;
 using System.Collections.ObjectModel;
-using FendaFen.Portable.Models.BonoModel;
 using SharpCifs.Util.Sharpen;
 
 namespace FendaFen.Portable

@@ -1,13 +1,6 @@
-using Acr.UserDialogs;
-using FendaFen.Portable.Dialogs;
-using FendaFen.Portable.Extensions;
 using FendaFen.Portable.FuncionalidadesMaquina;
-using FendaFen.Portable.Miscelanea;
 using FendaFen.Portable.Models.Consumibles;
-using FendaFen.Portable.Models.Herramientas;
-using FendaFen.Portable.Models.Pieza;
 using FendaFen.Portable.ViewModels;
-using FendaFen.Portable.Views.Miscelanea;
 using System;
 using System.Collections.ObjectModel;
 using System.Linq;

@@ -1,9 +1,6 @@
 using System;
 using FendaFen.Portable.Auxiliares;
 using FendaFen.Portable.Models;
-using FendaFen.Portable.Models.Buscador;
-using FendaFen.Portable.Models.Herramientas;
-using FendaFen.Portable.Models.Locales;
 using Telerik.XamarinForms.DataControls.ListView;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

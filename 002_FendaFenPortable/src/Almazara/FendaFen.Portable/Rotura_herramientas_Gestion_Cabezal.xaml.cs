@@ -228,7 +228,7 @@ namespace FendaFen.Portable
             PopUpCarga.IsOpen = true;
             await Task.Delay(300);
             var Uri = GlobalObject.UserData.mainPath + "Consumibles/Annadir_Consumible_A_Consumible";
-            var content = new StringContent(JsonConvert.SerializeObject(new Rotura_herramientas_Gestion_Cabezal.AnnadirConsumibleRequestAConsumible(posicion, idHistoricoConsumiblesPadre, idHistorico_Consumibles)));
+            var content = new StringContent(JsonConvert.SerializeObject(new AnnadirConsumibleRequestAConsumible(posicion, idHistoricoConsumiblesPadre, idHistorico_Consumibles)));
             content.Headers.ContentType = new MediaTypeHeaderValue("application/json");
             var response = await GlobalObject.BypassPostAsync(Uri, content);
             if (response.IsSuccessStatusCode)
@@ -249,13 +249,13 @@ namespace FendaFen.Portable
                 PopUpCarga.IsOpen = true;
                 await Task.Delay(300);
                 var Uri = GlobalObject.UserData.mainPath + "Consumibles/Mover_A_Almacen_Consumible";
-                var content = new StringContent(JsonConvert.SerializeObject(new Rotura_herramientas_Gestion_Cabezal.MoverAAlmacenConsumibleRequest(almacen.id, consumibleActual.idHistorico_Consumibles, posicion)));
+                var content = new StringContent(JsonConvert.SerializeObject(new MoverAAlmacenConsumibleRequest(almacen.id, consumibleActual.idHistorico_Consumibles, posicion)));
                 content.Headers.ContentType = new MediaTypeHeaderValue("application/json");
                 var response = await GlobalObject.BypassPostAsync(Uri, content);
                 if (response.IsSuccessStatusCode)
                 {
                     var UriConsumible = GlobalObject.UserData.mainPath + "Consumibles/Annadir_Consumible_A_Consumible";
-                    var contentConsumible = new StringContent(JsonConvert.SerializeObject(new Rotura_herramientas_Gestion_Cabezal.AnnadirConsumibleRequestAConsumible(posicion, idHistoricoConsumiblesPadre, idHistorico_Consumibles)));
+                    var contentConsumible = new StringContent(JsonConvert.SerializeObject(new AnnadirConsumibleRequestAConsumible(posicion, idHistoricoConsumiblesPadre, idHistorico_Consumibles)));
                     contentConsumible.Headers.ContentType = new MediaTypeHeaderValue("application/json");
                     var responseConsumible = await GlobalObject.BypassPostAsync(UriConsumible, contentConsumible);
                     if (responseConsumible.IsSuccessStatusCode)

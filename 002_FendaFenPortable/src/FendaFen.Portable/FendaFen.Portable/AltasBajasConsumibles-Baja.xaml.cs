@@ -8,7 +8,6 @@ using System.Threading.Tasks;
 using FendaFen.Portable.Auxiliares;
 using FendaFen.Portable.Models;
 using FendaFen.Portable.Models.Consumibles;
-using FendaFen.Portable.TemplateAux;
 using Newtonsoft.Json;
 using Telerik.XamarinForms.Input;
 using Xamarin.Forms;

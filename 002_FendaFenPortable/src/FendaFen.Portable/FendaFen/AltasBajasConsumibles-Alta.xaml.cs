@@ -7,10 +7,7 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Telerik.XamarinForms.Input;
 using FendaFen.Portable.Models.Consumibles;
-using FendaFen.Portable.Clases;
-using FendaFen.Portable.Helpers;
 using FendaFen.Portable.Idiomas;
-using FendaFen.Portable.Models.Ubicaciones;
 using Telerik.XamarinForms.DataGrid;
 
 namespace FendaFen.Portable

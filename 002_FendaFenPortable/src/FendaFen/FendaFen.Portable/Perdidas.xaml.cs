@@ -6,7 +6,6 @@ using Plugin.Connectivity;
 
 namespace FendaFen.Portable
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class Perdidas : ContentPage
     {
         private static Label CrearEtiquetaLinea(Thickness margen)

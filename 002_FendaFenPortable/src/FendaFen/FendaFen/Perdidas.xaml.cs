@@ -8,7 +8,6 @@ using Xamarin.Forms.Xaml;
 
 namespace FendaFen.Portable
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class Perdidas : ContentPage
     {
         // Header of the selection column: checks or unchecks every row.

@@ -1,5 +1,4 @@
 using Plugin.Media;
-using FendaFen.Portable.Modelos;
 using Xamarin.Forms;
 
 namespace FendaFen.Portable

@@ -10,6 +10,22 @@ namespace FendaFen.Portable
 {
     public partial class AltasBajasConsumibles_Alta : ContentPage
     {
+        private RadButton test_Menu_button;
+        private Label lbl_tituloVentana;
+        private StackLayout Operario;
+        private Label NombreOperario;
+        private RadListPicker comboTipoConsumibles;
+        private RadListPicker comboConsumibles;
+        private RadListPicker comboAlmacenes;
+        private RadNumericInput Cantidad;
+        private Label Label_Data_Almacen;
+        private RadDataGrid gridNseries;
+        private RadButton Btn_Aceptar;
+        private RadButton Btn_Cancelar;
+        private RadButton Btn_Autocompletar;
+        private StackLayout PopUpCargaStack;
+        private ActivityIndicator PopUpCarga;
+
         private void InitializeComponent()
         {
             Resources.Add(StyleSheet.FromResource("Styles/estilos.css", typeof(AltasBajasConsumibles_Alta).GetTypeInfo().Assembly));
@@ -177,14 +193,7 @@ namespace FendaFen.Portable
                 CellContentStyle = BuscarRecurso<DataGridStyle>("Contenido-datagrid"),
                 SizeMode = DataGridColumnSizeMode.Stretch
             };
-            var plantillaNserie = new DataTemplate();
-            var cargadorNserie = new an
-            {
-                parentValues = new object[] { plantillaNserie, columnaNserie, gridNseries, contenido, gridPrincipal, this },
-                root = this
-            };
-            ((Xamarin.Forms.Internals.IDataTemplate)plantillaNserie).LoadTemplate = cargadorNserie.LoadDataTemplate;
-            columnaNserie.CellContentTemplate = plantillaNserie;
+            columnaNserie.CellContentTemplate = CrearPlantillaNserie();
             gridNseries.Columns.Add(columnaNserie);
 
             contenido.Children.Add(gridNseries);

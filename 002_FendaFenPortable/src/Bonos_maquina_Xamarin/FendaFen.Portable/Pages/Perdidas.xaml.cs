@@ -17,20 +17,8 @@ using FendaFen.Portable.Models.AsignarOFModel;
 
 namespace FendaFen.Portable
 {
-    [XamlCompilationAttribute(XamlCompilationOptions.Compile)]
     public partial class Perdidas : ContentPage
     {
-        listadAsignOperacionesNew listaEjecutados;
-        public ObservableCollection<ItemAsignOperacionesNew> listaEjecutadosItemsSource;
-        DatosMaquina maquinaActual;
-        bool Ocultar_Parte;
-        DatosMaquinaAsignarOF datosMaq;
-        public bool volviendoAtras = false;
-        bool fromPerdidasSinJustificar;
-        bool fromTurnos;
-
-        bool cerrarSesion;
-
         private void filtrarPerdidas(bool SoloParadas, bool SoloEjecuciones)
         {
 

@@ -4,13 +4,9 @@ using System.Linq;
 using Xamarin.Forms;
 using Telerik.XamarinForms.Input;
 using FendaFen.Portable.Models.Consumibles;
-using FendaFen.Portable.DataAccess.Consumibles;
 using FendaFen.Portable.Auxiliares;
 using FendaFen.Portable.Idiomas;
 using ZXing.Net.Mobile.Forms;
-using FendaFen.Portable.Classes.AccesoDatos;
-using FendaFen.Portable.Models.Login;
-using FendaFen.Portable.Vistas.Consumibles;
 
 namespace FendaFen.Portable
 {

@@ -7,7 +7,6 @@ using Xamarin.Forms.Xaml;
 
 using FendaFen.Portable.Auxiliares;
 using FendaFen.Portable.Idiomas;
-using FendaFen.Portable.Helpers;
 using FendaFen.Portable.Models.Consumibles;
 using ZXing.Mobile;
 using ZXing.Net.Mobile.Forms;

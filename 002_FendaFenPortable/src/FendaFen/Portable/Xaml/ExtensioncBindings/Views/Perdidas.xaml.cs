@@ -8,14 +8,8 @@ namespace FendaFen.Portable
 	using Telerik.XamarinForms.DataGrid;
 	using FendaFen.Portable.Models;
 
-	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class Perdidas : ContentPage
 	{
-        public Perdidas ()
-		{
-			InitializeComponent ();
-		}
-
         private static DataTemplate CreateTipoProcesoTemplate()
         {
             return new DataTemplate(() =>
@@ -65,7 +59,7 @@ namespace FendaFen.Portable
             var dataGridCellInfo = item as DataGridCellInfo;
             if (dataGridCellInfo != null )
             {
-                var model = dataGridCellInfo.Item as PerdidasModel.ItemAsignOperacionesNew;
+                var model = dataGridCellInfo.Item as Models.PerdidasModel.ItemAsignOperacionesNew;
                 if (model != null )
                 {
                     if(model.idTipoProceso == 1)

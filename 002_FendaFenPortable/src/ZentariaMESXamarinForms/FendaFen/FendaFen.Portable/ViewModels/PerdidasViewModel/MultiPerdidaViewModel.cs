@@ -1,6 +1,5 @@
 using FendaFen.Portable.Idiomas;
 using FendaFen.Portable.Models;
-using FendaFen.Portable.Models.GlobalObject;
 using FendaFen.Portable.Models.PerdidasModel;
 using FendaFen.Portable.Services;
 using FendaFen.Portable.ViewModels.Planificado;
@@ -28,9 +27,9 @@ namespace FendaFen.Portable.ViewModels.PerdidasViewModel
                     execute: (TimelineItem timeStamp) =>
                     {
                         AsignarPerdidas asignarObservaciones = new AsignarPerdidas(new ObservableCollection<ItemAsignOperacionesNew> { item },
-                                                        idMaquina, justificarParada: true,
+                                                        idMaquina, multijustificacion: true,
                                                         maquinaActual: maquinaActual, tieneOperacion: tieneOperacion,
-                                                        usarOperacionSeleccionada: false);
+                                                        piezaAchatarrada: false);
                         selectedTimeStamp = timeStamp;
                         NavigationPage.SetHasNavigationBar(asignarObservaciones, false);
                         Application.Current.MainPage.Navigation.PushModalAsync(asignarObservaciones, false);
@@ -232,12 +231,12 @@ namespace FendaFen.Portable.ViewModels.PerdidasViewModel
             //Recursion stop codition
             if (mode == 2) // Last child observation
             {
-                return await asignarParadaJustificadaService.obtenerObservaciones(idObservation, modo);
+                return await asignarParadaJustificadaService.obtenerObservaciones(idObservation, mode);
             }
 
             //Each iteration should return one observation followed by their children observations.
             ObservableCollection<ItemObservacionesTipo> observacionesPadre =
-                   await asignarParadaJustificadaService.obtenerObservaciones(idObservation, modo);
+                   await asignarParadaJustificadaService.obtenerObservaciones(idObservation, mode);
 
             foreach (ItemObservacionesTipo observacionHija in observacionesPadre)
             {
@@ -372,8 +371,8 @@ namespace FendaFen.Portable.ViewModels.PerdidasViewModel
             var observacionesSeleccionadas = items.Select(timestamp => timestamp.observacion.titulo).ToList();
 
             // Reload stops and deselect.
-            Perdidas.CargarPerdidas(false, false);
-            Perdidas.Deseleccionar_Grid_Todos();
+            GlobalObject.Perdidas.CargarPerdidas(false, false);
+            GlobalObject.Perdidas.Deseleccionar_Grid_Todos();
             Application.Current.MainPage.Navigation.PopModalAsync(false);
 
         }
