@@ -172,13 +172,18 @@ namespace Xamarin.Forms.Build
             sb.AppendLine("#nullable disable");
             if (ns != null) sb.AppendLine("namespace " + ns + "\n{");
             sb.AppendLine("    partial class " + name + " : " + page.BaseType + "\n    {");
-            var fields = page.Fields.Where(f => existing == null || existing.GetMembers(f.Name).IsEmpty).GroupBy(f => f.Name).Select(g => g.First()).ToList();
+            // a field that the class already declares keeps its declaration (and its type) and is filled all the same
+            var named = page.Fields.GroupBy(f => f.Name).Select(g => g.First()).ToList();
+            var fields = named.Where(f => existing == null || existing.GetMembers(f.Name).IsEmpty).ToList();
+            var filled = named.Select(f => (f.Name, Type: existing == null || existing.GetMembers(f.Name).IsEmpty ? f.Type
+                : existing.GetMembers(f.Name).OfType<IFieldSymbol>().FirstOrDefault(x => !x.IsReadOnly && !x.IsConst)?.Type.ToDisplayString(SymbolDisplayFormat.FullyQualifiedFormat)))
+                .Where(f => f.Type != null).ToList();
             foreach (var f in fields)
                 sb.AppendLine("        " + f.Modifier + " " + f.Type + " " + f.Name + ";");
             sb.AppendLine();
             sb.AppendLine("        private void InitializeComponent()\n        {");
             sb.AppendLine("            global::Xamarin.Forms.Xaml.Extensions.LoadFromXaml(this, typeof(" + name + "));");
-            foreach (var f in fields)
+            foreach (var f in filled)
                 sb.AppendLine("            " + f.Name + " = global::Xamarin.Forms.NameScopeExtensions.FindByName<" + f.Type + ">(this, \"" + f.Name + "\");");
             sb.AppendLine("        }\n    }");
             if (ns != null) sb.AppendLine("}");
