@@ -19,7 +19,6 @@ namespace FendaFen.Portable {
     ///Al seleccionar uno de los mantenimientos mediante el switch, se realizara el mantenimiento.
     ///</summary>
 
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class Mantenimientos : ContentPage {
         MaquinaData maquinaActual;
         ListaMantenimientos mantenimientosMaquina;

@@ -1,5 +1,5 @@
 // Stand-in for Telerik UI for Xamarin: the primitives (Telerik.XamarinForms.Primitives): RadBorder, RadPopup (also
-// hung on a view through the attached RadPopup.Popup), RadSideDrawer, RadTabView and SvgImage. They keep their content
+// hung on a view through the attached RadPopup.Popup), RadSideDrawer, RadTabView, RadCheckBox and SvgImage. They keep their content
 // as logical children, so that it takes their BindingContext and its page's names; nothing is drawn (the platform
 // shows a popup's content while IsOpen).
 using System;
@@ -172,6 +172,21 @@ namespace Telerik.XamarinForms.Primitives
         public int SelectedIndex { get => (int)GetValue(SelectedIndexProperty); set => SetValue(SelectedIndexProperty, value); }
         public TabViewItem SelectedItem { get => (TabViewItem)GetValue(SelectedItemProperty); set => SetValue(SelectedItemProperty, value); }
         public ObservableCollection<TabViewItem> Items { get; } = new ObservableCollection<TabViewItem>();
+    }
+}
+
+namespace Telerik.XamarinForms.Primitives
+{
+    // A check box that can also be neither checked nor unchecked (null); the platform checks it with
+    // SetValueFromRenderer(IsCheckedProperty, ...); every change raises IsCheckedChanged.
+    public class RadCheckBox : View
+    {
+        public static readonly BindableProperty IsCheckedProperty = Prop.Of<RadCheckBox, bool?>(nameof(IsChecked), false,
+            (c, o, n) => c.IsCheckedChanged?.Invoke(c, new CheckBox.IsCheckedChangedEventArgs()), BindingMode.TwoWay);
+
+        public bool? IsChecked { get => (bool?)GetValue(IsCheckedProperty); set => SetValue(IsCheckedProperty, value); }
+
+        public event EventHandler<CheckBox.IsCheckedChangedEventArgs> IsCheckedChanged;
     }
 }
 

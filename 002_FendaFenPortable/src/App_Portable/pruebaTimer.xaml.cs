@@ -4,19 +4,12 @@ using Xamarin.Forms;
 using Telerik.XamarinForms.Input;
 using Telerik.XamarinForms.Primitives;
 using FendaFen.Portable.Idiomas;
-using FendaFen.Portable.Managers;
-using FendaFen.Portable.Model;
 using FendaFen.Portable.Auxiliares;
 
 namespace FendaFen.Portable
 {
     public partial class pruebaTimer : ContentPage
 	{
-		public pruebaTimer ()
-		{
-
-		}
-
         private View CrearPlantillaValorPieza()
         {
             var fila = new Grid { StyleClass = new List<string> { "valores-listado-cont" } };

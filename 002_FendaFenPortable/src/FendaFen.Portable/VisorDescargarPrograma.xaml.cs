@@ -4,7 +4,6 @@ using Xamarin.Forms.Shapes;
 using Xamarin.Forms.Xaml;
 namespace FendaFen.Portable
 {
-	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class VisorDescargarPrograma : ContentPage
 	{
 		private sealed class DownloadIconTemplate

@@ -5,7 +5,6 @@ using Xamarin.Forms.Xaml;
 
 namespace FendaFen.Portable
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class pruebaTimer : ContentPage
     {
         public pruebaTimer()

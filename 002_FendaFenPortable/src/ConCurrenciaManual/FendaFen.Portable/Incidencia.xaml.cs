@@ -8,7 +8,6 @@ using FendaFen.Portable.Auxiliares;
 using FendaFen.Portable.Idiomas;
 using FendaFen.Portable.Models;
 using FendaFen.Portable.Models.MaquinaModel;
-using FendaFen.Portable.Models.Rutas;
 using Newtonsoft.Json;
 using Telerik.XamarinForms.DataControls;
 using Xamarin.Essentials;
@@ -120,13 +119,13 @@ namespace FendaFen.Portable
                         ntry_Cliente.Text = Data.data[0].cliente;
                         if (Data.data[0].causa == "1")
                         {
-                            chck_Lorvirio.IsChecked = true;
-                            chck_Ralsanix.IsChecked = false;
+                            chck_Buhler.IsChecked = true;
+                            chck_Geminis.IsChecked = false;
                         }
                         else
                         {
-                            chck_Lorvirio.IsChecked = false;
-                            chck_Ralsanix.IsChecked = true;
+                            chck_Buhler.IsChecked = false;
+                            chck_Geminis.IsChecked = true;
                         }
                         var selectedTipoIncidencia = comboTipoIncidenciaList.Items.Where(x => x.idPerdida == Data.data[0].idPerdida).FirstOrDefault();
                         Combo_TipoIncidencia.SelectedItem = selectedTipoIncidencia;

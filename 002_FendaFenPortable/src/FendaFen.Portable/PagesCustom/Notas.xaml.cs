@@ -1,4 +1,5 @@
 using System;
+using System.Net.Http;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using FendaFen.Portable.Auxiliares;

@@ -1,7 +1,6 @@
 using FendaFen.Portable.Auxiliares;
 using FendaFen.Portable.Models;
 using FendaFen.Portable.Models.GestionDocumental;
-using FendaFen.Portable.Pages;
 using EzSmb;
 
 using Newtonsoft.Json;

@@ -4,7 +4,6 @@ namespace FendaFen.Portable
     using FendaFen.Portable.Idiomas;
     using FendaFen.Portable.Models;
     using FendaFen.Portable.Models.MaquinaModel;
-    using FendaFen.Portable.Models.WebModels;
     using Newtonsoft.Json;
     using System;
     using System.Net.Http;

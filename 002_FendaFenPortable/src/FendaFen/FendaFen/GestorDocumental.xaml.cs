@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using FendaFen.Portable.Models;
 using FendaFen.Portable.ViewModels.GestionDocumental;
-using FendaFen.Portable.Views.GestorDocumental;
 using EzSmb;
 using Telerik.XamarinForms.DataGrid;
 using Telerik.XamarinForms.Input;

@@ -29,21 +29,21 @@ namespace FendaFen.Portable
                 var texto = new Label() { VerticalOptions = LayoutOptions.Center, LineBreakMode = LineBreakMode.WordWrap } ;
                 Grid.SetColumn(texto, 1);
                 texto.SetBinding(Label.TextProperty, new Binding("textoMantenimiento"));
-                texto.SetDynamicResource( Style.StyleProperty,"textolistado_key");
+                texto.SetDynamicResource( VisualElement.StyleProperty,"textolistado_key");
                 main_grid.Children.Add(texto);
 
                 //FECHA PROXIMO MANTENIMIENTO
                 var fechaTexto = new Label() { VerticalOptions = LayoutOptions.Center };
                 Grid.SetColumn(fechaTexto, 2);
                 fechaTexto.SetBinding(Label.TextProperty, new Binding("fechaProximo"));
-                fechaTexto.SetDynamicResource(Style.StyleProperty, "textolistado_key");
+                fechaTexto.SetDynamicResource(VisualElement.StyleProperty, "textolistado_key");
                 main_grid.Children.Add(fechaTexto);
 
                 //TIEMPO RESTANTE
                 var tiempoRestanteTexto = new Label() { VerticalOptions = LayoutOptions.Center };
                 Grid.SetColumn(tiempoRestanteTexto, 3);
                 tiempoRestanteTexto.SetBinding(Label.TextProperty, new Binding("tiempoRestante", stringFormat: "{0:F0} h"));
-                tiempoRestanteTexto.SetDynamicResource(Style.StyleProperty, "textolistado_key");
+                tiempoRestanteTexto.SetDynamicResource(VisualElement.StyleProperty, "textolistado_key");
                 main_grid.Children.Add(tiempoRestanteTexto);
 
                 //PDF

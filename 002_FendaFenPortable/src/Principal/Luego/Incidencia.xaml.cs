@@ -8,7 +8,6 @@ using Xamarin.Forms.Xaml;
 using Newtonsoft.Json;
 using ZXing.Net.Mobile.Forms;
 using System.Net.Http;
-using CovidApp.Models;
 using Telerik.XamarinForms.PdfViewer;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
@@ -16,7 +15,6 @@ using Plugin.LocalNotifications;
 
 namespace FendaFen.Portable
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class Incidencia : ContentPage
     {
 

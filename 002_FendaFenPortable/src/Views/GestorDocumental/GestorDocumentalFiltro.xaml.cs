@@ -4,7 +4,6 @@ using Telerik.XamarinForms.DataGrid.Commands;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using FendaFen.Portable.ViewModels.GestionDocumental;
-using FendaFen.Portable.Models.GlobalObject;
 using FendaFen.Portable.Models.GestionDocumental;
 using Telerik.XamarinForms.Input;
 

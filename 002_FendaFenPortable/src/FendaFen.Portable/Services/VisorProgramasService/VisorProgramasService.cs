@@ -2,7 +2,6 @@ using System;
 using System.Net.Http;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
-using FendaFen.Portable.Models.CalidadModel;
 using FendaFen.Portable.Auxiliares;
 using FendaFen.Portable.Models;
 using System.Net.Http.Headers;

@@ -1,5 +1,3 @@
-using FendaFen.Portable.Clases;
-using FendaFen.Portable.DatosModelo;
 using FendaFen.Portable.Idiomas;
 using Plugin.LocalNotifications;
 using System.Collections.Generic;
@@ -11,7 +9,6 @@ using Xamarin.Forms.Xaml;
 
 namespace FendaFen.Portable 
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class Incidencia : ContentPage
 	{
        
@@ -99,14 +96,5 @@ namespace FendaFen.Portable
             });
         }
 
-        private object BuscarRecurso(string clave)
-        {
-            object valor;
-            if (Resources != null && Resources.TryGetValue(clave, out valor))
-                return valor;
-            if (Application.Current != null && Application.Current.Resources != null && Application.Current.Resources.TryGetValue(clave, out valor))
-                return valor;
-            return null;
-        }
 	}
 }

@@ -35,11 +35,6 @@ namespace FendaFen.Portable
         private RadButton CerrarSesion_Menu_button;
         private RadPopup PopUpCarga;
 
-        public Mantenimientos()
-        {
-            InitializeComponent();
-        }
-
         private static object GetResource(string key)
         {
             return Application.Current.Resources[key];
@@ -190,7 +185,7 @@ namespace FendaFen.Portable
                 StyleClass = new List<string> { "linealist" },
                 IsLoadOnDemandEnabled = true,
                 LoadOnDemandMode = LoadOnDemandMode.Automatic,
-                ItemTemplate = new DataTemplate(LoadItemTemplate),
+                ItemTemplate = new DataTemplate(crearPlantillaMantenimiento),
                 LayoutDefinition = new ListViewGridLayout
                 {
                     HorizontalItemSpacing = 5,

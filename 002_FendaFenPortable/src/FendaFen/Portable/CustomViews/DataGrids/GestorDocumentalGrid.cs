@@ -1,4 +1,3 @@
-using FendaFen.Portable.Models.GlobalObject;
 using Telerik.XamarinForms.DataGrid;
 using Telerik.XamarinForms.DataGrid.Commands;
 
@@ -19,7 +18,7 @@ namespace FendaFen.Portable
         public override void Execute(object parameter)
         {
             var FicheroBase = (parameter as DataGridCellInfo).Item as FendaFen.Portable.Models.GestionDocumental.GestionDocumentalItem;
-            GestorDocumental.IrGestorDocumentalVisor(FicheroBase);
+            Models.GlobalObject.GestorDocumental.IrGestorDocumentalVisor(FicheroBase);
             this.Owner.CommandService.ExecuteDefaultCommand(DataGridCommandId.CellTap, parameter);
         }
     }
