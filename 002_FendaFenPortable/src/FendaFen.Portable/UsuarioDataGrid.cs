@@ -1,7 +1,7 @@
 namespace FendaFen.Portable
 {
     using System.Threading.Tasks;
-    using FendaFen.Portable.Models.GlobalObject;
+    using static FendaFen.Portable.Models.GlobalObject;
     using Telerik.XamarinForms.DataGrid.Commands;
     using Xamarin.Forms;
     using Telerik.XamarinForms.DataGrid;

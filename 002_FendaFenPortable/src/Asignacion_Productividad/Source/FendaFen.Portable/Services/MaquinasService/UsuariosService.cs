@@ -1,4 +1,3 @@
-using FendaFen.Portable.Models.UsuariosModel;
 using Xamarin.Forms;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
