@@ -1,7 +1,6 @@
 namespace FendaFen.Portable
 {
     using System.Threading.Tasks;
-    using static FendaFen.Portable.Models.GlobalObject;
     using Telerik.XamarinForms.DataGrid.Commands;
     using Xamarin.Forms;
     using Telerik.XamarinForms.DataGrid;
@@ -25,7 +24,7 @@ namespace FendaFen.Portable
                 {
                     var target = parameter as DataGridCellInfo;
 
-                    AsignarOperario.seleccionarUsuario((UsuariosResponse)target.Item);
+                    Models.GlobalObject.AsignarOperario.seleccionarUsuario((UsuariosResponse)target.Item);
 
                     // invoke the default command..      
                     this.Owner.CommandService.ExecuteDefaultCommand(DataGridCommandId.CellDoubleTap, parameter);
