@@ -6,7 +6,6 @@ using Telerik.XamarinForms.Common;
 using System.Collections.ObjectModel;
 using System.Threading;
 using Telerik.XamarinForms.Input;
-using FendaFen.Portable.Localization;
 
 namespace FendaFen.Portable
 {

@@ -10,6 +10,9 @@ namespace FendaFen.Portable
     {
         private MaquinaOfflineViewModel vm;
 
+        // Valores de las piezas del puesto que muestra la lista de valores (ViewModel_ValoresPieza).
+        public System.Collections.Generic.List<ValoresPieza_SourceItem> listaValoresPiezas = new System.Collections.Generic.List<ValoresPieza_SourceItem>();
+
         // Puesto offline de la maquina: su ViewModel carga y refresca los datos.
         public MaquinaOffline(MaquinaData maq, OFsResponse ofs) : this()
         {

@@ -3,7 +3,6 @@ using Xamarin.Forms;
 using FendaFen.Portable.Services;
 using FendaFen.Portable.Auxiliares;
 using FendaFen.Portable.Idiomas;
-using FendaFen.Portable.ServicioWebClient;
 using FendaFen.Portable.Controls;
 
 namespace FendaFen.Portable.Converters

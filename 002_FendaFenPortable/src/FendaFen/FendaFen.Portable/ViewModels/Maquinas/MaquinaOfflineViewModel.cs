@@ -2947,12 +2947,12 @@ namespace FendaFen.Portable.ViewModels.Maquinas
 
         private int tiempoFormatoDiasAMinutos(string tiempo)
         {
-            var proc1 = tiempo.Split(" ");
+            var proc1 = tiempo.Split(' ');
             var dias = Convert.ToInt32(proc1[0].Replace("d", "")) * 24 * 60;
             var horas = 0;
             if (tiempo.Contains(":"))
             {
-                horas = Convert.ToInt32(proc1[2].Split(":")[0]) * 60;
+                horas = Convert.ToInt32(proc1[2].Split(':')[0]) * 60;
             }
             else
             {
@@ -2964,7 +2964,7 @@ namespace FendaFen.Portable.ViewModels.Maquinas
 
         private int tiempoFormatoHorasAMinutos(string tiempo)
         {
-            var proc1 = tiempo.Split(":");
+            var proc1 = tiempo.Split(':');
             var horas = Convert.ToInt32(proc1[0]) * 60;
             var minutos = Convert.ToInt32(proc1[1]);
             return horas + minutos;
