@@ -44,6 +44,46 @@ namespace FendaFen.Server
             }
         }
 
+        // One entry per machine (FichajesApp/getfichaje): visible where the user may work, active where the user's
+        // own shift is open, taken by another where someone else's is.
+        public JsonArray Fichajes(JsonObject user)
+        {
+            lock (data)
+            {
+                var allowed = ((string)user["idMaquinas"] ?? "").Split(',').Select(id => id.Trim()).ToHashSet();
+                var open = data["turnos"]?.AsArray().OfType<JsonObject>().Where(t => t["fin"] == null).ToList() ?? new List<JsonObject>();
+                var list = new JsonArray();
+                foreach (var machine in data["maquinas"].AsArray().OfType<JsonObject>())
+                {
+                    int id = (int)machine["id"];
+                    var mine = open.FirstOrDefault(t => (int)t["idMaquina"] == id && (int)t["numOperario"] == (int)user["numOperario"]);
+                    var other = open.FirstOrDefault(t => (int)t["idMaquina"] == id && (int)t["numOperario"] != (int)user["numOperario"]);
+                    var otherName = other == null ? null : data["usuarios"].AsArray().OfType<JsonObject>()
+                        .Where(u => (int)u["numOperario"] == (int)other["numOperario"]).Select(u => (string)u["Nombre"] + " " + (string)u["Apellido1"]).FirstOrDefault();
+                    list.Add(new JsonObject
+                    {
+                        ["id"] = (int?)mine?["id"] ?? 0,
+                        ["idMaquina"] = id,
+                        ["nombre"] = machine["nombre"]?.DeepClone(),
+                        ["imagenMarca"] = machine["imagenMarca"]?.DeepClone(),
+                        ["imagenModelo"] = machine["imagenModelo"]?.DeepClone(),
+                        ["activo"] = mine != null,
+                        ["activoOtro"] = other != null,
+                        ["operario"] = otherName,
+                        ["turnoOcupadoPor"] = otherName,
+                        ["nota"] = machine["nota"]?.DeepClone(),
+                        ["visible"] = allowed.Contains(id.ToString()),
+                        ["puestoOffline"] = machine["puestoOffline"]?.DeepClone() ?? false,
+                        ["horaServidor"] = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"),
+                        ["distribuirTiempoPreparacion"] = machine["distribuirTiempoPreparacion"]?.DeepClone() ?? false,
+                        ["distribuirTiempoOperacion"] = machine["distribuirTiempoOperacion"]?.DeepClone() ?? false,
+                        ["justificar_paradas_app"] = machine["justificar_paradas_app"]?.DeepClone() ?? false,
+                    });
+                }
+                return list;
+            }
+        }
+
         public JsonObject UserOf(string token)
         {
             lock (data) return sessions.TryGetValue(token, out var user) ? user : null;

@@ -32,6 +32,17 @@ namespace FendaFen.Server
                 Signed(plant, request, user => new JsonArray(new JsonObject { ["permisoCalidad"] = user["permisoCalidad"]?.DeepClone() })));
             app.MapGet("/XamarinApp/getDatosUsuarios", (HttpRequest request) =>
                 Signed(plant, request, user => new JsonArray(new JsonObject { ["numOperario"] = user["numOperario"]?.DeepClone() })));
+
+            // The machines that the operator may sign in on, with whose shift is open on each.
+            app.MapPost("/FichajesApp/getfichaje", (HttpRequest request) =>
+                Signed(plant, request, user => new JsonObject { ["data"] = plant.Fichajes(user) }));
+
+            // The app's log: each entry is kept.
+            app.MapPost("/Log/registrar", (JsonObject entry) =>
+            {
+                plant.Write(p => ((JsonArray)(p["logs"] ??= new JsonArray())).Add(entry.DeepClone()));
+                return Results.Ok();
+            });
             return app;
         }
 

@@ -22,7 +22,7 @@ namespace Zentaria
         readonly CancellationTokenSource stop = new CancellationTokenSource();
         readonly List<Element> listed = new List<Element>();
         Application app;
-        object pending;
+        readonly List<object> pending = new List<object>();
         Page printed;
 
         public ConsolePlatform(TextWriter output)
@@ -35,8 +35,8 @@ namespace Zentaria
 
         public bool Closed { get; private set; }
 
-        // The alert, action sheet or prompt that waits for an answer, if any.
-        public object Pending => pending;
+        // The alert, action sheet or prompt that waits for an answer (the last one shown is on top), if any.
+        public object Pending => pending.LastOrDefault();
 
         public Page TopPage => loop.Invoke(() => Shown(app?.TopPage));
 
@@ -108,11 +108,11 @@ namespace Zentaria
             if (!Closed && loop.Invoke(() => Shown(app.TopPage)) != printed) Print(Screen());
         }
 
+        // A name and the rest of the line (nothing: an empty value).
         static (string, string) Split(string text)
         {
             var parts = text.Split(new[] { ' ' }, 2);
-            if (parts.Length < 2) throw new ArgumentException("a name and a value are needed");
-            return (parts[0], parts[1].Trim());
+            return (parts[0], parts.Length > 1 ? parts[1].Trim() : "");
         }
 
         // Lets the work that a command started on the loop run (taps that post work, short timers).
@@ -125,7 +125,7 @@ namespace Zentaria
 
         void Ask(object args, string text)
         {
-            pending = args;
+            pending.Add(args);
             Print(text);
         }
 
@@ -155,7 +155,7 @@ namespace Zentaria
                 if (rows && element is IRowsView view)
                     for (int i = 0; i < view.RowCount; i++) text.Append($"\n      {i + 1}. {view.RowText(i)}");
             }
-            if (pending != null) text.Append("\n  (waiting for an answer)");
+            if (pending.Count > 0) text.Append("\n  (waiting for an answer)");
             return text.ToString();
         });
 
@@ -256,21 +256,21 @@ namespace Zentaria
 
         void Answer(string text)
         {
-            var question = pending ?? throw new ArgumentException("nothing is waiting for an answer");
+            var question = Pending ?? throw new ArgumentException("nothing is waiting for an answer");
             switch (question)
             {
                 case AlertArguments alert:
                     if (text != alert.Accept && text != alert.Cancel) throw new ArgumentException("answer one of the alert's buttons");
-                    pending = null;
+                    pending.Remove(alert);
                     alert.SetResult(text == alert.Accept);
                     break;
                 case ActionSheetArguments sheet:
                     if (!sheet.Buttons.Concat(new[] { sheet.Cancel, sheet.Destruction }).Contains(text)) throw new ArgumentException("answer one of the choices");
-                    pending = null;
+                    pending.Remove(sheet);
                     sheet.SetResult(text);
                     break;
                 case PromptArguments prompt:
-                    pending = null;
+                    pending.Remove(prompt);
                     prompt.SetResult(text == prompt.Cancel ? null : text);
                     break;
             }
@@ -293,6 +293,12 @@ namespace Zentaria
             }
         }
 
-        public void Dispose() => stop.Cancel();
+        public void Dispose()
+        {
+            MessagingCenter.Unsubscribe<Page, AlertArguments>(this, Page.AlertSignalName);
+            MessagingCenter.Unsubscribe<Page, ActionSheetArguments>(this, Page.ActionSheetSignalName);
+            MessagingCenter.Unsubscribe<Page, PromptArguments>(this, Page.PromptSignalName);
+            stop.Cancel();
+        }
     }
 }

@@ -1,0 +1,60 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using FendaFen.Portable;
+using FendaFen.Server;
+using Microsoft.AspNetCore.Builder;
+using Xamarin.Forms.Internals;
+using Zentaria;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace FendaFen.Tests
+{
+    // The app as the start runs it (ConsolePlatform + new App()), against the plant server's replacement on a loopback
+    // port of its own, with the plant of seed.json.
+    public sealed class AppSession : IDisposable
+    {
+        readonly WebApplication server;
+
+        public AppSession()
+        {
+            server = PlantServer.Create(new[] { "--urls", "http://127.0.0.1:0", "--Logging:LogLevel:Default=Warning" });
+            server.StartAsync().GetAwaiter().GetResult();
+            string address = server.Urls.First().TrimEnd('/') + "/";
+            Environment.SetEnvironmentVariable("FENDAFEN_SERVIDOR", address);
+            Environment.SetEnvironmentVariable("FENDAFEN_SERVIDOR2", address);
+            Platform = new ConsolePlatform(Output);
+            Platform.LoadApplication(() => new App());
+        }
+
+        public StringWriter Output { get; } = new StringWriter();
+        public ConsolePlatform Platform { get; }
+
+        public void Do(params string[] commands)
+        {
+            foreach (var command in commands) Platform.Execute(command);
+        }
+
+        // The screen once it shows what is awaited (the app's calls to the server take their time).
+        public string ScreenWhen(Func<string, bool> shows)
+        {
+            string screen = Platform.Screen();
+            for (int i = 0; i < 100 && !shows(screen); i++)
+            {
+                Thread.Sleep(100);
+                screen = Platform.Screen();
+            }
+            return screen;
+        }
+
+        public AlertArguments Alert => Platform.Pending as AlertArguments;
+
+        public void Dispose()
+        {
+            Platform.Dispose();
+            server.StopAsync().GetAwaiter().GetResult();
+        }
+    }
+}
