@@ -69,6 +69,27 @@ namespace Xamarin.Forms
         }
     }
 
+    // A layout's children as a list, for the layouts that add their own ways of adding a child.
+    abstract class ChildList : IList<View>
+    {
+        protected readonly IList<View> inner;
+        protected ChildList(IList<View> inner) => this.inner = inner;
+
+        public View this[int index] { get => inner[index]; set => inner[index] = value; }
+        public int Count => inner.Count;
+        public bool IsReadOnly => false;
+        public void Add(View item) => inner.Add(item);
+        public void Clear() => inner.Clear();
+        public bool Contains(View item) => inner.Contains(item);
+        public void CopyTo(View[] array, int arrayIndex) => inner.CopyTo(array, arrayIndex);
+        public IEnumerator<View> GetEnumerator() => inner.GetEnumerator();
+        public int IndexOf(View item) => inner.IndexOf(item);
+        public void Insert(int index, View item) => inner.Insert(index, item);
+        public bool Remove(View item) => inner.Remove(item);
+        public void RemoveAt(int index) => inner.RemoveAt(index);
+        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+    }
+
     public interface IGridList<T> : IList<T> where T : View
     {
         void Add(View view, int left, int top);
@@ -122,10 +143,9 @@ namespace Xamarin.Forms
         }
 
         // The children of a grid, with the ways to add a child in its cell.
-        sealed class GridChildren : IGridList<View>
+        sealed class GridChildren : ChildList, IGridList<View>
         {
-            readonly IList<View> inner;
-            public GridChildren(IList<View> inner) => this.inner = inner;
+            public GridChildren(IList<View> inner) : base(inner) { }
 
             public void Add(View view, int left, int top)
             {
@@ -134,19 +154,6 @@ namespace Xamarin.Forms
                 inner.Add(view);
             }
 
-            public View this[int index] { get => inner[index]; set => inner[index] = value; }
-            public int Count => inner.Count;
-            public bool IsReadOnly => false;
-            public void Add(View item) => inner.Add(item);
-            public void Clear() => inner.Clear();
-            public bool Contains(View item) => inner.Contains(item);
-            public void CopyTo(View[] array, int arrayIndex) => inner.CopyTo(array, arrayIndex);
-            public IEnumerator<View> GetEnumerator() => inner.GetEnumerator();
-            public int IndexOf(View item) => inner.IndexOf(item);
-            public void Insert(int index, View item) => inner.Insert(index, item);
-            public bool Remove(View item) => inner.Remove(item);
-            public void RemoveAt(int index) => inner.RemoveAt(index);
-            IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
         }
     }
 
@@ -195,10 +202,9 @@ namespace Xamarin.Forms
         public new IAbsoluteList<View> Children => children;
 
         // The children of an absolute layout, with the way to add a child at its bounds.
-        sealed class AbsoluteChildren : IAbsoluteList<View>
+        sealed class AbsoluteChildren : ChildList, IAbsoluteList<View>
         {
-            readonly IList<View> inner;
-            public AbsoluteChildren(IList<View> inner) => this.inner = inner;
+            public AbsoluteChildren(IList<View> inner) : base(inner) { }
 
             public void Add(View view, Rectangle bounds, AbsoluteLayoutFlags flags = AbsoluteLayoutFlags.None)
             {
@@ -207,19 +213,6 @@ namespace Xamarin.Forms
                 inner.Add(view);
             }
 
-            public View this[int index] { get => inner[index]; set => inner[index] = value; }
-            public int Count => inner.Count;
-            public bool IsReadOnly => false;
-            public void Add(View item) => inner.Add(item);
-            public void Clear() => inner.Clear();
-            public bool Contains(View item) => inner.Contains(item);
-            public void CopyTo(View[] array, int arrayIndex) => inner.CopyTo(array, arrayIndex);
-            public IEnumerator<View> GetEnumerator() => inner.GetEnumerator();
-            public int IndexOf(View item) => inner.IndexOf(item);
-            public void Insert(int index, View item) => inner.Insert(index, item);
-            public bool Remove(View item) => inner.Remove(item);
-            public void RemoveAt(int index) => inner.RemoveAt(index);
-            IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
         }
     }
 
