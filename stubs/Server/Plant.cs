@@ -5,6 +5,8 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text.Json.Nodes;
+using System.Text.RegularExpressions;
+using Microsoft.AspNetCore.Http;
 
 namespace FendaFen.Server
 {
@@ -15,7 +17,34 @@ namespace FendaFen.Server
 
         Plant(JsonObject data) => this.data = data;
 
-        public static Plant Load(string path) => new Plant(JsonNode.Parse(File.ReadAllText(path)).AsObject());
+        public static Plant Load(string path)
+        {
+            var data = JsonNode.Parse(File.ReadAllText(path)).AsObject();
+            Relative(data, DateTime.Now);
+            return new Plant(data);
+        }
+
+        // Dates that the app compares with now are written in the seed relative to the server's start: "now",
+        // "now-2h", "now+1d-30m" (d, h, m) become that moment, as the app's dates are written (yyyy-MM-ddTHH:mm:ss).
+        static void Relative(JsonNode node, DateTime now)
+        {
+            var children = node is JsonObject o ? o.Select(p => p.Value).ToList() : node is JsonArray a ? a.ToList() : new List<JsonNode>();
+            foreach (var child in children)
+                if (child is JsonValue v && v.TryGetValue(out string text) && Regex.IsMatch(text, @"^now([+-]\d+[dhm])*$"))
+                {
+                    var moment = now;
+                    foreach (Match m in Regex.Matches(text, @"([+-]\d+)([dhm])"))
+                        moment += TimeSpan.FromMinutes(int.Parse(m.Groups[1].Value) * (m.Groups[2].Value == "d" ? 1440 : m.Groups[2].Value == "h" ? 60 : 1));
+                    v.ReplaceWith(JsonValue.Create(Date(moment)));
+                }
+                else if (child != null) Relative(child, now);
+        }
+
+        // A date as the app's models read it.
+        public static string Date(DateTime date) => date.ToString("yyyy-MM-ddTHH:mm:ss");
+
+        // The id that a new entry of a list takes: one more than the largest.
+        public static int NextId(JsonArray list) => list.OfType<JsonObject>().Select(e => (int?)e["id"] ?? 0).DefaultIfEmpty(0).Max() + 1;
 
         public JsonNode Read(Func<JsonObject, JsonNode> query)
         {
@@ -51,7 +80,7 @@ namespace FendaFen.Server
             lock (data)
             {
                 var allowed = ((string)user["idMaquinas"] ?? "").Split(',').Select(id => id.Trim()).ToHashSet();
-                var open = data["turnos"]?.AsArray().OfType<JsonObject>().Where(t => t["fin"] == null).ToList() ?? new List<JsonObject>();
+                var open = data["fichajes"]?.AsArray().OfType<JsonObject>().Where(t => t["fin"] == null).ToList() ?? new List<JsonObject>();
                 var list = new JsonArray();
                 foreach (var machine in data["maquinas"].AsArray().OfType<JsonObject>())
                 {
@@ -84,9 +113,88 @@ namespace FendaFen.Server
             }
         }
 
-        public JsonObject UserOf(string token)
+        // The user whose token the call carries (Authorization: Bearer), if any.
+        public JsonObject UserOf(HttpRequest request)
         {
-            lock (data) return sessions.TryGetValue(token, out var user) ? user : null;
+            string header = request.Headers.Authorization.ToString();
+            lock (data) return header.StartsWith("Bearer ") && sessions.TryGetValue(header.Substring(7), out var user) ? user : null;
+        }
+    }
+
+    // Lookups over the plant's tree that the controllers share.
+    public static class PlantData
+    {
+        public static JsonObject Maquina(this JsonObject plant, int id)
+            => plant["maquinas"].AsArray().OfType<JsonObject>().FirstOrDefault(m => (int)m["id"] == id);
+
+        public static JsonObject Usuario(this JsonObject plant, int numOperario)
+            => plant["usuarios"].AsArray().OfType<JsonObject>().FirstOrDefault(u => (int)u["numOperario"] == numOperario);
+
+        // "Nombre Apellido1", as the app shows an operator.
+        public static string NombreOperario(this JsonObject plant, int numOperario)
+            => plant.Usuario(numOperario) is JsonObject u ? (string)u["Nombre"] + " " + (string)u["Apellido1"] : null;
+    
+        static IEnumerable<JsonObject> List(this JsonObject plant, string name)
+            => plant[name]?.AsArray().OfType<JsonObject>() ?? Enumerable.Empty<JsonObject>();
+
+        // The process (state) that is open on the machine now, and the operation running on it, if any.
+        public static JsonObject ProcesoActual(this JsonObject plant, int idMaquina)
+            => plant.List("historicoProcesos").LastOrDefault(h => (int)h["idMaquina"] == idMaquina && h["fin"] == null);
+
+        public static JsonObject OperacionActual(this JsonObject plant, int idMaquina)
+            => plant.List("historicoOperaciones").LastOrDefault(h => (int)h["idMaquina"] == idMaquina && h["fin"] == null);
+
+        static readonly string[] estados = { "", "Ejecucion", "Parada", "Preparacion", "Mantenimiento", "Otro", "Alarma", "Alarma", "Apagada" };
+        static readonly string[] imagenes = { "", "estadoejecucion.png", "estadoparada.png", "estadopreparacion.png", "estadomantenimiento.png", "estadoapagada.png", "estadoalarma.png", "estadoalarma.png", "estadoapagada.png" };
+        static readonly string[] graficos = { "", "ejecucion", "parada", "preparacion", "mantenimiento", "apagado", "alarma", "alarma", "apagado" };
+
+        // A machine as the app's MaquinaData reads it: the machine, its state now, and the operation, work order and
+        // quantities of what runs on it.
+        public static JsonObject DatosMaquina(this JsonObject plant, int idMaquina)
+        {
+            var maquina = plant.Maquina(idMaquina);
+            var datos = (JsonObject)maquina.DeepClone();
+            var proceso = plant.ProcesoActual(idMaquina);
+            int tipo = (int?)proceso?["idProcesos_Tipo"] ?? 8;
+            datos["activa"] = true;
+            datos["horaServidor"] = Plant.Date(DateTime.Now);
+            datos["idProceso"] = (int?)proceso?["id"] ?? 0;
+            datos["idProcesos_Tipo"] = tipo;
+            datos["inicioPrograma"] = (string)proceso?["inicio"] ?? Plant.Date(DateTime.Now);
+            datos["estadoNombre"] = estados[tipo];
+            datos["imagenestado"] = imagenes[tipo];
+            datos[graficos[tipo] + "ChartVisible"] = true;
+            datos["sinJustificar"] = plant.List("historicoProcesos").Any(h => (int)h["idMaquina"] == idMaquina && (int)h["idProcesos_Tipo"] == 2 && (bool?)h["justificado"] == false);
+            foreach (var permiso in new[] { "asignarOperaciones_hmi", "preparacion_hmi", "calidad_hmi", "perdidas_hmi", "camara_hmi", "gestorDocumental_hmi",
+                "planificado_hmi", "mantenimiento_hmi", "herramientas_hmi", "cabezal_hmi", "cambioPlaca_hmi", "roturaHerramienta_hmi", "observaciones_hmi" })
+                datos[permiso] ??= true;
+            var historico = plant.OperacionActual(idMaquina);
+            var operacion = historico == null ? null : plant.List("operaciones").FirstOrDefault(o => (int)o["id"] == (int)historico["idOperacion"]);
+            var of = operacion == null ? null : plant.List("ofs").FirstOrDefault(o => (int)o["id"] == (int)operacion["idOF"]);
+            datos["hasOperacion"] = operacion != null;
+            datos["_OF"] = (string)of?["numero"] ?? "-";
+            datos["Cliente"] = (string)of?["cliente"] ?? "";
+            datos["Pieza"] = (string)of?["pieza"] ?? "";
+            datos["idPieza"] = (int?)of?["idPieza"] ?? 0;
+            datos["referenciaPieza"] = (string)of?["referenciaPieza"] ?? "";
+            datos["numeroPlano"] = (string)of?["numeroPlano"] ?? "";
+            datos["Parte"] = (string)of?["parte"] ?? "";
+            datos["Operacion"] = (string)operacion?["nombre"] ?? "-";
+            datos["secuencia"] = (string)operacion?["secuencia"] ?? "";
+            datos["idOperacion"] = (int?)operacion?["id"] ?? 0;
+            datos["idOperacion_Tipo"] = (int?)operacion?["idOperacion_Tipo"] ?? 0;
+            datos["idHistoricoOperaciones"] = (int?)historico?["id"] ?? 0;
+            datos["Operario"] = historico == null ? "" : plant.NombreOperario((int)historico["numOperario"]) ?? "";
+            datos["cantidad"] = (int?)operacion?["cantidad"] ?? 0;
+            datos["hechas"] = (int?)historico?["hechas"] ?? 0;
+            datos["piezasAchatarradas"] = (int?)historico?["achatarradas"] ?? 0;
+            datos["numeroSerieHP"] = (string)historico?["nSerie"] ?? "";
+            datos["coladaHP"] = (string)historico?["colada"] ?? "";
+            datos["loteHP"] = (string)historico?["lote"] ?? "";
+            int segundos = (int?)operacion?["tiempoEstimado"] ?? 0;
+            datos["tiempoEstimadoSegundos"] = segundos * ((int?)operacion?["cantidad"] ?? 0);
+            datos["tiempoEstimado"] = TimeSpan.FromSeconds(segundos).ToString(@"hh\:mm\:ss");
+            return datos;
         }
     }
 }

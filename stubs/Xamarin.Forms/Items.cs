@@ -139,6 +139,9 @@ namespace Xamarin.Forms
 
         int IRowsView.RowCount => rows.Count;
 
+        // The view built for a row (the platform finds what the user taps inside it).
+        public Element RowView(int index) => rows[index];
+
         string IRowsView.RowText(int index) => ElementText.Of(rows[index]);
 
         // A tap on a row reaches the tap gestures of its view: the row's own, else the first view inside it that has one.

@@ -49,6 +49,28 @@ namespace FendaFen.Tests
             return screen;
         }
 
+        // Logs in as a user of the plant: the shift screen shows.
+        public string LogIn(string user = "ana", string password = "ana123")
+        {
+            Do("set lbl_UserID 1", "set lbl_Username " + user, "set lbl_Password " + password, "tap Btn_signin");
+            return ScreenWhen(s => s.StartsWith("== Turnos") && s.Contains("1. "));
+        }
+
+        // Starts the shift on the machines of these rows of the shift screen (the hours the popup proposes), then
+        // goes on to the machines screen once it lists the machines.
+        public string StartShift(params int[] rows)
+        {
+            foreach (int row in rows)
+            {
+                Do($"pick MaquinaslogueableslistView {row} Comenzar turno");
+                ScreenWhen(s => s.Contains("Aceptar Turno"));
+                Do("tap Aceptar Turno");
+                ScreenWhen(s => !s.Contains("Aceptar Turno"));
+            }
+            Do("tap Aceptar");
+            return ScreenWhen(s => s.StartsWith("== Maquinas") && s.Contains("1. "));
+        }
+
         public AlertArguments Alert => Platform.Pending as AlertArguments;
 
         public void Dispose()

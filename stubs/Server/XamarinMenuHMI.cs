@@ -1,0 +1,23 @@
+// The plant server's replacement: XamarinMenuHMI/* (the app's versions and the machine menu's forms).
+using System.Text.Json.Nodes;
+using Microsoft.AspNetCore.Builder;
+using static FendaFen.Server.PlantServer;
+
+namespace FendaFen.Server
+{
+    public static class XamarinMenuHMI
+    {
+        public static void Map(WebApplication app, Plant plant)
+        {
+            // A1 start, session and settings
+            app.MapGet("/XamarinMenuHMI/Get_Actualizaciones/{platform}", (string platform) => Json(plant.Read(p => p["versiones"]?[platform])));
+            // A2 machines
+            // A3 HMI and installations
+            // A4 planning and operations
+            // A5 losses and stops
+            // A6 quality
+            // A7 consumables and tools
+            // A8 documents, manuals, maintenance, notes, incidents, alarms, programs
+        }
+    }
+}
