@@ -71,6 +71,13 @@ namespace FendaFen.Tests
             return ScreenWhen(s => s.StartsWith("== Maquinas") && s.Contains("1. "));
         }
 
+        // Opens the machine of this row of the machines screen: the page for its kind shows.
+        public string OpenMachine(int row)
+        {
+            Do($"pick MaquinaslistView {row}");
+            return ScreenWhen(s => !s.StartsWith("== Maquinas"));
+        }
+
         public AlertArguments Alert => Platform.Pending as AlertArguments;
 
         public void Dispose()
