@@ -205,6 +205,9 @@ namespace Telerik.XamarinForms.DataGrid
                 column.CellContentTemplate != null ? ElementText.Of(cells[templated.IndexOf(column)]) : column.FormatValue(item)));
         }
 
+        // Host-facing: the views of a row's templated cells (the platform finds what the user taps inside them).
+        public IList<Element> RowViews(int index) => rows.ViewsOf(index);
+
         void IRowsView.TapRow(int index)
         {
             var info = CellInfo(index);

@@ -1,7 +1,10 @@
 // Stand-in for Xamarin.Forms: Application (current instance, main page, modal stack, resources, properties) and
-// MessagingCenter.
+// MessagingCenter. The properties of primitive values persist, as on a device, in properties.txt in the app's data
+// folder (<LocalApplicationData>/FendaFen): read when the application is created, written by SavePropertiesAsync.
 using System;
 using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Threading.Tasks;
@@ -19,7 +22,14 @@ namespace Xamarin.Forms
         public Application()
         {
             current = this;
+            if (File.Exists(PropertiesPath))
+                foreach (var line in File.ReadAllLines(PropertiesPath).Select(l => l.Split('=')).Where(l => l.Length == 3))
+                    Properties[Uri.UnescapeDataString(line[0])] = Convert.ChangeType(Uri.UnescapeDataString(line[2]),
+                        (TypeCode)Enum.Parse(typeof(TypeCode), line[1]), CultureInfo.InvariantCulture);
         }
+
+        // Host-facing: where the properties are kept.
+        public static string PropertiesPath => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "FendaFen", "properties.txt");
 
         public static Application Current
         {
@@ -34,11 +44,11 @@ namespace Xamarin.Forms
             {
                 if (mainPage == value) return;
                 var old = mainPage;
-                if (old != null)
-                {
-                    if (IsStarted && modalStack.Count == 0) old.SendDisappearing();
-                    RemoveLogicalChild(old);
-                }
+                // A new main page takes the window: the modal pages shown over the old one go with it.
+                if (IsStarted) TopPage?.SendDisappearing();
+                foreach (var modal in modalStack) RemoveLogicalChild(modal);
+                modalStack.Clear();
+                if (old != null) RemoveLogicalChild(old);
                 mainPage = value;
                 if (value != null)
                 {
@@ -63,7 +73,18 @@ namespace Xamarin.Forms
 
         public IDictionary<string, object> Properties { get; } = new Dictionary<string, object>();
 
-        public Task SavePropertiesAsync() => Task.CompletedTask;
+        // One "key=type=value" line per property of a primitive value (others are not kept), each part escaped.
+        public Task SavePropertiesAsync()
+        {
+            lock (Properties)
+            {
+                var lines = Properties.Where(p => p.Value is IConvertible && Type.GetTypeCode(p.Value.GetType()) != TypeCode.Object).Select(p =>
+                    Uri.EscapeDataString(p.Key) + "=" + Type.GetTypeCode(p.Value.GetType()) + "=" + Uri.EscapeDataString(Convert.ToString(p.Value, CultureInfo.InvariantCulture))).ToList();
+                Directory.CreateDirectory(Path.GetDirectoryName(PropertiesPath));
+                File.WriteAllLines(PropertiesPath, lines);
+            }
+            return Task.CompletedTask;
+        }
 
         public IReadOnlyList<Page> ModalStack => modalStack.ToList();
 

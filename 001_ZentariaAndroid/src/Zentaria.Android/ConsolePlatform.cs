@@ -1,7 +1,8 @@
 // The platform's part of the Android head, on a terminal: it runs the UI loop, shows the page on top as text (its
 // type, title and visible elements: name or #index, kind, text or value; list and grid rows numbered) and the alerts
 // when they show, and turns the user's commands into what a renderer does:
-//   show | tap NAME|TEXT | set NAME VALUE | pick NAME ROW [TEXT] | done NAME | answer TEXT | back | wait SECONDS | quit
+//   show | tap NAME|TEXT | set NAME VALUE | pick NAME ROW [TEXT|KIND] | done NAME | answer TEXT | back | wait SECONDS |
+//   network off|on | quit
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -101,7 +102,8 @@ namespace Zentaria
                     case "done": loop.Invoke(() => Invoke(Find(rest), "SendCompleted")); break;
                     case "answer": loop.Invoke(() => Answer(rest)); break;
                     case "back": loop.Invoke(Back); break;
-                    default: Print("commands: show, tap NAME|TEXT, set NAME VALUE, pick NAME ROW [TEXT], done NAME, answer TEXT, back, wait SECONDS, quit"); return;
+                    case "network": Xamarin.Essentials.Connectivity.Switched = rest == "off" ? Xamarin.Essentials.NetworkAccess.None : (Xamarin.Essentials.NetworkAccess?)null; break;
+                    default: Print("commands: show, tap NAME|TEXT, set NAME VALUE, pick NAME ROW [TEXT|KIND], done NAME, answer TEXT, back, wait SECONDS, network off|on, quit"); return;
                 }
             }
             catch (Exception e)
@@ -251,11 +253,12 @@ namespace Zentaria
         static BindableProperty Property(Element element, string name)
             => element.GetType().GetField(name + "Property", BindingFlags.Public | BindingFlags.Static | BindingFlags.FlattenHierarchy)?.GetValue(null) as BindableProperty;
 
-        // What shows TEXT in a row of a list (a button or a tappable view inside the row's view).
+        // What shows TEXT, or is of that kind (CheckBox ...), in a row of a list or grid (a view inside the row's views).
         static Element InRow(Element list, int index, string text)
         {
-            var row = (list as ItemsView ?? throw new ArgumentException($"{list.GetType().Name} has no views in its rows")).RowView(index);
-            return new[] { row }.Concat(row.Descendants()).Where(Visible).FirstOrDefault(e => ElementText.OwnText(e) == text)
+            var views = list is ItemsView items ? new[] { items.RowView(index) } : list is Telerik.XamarinForms.DataGrid.RadDataGrid grid ? grid.RowViews(index)
+                : throw new ArgumentException($"{list.GetType().Name} has no views in its rows");
+            return views.Concat(views.SelectMany(v => v.Descendants())).Where(Visible).FirstOrDefault(e => ElementText.OwnText(e) == text || e.GetType().Name == text)
                 ?? throw new ArgumentException($"row {index + 1} shows no \"{text}\"");
         }
 

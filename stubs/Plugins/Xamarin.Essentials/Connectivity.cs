@@ -30,10 +30,25 @@ namespace Xamarin.Essentials
         static EventHandler<ConnectivityChangedEventArgs> changed;
         static NetworkAccess last;
 
+        // Host-facing: the start's "network off" takes the device off the network (None), "network on" gives it back
+        // (null: this machine's state); ConnectivityChanged tells the app.
+        public static NetworkAccess? Switched
+        {
+            get => switched;
+            set
+            {
+                switched = value;
+                OnAddressChanged(null, EventArgs.Empty);
+            }
+        }
+
+        static NetworkAccess? switched;
+
         public static NetworkAccess NetworkAccess
         {
             get
             {
+                if (switched is NetworkAccess access) return access;
                 var up = Up().ToList();
                 if (up.Count == 0) return NetworkAccess.None;
                 return up.Any(n => n.GetIPProperties().GatewayAddresses.Count > 0) ? NetworkAccess.Internet : NetworkAccess.Local;
