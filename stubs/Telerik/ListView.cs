@@ -72,6 +72,9 @@ namespace Telerik.XamarinForms.DataControls
             return views.Count > 0 ? ElementText.Of(views[0]) : rows.Items[index]?.ToString() ?? "";
         }
 
+        // Host-facing: the views built for a row (the platform finds what the user taps inside them).
+        public IList<Element> RowViews(int index) => rows.ViewsOf(index);
+
         void IRowsView.TapRow(int index)
         {
             var item = rows.Items[index];

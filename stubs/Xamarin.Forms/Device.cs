@@ -53,9 +53,13 @@ namespace Xamarin.Forms
 
         public static Task<T> InvokeOnMainThreadAsync<T>(Func<Task<T>> funcTask) => InvokeOnMainThreadAsync<Task<T>>(funcTask).Unwrap();
 
+        // Host-facing: how many times faster than the clock the app's timers tick (a test need not wait minutes).
+        public static double TimerSpeed { get; set; } = 1;
+
         // Calls back on the main thread after each interval for as long as the callback returns true.
         public static void StartTimer(TimeSpan interval, Func<bool> callback)
         {
+            interval = TimeSpan.FromTicks((long)(interval.Ticks / TimerSpeed));
             Timer timer = null;
             timer = new Timer(_ => BeginInvokeOnMainThread(() =>
             {

@@ -253,11 +253,11 @@ namespace Zentaria
         static BindableProperty Property(Element element, string name)
             => element.GetType().GetField(name + "Property", BindingFlags.Public | BindingFlags.Static | BindingFlags.FlattenHierarchy)?.GetValue(null) as BindableProperty;
 
-        // What shows TEXT, or is of that kind (CheckBox ...), in a row of a list or grid (a view inside the row's views).
+        // What shows TEXT, or is of that kind (CheckBox ...), in a row of a list or grid (inside the views built for the row).
         static Element InRow(Element list, int index, string text)
         {
-            var views = list is ItemsView items ? new[] { items.RowView(index) } : list is Telerik.XamarinForms.DataGrid.RadDataGrid grid ? grid.RowViews(index)
-                : throw new ArgumentException($"{list.GetType().Name} has no views in its rows");
+            var views = list is ItemsView items ? new[] { items.RowView(index) } : list.GetType().GetMethod("RowViews")?.Invoke(list, new object[] { index }) as IList<Element>
+                ?? throw new ArgumentException($"{list.GetType().Name} has no views in its rows");
             return views.Concat(views.SelectMany(v => v.Descendants())).Where(Visible).FirstOrDefault(e => ElementText.OwnText(e) == text || e.GetType().Name == text)
                 ?? throw new ArgumentException($"row {index + 1} shows no \"{text}\"");
         }
