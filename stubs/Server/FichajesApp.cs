@@ -56,6 +56,22 @@ namespace FendaFen.Server
                 });
                 return Results.Ok();
             });
+
+            // A machine's note read: it is no longer open.
+            app.MapPost("/FichajesApp/marcarNotaComoLeida", (JsonObject nota) =>
+            {
+                plant.Write(p => p["notas"].AsArray().OfType<JsonObject>().Where(n => (int)n["id"] == (int)nota["id"]).ToList().ForEach(n => n["abierto"] = false));
+                return Results.Ok();
+            });
+
+            // The shift's end reached: the operator's sign-in open on the machine is closed.
+            app.MapPost("/FichajesApp/cerrarFichajeAutomatico", (JsonObject body) =>
+            {
+                plant.Write(p => p["fichajes"].AsArray().OfType<JsonObject>()
+                    .Where(f => f["fin"] == null && (int)f["idMaquina"] == (int)body["maquina"] && (int)f["numOperario"] == (int)body["numoperario"])
+                    .ToList().ForEach(f => f["fin"] = Plant.Date(System.DateTime.Now)));
+                return Results.Ok();
+            });
         }
     }
 }

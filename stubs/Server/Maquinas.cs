@@ -12,6 +12,9 @@ namespace FendaFen.Server
         public static void Map(WebApplication app, Plant plant)
         {
             // A1 start, session and settings
+            // One machine as the machines screen reads it (the shift screen checks the machine whose shift starts).
+            app.MapPost("/Maquinas/GetDatosMaquinasXamarin_ById", (JsonObject body) => Json(plant.Read(p =>
+                new JsonObject { ["data"] = new JsonArray(p.DatosMaquina(int.Parse((string)body["idMaquina"]))) })));
             // A2 machines
             // A3 HMI and installations
             // A4 planning and operations

@@ -1,4 +1,5 @@
 // The plant server's replacement: usuarios/* (logging in).
+using System.Linq;
 using System.Text.Json.Nodes;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
@@ -17,6 +18,19 @@ namespace FendaFen.Server
                     ? Results.BadRequest(new JsonObject { ["message"] = "Username or password is incorrect" })
                     : Results.Content(user.ToJsonString(), "application/json");
             });
+
+            // The plant's users of the type asked (0 administrator, 1 supervisor, 2 operator), as UsuariosResponse reads them.
+            app.MapPost("/Usuarios/getAllUsers", (JsonObject body) => PlantServer.Json(plant.Read(p => new JsonObject
+            {
+                ["data"] = new JsonArray(p["usuarios"].AsArray().OfType<JsonObject>().Where(u => (string)u["Usuarios_TiposId"] == (string)body["type"]).Select(u =>
+                {
+                    var usuario = (JsonObject)u.DeepClone();
+                    usuario.Remove("password");
+                    usuario["NombreUsuario"] = u["NombreDeUsuario"]?.DeepClone();
+                    usuario["Activo"] = true;
+                    return (JsonNode)usuario;
+                }).ToArray()),
+            })));
         }
     }
 }

@@ -41,6 +41,39 @@ namespace FendaFen.Server
                 });
                 return Json(answer);
             });
+            // The operator who starts a shift on a machine takes the process open on it.
+            app.MapGet("/XamarinApp/copiar_proceso_operario/{idMaquina:int}/{numOperario:int}", (int idMaquina, int numOperario) =>
+            {
+                plant.Write(p => { if (p.ProcesoActual(idMaquina) is JsonObject proceso) proceso["numOperario"] = numOperario; });
+                return Results.Ok();
+            });
+            // The app's log entries, kept with those of Log/registrar.
+            app.MapPost("/XamarinApp/Insert_Logs_Zitu", (JsonObject entry) =>
+            {
+                plant.Write(p => ((JsonArray)(p["logs"] ??= new JsonArray())).Add(entry.DeepClone()));
+                return Results.Ok();
+            });
+            // The operations of the machine's work orders that go out of the workshop, with their exit and entry.
+            app.MapPost("/XamarinApp/cargarOFsFueraTaller", (JsonObject body) => Json(plant.Read(p => new JsonObject
+            {
+                ["data"] = new JsonArray(p["fueraTaller"].AsArray().OfType<JsonObject>().Where(f => (int)f["idMaquina"] == int.Parse((string)body["idMaquina"])).Select(f =>
+                {
+                    var operacion = p["operaciones"].AsArray().OfType<JsonObject>().First(o => (int)o["id"] == (int)f["idOperacion"]);
+                    var of = p["ofs"].AsArray().OfType<JsonObject>().First(o => (int)o["id"] == (int)operacion["idOF"]);
+                    return (JsonNode)new JsonObject
+                    {
+                        ["id"] = f["id"]?.DeepClone(), ["idOperacion"] = f["idOperacion"]?.DeepClone(), ["refOF"] = of["id"]?.DeepClone(),
+                        ["nomrePieza"] = of["pieza"]?.DeepClone(), ["nombreParte"] = of["parte"]?.DeepClone(),
+                        ["cliente"] = of["cliente"]?.DeepClone(), ["subCliente"] = f["subCliente"]?.DeepClone(), ["planificado"] = f["id"]?.DeepClone(),
+                        ["tiempoEstimado"] = operacion["tiempoEstimado"]?.DeepClone(), ["fechaSalida"] = f["fechaSalida"]?.DeepClone() ?? "1900-01-01T00:00:00",
+                        ["fechaEntrada"] = f["fechaEntrada"]?.DeepClone() ?? "1900-01-01T00:00:00", ["fuera"] = f["fechaSalida"] != null && f["fechaEntrada"] == null,
+                        ["idHPFuera"] = f["idHPFuera"]?.DeepClone() ?? 0,
+                    };
+                }).ToArray()),
+            })));
+            // Exit (the operations chosen leave the workshop now) and entry (they come back now).
+            app.MapPost("/XamarinApp/DarSalidaTaller", (JsonObject body) => FueraTaller(plant, body, "fechaSalida"));
+            app.MapPost("/XamarinApp/DarEntradaTaller", (JsonObject body) => FueraTaller(plant, body, "fechaEntrada"));
             // A2 machines
             // A3 HMI and installations
             // A4 planning and operations
@@ -48,6 +81,21 @@ namespace FendaFen.Server
             // A6 quality
             // A7 consumables and tools
             // A8 documents, manuals, maintenance, notes, incidents, alarms, programs
+        }
+
+        // The entries out of the workshop whose ids the app sends (",1,2") take the date now; an exit starts a new trip.
+        static IResult FueraTaller(Plant plant, JsonObject body, string fecha)
+        {
+            var ids = HistoricoMaquinasDatos.Ids((string)body["idPlanificados"]);
+            plant.Write(p =>
+            {
+                foreach (var f in p["fueraTaller"].AsArray().OfType<JsonObject>().Where(f => ids.Contains((int)f["id"])))
+                {
+                    if (fecha == "fechaSalida") f["fechaEntrada"] = null;
+                    f[fecha] = Plant.Date(System.DateTime.Now);
+                }
+            });
+            return Results.Ok();
         }
     }
 }

@@ -19,6 +19,12 @@ namespace FendaFen.Server
                 if (mine.Any(f => f["fin"] == null)) return 0;
                 return (int)(DateTime.Now - mine.Max(f => DateTime.Parse((string)f["fin"]))).TotalHours;
             })));
+            // Seconds that the operator's sign-ins open on these machines (ids separated by commas) have lasted.
+            app.MapGet("/XamarinTurnos/getHorasFichadas/{idsMaquinas}/{numOperario:int}", (string idsMaquinas, int numOperario) => Json(plant.Read(p =>
+                new JsonArray(p["fichajes"].AsArray().OfType<JsonObject>()
+                    .Where(f => f["fin"] == null && (int)f["numOperario"] == numOperario && HistoricoMaquinasDatos.Ids(idsMaquinas).Contains((int)f["idMaquina"]))
+                    .Select(f => (JsonNode)new JsonObject { ["idMaquina"] = (int)f["idMaquina"], ["tiempo"] = (int)(DateTime.Now - DateTime.Parse((string)f["inicio"])).TotalSeconds })
+                    .ToArray()))));
         }
     }
 }

@@ -5,6 +5,7 @@ using System.Threading;
 using FendaFen.Portable;
 using FendaFen.Server;
 using Microsoft.AspNetCore.Builder;
+using Microsoft.Extensions.DependencyInjection;
 using Xamarin.Forms.Internals;
 using Zentaria;
 
@@ -18,8 +19,10 @@ namespace FendaFen.Tests
     {
         readonly WebApplication server;
 
-        public AppSession()
+        // stored: the app starts with what an earlier run stored (Application.Properties); else as just installed.
+        public AppSession(bool stored = false)
         {
+            if (!stored) File.Delete(Xamarin.Forms.Application.PropertiesPath);
             server = PlantServer.Create(new[] { "--urls", "http://127.0.0.1:0", "--Logging:LogLevel:Default=Warning" });
             server.StartAsync().GetAwaiter().GetResult();
             string address = server.Urls.First().TrimEnd('/') + "/";
@@ -28,6 +31,9 @@ namespace FendaFen.Tests
             Platform = new ConsolePlatform(Output);
             Platform.LoadApplication(() => new App());
         }
+
+        // The plant that the server's replacement holds (to change before the user acts).
+        public Plant Plant => server.Services.GetRequiredService<Plant>();
 
         public StringWriter Output { get; } = new StringWriter();
         public ConsolePlatform Platform { get; }

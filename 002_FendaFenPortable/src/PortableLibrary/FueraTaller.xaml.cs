@@ -163,12 +163,12 @@ namespace FendaFen.Portable
 
             gridFueraTaller.Columns.Add(CrearColumnaTexto("refOF", Idiomas.LangFile.OF));
             gridFueraTaller.Columns.Add(CrearColumnaTexto("cliente", Idiomas.LangFile.Cliente));
-            gridFueraTaller.Columns.Add(CrearColumnaTexto("subcliente", Idiomas.LangFile.Subcliente));
-            gridFueraTaller.Columns.Add(CrearColumnaTexto("pieza", Idiomas.LangFile.Pieza));
-            gridFueraTaller.Columns.Add(CrearColumnaTexto("parte", Idiomas.LangFile.Parte));
+            gridFueraTaller.Columns.Add(CrearColumnaTexto("subCliente", Idiomas.LangFile.Subcliente));
+            gridFueraTaller.Columns.Add(CrearColumnaTexto("nomrePieza", Idiomas.LangFile.Pieza));
+            gridFueraTaller.Columns.Add(CrearColumnaTexto("nombreParte", Idiomas.LangFile.Parte));
             gridFueraTaller.Columns.Add(CrearColumnaTexto("operacion", Idiomas.LangFile.Operacion));
-            gridFueraTaller.Columns.Add(CrearColumnaTexto("Testimado", Idiomas.LangFile.Testimado));
-            gridFueraTaller.Columns.Add(CrearColumnaTexto("salida", Idiomas.LangFile.Salida));
+            gridFueraTaller.Columns.Add(CrearColumnaTexto("tiempoEstimado", Idiomas.LangFile.Testimado));
+            gridFueraTaller.Columns.Add(CrearColumnaTexto("fechaSalida", Idiomas.LangFile.Salida));
 
             gridDatos.Children.Add(gridFueraTaller);
             contenedorFilas.Children.Add(gridDatos);

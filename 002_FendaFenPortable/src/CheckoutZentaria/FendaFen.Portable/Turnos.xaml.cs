@@ -284,6 +284,10 @@ namespace FendaFen.Portable
                     {
                         Application.Current.Properties["fichajes"] = "1";
                     }
+                    else
+                    {
+                        listaNotas.data.ToList().ForEach(AlertasNotas);
+                    }
 
 
                     if (obj == null) { return; }

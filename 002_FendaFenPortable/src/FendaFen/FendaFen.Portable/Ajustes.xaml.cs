@@ -154,11 +154,11 @@ namespace FendaFen.Portable
 
             if ((bool)Xamarin.Forms.Application.Current.Properties["modoDebugg"])
             {
-                GlobalObject.UserData.mainPath = "https://testapi.example/";
+                GlobalObject.UserData.mainPath = Environment.GetEnvironmentVariable("FENDAFEN_SERVIDOR_PRUEBAS") ?? "https://testapi.example/";
             }
             else
             {
-                GlobalObject.UserData.mainPath = "https://appapi.example/";
+                GlobalObject.UserData.mainPath = Environment.GetEnvironmentVariable("FENDAFEN_SERVIDOR") ?? "https://appapi.example/";
             }
 
         }

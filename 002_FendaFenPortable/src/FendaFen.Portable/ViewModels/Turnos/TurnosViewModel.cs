@@ -121,6 +121,7 @@ namespace FendaFen.Portable.ViewModels.TurnosViewModel
         private async void comprobarMaquina(int idMaquina)
         {
             var maquina = await _maquinaService.recargarDatosMaquina(idMaquina);
+            await _turnosService.copiarProcesoOperario(idMaquina, GlobalObject.UserData.numOperario);
 
             if (string.IsNullOrEmpty(maquina.numeroSerieHP) ||
                 maquina.numeroSerieHP.Equals("-"))

@@ -309,7 +309,7 @@ namespace FendaFen.Portable
             }
             else
             {
-                Auxiliares.Timer.GetInstance(300);
+                Auxiliares.Timer.GetInstance(300).StartTimer(fechaFin, idMaquinaSeleccionada, isPuestoOffline, horaServidor);
                 PopUpHoras.IsVisible = false;
                 AceptarTerminarTurnos(objGlobal, false);
             }
