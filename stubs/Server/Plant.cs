@@ -185,6 +185,14 @@ namespace FendaFen.Server
             datos["idOperacion_Tipo"] = (int?)operacion?["idOperacion_Tipo"] ?? 0;
             datos["idHistoricoOperaciones"] = (int?)historico?["id"] ?? 0;
             datos["Operario"] = historico == null ? "" : plant.NombreOperario((int)historico["numOperario"]) ?? "";
+            datos["idOperario"] = (int?)historico?["numOperario"] ?? 0;
+            datos["observaciones"] = (string)operacion?["observaciones"] ?? "-";
+            datos["nombrePrograma"] = (string)maquina["programa"] ?? "-";
+            datos["hechasCantidad"] = historico == null ? "" : (int?)historico["hechas"] + "/" + (int?)operacion?["cantidad"];
+            datos["labelNumeroSerieHP"] = (string)historico?["nSerie"] ?? "";
+            var corridas = historico == null ? new List<JsonObject>() : plant.List("historicoOperaciones").Where(h => (int)h["idOperacion"] == (int)historico["idOperacion"]).ToList();
+            datos["contadorManualTotal"] = corridas.Sum(h => (int?)h["hechas"] ?? 0);
+            datos["contadorAutomaticoTotal"] = corridas.Sum(h => (int?)h["contadorAutomatico"] ?? (int?)h["hechas"] ?? 0);
             datos["cantidad"] = (int?)operacion?["cantidad"] ?? 0;
             datos["hechas"] = (int?)historico?["hechas"] ?? 0;
             datos["piezasAchatarradas"] = (int?)historico?["achatarradas"] ?? 0;
