@@ -36,6 +36,9 @@ namespace FendaFen.Server
                 }
                 return contadores;
             })));
+
+            // A3 HMI and installations: the times of the operation running on the machine (XamarinMaquinasHome).
+            app.MapPost("/HistoricoMaquinasDatos/cargar_tiempos", (JsonObject body) => Json(plant.Read(p => XamarinMaquinasHome.Tiempos(p, int.Parse((string)body["idMaquina"])))));
         }
 
         public static int[] Ids(string text)

@@ -134,7 +134,7 @@ namespace FendaFen.Server
         public static string NombreOperario(this JsonObject plant, int numOperario)
             => plant.Usuario(numOperario) is JsonObject u ? (string)u["Nombre"] + " " + (string)u["Apellido1"] : null;
     
-        static IEnumerable<JsonObject> List(this JsonObject plant, string name)
+        internal static IEnumerable<JsonObject> List(this JsonObject plant, string name)
             => plant[name]?.AsArray().OfType<JsonObject>() ?? Enumerable.Empty<JsonObject>();
 
         // The process (state) that is open on the machine now, and the operation running on it, if any.

@@ -21,7 +21,7 @@ namespace FendaFen.Server
 
         // Seconds of execution and of preparation that the operation running on each machine has taken, in all and
         // per piece made.
-        static JsonArray Tiempos(JsonObject p, int? idMaquina)
+        public static JsonArray Tiempos(JsonObject p, int? idMaquina)
         {
             var tiempos = new JsonArray();
             foreach (var historico in p["historicoOperaciones"].AsArray().OfType<JsonObject>().Where(h => h["fin"] == null && (idMaquina == null || (int)h["idMaquina"] == idMaquina)))

@@ -1,4 +1,6 @@
 // The plant server's replacement: XamarinMenuHMI/* (the app's versions and the machine menu's forms).
+using System;
+using System.Linq;
 using System.Text.Json.Nodes;
 using Microsoft.AspNetCore.Builder;
 using static FendaFen.Server.PlantServer;
@@ -12,7 +14,24 @@ namespace FendaFen.Server
             // A1 start, session and settings
             app.MapGet("/XamarinMenuHMI/Get_Actualizaciones/{platform}", (string platform) => Json(plant.Read(p => p["versiones"]?[platform])));
             // A2 machines
-            // A3 HMI and installations
+            // A3 HMI and installations: the parameters that the operators enter on a machine, and a new value of one.
+            app.MapPost("/XamarinMenuHMI/Get_maquinas_parametrosMaquinaById", (JsonObject body) => Json(plant.Read(p =>
+                new JsonArray(p.List("parametrosMaquina").Where(m => (int)m["idMaquina"] == int.Parse((string)body["idMaquina"])).Select(m => m.DeepClone()).ToArray()))));
+            app.MapPost("/XamarinMenuHMI/insert_HMIparametros", (JsonObject body) =>
+            {
+                int guardados = 0;
+                plant.Write(p =>
+                {
+                    foreach (var parametro in p.List("parametrosMaquina").Where(m => (int)m["id"] == (int)body["idMaquinas_parametros"]))
+                    {
+                        parametro["valor"] = (string)body["valor"];
+                        parametro["ultimaFecha"] = Plant.Date(DateTime.Parse((string)body["fecha"]));
+                        parametro["idOperario"] = (int)body["idOperario"];
+                        guardados++;
+                    }
+                });
+                return Json(guardados);
+            });
             // A4 planning and operations
             // A5 losses and stops
             // A6 quality

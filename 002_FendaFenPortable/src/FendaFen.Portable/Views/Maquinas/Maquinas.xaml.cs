@@ -44,8 +44,8 @@ namespace FendaFen.Portable
             { 3, maq => new HMIImpresoras(maq) },
             { 4, maq => new HMIInyectoras(maq) },
             { 5, maq => new HMIHornos(maq) },
-            { 13, maq => new HMIInstalaciones(new Instalacion()) },
-            { 14, maq => new HMIInstalaciones(new Instalacion())}
+            { 13, maq => new HMIInstalaciones(new Instalacion { id = maq.id, nombre = maq.nombre }) },
+            { 14, maq => new HMIInstalaciones(new Instalacion { id = maq.id, nombre = maq.nombre })}
         };
 
         public Maquinas(bool procesarDatos = true)

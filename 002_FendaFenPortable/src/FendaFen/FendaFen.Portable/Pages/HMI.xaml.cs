@@ -193,6 +193,7 @@ namespace FendaFen.Portable
                     LabelContadorAchatarradasGris.Text = "";
                 }
 
+                await cargar_TRealCursor();
             }
             catch (HttpRequestException f)
             {
