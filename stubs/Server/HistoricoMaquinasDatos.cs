@@ -32,6 +32,10 @@ namespace FendaFen.Server
                         ["contadorTotalOperacionManual"] = todas.Sum(h => (int?)h["hechas"] ?? 0),
                         ["contadorTotalOperacionAutomatico"] = todas.Sum(h => (int?)h["contadorAutomatico"] ?? (int?)h["hechas"] ?? 0),
                         ["contadorTotalOperacionManualAchatarradas"] = todas.Sum(h => (int?)h["achatarradas"] ?? 0),
+                        ["contadorManualApartadas"] = (int?)actual["apartadas"] ?? 0,
+                        ["contadorTotalOperacionManualApartadas"] = todas.Sum(h => (int?)h["apartadas"] ?? 0),
+                        ["piezasSugeridas"] = p.Sugeridas(actual),
+                        ["piezasSugeridasTotal"] = todas.Sum(h => (int?)h["hechas"] ?? 0) + p.Sugeridas(actual),
                     });
                 }
                 return contadores;

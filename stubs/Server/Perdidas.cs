@@ -9,12 +9,92 @@ namespace FendaFen.Server
 {
     public static class Perdidas
     {
+        static JsonObject Planificadas(JsonObject p, JsonObject body, bool corto)
+        {
+            int idMaquina = OperacionesData.Int(body["idMaquina"]);
+            string texto = ((string)body["textoBusqueda"] ?? "").ToLowerInvariant();
+            bool Puede(JsonObject o) => (int)o["idMaquina"] == idMaquina || (o["maquinasCompatibles"]?.AsArray().Any(m => (int)m == idMaquina) ?? false);
+            var lista = p.Lista("operaciones").Where(o => corto ? (int)o["idMaquina"] == idMaquina || OperacionesData.Bool(body["ensennarCompatibles"]) && Puede(o)
+                    : !OperacionesData.Bool(body["soloMaqCompatibles"]) || Puede(o))
+                .Where(o => OperacionesData.Bool(body["mostrarFinalizadas"]) || !OperacionesData.Bool(o["terminada"]))
+                .Select(o => p.Planificada(o))
+                .Where(f => texto == "" || new[] { "refOF", "cliente", "nombrePieza", "nombreParte", "nombrePrograma" }.Any(k => ((string)f[k] ?? "").ToLowerInvariant().Contains(texto)));
+            return new JsonObject { ["data"] = new JsonArray(lista.ToArray()) };
+        }
+
+        // The run that a request names (idHistoricoOperaciones, else the machine's open one) gets its pieces and ends or stops.
+        public static IResult Imputar(Plant plant, JsonObject body, bool terminar)
+        {
+            int id = 0;
+            plant.Write(p =>
+            {
+                var run = p.Por("historicoOperaciones", OperacionesData.Int(body["idHistoricoOperaciones"])) ?? p.OperacionActual(OperacionesData.Int(body["idMaquina"]));
+                id = (int?)run?["id"] ?? 0;
+                p.Imputar(run, OperacionesData.Int(body["piezasTerminadas"]), OperacionesData.Int(body["piezasAchatarradas"]), OperacionesData.Int(body["piezasApartadas"]), terminar, !terminar);
+            });
+            return id == 0 ? Results.NotFound() : Json(JsonValue.Create(id));
+        }
+
+        public static IResult Asignar(Plant plant, JsonObject body)
+        {
+            JsonObject run = null;
+            plant.Write(p =>
+            {
+                int idMaquina = OperacionesData.Int(body["idMaquina"]), idOperacion = OperacionesData.Int(body["idOperacion"]);
+                var operacion = p.Por("operaciones", idOperacion);
+                if (operacion == null || p.Maquina(idMaquina) == null) return;
+                bool previaFinalizada = OperacionesData.Bool(body["operacionPreviaFinalizada"]);
+                if (previaFinalizada || OperacionesData.Bool(body["operacionPreviaParada"]))
+                    p.Imputar(p.Por("historicoOperaciones", OperacionesData.Int(body["idHistorico_Operaciones_Anterior"])), OperacionesData.Int(body["piezasTerminadas_Anterior"]),
+                        OperacionesData.Int(body["piezasAchatarradas_Anterior"]), OperacionesData.Int(body["piezasApartadas_Anterior"]), previaFinalizada, !previaFinalizada);
+                // A piece named by its heat and lot only: the part's serial number with them that this operation has not finished.
+                string nSerie = (string)body["nserie"], colada = (string)body["colada"], lote = (string)body["lote"];
+                if (string.IsNullOrEmpty(nSerie) && !string.IsNullOrEmpty(colada))
+                    nSerie = (string)p.Lista("numerosSerie").FirstOrDefault(n => (int)n["idParte"] == (int)p.OF(operacion)["idParte"] && (string)n["colada"] == colada
+                        && (string)n["lote"] == (lote ?? "") && !p.Runs(idOperacion).Any(h => (string)h["nSerie"] == (string)n["numeroSerie"] && OperacionesData.Bool(h["terminado"])))?["numeroSerie"];
+                run = p.Asignar(idMaquina, idOperacion, OperacionesData.Int(body["numoperario"]), OperacionesData.Int(body["idProcesoTipo"]), nSerie, colada, lote,
+                    body["asignacionMultiple"] is JsonArray multiple && multiple.Count > 0);
+            });
+            return run == null ? Results.NotFound() : Json(JsonValue.Create(((int)run["id"]).ToString()));
+        }
+
         public static void Map(WebApplication app, Plant plant)
         {
             // A1 start, session and settings
             // A2 machines
             // A3 HMI and installations
             // A4 planning and operations
+            // The work orders' operations for the machine: those planned on it (and those it can also make, ensennarCompatibles),
+            // or every one of the plant (only those it can make: soloMaqCompatibles), by the text searched; finished ones if asked.
+            app.MapPost("/Perdidas/cargarOFsAsignarOperacionesCorto", (JsonObject body) => Json(plant.Read(p => Planificadas(p, body, true))));
+            app.MapPost("/Perdidas/cargarOFsAsignarOperacionesTodasBusqueda", (JsonObject body) => Json(plant.Read(p => Planificadas(p, body, false))));
+            app.MapPost("/Perdidas/GetHechas", (JsonObject body) => Json(plant.Read(p => new JsonObject
+            {
+                ["data"] = p.Por("operaciones", OperacionesData.Int(body["idOperacion"])) is JsonObject o
+                    ? new JsonArray(new JsonObject { ["hechos"] = p.Hechas((int)o["id"]), ["cantidad"] = o["cantidad"]?.DeepClone() }) : new JsonArray(),
+            })));
+            // Starts the operation on the machine (ending or stopping the one before with its pieces, if asked): the new run's id.
+            app.MapPost("/Perdidas/asignar_OF_a_operacion", (JsonObject body) => Asignar(plant, body));
+            // Ends (finalizar) or stops (parar) the machine's run with the pieces made, scrapped and set apart.
+            app.MapPost("/Perdidas/finalizarAsignacion", (JsonObject body) => Imputar(plant, body, true));
+            app.MapPost("/Perdidas/pararAsignacion", (JsonObject body) => Imputar(plant, body, false));
+            // A piece of a run ends (finished or stopped) with its pieces.
+            app.MapPost("/Perdidas/TerminarPieza", (JsonObject body) => Imputar(plant, body, OperacionesData.Bool(body["piezaTerminada"])));
+            // The operator given runs the operations of the processes chosen (ids separated by ';').
+            app.MapPost("/Perdidas/AsignarOperarioOperacion", (JsonObject body) =>
+            {
+                int numOperario = OperacionesData.Int(body["numoperario"]);
+                plant.Write(p =>
+                {
+                    foreach (var id in ((string)body["idHistoricoProcesos"] ?? "").Split(';', System.StringSplitOptions.RemoveEmptyEntries).Select(int.Parse))
+                        if (p.Por("historicoProcesos", id) is JsonObject proceso)
+                        {
+                            proceso["numOperario"] = numOperario;
+                            if (p.Por("historicoOperaciones", (int)proceso["idHistoricoOperaciones"]) is JsonObject run) run["numOperario"] = numOperario;
+                        }
+                });
+                return Json(new JsonObject { ["data"] = numOperario });
+            });
             // A5 losses and stops
             // A6 quality
             // A7 consumables and tools

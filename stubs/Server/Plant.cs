@@ -194,6 +194,11 @@ namespace FendaFen.Server
             int segundos = (int?)operacion?["tiempoEstimado"] ?? 0;
             datos["tiempoEstimadoSegundos"] = segundos * ((int?)operacion?["cantidad"] ?? 0);
             datos["tiempoEstimado"] = TimeSpan.FromSeconds(segundos).ToString(@"hh\:mm\:ss");
+            foreach (var pide in new[] { "solicitar_N_Serie", "solicitar_Colada", "solicitar_Lote" })
+                datos[pide] = (bool?)operacion?[pide] ?? false;
+            datos["idRuta"] = (int?)of?["id"] ?? 0;
+            datos["sugerirPiezas"] = (bool?)plant["configuracion"]?["sugerirPiezasTerminadas"] ?? false;
+            datos["ordenOperacion"] = int.TryParse((string)operacion?["secuencia"], out int orden) ? orden : -1;
             return datos;
         }
     }

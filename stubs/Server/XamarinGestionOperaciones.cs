@@ -9,12 +9,68 @@ namespace FendaFen.Server
 {
     public static class XamarinGestionOperaciones
     {
+        // An operation as the app's Operaciones reads it.
+        static JsonObject Operacion(JsonObject p, JsonObject o)
+        {
+            var of = p.OF(o);
+            return new JsonObject { ["idOperacion"] = o["id"]?.DeepClone(), ["numeroOF"] = of["numero"]?.DeepClone(), ["nombreCliente"] = of["cliente"]?.DeepClone(),
+                ["nombrePieza"] = of["pieza"]?.DeepClone(), ["nombreParte"] = of["parte"]?.DeepClone(), ["nombreOperacion"] = o["secuencia"] + " - " + o["nombre"],
+                ["idParte"] = of["idParte"]?.DeepClone(), ["idRuta"] = of["id"]?.DeepClone() };
+        }
+
         public static void Map(WebApplication app, Plant plant)
         {
             // A1 start, session and settings
             // A2 machines
             // A3 HMI and installations
             // A4 planning and operations
+            // The operations open on the machines asked for (ids separated by commas) that the operator runs.
+            app.MapPost("/XamarinGestionOperaciones/TieneOperacionesAbiertas", (JsonObject body) => Json(plant.Read(p =>
+            {
+                var maquinas = HistoricoMaquinasDatos.Ids((string)body["idsMaquina"]);
+                return new JsonArray(p.Lista("historicoOperaciones").Where(h => h["fin"] == null && maquinas.Contains((int)h["idMaquina"])
+                    && (int)h["numOperario"] == OperacionesData.Int(body["numOperario"])).Select(h => (JsonNode)p.Fila(h)).ToArray());
+            })));
+            // The operations of a work order up to the one of that order (sequence).
+            app.MapGet("/XamarinGestionOperaciones/Get_Operaciones_Anterior/{numeroOF}/{orden:int}", (string numeroOF, int orden) => Json(plant.Read(p =>
+                new JsonArray(p.Lista("operaciones").Where(o => (string)p.OF(o)["numero"] == numeroOF && int.Parse((string)o["secuencia"]) <= orden)
+                    .Select(o => (JsonNode)Operacion(p, o)).ToArray()))));
+            app.MapGet("/XamarinGestionOperaciones/Get_Operacion_By_Id/{idOperacion:int}", (int idOperacion) => Json(plant.Read(p =>
+                p.Por("operaciones", idOperacion) is JsonObject o ? new JsonArray(Operacion(p, o)) : new JsonArray())));
+            // The operation before this one in its work order, as a machine runs it, while it is not finished (none: finished).
+            app.MapGet("/XamarinGestionOperaciones/Get_operacion_anterior/{idMaquina:int}/{idOperacion:int}", (int idMaquina, int idOperacion) => Json(plant.Read(p =>
+            {
+                var anterior = p.Por("operaciones", idOperacion) is JsonObject o ? p.Anterior(o) : null;
+                if (anterior == null || OperacionesData.Bool(anterior["terminada"])) return new JsonArray();
+                var of = p.OF(anterior);
+                return new JsonArray(new JsonObject { ["idOperacion"] = anterior["id"]?.DeepClone(), ["_OF"] = of["numero"]?.DeepClone(), ["Operacion"] = anterior["nombre"]?.DeepClone(),
+                    ["secuencia"] = anterior["secuencia"]?.DeepClone(), ["idMaquina"] = anterior["idMaquina"]?.DeepClone(), ["hechas"] = p.Hechas((int)anterior["id"]),
+                    ["cantidad"] = anterior["cantidad"]?.DeepClone(), ["terminadoAnterior"] = false });
+            })));
+            app.MapGet("/XamarinGestionOperaciones/Get_operaciones_activas/{idMaquina:int}", (int idMaquina) => Json(plant.Read(p =>
+                new JsonArray(p.Lista("historicoOperaciones").Where(h => h["fin"] == null && (int)h["idMaquina"] == idMaquina).Select(h => (JsonNode)p.Fila(h)).ToArray()))));
+            app.MapGet("/XamarinGestionOperaciones/Get_operaciones_pendientes/{idMaquina:int}", (int idMaquina) => Json(plant.Read(p =>
+                new JsonArray(p.Pendientes(idMaquina).Select(h => (JsonNode)p.Fila(h)).ToArray()))));
+            // The machine's last state with the operation it ran (preparation to go on with on the next shift: continuar).
+            app.MapGet("/XamarinGestionOperaciones/Get_Ultima_OperacionManual_ByIdMaquina/{idMaquina:int}", (int idMaquina) => Json(plant.Read(p =>
+            {
+                var proceso = p.Lista("historicoProcesos").LastOrDefault(h => (int)h["idMaquina"] == idMaquina && (int)h["idHistoricoOperaciones"] > 0);
+                var run = proceso == null ? null : p.Por("historicoOperaciones", (int)proceso["idHistoricoOperaciones"]);
+                if (run == null) return new JsonArray();
+                var fila = p.Fila(run);
+                return new JsonArray(new JsonObject { ["idOperacionManual"] = proceso["id"]?.DeepClone(), ["idProcesos_Tipo"] = proceso["idProcesos_Tipo"]?.DeepClone(),
+                    ["continuar"] = proceso["fin"] != null && OperacionesData.Bool(proceso["continuar"]), ["idOperacion"] = run["idOperacion"]?.DeepClone(),
+                    ["secuencia"] = fila["secuencia"]?.DeepClone(), ["nombreOperacion"] = fila["nombreOperacion"]?.DeepClone(), ["idMaquina"] = idMaquina,
+                    ["idHistoricoOperaciones"] = run["id"]?.DeepClone(), ["fechaIni"] = proceso["inicio"]?.DeepClone(), ["puestoOffline"] = p.Maquina(idMaquina)["puestoOffline"]?.DeepClone(),
+                    ["idProceso"] = proceso["id"]?.DeepClone(), ["numeroSerieHP"] = run["nSerie"]?.DeepClone(), ["coladaHP"] = run["colada"]?.DeepClone(),
+                    ["loteHP"] = run["lote"]?.DeepClone(), ["nombrePrograma"] = fila["nombreOperacion"]?.DeepClone() });
+            })));
+            // The next shift does not go on with the preparation the machine was left in.
+            app.MapGet("/XamarinGestionOperaciones/UpdateContinuarConPreparacion/{idMaquina:int}", (int idMaquina) =>
+            {
+                plant.Write(p => { foreach (var h in p.Lista("historicoProcesos").Where(h => (int)h["idMaquina"] == idMaquina)) h.Remove("continuar"); });
+                return Json(new JsonObject { ["data"] = idMaquina });
+            });
             // A5 losses and stops
             // A6 quality
             // A7 consumables and tools
