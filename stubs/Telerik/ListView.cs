@@ -72,6 +72,9 @@ namespace Telerik.XamarinForms.DataControls
             return views.Count > 0 ? ElementText.Of(views[0]) : rows.Items[index]?.ToString() ?? "";
         }
 
+        // The view built for a row (the platform finds what the user taps or types into inside it).
+        public Element RowView(int index) => rows.ViewsOf(index).FirstOrDefault();
+
         void IRowsView.TapRow(int index)
         {
             var item = rows.Items[index];

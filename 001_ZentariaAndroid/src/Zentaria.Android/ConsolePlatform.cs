@@ -98,10 +98,15 @@ namespace Zentaria
                             else Tap(InRow(Find(list), int.Parse(index) - 1, inside));
                         });
                         break;
+                    case "fill":
+                        var (rowsView, line2) = Split(rest);
+                        var (rowIndex, text) = Split(line2);
+                        loop.Invoke(() => Fill(Find(rowsView), int.Parse(rowIndex) - 1, text));
+                        break;
                     case "done": loop.Invoke(() => Invoke(Find(rest), "SendCompleted")); break;
                     case "answer": loop.Invoke(() => Answer(rest)); break;
                     case "back": loop.Invoke(Back); break;
-                    default: Print("commands: show, tap NAME|TEXT, set NAME VALUE, pick NAME ROW [TEXT], done NAME, answer TEXT, back, wait SECONDS, quit"); return;
+                    default: Print("commands: show, tap NAME|TEXT, set NAME VALUE, pick NAME ROW [TEXT], fill NAME ROW VALUE, done NAME, answer TEXT, back, wait SECONDS, quit"); return;
                 }
             }
             catch (Exception e)
@@ -180,7 +185,7 @@ namespace Zentaria
             return false;
         }
 
-        static bool HasText(Element element) => Property(element, "Text") != null || Property(element, "Value") != null;
+        static bool HasText(Element element) => Property(element, "Text") != null || Property(element, "Value") != null || Property(element, "HeaderText") != null;
 
         static bool Tappable(Element element)
             => element.GetType().GetMethod("SendClicked") != null || element is View view && view.GestureRecognizers.OfType<TapGestureRecognizer>().Any();
@@ -254,9 +259,24 @@ namespace Zentaria
         // What shows TEXT in a row of a list (a button or a tappable view inside the row's view).
         static Element InRow(Element list, int index, string text)
         {
-            var row = (list as ItemsView ?? throw new ArgumentException($"{list.GetType().Name} has no views in its rows")).RowView(index);
+            var row = Row(list, index);
             return new[] { row }.Concat(row.Descendants()).Where(Visible).FirstOrDefault(e => ElementText.OwnText(e) == text)
                 ?? throw new ArgumentException($"row {index + 1} shows no \"{text}\"");
+        }
+
+        static Element Row(Element list, int index)
+            => list.GetType().GetMethod("RowView", new[] { typeof(int) })?.Invoke(list, new object[] { index }) as Element
+                ?? throw new ArgumentException($"{list.GetType().Name} has no views in its rows");
+
+        // Typing into the first entry of a row of a list, then its return key.
+        static void Fill(Element list, int index, string value)
+        {
+            var row = Row(list, index);
+            var entry = new[] { row }.Concat(row.Descendants()).Where(Visible).OfType<VisualElement>()
+                .FirstOrDefault(e => e.IsEnabled && Property(e, "Text") != null && e.GetType().GetMethod("SendCompleted") != null)
+                ?? throw new ArgumentException($"row {index + 1} has no entry");
+            Set(entry, value);
+            Invoke(entry, "SendCompleted");
         }
 
         static IRowsView Rows(Element element) => element as IRowsView ?? throw new ArgumentException($"{element.GetType().Name} has no rows");

@@ -35,10 +35,10 @@ namespace Xamarin.Forms.Platform
             foreach (var child in element.LogicalChildren) Collect(child, parts);
         }
 
-        // The element's own Text, else its Value, else null.
+        // The element's own Text, else its Value, else a tab's header, else null.
         public static string OwnText(object element)
         {
-            foreach (var name in new[] { "Text", "Value" })
+            foreach (var name in new[] { "Text", "Value", "HeaderText" })
             {
                 var property = element.GetType().GetProperty(name, BindingFlags.Public | BindingFlags.Instance);
                 if (property != null && property.GetIndexParameters().Length == 0)
