@@ -134,7 +134,7 @@ namespace FendaFen.Server
         public static string NombreOperario(this JsonObject plant, int numOperario)
             => plant.Usuario(numOperario) is JsonObject u ? (string)u["Nombre"] + " " + (string)u["Apellido1"] : null;
     
-        static IEnumerable<JsonObject> List(this JsonObject plant, string name)
+        public static IEnumerable<JsonObject> List(this JsonObject plant, string name)
             => plant[name]?.AsArray().OfType<JsonObject>() ?? Enumerable.Empty<JsonObject>();
 
         // The process (state) that is open on the machine now, and the operation running on it, if any.
@@ -188,7 +188,7 @@ namespace FendaFen.Server
             datos["cantidad"] = (int?)operacion?["cantidad"] ?? 0;
             datos["hechas"] = (int?)historico?["hechas"] ?? 0;
             datos["piezasAchatarradas"] = (int?)historico?["achatarradas"] ?? 0;
-            datos["numeroSerieHP"] = (string)historico?["nSerie"] ?? "";
+            datos["numeroSerieHP"] = string.IsNullOrEmpty((string)historico?["nSerie"]) ? "-" : (string)historico["nSerie"]; // "-": no serial number, as the app compares it
             datos["coladaHP"] = (string)historico?["colada"] ?? "";
             datos["loteHP"] = (string)historico?["lote"] ?? "";
             int segundos = (int?)operacion?["tiempoEstimado"] ?? 0;
