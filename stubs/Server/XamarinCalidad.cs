@@ -44,6 +44,7 @@ namespace FendaFen.Server
                 foreach (var v in nuevos)
                 {
                     v["id"] = Plant.NextId(lista);
+                    v["fecha"] = Calidad.Fecha(v["fecha"]);
                     lista.Add(v.DeepClone());
                 }
                 return nuevos.Count;
@@ -129,12 +130,15 @@ namespace FendaFen.Server
                 lista.Add(registro);
             }
             registro["valor"] = (string)v["Medicion"];
-            registro["fecha"] = v["fecha"]?.DeepClone() ?? Plant.Date(DateTime.Now);
+            registro["fecha"] = Fecha(v["fecha"]) ?? Plant.Date(DateTime.Now);
             foreach (var campo in new[] { "valorFueraLimites", "validada", "idOperario", "idOperarioValidacion", "observacionResponsable", "foto", "esPrimera", "idUtillajeNSerie" })
                 registro[campo] = v[campo]?.DeepClone();
-            registro["fechaValidacion"] = v["fechaValidada"]?.DeepClone();
+            registro["fechaValidacion"] = Fecha(v["fechaValidada"]);
             return registro;
         }
+
+        // A date the app sends, as the plant keeps dates.
+        public static string Fecha(JsonNode fecha) => fecha == null ? null : Plant.Date(DateTime.Parse((string)fecha));
 
         // The pieces of the run still waiting for validation (up to the given piece, or every one) get the values given.
         public static int ValidarPendientes(JsonObject p, JsonObject r, int? hasta)

@@ -73,6 +73,9 @@ namespace FendaFen.Tests
 
         public AlertArguments Alert => Platform.Pending as AlertArguments;
 
+        // The plant that the server holds: a test reads what a write left in it, or changes a setting before the app reads it.
+        public Plant Plant => (Plant)server.Services.GetService(typeof(Plant));
+
         public void Dispose()
         {
             Platform.Dispose();
