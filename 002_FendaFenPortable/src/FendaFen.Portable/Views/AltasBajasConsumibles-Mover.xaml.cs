@@ -97,7 +97,7 @@ namespace FendaFen.Portable
             if(consumibleSeleccionado.tieneNserie)
             {
                 listaAux = Conversiones.ToObservableCollection(listaHistorico.ToList().FindAll(x => x.id == consumibleSeleccionado.id && x.ubicacion == ((Models.Consumibles.itemAlmacen)comboAlmacenes.SelectedItem).nombre));
-                gridConsumibles.ItemsSource = listaAux.OrderBy(x => x.tUsado);
+                gridConsumibles.ItemsSource = Conversiones.ToObservableCollection(listaAux.OrderBy(x => x.tUsado));
                 gridConsumibles.IsVisible = true;
                 BusquedaEntry.IsVisible = true;
             }
@@ -142,7 +142,7 @@ namespace FendaFen.Portable
                     //SIN FIFO
                     case 2:
                         listaAux = await get_datos_baja_sin_fifo();
-                        gridConsumibles.ItemsSource = listaAux.OrderBy(x => x.tUsado);
+                        gridConsumibles.ItemsSource = Conversiones.ToObservableCollection(listaAux.OrderBy(x => x.tUsado));
                         gridConsumibles.IsVisible = true;
                         BusquedaEntry.IsVisible = true;
                         break;
