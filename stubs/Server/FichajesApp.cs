@@ -56,6 +56,16 @@ namespace FendaFen.Server
                 });
                 return Results.Ok();
             });
+
+            // A8 notes: a note that the operator marks as read at the shift's start is no longer open.
+            app.MapPost("/FichajesApp/marcarNotaComoLeida", (JsonObject nota) =>
+            {
+                plant.Write(p =>
+                {
+                    foreach (var n in p["notas"].AsArray().OfType<JsonObject>().Where(n => (int)n["id"] == (int)nota["id"])) n["abierto"] = false;
+                });
+                return Results.Ok();
+            });
         }
     }
 }

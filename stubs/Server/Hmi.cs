@@ -19,6 +19,35 @@ namespace FendaFen.Server
             // A6 quality
             // A7 consumables and tools
             // A8 documents, manuals, maintenance, notes, incidents, alarms, programs
+            // The machine's notes that are open or permanent, with the name of who wrote them.
+            app.MapPost("/Hmi/Get_NotasActualesMaquinaXamarin", (JsonObject body) => Json(plant.Read(p => new JsonObject
+            {
+                ["data"] = new JsonArray(p["notas"].AsArray().OfType<JsonObject>()
+                    .Where(n => n["idMaquina"].ToString() == (string)body["idMaquina"] && ((bool)n["abierto"] || (bool)n["permanente"]))
+                    .Select(n => { var nota = (JsonObject)n.DeepClone(); nota["nombre"] = p.NombreOperario((int)n["numOperario"]); return (JsonNode)nota; }).ToArray())
+            })));
+            // A new open note of the machine by the user signed in, and a change of a note's text and permanence (its id
+            // comes as "idMaquina"); a note without text is refused.
+            app.MapPost("/Hmi/CrearNota", (JsonObject body, HttpRequest request) => Nota(plant, body, plant.UserOf(request), true));
+            app.MapPost("/Hmi/ActualizarNota", (JsonObject body) => Nota(plant, body, null, false));
+        }
+
+        static IResult Nota(Plant plant, JsonObject body, JsonObject user, bool nueva)
+        {
+            if (string.IsNullOrWhiteSpace((string)body["texto"])) return Results.BadRequest();
+            JsonObject nota = null;
+            plant.Write(p =>
+            {
+                var notas = p["notas"].AsArray();
+                int id = int.Parse((string)body["idMaquina"]);
+                nota = nueva ? new JsonObject { ["id"] = Plant.NextId(notas), ["idMaquina"] = id, ["fecha"] = Plant.Date(System.DateTime.Now), ["abierto"] = true, ["numOperario"] = user?["numOperario"]?.DeepClone() }
+                    : notas.OfType<JsonObject>().FirstOrDefault(n => (int)n["id"] == id);
+                if (nota == null) return;
+                if (nueva) notas.Add(nota);
+                nota["texto"] = (string)body["texto"];
+                nota["permanente"] = (string)body["permanente"] == "1";
+            });
+            return nota == null ? Results.NotFound() : Json(plant.Read(p => nota));
         }
     }
 }

@@ -19,6 +19,44 @@ namespace FendaFen.Server
             // A6 quality
             // A7 consumables and tools
             // A8 documents, manuals, maintenance, notes, incidents, alarms, programs
+            // The machine's manuals (those inside a folder say which in "carpeta"), the manuals of one folder, and one
+            // manual with its file.
+            app.MapGet("/Maquinas/manuales/{id:int}", (int id) => Json(plant.Read(p => Manuales(p, m => (int)m["idMaquina"] == id))));
+            app.MapGet("/Maquinas/manualesCarpeta/{idCarpeta:int}/{idMaquina:int}", (int idCarpeta, int idMaquina) =>
+                Json(plant.Read(p => Manuales(p, m => (int)m["idMaquina"] == idMaquina && (string)m["carpeta"] == idCarpeta.ToString()))));
+            app.MapPost("/Maquinas/manual/{id:int}", (int id) => Json(plant.Read(p => Manuales(p, m => (int)m["id"] == id, true))));
+            // A state of the machine from a moment on (a maintenance begun: 4); the state that was on ends then.
+            app.MapPost("/Maquinas/AsignarEstado", (JsonObject body) =>
+            {
+                plant.Write(p =>
+                {
+                    int idMaquina = (int)body["idMaquina"];
+                    string inicio = Plant.Date(Documentos.Fecha(body["fechaIni"]));
+                    if (p.ProcesoActual(idMaquina) is JsonObject actual) actual["fin"] = inicio;
+                    var procesos = p["historicoProcesos"].AsArray();
+                    procesos.Add(new JsonObject
+                    {
+                        ["id"] = Plant.NextId(procesos), ["idMaquina"] = idMaquina, ["idHistoricoOperaciones"] = (int?)p.OperacionActual(idMaquina)?["id"] ?? 0,
+                        ["idProcesos_Tipo"] = int.Parse((string)body["tipoProceso"]), ["inicio"] = inicio, ["fin"] = null, ["justificado"] = true,
+                    });
+                });
+                return Results.Ok();
+            });
+            // The machine's alarms, the last first.
+            app.MapGet("/Maquinas/historicoAlarmas/{id:int}", (int id) =>
+                Json(plant.Read(p => new JsonObject { ["data"] = XamarinAlarmas.Alarmas(p, a => (int)a["idMaquina"] == id) })));
         }
+
+        static JsonObject Manuales(JsonObject p, System.Func<JsonObject, bool> filtro, bool conArchivo = false) => new JsonObject
+        {
+            ["data"] = new JsonArray(p["manuales"].AsArray().OfType<JsonObject>().Where(filtro).Select(m =>
+            {
+                var manual = (JsonObject)m.DeepClone();
+                manual.Remove("archivo");
+                manual["id"] = m["id"].ToString();
+                if (conArchivo) manual["archivoBase64"] = Documentos.Archivo((string)m["archivo"]);
+                return (JsonNode)manual;
+            }).ToArray())
+        };
     }
 }

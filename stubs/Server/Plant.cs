@@ -191,6 +191,9 @@ namespace FendaFen.Server
             datos["numeroSerieHP"] = (string)historico?["nSerie"] ?? "";
             datos["coladaHP"] = (string)historico?["colada"] ?? "";
             datos["loteHP"] = (string)historico?["lote"] ?? "";
+            var mantenimiento = plant.List("historicoMantenimientos").LastOrDefault(h => (int)h["idMaquina"] == idMaquina && h["fin"] == null);
+            datos["idMantenimiento"] = (int?)mantenimiento?["idMantenimiento"] ?? 0;
+            datos["textoMantenimiento"] = (string)plant.List("mantenimientos").FirstOrDefault(m => (int)m["id"] == (int)datos["idMantenimiento"])?["nombre"] ?? "";
             int segundos = (int?)operacion?["tiempoEstimado"] ?? 0;
             datos["tiempoEstimadoSegundos"] = segundos * ((int?)operacion?["cantidad"] ?? 0);
             datos["tiempoEstimado"] = TimeSpan.FromSeconds(segundos).ToString(@"hh\:mm\:ss");

@@ -48,6 +48,39 @@ namespace FendaFen.Server
             // A6 quality
             // A7 consumables and tools
             // A8 documents, manuals, maintenance, notes, incidents, alarms, programs
+            app.MapPost("/XamarinApp/Get_MantenimientosRecientes_Xamarin", (JsonObject body) => Documentos.Recientes(plant, body));
+            app.MapPost("/XamarinApp/RealizarMantenimiento", (JsonObject body, HttpRequest request) => Mantenimiento(plant, body, request, (bool)body["asignarAMaquina"]));
+            app.MapPost("/XamarinApp/FinalizarMantenimiento", (JsonObject body, HttpRequest request) => Mantenimiento(plant, body, request, false));
+            // The document of a maintenance, as base64 text.
+            app.MapGet("/XamarinApp/Get_DocumentoMantenimiento/{pdf}", (string pdf) => plant.Read(p => p["mantenimientos"].AsArray().OfType<JsonObject>()
+                .FirstOrDefault(m => (string)m["PDF"] == pdf)?["archivo"]) is JsonNode archivo && Documentos.Archivo((string)archivo) is string base64
+                ? Results.Text(base64) : Results.NotFound());
+        }
+
+        // Doing a maintenance of a machine: done now, or (empieza) begun now on the machine, where it stays until
+        // FinalizarMantenimiento ends it; its last time is when it is done.
+        static IResult Mantenimiento(Plant plant, JsonObject body, HttpRequest request, bool empieza)
+        {
+            var user = plant.UserOf(request);
+            JsonObject hecho = null;
+            plant.Write(p =>
+            {
+                int idMaquina = (int)body["idMaquina"], id = (int)body["idMantenimiento"];
+                var mantenimiento = p["mantenimientos"].AsArray().OfType<JsonObject>().FirstOrDefault(m => (int)m["id"] == id && (int)m["idMaquina"] == idMaquina);
+                if (mantenimiento == null) return;
+                var historico = p["historicoMantenimientos"].AsArray();
+                string ahora = Plant.Date(System.DateTime.Now);
+                hecho = historico.OfType<JsonObject>().LastOrDefault(h => (int)h["idMantenimiento"] == id && h["fin"] == null);
+                if (hecho == null) historico.Add(hecho = new JsonObject
+                {
+                    ["id"] = Plant.NextId(historico), ["idMantenimiento"] = id, ["idMaquina"] = idMaquina, ["numOperario"] = user?["numOperario"]?.DeepClone(),
+                    ["inicio"] = ahora, ["fin"] = null, ["esNuevo"] = body["esNuevo"]?.DeepClone(),
+                });
+                if (empieza) return;
+                hecho["fin"] = ahora;
+                mantenimiento["fechaUltimo"] = ahora;
+            });
+            return hecho == null ? Results.NotFound() : Json(plant.Read(p => hecho));
         }
     }
 }
