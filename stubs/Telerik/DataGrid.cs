@@ -59,7 +59,7 @@ namespace Telerik.XamarinForms.DataGrid
     }
 
     [ContentProperty(nameof(Columns))]
-    public class RadDataGrid : View, IRowsView
+    public class RadDataGrid : View, IRowsView, IRowViews
     {
         public static readonly BindableProperty ItemsSourceProperty = Prop.Of<RadDataGrid, object>(nameof(ItemsSource), null, (g, o, n) => g.rows.SetSource(n as IEnumerable));
         public static readonly BindableProperty SelectedItemProperty = Prop.Of<RadDataGrid, object>(nameof(SelectedItem), null, (g, o, n) => g.OnSelectedItemSet(n), BindingMode.TwoWay);
@@ -204,6 +204,8 @@ namespace Telerik.XamarinForms.DataGrid
             return string.Join(" | ", ShownColumns(item).Select(column =>
                 column.CellContentTemplate != null ? ElementText.Of(cells[templated.IndexOf(column)]) : column.FormatValue(item)));
         }
+
+        IEnumerable<Element> IRowViews.RowViews(int index) => rows.ViewsOf(index);
 
         void IRowsView.TapRow(int index)
         {

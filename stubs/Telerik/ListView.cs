@@ -15,7 +15,7 @@ using Xamarin.Forms.Platform;
 
 namespace Telerik.XamarinForms.DataControls
 {
-    public class RadListView : View, IRowsView
+    public class RadListView : View, IRowsView, IRowViews
     {
         public static readonly BindableProperty ItemsSourceProperty = Prop.Of<RadListView, object>(nameof(ItemsSource), null, (l, o, n) => l.rows.SetSource(n as IEnumerable));
         public static readonly BindableProperty ItemTemplateProperty = Prop.Of<RadListView, DataTemplate>(nameof(ItemTemplate), null, (l, o, n) => l.rows.Rebuild());
@@ -71,6 +71,8 @@ namespace Telerik.XamarinForms.DataControls
             var views = rows.ViewsOf(index);
             return views.Count > 0 ? ElementText.Of(views[0]) : rows.Items[index]?.ToString() ?? "";
         }
+
+        IEnumerable<Element> IRowViews.RowViews(int index) => rows.ViewsOf(index);
 
         void IRowsView.TapRow(int index)
         {

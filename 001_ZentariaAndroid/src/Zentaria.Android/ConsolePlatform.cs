@@ -1,7 +1,7 @@
 // The platform's part of the Android head, on a terminal: it runs the UI loop, shows the page on top as text (its
 // type, title and visible elements: name or #index, kind, text or value; list and grid rows numbered) and the alerts
 // when they show, and turns the user's commands into what a renderer does:
-//   show | tap NAME|TEXT | set NAME VALUE | pick NAME ROW [TEXT] | done NAME | answer TEXT | back | wait SECONDS | quit
+//   show | tap NAME|TEXT | set NAME VALUE | pick NAME ROW [TEXT] | type NAME ROW TEXT | done NAME | answer TEXT | back | wait SECONDS | quit
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -95,13 +95,18 @@ namespace Zentaria
                         loop.Invoke(() =>
                         {
                             if (inside.Length == 0) Rows(Find(list)).TapRow(int.Parse(index) - 1);
-                            else Tap(InRow(Find(list), int.Parse(index) - 1, inside));
+                            else Tap(InRow(Find(list), int.Parse(index) - 1, e => ElementText.OwnText(e) == inside, $"no \"{inside}\""));
                         });
+                        break;
+                    case "type":
+                        var (rowsOf, rest2) = Split(rest);
+                        var (at, typed) = Split(rest2);
+                        loop.Invoke(() => Set(InRow(Find(rowsOf), int.Parse(at) - 1, e => e is Entry || e is Editor, "no box to type in"), typed));
                         break;
                     case "done": loop.Invoke(() => Invoke(Find(rest), "SendCompleted")); break;
                     case "answer": loop.Invoke(() => Answer(rest)); break;
                     case "back": loop.Invoke(Back); break;
-                    default: Print("commands: show, tap NAME|TEXT, set NAME VALUE, pick NAME ROW [TEXT], done NAME, answer TEXT, back, wait SECONDS, quit"); return;
+                    default: Print("commands: show, tap NAME|TEXT, set NAME VALUE, pick NAME ROW [TEXT], type NAME ROW TEXT, done NAME, answer TEXT, back, wait SECONDS, quit"); return;
                 }
             }
             catch (Exception e)
@@ -251,12 +256,14 @@ namespace Zentaria
         static BindableProperty Property(Element element, string name)
             => element.GetType().GetField(name + "Property", BindingFlags.Public | BindingFlags.Static | BindingFlags.FlattenHierarchy)?.GetValue(null) as BindableProperty;
 
-        // What shows TEXT in a row of a list (a button or a tappable view inside the row's view).
-        static Element InRow(Element list, int index, string text)
+        // What the user finds in a row of a list or grid (a button or a tappable view that shows a text, a box to type in),
+        // among the views built for the row.
+        static Element InRow(Element list, int index, Func<Element, bool> wanted, string missing)
         {
-            var row = (list as ItemsView ?? throw new ArgumentException($"{list.GetType().Name} has no views in its rows")).RowView(index);
-            return new[] { row }.Concat(row.Descendants()).Where(Visible).FirstOrDefault(e => ElementText.OwnText(e) == text)
-                ?? throw new ArgumentException($"row {index + 1} shows no \"{text}\"");
+            var views = list is ItemsView items ? new[] { items.RowView(index) }
+                : (list as IRowViews ?? throw new ArgumentException($"{list.GetType().Name} has no views in its rows")).RowViews(index);
+            return views.SelectMany(v => new[] { v }.Concat(v.Descendants())).Where(Visible).FirstOrDefault(wanted)
+                ?? throw new ArgumentException($"row {index + 1} shows {missing}");
         }
 
         static IRowsView Rows(Element element) => element as IRowsView ?? throw new ArgumentException($"{element.GetType().Name} has no rows");

@@ -17,6 +17,12 @@ namespace Xamarin.Forms.Platform
         void TapRow(int index);
     }
 
+    // A list whose rows are views built from its templates: the views of a row, where the user taps or types.
+    public interface IRowViews
+    {
+        IEnumerable<Element> RowViews(int index);
+    }
+
     public static class ElementText
     {
         // The texts that an element tree shows: each visible element's Text (or Value), joined.
@@ -35,14 +41,14 @@ namespace Xamarin.Forms.Platform
             foreach (var child in element.LogicalChildren) Collect(child, parts);
         }
 
-        // The element's own Text, else its Value, else null.
+        // The element's own Text, else its Value, else null; a button that shows only a picture shows its file.
         public static string OwnText(object element)
         {
             foreach (var name in new[] { "Text", "Value" })
             {
                 var property = element.GetType().GetProperty(name, BindingFlags.Public | BindingFlags.Instance);
                 if (property != null && property.GetIndexParameters().Length == 0)
-                    return property.GetValue(element)?.ToString();
+                    return property.GetValue(element)?.ToString() ?? (element as Button)?.ImageSource?.ToString();
             }
             return null;
         }
