@@ -28,8 +28,11 @@ namespace Telerik.XamarinForms.Input
     {
     }
 
+    // Its text starts empty, not null (GestorDocumentalFiltro reads the text of the entries the user left alone).
     public class RadEntry : Entry
     {
+        public RadEntry() => Text = string.Empty;
+
         public static readonly BindableProperty WatermarkTextProperty = Prop.Of<RadEntry, string>(nameof(WatermarkText));
         public static readonly BindableProperty BorderStyleProperty = Prop.Of<RadEntry, BorderStyle>(nameof(BorderStyle));
 

@@ -1,7 +1,8 @@
 // The platform's part of the Android head, on a terminal: it runs the UI loop, shows the page on top as text (its
 // type, title and visible elements: name or #index, kind, text or value; list and grid rows numbered) and the alerts
 // when they show, and turns the user's commands into what a renderer does:
-//   show | tap NAME|TEXT | set NAME VALUE | pick NAME ROW [TEXT] | type NAME ROW TEXT | done NAME | answer TEXT | back | wait SECONDS | quit
+//   show | tap NAME|TEXT | set NAME VALUE | pick NAME ROW [TEXT] | type NAME ROW TEXT | double NAME ROW | done NAME |
+//   answer TEXT | back | wait SECONDS | quit
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -103,10 +104,18 @@ namespace Zentaria
                         var (at, typed) = Split(rest2);
                         loop.Invoke(() => Set(InRow(Find(rowsOf), int.Parse(at) - 1, e => e is Entry || e is Editor, "no box to type in"), typed));
                         break;
+                    case "double":
+                        var (grid, number) = Split(rest);
+                        loop.Invoke(() =>
+                        {
+                            var view = Find(grid);
+                            (view.GetType().GetMethod("DoubleTapRow") ?? throw new ArgumentException($"{view.GetType().Name} takes no double tap")).Invoke(view, new object[] { int.Parse(number) - 1 });
+                        });
+                        break;
                     case "done": loop.Invoke(() => Invoke(Find(rest), "SendCompleted")); break;
                     case "answer": loop.Invoke(() => Answer(rest)); break;
                     case "back": loop.Invoke(Back); break;
-                    default: Print("commands: show, tap NAME|TEXT, set NAME VALUE, pick NAME ROW [TEXT], type NAME ROW TEXT, done NAME, answer TEXT, back, wait SECONDS, quit"); return;
+                    default: Print("commands: show, tap NAME|TEXT, set NAME VALUE, pick NAME ROW [TEXT], type NAME ROW TEXT, double NAME ROW, done NAME, answer TEXT, back, wait SECONDS, quit"); return;
                 }
             }
             catch (Exception e)
