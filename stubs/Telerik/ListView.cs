@@ -15,7 +15,7 @@ using Xamarin.Forms.Platform;
 
 namespace Telerik.XamarinForms.DataControls
 {
-    public class RadListView : View, IRowsView
+    public class RadListView : View, IRowsView, IRowViews
     {
         public static readonly BindableProperty ItemsSourceProperty = Prop.Of<RadListView, object>(nameof(ItemsSource), null, (l, o, n) => l.rows.SetSource(n as IEnumerable));
         public static readonly BindableProperty ItemTemplateProperty = Prop.Of<RadListView, DataTemplate>(nameof(ItemTemplate), null, (l, o, n) => l.rows.Rebuild());
@@ -72,8 +72,7 @@ namespace Telerik.XamarinForms.DataControls
             return views.Count > 0 ? ElementText.Of(views[0]) : rows.Items[index]?.ToString() ?? "";
         }
 
-        // Host-facing: the views built for a row (the platform finds what the user taps inside them).
-        public IList<Element> RowViews(int index) => rows.ViewsOf(index);
+        IEnumerable<Element> IRowViews.RowViews(int index) => rows.ViewsOf(index);
 
         void IRowsView.TapRow(int index)
         {

@@ -29,7 +29,7 @@ namespace Xamarin.Forms
         }
 
         // Host-facing: where the properties are kept.
-        public static string PropertiesPath => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "FendaFen", "properties.txt");
+        public static string PropertiesPath => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.DoNotVerify), "FendaFen", "properties.txt");
 
         public static Application Current
         {
