@@ -1,4 +1,5 @@
 // The plant server's replacement: Maquinas/*.
+using System;
 using System.Linq;
 using System.Text.Json.Nodes;
 using Microsoft.AspNetCore.Builder;
@@ -18,12 +19,65 @@ namespace FendaFen.Server
                 p.Maquina(int.Parse((string)body["idMaquina"])) == null ? null : new JsonObject { ["data"] = new JsonArray(p.DatosMaquina(int.Parse((string)body["idMaquina"]))) })));
             app.MapPost("/Maquinas/GetDatosEjesMaquina", (JsonObject body) => Json(plant.Read(p =>
                 new JsonObject { ["data"] = new JsonArray(p["ejesMaquinas"].AsArray().Where(e => (int)e["idMaquina"] == int.Parse((string)body["idMaquina"])).Select(e => e.DeepClone()).ToArray()) })));
+            app.MapPost("/Maquinas/AsignarEstado", (JsonObject body) => CambiarEstado(plant, body, null));
+            app.MapPost("/Maquinas/AsignarEstadoAnterior", (JsonObject body) => CambiarEstado(plant, body, p => (int?)p.List("historicoProcesos")
+                .LastOrDefault(h => (int)h["idMaquina"] == (int)body["idMaquina"] && h["fin"] != null)?["idProcesos_Tipo"] ?? 2));
+            app.MapPost("/Maquinas/TerminarEstado", (JsonObject body) => CambiarEstado(plant, body, p => 2));
+            app.MapPost("/Maquinas/AchatarrarPieza", (JsonObject body) => Achatarrar(plant, body));
             // A3 HMI and installations
             // A4 planning and operations
             // A5 losses and stops
             // A6 quality
             // A7 consumables and tools
             // A8 documents, manuals, maintenance, notes, incidents, alarms, programs
+        }
+
+        // A2 machines: the machine's state changes. The open process ends now and one of the kind asked for opens
+        // (-1, or ending a state: a stop, which waits to be justified), on the operation that runs on the machine.
+        // Refused (409) when the process that the app ends is not the open one any more, or the machine is already
+        // in that state.
+        public static IResult CambiarEstado(Plant plant, JsonObject body, Func<JsonObject, int> tipoDe)
+        {
+            IResult answer = Results.Ok(1);
+            plant.Write(p =>
+            {
+                int idMaquina = (int)body["idMaquina"];
+                var abierto = p.ProcesoActual(idMaquina);
+                int tipo = tipoDe != null ? tipoDe(p) : int.Parse((string)body["tipoProceso"]) is int t && t > 0 ? t : 2;
+                int.TryParse((string)body["idHistoricoProcesos"], out int idProceso);
+                if (idProceso > 0 && (int?)abierto?["id"] != idProceso || (int?)abierto?["idProcesos_Tipo"] == tipo)
+                {
+                    answer = Results.Conflict();
+                    return;
+                }
+                var ahora = Plant.Date(DateTime.Now);
+                if (abierto != null)
+                {
+                    abierto["fin"] = ahora;
+                    abierto["motivo"] = body["motivoMantenimiento"]?.DeepClone();
+                }
+                var procesos = p["historicoProcesos"].AsArray();
+                procesos.Add(new JsonObject
+                {
+                    ["id"] = Plant.NextId(procesos), ["idMaquina"] = idMaquina, ["idHistoricoOperaciones"] = (int?)p.OperacionActual(idMaquina)?["id"] ?? 0,
+                    ["idProcesos_Tipo"] = tipo, ["inicio"] = ahora, ["fin"] = null, ["justificado"] = tipo != 2,
+                });
+            });
+            return answer;
+        }
+
+        // A2 machines: a piece of the operation that runs is scrapped (its run's count of scrapped pieces grows).
+        public static IResult Achatarrar(Plant plant, JsonObject body)
+        {
+            bool hecho = false;
+            plant.Write(p =>
+            {
+                var historico = p.List("historicoOperaciones").FirstOrDefault(h => (int)h["id"] == (int)body["idHistoricoOperaciones"] && h["fin"] == null);
+                if (historico == null) return;
+                historico["achatarradas"] = ((int?)historico["achatarradas"] ?? 0) + 1;
+                hecho = true;
+            });
+            return hecho ? Results.Ok(1) : Results.NotFound();
         }
     }
 }

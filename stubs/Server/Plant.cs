@@ -134,7 +134,7 @@ namespace FendaFen.Server
         public static string NombreOperario(this JsonObject plant, int numOperario)
             => plant.Usuario(numOperario) is JsonObject u ? (string)u["Nombre"] + " " + (string)u["Apellido1"] : null;
     
-        static IEnumerable<JsonObject> List(this JsonObject plant, string name)
+        public static IEnumerable<JsonObject> List(this JsonObject plant, string name)
             => plant[name]?.AsArray().OfType<JsonObject>() ?? Enumerable.Empty<JsonObject>();
 
         // The process (state) that is open on the machine now, and the operation running on it, if any.
@@ -164,6 +164,7 @@ namespace FendaFen.Server
             datos["estadoNombre"] = estados[tipo];
             datos["imagenestado"] = imagenes[tipo];
             datos[graficos[tipo] + "ChartVisible"] = true;
+            datos["idProcesos_tipoAnterior"] = (int?)plant.List("historicoProcesos").LastOrDefault(h => (int)h["idMaquina"] == idMaquina && h["fin"] != null)?["idProcesos_Tipo"] ?? 0;
             datos["sinJustificar"] = plant.List("historicoProcesos").Any(h => (int)h["idMaquina"] == idMaquina && (int)h["idProcesos_Tipo"] == 2 && (bool?)h["justificado"] == false);
             foreach (var permiso in new[] { "asignarOperaciones_hmi", "preparacion_hmi", "calidad_hmi", "perdidas_hmi", "camara_hmi", "gestorDocumental_hmi",
                 "planificado_hmi", "mantenimiento_hmi", "herramientas_hmi", "cabezal_hmi", "cambioPlaca_hmi", "roturaHerramienta_hmi", "observaciones_hmi" })
@@ -190,6 +191,7 @@ namespace FendaFen.Server
             datos["nombrePrograma"] = (string)maquina["programa"] ?? "-";
             datos["hechasCantidad"] = historico == null ? "" : (int?)historico["hechas"] + "/" + (int?)operacion?["cantidad"];
             datos["labelNumeroSerieHP"] = (string)historico?["nSerie"] ?? "";
+            datos["hayFotoOperacion"] = historico != null && plant.List("imagenesOperacion").Any(i => (int)i["idHistoricoOperaciones"] == (int)historico["id"]);
             var corridas = historico == null ? new List<JsonObject>() : plant.List("historicoOperaciones").Where(h => (int)h["idOperacion"] == (int)historico["idOperacion"]).ToList();
             datos["contadorManualTotal"] = corridas.Sum(h => (int?)h["hechas"] ?? 0);
             datos["contadorAutomaticoTotal"] = corridas.Sum(h => (int?)h["contadorAutomatico"] ?? (int?)h["hechas"] ?? 0);

@@ -42,12 +42,62 @@ namespace FendaFen.Server
                 return Json(answer);
             });
             // A2 machines
+            // A2 machines: the pictures of an operation's run. A picture comes as the file "path::run::user::machine".
+            app.MapPost("/XamarinApp/Add_imagen_operacion", (HttpRequest request) => AddImagen(plant, request));
+            app.MapGet("/XamarinApp/Get_TodasImagenesOperacion/{idHistoricoOperaciones:int}", (int idHistoricoOperaciones) => Json(plant.Read(p =>
+                new JsonArray(p.List("imagenesOperacion").Where(i => (int)i["idHistoricoOperaciones"] == idHistoricoOperaciones)
+                    .Select(i => (JsonNode)new JsonObject { ["id"] = i["id"]?.DeepClone(), ["fotoOperario"] = i["fotoOperario"]?.DeepClone() }).ToArray()))));
+            app.MapGet("/XamarinApp/Get_ImagenesOperacion/{idHistoricoOperaciones:int}", (int idHistoricoOperaciones) => Imagen(plant, idHistoricoOperaciones));
+            app.MapGet("/XamarinApp/Eliminar_ImagenesOperacion/{id:int}", (int id) => EliminarImagenes(plant, i => (int)i["id"] == id));
             // A3 HMI and installations
             // A4 planning and operations
             // A5 losses and stops
             // A6 quality
             // A7 consumables and tools
             // A8 documents, manuals, maintenance, notes, incidents, alarms, programs
+        }
+
+        // A2 machines: a picture of an operation's run is kept (its id is the answer).
+        public static IResult AddImagen(Plant plant, HttpRequest request)
+        {
+            var file = request.Form.Files.FirstOrDefault();
+            var partes = (file?.FileName ?? "").Trim('"').Split("::");
+            if (file == null || partes.Length < 3) return Results.BadRequest();
+            using var datos = new System.IO.MemoryStream();
+            file.CopyTo(datos);
+            int id = 0;
+            plant.Write(p =>
+            {
+                var lista = (JsonArray)(p["imagenesOperacion"] ??= new JsonArray());
+                id = Plant.NextId(lista);
+                lista.Add(new JsonObject
+                {
+                    ["id"] = id, ["idHistoricoOperaciones"] = int.Parse(partes[1]), ["idUsuario"] = int.Parse(partes[2]),
+                    ["idMaquina"] = partes.Length > 3 ? int.Parse(partes[3]) : (int?)p.List("historicoOperaciones").FirstOrDefault(h => (int)h["id"] == int.Parse(partes[1]))?["idMaquina"],
+                    ["fotoOperario"] = System.Convert.ToBase64String(datos.ToArray()), ["fecha"] = Plant.Date(System.DateTime.Now),
+                });
+            });
+            return Results.Ok(id);
+        }
+
+        // The last picture of a run (its base64), or nothing.
+        public static IResult Imagen(Plant plant, int idHistoricoOperaciones)
+            => Results.Text((string)plant.Read(p => p.List("imagenesOperacion").LastOrDefault(i => (int)i["idHistoricoOperaciones"] == idHistoricoOperaciones)?["fotoOperario"]) ?? "");
+
+        // Deletes the pictures that match; the answer is how many.
+        public static IResult EliminarImagenes(Plant plant, System.Func<JsonObject, bool> cuales)
+        {
+            int borradas = 0;
+            plant.Write(p =>
+            {
+                var lista = p["imagenesOperacion"]?.AsArray();
+                foreach (var imagen in lista?.OfType<JsonObject>().Where(cuales).ToList() ?? new System.Collections.Generic.List<JsonObject>())
+                {
+                    lista.Remove(imagen);
+                    borradas++;
+                }
+            });
+            return Results.Text(borradas.ToString());
         }
     }
 }

@@ -4389,7 +4389,6 @@ namespace FendaFen.Portable.ViewModels.Maquina
 		private void AbrirCamara()
 		{
 			FotoCamara();
-			FotoCamara();
 		}
 		private MediaFile myMediaFile;
 		private string foto64;

@@ -11,6 +11,7 @@ namespace FendaFen.Portable
         // Panel de control de la maquina: su ViewModel carga y refresca los datos.
         public Maquina(MaquinaData maq) : this()
         {
+            Lista_Imagen_De_PopUp.ItemTemplate = new DataTemplate(CargarPlantillaFoto);
             vm = new MaquinaViewModel(maq);
             BindingContext = vm;
         }

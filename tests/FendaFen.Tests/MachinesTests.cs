@@ -1,0 +1,111 @@
+using System.IO;
+using System.Linq;
+using System.Text.Json.Nodes;
+using FendaFen.Portable.Idiomas;
+
+namespace FendaFen.Tests
+{
+    public class MachinesTests
+    {
+        // Ana starts her shift on the lathe (machine 1) and opens its page, once it shows the machine's data.
+        static string OpenLathe(AppSession app)
+        {
+            app.LogIn();
+            app.StartShift(1);
+            app.OpenMachine(1);
+            return app.ScreenWhen(s => s.Contains("Torno CNC 01") && s.Contains("Talleres Norte"));
+        }
+
+        static JsonObject Run(AppSession app, int id)
+            => (JsonObject)app.Plant.Read(p => p["historicoOperaciones"].AsArray().First(h => (int)h["id"] == id));
+
+        static int[] StatesOfLathe(AppSession app)
+            => app.Plant.Read(p => new JsonArray(p["historicoProcesos"].AsArray().Where(h => (int)h["idMaquina"] == 1).Select(h => h["idProcesos_Tipo"].DeepClone()).ToArray()))
+                .AsArray().Select(t => (int)t).ToArray();
+
+        [Fact]
+        public void The_machine_page_shows_the_operation_state_counts_and_times_of_the_machine()
+        {
+            using var app = new AppSession();
+            string screen = OpenLathe(app);
+
+            Assert.StartsWith("== Maquina", screen);
+            foreach (var text in new[] { "\"Ejecucion\"", "\"24%\"", "\"OF-24001\"", "\"Eje de transmision\"", "\"10 - Torneado exterior\"", "\"Ana Garcia\"", "\"12/50\"", "\"00:04:00\"" })
+                Assert.Contains(text, screen);
+            Assert.Matches("\"0:5[01]:\\d\\d\"", screen);  // in execution since 50 minutes ago
+        }
+
+        [Fact]
+        public void A_picture_taken_on_the_machine_page_is_kept_with_the_operation_and_can_be_deleted()
+        {
+            using var app = new AppSession();
+            OpenLathe(app);
+            string foto = Path.GetTempFileName();
+            File.WriteAllBytes(foto, new byte[] { 1, 2, 3, 4 });
+            Plugin.Media.CrossMedia.Photos.Enqueue(foto);
+
+            app.Do("tap Foto");
+            string screen = app.ScreenWhen(s => s.Contains("1. Eliminar"));
+            Assert.Contains("Lista_Imagen_De_PopUp", screen);
+            var imagen = (JsonObject)app.Plant.Read(p => p["imagenesOperacion"][0]);
+            Assert.Equal(1, (int)imagen["idHistoricoOperaciones"]);
+            Assert.Equal("AQIDBA==", (string)imagen["fotoOperario"]);
+
+            app.Do("pick Lista_Imagen_De_PopUp 1 Eliminar");
+            app.ScreenWhen(s => !s.Contains("1. Eliminar"));
+            Assert.Empty(app.Plant.Read(p => p["imagenesOperacion"]).AsArray());
+        }
+
+        [Fact]
+        public void Scrapping_a_piece_counts_it_in_the_operation_and_records_it()
+        {
+            using var app = new AppSession();
+            OpenLathe(app);
+
+            app.Do("tap Achatarrar");
+            Assert.Equal(LangFile.SeguroAchatarrar, app.Alert?.Message);
+            app.Do("answer Aceptar");
+
+            app.ScreenWhen(s => (int)Run(app, 1)["achatarradas"] == 2);
+            Assert.Equal(2, (int)Run(app, 1)["achatarradas"]);
+            Assert.Single(app.Plant.Read(p => p["achatarramientos"]).AsArray());
+        }
+
+        [Fact]
+        public void Preparation_is_set_on_the_machine_and_ended_into_a_stop()
+        {
+            using var app = new AppSession();
+            OpenLathe(app);
+
+            app.Do("tap Preparación", "answer Aceptar");
+            Assert.Contains("\"Preparacion\"", app.ScreenWhen(s => s.Contains("\"Preparacion\"")));
+            Assert.Equal(3, StatesOfLathe(app).Last());
+
+            app.Do("tap Preparación");
+            Assert.Equal(LangFile.SeguroQuitarPrep, app.Alert?.Message);
+            app.Do("answer Aceptar");
+            Assert.Contains("\"Parada\"", app.ScreenWhen(s => s.Contains("\"Parada\"")));
+            Assert.Equal(new[] { 1, 3, 2 }, StatesOfLathe(app).Skip(3).ToArray());
+        }
+
+        [Fact]
+        public void A_state_that_the_machine_already_has_is_refused_and_the_user_told()
+        {
+            using var app = new AppSession();
+            OpenLathe(app);
+            // Meanwhile the machine went into preparation from another terminal.
+            app.Plant.Write(p =>
+            {
+                var procesos = p["historicoProcesos"].AsArray();
+                procesos.OfType<JsonObject>().Last(h => (int)h["idMaquina"] == 1)["fin"] = "2030-01-01T00:00:00";
+                procesos.Add(new JsonObject { ["id"] = 99, ["idMaquina"] = 1, ["idHistoricoOperaciones"] = 1, ["idProcesos_Tipo"] = 3, ["inicio"] = "2030-01-01T00:00:00", ["fin"] = null });
+            });
+
+            app.Do("tap Preparación", "answer Aceptar");
+
+            app.ScreenWhen(s => app.Alert?.Message == LangFile.ErrorPreparacionIni);
+            Assert.Equal(LangFile.ErrorPreparacionIni, app.Alert?.Message);
+            Assert.Equal(2, StatesOfLathe(app).Count(t => t == 3));
+        }
+    }
+}
