@@ -30,9 +30,18 @@ namespace FendaFen.Server
             // A6 quality
             // A7 consumables and tools
             // A8 documents, manuals, maintenance, notes, incidents, alarms, programs
+            // The machine's manuals (those inside a folder say which in "carpeta"), the manuals of one folder, and one
+            // manual with its file.
+            app.MapGet("/Maquinas/manuales/{id:int}", (int id) => Json(plant.Read(p => Manuales(p, m => (int)m["idMaquina"] == id))));
+            app.MapGet("/Maquinas/manualesCarpeta/{idCarpeta:int}/{idMaquina:int}", (int idCarpeta, int idMaquina) =>
+                Json(plant.Read(p => Manuales(p, m => (int)m["idMaquina"] == idMaquina && (string)m["carpeta"] == idCarpeta.ToString()))));
+            app.MapPost("/Maquinas/manual/{id:int}", (int id) => Json(plant.Read(p => Manuales(p, m => (int)m["id"] == id, true))));
+            // The machine's alarms, the last first.
+            app.MapGet("/Maquinas/historicoAlarmas/{id:int}", (int id) =>
+                Json(plant.Read(p => new JsonObject { ["data"] = XamarinAlarmas.Alarmas(p, a => (int)a["idMaquina"] == id) })));
         }
 
-        // A2 machines: the machine's state changes. The open process ends now and one of the kind asked for opens
+        // A2 machines: the machine's state changes (a maintenance begun: 4, A8). The open process ends at fechaIni and one of the kind asked for opens
         // (-1, or ending a state: a stop, which waits to be justified), on the operation that runs on the machine.
         // Refused (409) when the process that the app ends is not the open one any more, or the machine is already
         // in that state.
@@ -50,7 +59,7 @@ namespace FendaFen.Server
                     answer = Results.Conflict();
                     return;
                 }
-                var ahora = Plant.Date(DateTime.Now);
+                var ahora = Plant.Date(Documentos.Fecha(body["fechaIni"]));
                 if (abierto != null)
                 {
                     abierto["fin"] = ahora;
@@ -79,5 +88,17 @@ namespace FendaFen.Server
             });
             return hecho ? Results.Ok(1) : Results.NotFound();
         }
+
+        static JsonObject Manuales(JsonObject p, System.Func<JsonObject, bool> filtro, bool conArchivo = false) => new JsonObject
+        {
+            ["data"] = new JsonArray(p["manuales"].AsArray().OfType<JsonObject>().Where(filtro).Select(m =>
+            {
+                var manual = (JsonObject)m.DeepClone();
+                manual.Remove("archivo");
+                manual["id"] = m["id"].ToString();
+                if (conArchivo) manual["archivoBase64"] = Documentos.Archivo((string)m["archivo"]);
+                return (JsonNode)manual;
+            }).ToArray())
+        };
     }
 }

@@ -198,12 +198,20 @@ namespace FendaFen.Server
             datos["cantidad"] = (int?)operacion?["cantidad"] ?? 0;
             datos["hechas"] = (int?)historico?["hechas"] ?? 0;
             datos["piezasAchatarradas"] = (int?)historico?["achatarradas"] ?? 0;
-            datos["numeroSerieHP"] = (string)historico?["nSerie"] ?? "";
+            datos["numeroSerieHP"] = string.IsNullOrEmpty((string)historico?["nSerie"]) ? "-" : (string)historico["nSerie"]; // "-": no serial number, as the app compares it
             datos["coladaHP"] = (string)historico?["colada"] ?? "";
             datos["loteHP"] = (string)historico?["lote"] ?? "";
+            var mantenimiento = plant.List("historicoMantenimientos").LastOrDefault(h => (int)h["idMaquina"] == idMaquina && h["fin"] == null);
+            datos["idMantenimiento"] = (int?)mantenimiento?["idMantenimiento"] ?? 0;
+            datos["textoMantenimiento"] = (string)plant.List("mantenimientos").FirstOrDefault(m => (int)m["id"] == (int)datos["idMantenimiento"])?["nombre"] ?? "";
             int segundos = (int?)operacion?["tiempoEstimado"] ?? 0;
             datos["tiempoEstimadoSegundos"] = segundos * ((int?)operacion?["cantidad"] ?? 0);
             datos["tiempoEstimado"] = TimeSpan.FromSeconds(segundos).ToString(@"hh\:mm\:ss");
+            foreach (var pide in new[] { "solicitar_N_Serie", "solicitar_Colada", "solicitar_Lote" })
+                datos[pide] = (bool?)operacion?[pide] ?? false;
+            datos["idRuta"] = (int?)of?["id"] ?? 0;
+            datos["sugerirPiezas"] = (bool?)plant["configuracion"]?["sugerirPiezasTerminadas"] ?? false;
+            datos["ordenOperacion"] = int.TryParse((string)operacion?["secuencia"], out int orden) ? orden : -1;
             return datos;
         }
     }

@@ -1,4 +1,5 @@
 // The plant server's replacement: XamarinMenuHMI/* (the app's versions and the machine menu's forms).
+using System;
 using System.Linq;
 using System.Text.Json.Nodes;
 using Microsoft.AspNetCore.Http;
@@ -13,7 +14,6 @@ namespace FendaFen.Server
         {
             // A1 start, session and settings
             app.MapGet("/XamarinMenuHMI/Get_Actualizaciones/{platform}", (string platform) => Json(plant.Read(p => p["versiones"]?[platform])));
-            // A2 machines
             // A2 machines: the machine menu's forms of the offline stations and machining centres.
             app.MapPost("/XamarinMenuHMI/AsignarEstado", (JsonObject body) => Maquinas.CambiarEstado(plant, body, null));
             app.MapPost("/XamarinMenuHMI/TerminarEstado", (JsonObject body) => Maquinas.CambiarEstado(plant, body, p => 2));
@@ -22,39 +22,30 @@ namespace FendaFen.Server
             app.MapGet("/XamarinMenuHMI/Get_ImagenesOperacion/{idHistoricoOperaciones:int}", (int idHistoricoOperaciones) => XamarinApp.Imagen(plant, idHistoricoOperaciones));
             app.MapGet("/XamarinMenuHMI/Eliminar_ImagenesOperacion/{idHistoricoOperaciones:int}", (int idHistoricoOperaciones) =>
                 XamarinApp.EliminarImagenes(plant, i => (int)i["idHistoricoOperaciones"] == idHistoricoOperaciones));
-            // The machine's parameters with their last value, and a new value of one (its id is the answer).
+            // A3 HMI and installations: the parameters that the operators enter on a machine, and a new value of one.
             app.MapPost("/XamarinMenuHMI/Get_maquinas_parametrosMaquinaById", (JsonObject body) => Json(plant.Read(p =>
-                new JsonArray(p.List("parametrosMaquinas").Where(m => (int)m["idMaquina"] == int.Parse((string)body["idMaquina"])).Select(m =>
-                {
-                    var ultimo = p.List("hmiParametros").LastOrDefault(v => (int)v["idMaquinas_parametros"] == (int)m["id"]);
-                    return (JsonNode)new JsonObject
-                    {
-                        ["id"] = (int?)ultimo?["id"] ?? 0, ["idMaquinas_parametros"] = m["id"]?.DeepClone(), ["nombre"] = m["nombre"]?.DeepClone(),
-                        ["valor"] = (string)ultimo?["valor"] ?? "", ["valorAntiguo"] = (string)ultimo?["valor"] ?? "", ["idOperario"] = ultimo?["idOperario"]?.DeepClone() ?? 0,
-                        ["fecha"] = ultimo?["fecha"]?.DeepClone() ?? Plant.Date(System.DateTime.Now), ["ultimaFecha"] = ultimo?["fecha"]?.DeepClone() ?? "",
-                    };
-                }).ToArray()))));
+                new JsonArray(p.List("parametrosMaquina").Where(m => (int)m["idMaquina"] == int.Parse((string)body["idMaquina"])).Select(m => m.DeepClone()).ToArray()))));
             app.MapPost("/XamarinMenuHMI/insert_HMIparametros", (JsonObject body) =>
             {
-                int id = 0;
+                int guardados = 0;
                 plant.Write(p =>
                 {
-                    var lista = (JsonArray)(p["hmiParametros"] ??= new JsonArray());
-                    id = Plant.NextId(lista);
-                    lista.Add(new JsonObject
+                    foreach (var parametro in p.List("parametrosMaquina").Where(m => (int)m["id"] == (int)body["idMaquinas_parametros"]))
                     {
-                        ["id"] = id, ["idMaquinas_parametros"] = body["idMaquinas_parametros"]?.DeepClone(), ["idOperario"] = body["idOperario"]?.DeepClone(),
-                        ["valor"] = body["valor"]?.DeepClone(), ["fecha"] = Plant.Date(System.DateTime.Now),
-                    });
+                        parametro["valor"] = (string)body["valor"];
+                        parametro["ultimaFecha"] = Plant.Date(DateTime.Parse((string)body["fecha"]));
+                        parametro["idOperario"] = (int)body["idOperario"];
+                        guardados++;
+                    }
                 });
-                return Json(JsonValue.Create(id));
+                return Json(guardados);
             });
-            // A3 HMI and installations
             // A4 planning and operations
             // A5 losses and stops
             // A6 quality
             // A7 consumables and tools
             // A8 documents, manuals, maintenance, notes, incidents, alarms, programs
+            app.MapPost("/XamarinMenuHMI/Get_MantenimientosRecientes_Xamarin", (JsonObject body) => Documentos.Recientes(plant, body));
         }
     }
 }
