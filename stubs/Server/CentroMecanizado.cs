@@ -1,5 +1,6 @@
 // The plant server's replacement: CentroMecanizado/* (the HMI page of a machining centre), and the real-time data
-// of a machine that every HMI page reads: its controller's values (seed "tiempoReal") and what runs on it now.
+// of a machine that every HMI page reads: its axes (seed "ejesMaquinas"), its controller's values (seed
+// "tiempoReal") and what runs on it now.
 using System;
 using System.Linq;
 using System.Text.Json.Nodes;
@@ -24,18 +25,21 @@ namespace FendaFen.Server
 
         public static JsonObject TiempoReal(JsonObject p, int idMaquina) => p.List("tiempoReal").FirstOrDefault(t => (int)t["idMaquina"] == idMaquina);
 
-        // The machine's axes with their values now, in their order.
-        public static JsonArray Ejes(JsonObject p, int idMaquina)
-            => new JsonArray((TiempoReal(p, idMaquina)?["ejes"]?.AsArray().OfType<JsonObject>() ?? Enumerable.Empty<JsonObject>())
-                .OrderBy(e => (int)e["orden"]).Select(e => { var eje = (JsonObject)e.DeepClone(); eje["idmaquina"] = idMaquina; return (JsonNode)eje; }).ToArray());
+        // The machine's axes with their values now, in their order, with their feed's range.
+        public static JsonArray Ejes(JsonObject p, int idMaquina) => new JsonArray(p.List("ejesMaquinas").Where(e => (int)e["idMaquina"] == idMaquina).OrderBy(e => (int)e["orden"]).Select(e =>
+        {
+            var eje = (JsonObject)e.DeepClone();
+            (eje["idmaquina"], eje["feedMinimo"], eje["feedMaximo"]) = (idMaquina, e["fmin"]?.DeepClone(), e["fmax"]?.DeepClone());
+            return (JsonNode)eje;
+        }).ToArray());
 
-        // What runs on the machine now (state, work order, operation, operator, times) over its controller's values,
-        // under the names that the HMI pages' models read.
+        // What runs on the machine now (state, work order, operation, operator, times) over its controller's values and
+        // its main axis's, under the names that the HMI pages' models read.
         public static JsonObject Ejecucion(JsonObject p, int idMaquina)
         {
             var datos = p.DatosMaquina(idMaquina);
-            var ejecucion = (JsonObject)(TiempoReal(p, idMaquina)?.DeepClone() ?? new JsonObject());
-            ejecucion.Remove("ejes");
+            var ejecucion = (JsonObject)(p.List("ejesMaquinas").FirstOrDefault(e => (int)e["idMaquina"] == idMaquina && (bool)e["principal"])?.DeepClone() ?? new JsonObject());
+            foreach (var valor in TiempoReal(p, idMaquina) ?? new JsonObject()) ejecucion[valor.Key] = valor.Value?.DeepClone();
             var tiempo = XamarinMaquinasHome.Tiempos(p, idMaquina).OfType<JsonObject>().FirstOrDefault();
             int estimado = (int)TimeSpan.Parse((string)datos["tiempoEstimado"]).TotalSeconds, predicho = (int?)tiempo?["tiempoUltimaPieza"] ?? 0;
             foreach (var (nombre, valor) in new (string, JsonNode)[]
