@@ -53,6 +53,22 @@ namespace FendaFen.Server
             return Math.Max(Math.Min(contadas - hechas, plant.Posibles(operacion)), 0);
         }
 
+        // A piece (serial number) for an operation: 3 the operation finished it, 2 the operation before has not, else 1.
+        public static int Estado(this JsonObject plant, JsonObject serie, int idOperacion)
+        {
+            bool Terminada(int op) => plant.Runs(op).Any(h => (string)h["nSerie"] == (string)serie["numeroSerie"] && Bool(h["terminado"]));
+            var anterior = plant.Por("operaciones", idOperacion) is JsonObject o ? plant.Anterior(o) : null;
+            return Terminada(idOperacion) ? 3 : anterior != null && !Terminada((int)anterior["id"]) ? 2 : 1;
+        }
+
+        // The heats and lots of the pieces of the operation's part that the filter keeps.
+        public static JsonArray LotesColadas(this JsonObject plant, int idOperacion, Func<JsonObject, bool> filtro)
+        {
+            var operacion = plant.Por("operaciones", idOperacion);
+            return new JsonArray(operacion == null ? new JsonNode[0] : plant.Lista("numerosSerie").Where(n => (int)n["idParte"] == (int)plant.OF(operacion)["idParte"]).Where(filtro)
+                .Select(n => (JsonNode)new JsonObject { ["idHistorico_piezas"] = n["id"]?.DeepClone(), ["colada"] = n["colada"]?.DeepClone(), ["lote"] = n["lote"]?.DeepClone() }).ToArray());
+        }
+
         // An operation as the planning lists read it (OFsResponse).
         public static JsonObject Planificada(this JsonObject plant, JsonObject operacion)
         {

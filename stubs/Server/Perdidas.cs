@@ -68,6 +68,7 @@ namespace FendaFen.Server
             // or every one of the plant (only those it can make: soloMaqCompatibles), by the text searched; finished ones if asked.
             app.MapPost("/Perdidas/cargarOFsAsignarOperacionesCorto", (JsonObject body) => Json(plant.Read(p => Planificadas(p, body, true))));
             app.MapPost("/Perdidas/cargarOFsAsignarOperacionesTodasBusqueda", (JsonObject body) => Json(plant.Read(p => Planificadas(p, body, false))));
+            app.MapPost("/Perdidas/cargarOFsAsignarOperacionesTodas", (JsonObject body) => Json(plant.Read(p => Planificadas(p, body, false))));
             app.MapPost("/Perdidas/GetHechas", (JsonObject body) => Json(plant.Read(p => new JsonObject
             {
                 ["data"] = p.Por("operaciones", OperacionesData.Int(body["idOperacion"])) is JsonObject o

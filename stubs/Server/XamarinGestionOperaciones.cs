@@ -65,6 +65,36 @@ namespace FendaFen.Server
                     ["idProceso"] = proceso["id"]?.DeepClone(), ["numeroSerieHP"] = run["nSerie"]?.DeepClone(), ["coladaHP"] = run["colada"]?.DeepClone(),
                     ["loteHP"] = run["lote"]?.DeepClone(), ["nombrePrograma"] = fila["nombreOperacion"]?.DeepClone() });
             })));
+            // The pieces a run has made and the operator has not confirmed.
+            app.MapGet("/XamarinGestionOperaciones/Get_PiezasSugeridas/{idMaquina:int}/{idOperacion:int}/{idHistorico:int}/{endiferido:int}", (int idMaquina, int idOperacion, int idHistorico) =>
+                Json(plant.Read(p => JsonValue.Create(p.Por("historicoOperaciones", idHistorico) is JsonObject run ? p.Sugeridas(run) : 0))));
+            // The work order's operations before that order (sequence) are finished.
+            app.MapGet("/XamarinGestionOperaciones/TerminarOperacionesAnteriores/{idRuta:int}/{orden:int}", (int idRuta, int orden) =>
+            {
+                int terminadas = 0;
+                plant.Write(p =>
+                {
+                    foreach (var o in p.Lista("operaciones").Where(o => (int)o["idOF"] == idRuta && int.Parse((string)o["secuencia"]) < orden && !OperacionesData.Bool(o["terminada"])))
+                    {
+                        o["terminada"] = true;
+                        terminadas++;
+                    }
+                });
+                return Json(JsonValue.Create(terminadas));
+            });
+            // Each run sent gets its pieces, and ends (terminado) or stops (parado) unless only quantities are imputed.
+            app.MapPost("/XamarinGestionOperaciones/Update_CantidadesYEstadoOperacion", (JsonObject body) =>
+            {
+                plant.Write(p =>
+                {
+                    foreach (var dato in body["data"]?.AsArray().OfType<JsonObject>() ?? Enumerable.Empty<JsonObject>())
+                        p.Imputar(p.Por("historicoOperaciones", OperacionesData.Int(dato["idHistorico_operaciones"])), OperacionesData.Int(dato["piezasTerminadas"]),
+                            OperacionesData.Int(dato["piezasAchatarradas"]), OperacionesData.Int(dato["piezasApartadas"]),
+                            !OperacionesData.Bool(body["soloImputarCantidades"]) && OperacionesData.Bool(dato["terminado"]),
+                            !OperacionesData.Bool(body["soloImputarCantidades"]) && OperacionesData.Bool(dato["parado"]));
+                });
+                return Json(new JsonObject { ["data"] = body["data"]?.AsArray().Count ?? 0 });
+            });
             // The next shift does not go on with the preparation the machine was left in.
             app.MapGet("/XamarinGestionOperaciones/UpdateContinuarConPreparacion/{idMaquina:int}", (int idMaquina) =>
             {

@@ -14,6 +14,7 @@ namespace FendaFen.Server
             // A2 machines
             // A3 HMI and installations
             // A4 planning and operations
+            app.MapPost("/XamarinMenuHMI/asignar_OF_a_operacion", (System.Text.Json.Nodes.JsonObject body) => Perdidas.Asignar(plant, body));
             // A5 losses and stops
             // A6 quality
             // A7 consumables and tools

@@ -5,6 +5,7 @@ using System.Threading;
 using FendaFen.Portable;
 using FendaFen.Server;
 using Microsoft.AspNetCore.Builder;
+using Microsoft.Extensions.DependencyInjection;
 using Xamarin.Forms.Internals;
 using Zentaria;
 
@@ -79,6 +80,9 @@ namespace FendaFen.Tests
         }
 
         public AlertArguments Alert => Platform.Pending as AlertArguments;
+
+        // What the plant's server holds now (a test changes it before the user acts, or reads what a write left).
+        public Plant Plant => server.Services.GetRequiredService<Plant>();
 
         public void Dispose()
         {
