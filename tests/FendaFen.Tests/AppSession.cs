@@ -5,7 +5,6 @@ using System.Threading;
 using FendaFen.Portable;
 using FendaFen.Server;
 using Microsoft.AspNetCore.Builder;
-using Microsoft.Extensions.DependencyInjection;
 using Xamarin.Forms.Internals;
 using Zentaria;
 
@@ -81,8 +80,8 @@ namespace FendaFen.Tests
 
         public AlertArguments Alert => Platform.Pending as AlertArguments;
 
-        // What the plant's server holds now (a test changes it before the user acts, or reads what a write left).
-        public Plant Plant => server.Services.GetRequiredService<Plant>();
+        // The plant that the server holds: a test reads what a write left in it, or changes a setting before the app reads it.
+        public Plant Plant => (Plant)server.Services.GetService(typeof(Plant));
 
         public void Dispose()
         {
