@@ -205,8 +205,9 @@ namespace Xamarin.Forms
             OnPropertyChanging(property.PropertyName);
             slot.Value = value;
             slot.IsSet = true;
-            Changed(property, old, value);
+            // as in Xamarin.Forms, a two-way binding carries the value to its source before the change is announced
             if (!fromBinding && slot.Binding != null) slot.Binding.ValueChangedOnTarget(value);
+            Changed(property, old, value);
         }
 
         void Changed(BindableProperty property, object old, object value)
