@@ -49,7 +49,9 @@ namespace Telerik.XamarinForms.Common
 
         void OnCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
-            if (Device.IsInvokeRequired) Device.BeginInvokeOnMainThread(() => Apply(e));
+            // A change made off the UI thread reaches the rows later, when the source may have changed again: the rows
+            // are then built from the source as it is (a later change brings its own rebuild).
+            if (Device.IsInvokeRequired) Device.BeginInvokeOnMainThread(() => { try { Rebuild(); } catch (InvalidOperationException) { } });
             else Apply(e);
         }
 
