@@ -1,7 +1,7 @@
 // The platform's part of the Android head, on a terminal: it runs the UI loop, shows the page on top as text (its
 // type, title and visible elements: name or #index, kind, text or value; list and grid rows numbered) and the alerts
 // when they show, and turns the user's commands into what a renderer does:
-//   show | tap NAME|TEXT | set NAME VALUE | pick NAME ROW [TEXT] | done NAME | answer TEXT | back | wait SECONDS | quit
+//   show | tap NAME|TEXT | set NAME [ROW] VALUE | pick NAME ROW [TEXT] | done NAME | answer TEXT | back | wait SECONDS | quit
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -101,7 +101,7 @@ namespace Zentaria
                     case "done": loop.Invoke(() => Invoke(Find(rest), "SendCompleted")); break;
                     case "answer": loop.Invoke(() => Answer(rest)); break;
                     case "back": loop.Invoke(Back); break;
-                    default: Print("commands: show, tap NAME|TEXT, set NAME VALUE, pick NAME ROW [TEXT], done NAME, answer TEXT, back, wait SECONDS, quit"); return;
+                    default: Print("commands: show, tap NAME|TEXT, set NAME [ROW] VALUE, pick NAME ROW [TEXT], done NAME, answer TEXT, back, wait SECONDS, quit"); return;
                 }
             }
             catch (Exception e)
@@ -233,20 +233,25 @@ namespace Zentaria
         // What a user's typing or choosing does: a picker takes the row that shows the value, else the value is set.
         static void Set(Element element, string value)
         {
+            // "set LIST ROW VALUE": what takes a value inside that row of a list (a picker, an entry ...).
+            if (element is ItemsView items && Split(value) is var (row, inner) && int.TryParse(row, out int index))
+            {
+                var view = items.RowView(index - 1);
+                Set(new[] { view }.Concat(view.Descendants()).Where(Visible).First(e => !(e is Label) && Takes(e).Any()), inner);
+                return;
+            }
             if (element is IRowsView rows)
             {
                 for (int i = 0; i < rows.RowCount; i++)
                     if (string.Equals(rows.RowText(i), value, StringComparison.OrdinalIgnoreCase)) { rows.TapRow(i); return; }
                 throw new ArgumentException($"no row shows \"{value}\"");
             }
-            foreach (var name in new[] { "Text", "IsToggled", "IsChecked", "Date", "SelectedDate", "Time", "Value" })
-                if (Property(element, name) is BindableProperty property)
-                {
-                    element.SetValueFromRenderer(property, value);
-                    return;
-                }
-            throw new ArgumentException($"{element.GetType().Name} takes no value");
+            var property = Takes(element).FirstOrDefault() ?? throw new ArgumentException($"{element.GetType().Name} takes no value");
+            element.SetValueFromRenderer(property, value);
         }
+
+        static IEnumerable<BindableProperty> Takes(Element element)
+            => new[] { "Text", "IsToggled", "IsChecked", "Date", "SelectedDate", "Time", "Value" }.Select(name => Property(element, name)).Where(p => p != null);
 
         static BindableProperty Property(Element element, string name)
             => element.GetType().GetField(name + "Property", BindingFlags.Public | BindingFlags.Static | BindingFlags.FlattenHierarchy)?.GetValue(null) as BindableProperty;
