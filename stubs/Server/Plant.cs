@@ -134,7 +134,7 @@ namespace FendaFen.Server
         public static string NombreOperario(this JsonObject plant, int numOperario)
             => plant.Usuario(numOperario) is JsonObject u ? (string)u["Nombre"] + " " + (string)u["Apellido1"] : null;
     
-        static IEnumerable<JsonObject> List(this JsonObject plant, string name)
+        internal static IEnumerable<JsonObject> List(this JsonObject plant, string name)
             => plant[name]?.AsArray().OfType<JsonObject>() ?? Enumerable.Empty<JsonObject>();
 
         // The process (state) that is open on the machine now, and the operation running on it, if any.
@@ -144,7 +144,7 @@ namespace FendaFen.Server
         public static JsonObject OperacionActual(this JsonObject plant, int idMaquina)
             => plant.List("historicoOperaciones").LastOrDefault(h => (int)h["idMaquina"] == idMaquina && h["fin"] == null);
 
-        static readonly string[] estados = { "", "Ejecucion", "Parada", "Preparacion", "Mantenimiento", "Otro", "Alarma", "Alarma", "Apagada" };
+        internal static readonly string[] estados = { "", "Ejecucion", "Parada", "Preparacion", "Mantenimiento", "Otro", "Alarma", "Alarma", "Apagada" };
         static readonly string[] imagenes = { "", "estadoejecucion.png", "estadoparada.png", "estadopreparacion.png", "estadomantenimiento.png", "estadoapagada.png", "estadoalarma.png", "estadoalarma.png", "estadoapagada.png" };
         static readonly string[] graficos = { "", "ejecucion", "parada", "preparacion", "mantenimiento", "apagado", "alarma", "alarma", "apagado" };
 

@@ -9,6 +9,7 @@ using System.Reflection;
 using System.Text.Json.Nodes;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
+using Microsoft.Extensions.DependencyInjection;
 
 namespace FendaFen.Server
 {
@@ -17,8 +18,9 @@ namespace FendaFen.Server
         public static WebApplication Create(string[] args, string seed = null)
         {
             var builder = WebApplication.CreateBuilder(args);
-            var app = builder.Build();
             var plant = Plant.Load(seed ?? Path.Combine(AppContext.BaseDirectory, "seed.json"));
+            builder.Services.AddSingleton(plant);
+            var app = builder.Build();
             foreach (var controller in typeof(PlantServer).Assembly.GetTypes().OrderBy(t => t.Name))
                 controller.GetMethod("Map", BindingFlags.Public | BindingFlags.Static, new[] { typeof(WebApplication), typeof(Plant) })
                     ?.Invoke(null, new object[] { app, plant });

@@ -1,4 +1,5 @@
 // The plant server's replacement: XamarinApp/* (configuration, permissions, shifts and the screens' reads and writes).
+using System;
 using System.Linq;
 using System.Text.Json.Nodes;
 using Microsoft.AspNetCore.Builder;
@@ -45,6 +46,25 @@ namespace FendaFen.Server
             // A3 HMI and installations
             // A4 planning and operations
             // A5 losses and stops
+            // A stop entered by hand, justified with its loss: its id, or -1 when it does not end after it starts.
+            app.MapPost("/XamarinApp/asignar_parada_justificada", (JsonObject body) =>
+            {
+                DateTime inicio = DateTime.Parse((string)body["fechaInicio"]), fin = DateTime.Parse((string)body["fechaFin"]);
+                int id = -1;
+                if (fin > inicio)
+                    plant.Write(p =>
+                    {
+                        var lista = p["historicoProcesos"].AsArray();
+                        id = Plant.NextId(lista);
+                        lista.Add(new JsonObject
+                        {
+                            ["id"] = id, ["idMaquina"] = body["idMaquina"]?.DeepClone(), ["idHistoricoOperaciones"] = body["idHistoricoOperaciones"]?.DeepClone(),
+                            ["idProcesos_Tipo"] = 2, ["inicio"] = Plant.Date(inicio), ["fin"] = Plant.Date(fin), ["justificado"] = true,
+                            ["idObservacion"] = int.Parse((string)body["observacionPerdida"]["id"]), ["observacion"] = "",
+                        });
+                    });
+                return Json(JsonValue.Create(id));
+            });
             // A6 quality
             // A7 consumables and tools
             // A8 documents, manuals, maintenance, notes, incidents, alarms, programs

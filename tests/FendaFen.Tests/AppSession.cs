@@ -1,10 +1,12 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Text.Json.Nodes;
 using System.Threading;
 using FendaFen.Portable;
 using FendaFen.Server;
 using Microsoft.AspNetCore.Builder;
+using Microsoft.Extensions.DependencyInjection;
 using Xamarin.Forms.Internals;
 using Zentaria;
 
@@ -18,9 +20,17 @@ namespace FendaFen.Tests
     {
         readonly WebApplication server;
 
-        public AppSession()
+        // The plant is seed.json, changed first by "plant" if given (a configuration switch, a machine's field ...).
+        public AppSession(Action<JsonObject> plant = null)
         {
-            server = PlantServer.Create(new[] { "--urls", "http://127.0.0.1:0", "--Logging:LogLevel:Default=Warning" });
+            string seed = null;
+            if (plant != null)
+            {
+                var data = JsonNode.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "seed.json"))).AsObject();
+                plant(data);
+                File.WriteAllText(seed = Path.GetTempFileName(), data.ToJsonString());
+            }
+            server = PlantServer.Create(new[] { "--urls", "http://127.0.0.1:0", "--Logging:LogLevel:Default=Warning" }, seed);
             server.StartAsync().GetAwaiter().GetResult();
             string address = server.Urls.First().TrimEnd('/') + "/";
             Environment.SetEnvironmentVariable("FENDAFEN_SERVIDOR", address);
@@ -70,6 +80,9 @@ namespace FendaFen.Tests
             Do("tap Aceptar");
             return ScreenWhen(s => s.StartsWith("== Maquinas") && s.Contains("1. "));
         }
+
+        // What the plant's server holds now.
+        public Plant Plant => server.Services.GetRequiredService<Plant>();
 
         public AlertArguments Alert => Platform.Pending as AlertArguments;
 

@@ -133,7 +133,7 @@ namespace FendaFen.Portable
                 Perdidas perdida = new Perdidas(new DatosMaquina { id = perdidaMaquina.idMaquina, nombre = perdidaMaquina.nombre_Maquina,
                     idProceso = -1, puestoOffline = perdidaMaquina.puestoOffline, multipuesto = perdidaMaquina.multipuesto,
                     escaneoPegatina_hmi = perdidaMaquina.escaneoPegatina_hmi, numeroSerieHP = perdidaMaquina.nSerie, idOperacion = perdidaMaquina.idOperacion,
-                    idHistoricoOperaciones = perdidaMaquina.idHO,idProcesos_Tipo = perdidaMaquina.idTipoProceso});
+                    idHistoricoOperaciones = perdidaMaquina.idHO,idProcesos_Tipo = perdidaMaquina.idTipoProceso}, true);
 
                 //Este código es necesario para la navegación de pagina dentro de pop up
                 NavigationPage.SetHasNavigationBar(perdida, true);

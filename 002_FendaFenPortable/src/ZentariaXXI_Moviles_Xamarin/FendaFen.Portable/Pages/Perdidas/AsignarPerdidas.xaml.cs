@@ -189,7 +189,7 @@ namespace FendaFen.Portable
 
             observacionAGuardar = observacion;
             
-            Device.BeginInvokeOnMainThread(() => guardarInformacion(items, observacion));
+            Device.BeginInvokeOnMainThread(() => GuardarObservacion(items, observacion));
         }
 
         public async void GuardarObservacion(List<ItemAsignOperacionesNew> items, ItemObservacionesTipo observacion)

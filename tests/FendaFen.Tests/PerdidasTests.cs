@@ -1,0 +1,244 @@
+using System;
+using System.Linq;
+using System.Text.Json.Nodes;
+using FendaFen.Portable.Idiomas;
+
+namespace FendaFen.Tests
+{
+    // Losses and stops: the losses page, assigning a loss, multi-loss, unjustified losses, justifying a stop by hand.
+    // Torno CNC 01 has a stop of 20 minutes to justify (historicoProcesos 3) and one of 3, shorter than TiempoParada (13).
+    public class PerdidasTests
+    {
+        // Starts the shift on the machine of this row of the shift screen and ends it: the app warns of the losses to
+        // justify; "Sí" opens the machine's losses page.
+        static string PerdidasAlTerminarTurno(AppSession app, int row)
+        {
+            TerminarTurno(app, row);
+            app.Do("answer Sí");
+            return app.ScreenWhen(s => s.StartsWith("== Perdidas") && s.Contains("1. "));
+        }
+
+        static void TerminarTurno(AppSession app, int row)
+        {
+            app.LogIn();
+            app.Do($"pick MaquinaslogueableslistView {row} Comenzar turno");
+            app.ScreenWhen(s => s.Contains("Aceptar Turno"));
+            app.Do("tap Aceptar Turno");
+            app.ScreenWhen(s => s.Contains($"{row}. ") && s.Contains("Terminar turno"));
+            app.Do($"pick MaquinaslogueableslistView {row} Terminar turno");
+            app.ScreenWhen(s => app.Alert != null);
+        }
+
+        static JsonObject Proceso(AppSession app, int id)
+            => (JsonObject)app.Plant.Read(p => p["historicoProcesos"].AsArray().First(h => (int)h["id"] == id));
+
+        static JsonObject[] Procesos(AppSession app, int idMaquina)
+            => app.Plant.Read(p => new JsonArray(p["historicoProcesos"].AsArray().Where(h => (int)h["idMaquina"] == idMaquina).Select(h => h.DeepClone()).ToArray()))
+                .AsArray().OfType<JsonObject>().ToArray();
+
+        [Fact]
+        public void The_losses_page_lists_the_machines_processes_filters_its_stops_opens_its_links_and_marks_one_repeated()
+        {
+            using var app = new AppSession();
+            string screen = PerdidasAlTerminarTurno(app, 1);
+            Assert.Contains("Bonos - Torno CNC 01", screen);
+            Assert.Contains("1.  | Ejecucion | OF-24001 |", screen);
+            Assert.Contains("2.  | Parada | OF-24001 |", screen);
+
+            app.Do("tap ToggleMostrarParadas");
+            screen = app.Platform.Screen();
+            Assert.Contains("1.  | Parada | OF-24001 |", screen);
+            Assert.DoesNotContain("2. ", screen);
+            app.Do("tap ToggleMostrarParadas");
+
+            app.Do("pick gridPerdidas 2", "tap Validador_AsignarOF");
+            Assert.StartsWith("== AsignarOF", app.Platform.Screen());
+            app.Do("back");
+            app.ScreenWhen(s => s.StartsWith("== Perdidas") && s.Contains("2. "));
+            app.Do("pick gridPerdidas 2", "tap Editar_Cantidades");
+            Assert.StartsWith("== EditarHMICantidades", app.Platform.Screen());
+            app.Do("back");
+            app.ScreenWhen(s => s.StartsWith("== Perdidas") && s.Contains("2. "));
+
+            app.Do("pick gridPerdidas 2", "tap Validador_Repetido");
+            Assert.Equal(LangFile.MarcarRepetidoDescripcion, app.Alert?.Message);
+            app.Do("answer " + LangFile.Aceptar);
+            app.ScreenWhen(s => (bool?)Proceso(app, 3)["repetido"] == true);
+            Assert.True((bool?)Proceso(app, 3)["repetido"]);
+        }
+
+        [Fact]
+        public void Assigning_a_loss_asks_its_explanation_and_a_confirmation_and_the_stop_leaves_the_ones_to_justify()
+        {
+            using var app = new AppSession();
+            PerdidasAlTerminarTurno(app, 1);
+            app.Do("pick gridPerdidas 2", "tap Validador_AsignarPerdida");
+            string screen = app.ScreenWhen(s => s.StartsWith("== AsignarPerdidas") && s.Contains("1. "));
+            Assert.Contains("1. Averias | Fallos de la maquina", screen);
+            Assert.Contains("3. Falta de recursos", screen);
+
+            app.Do("pick gridTipoPerdidas 1");
+            app.ScreenWhen(s => s.Contains("Averia electrica"));
+            app.Do("pick gridTipoPerdidas 1", "answer Rotura de correa");
+            Assert.Contains("Averia mecanica", app.Alert?.Message);
+            app.Do("answer " + LangFile.Aceptar);
+
+            screen = app.ScreenWhen(s => s.StartsWith("== Perdidas") && s.Contains("Averia mecanica: Rotura de correa"));
+            Assert.Contains("2.  | Parada | OF-24001 | Averia mecanica: Rotura de correa |", screen);
+            var parada = Proceso(app, 3);
+            Assert.True((bool)parada["justificado"]);
+            Assert.Equal(101, (int)parada["idObservacion"]);
+            Assert.Equal("Rotura de correa", (string)parada["observacion"]);
+
+            app.Do("tap ToggleMostrarParadas");
+            Assert.DoesNotContain("1. ", app.Platform.Screen());
+        }
+
+        [Fact]
+        public void A_loss_that_requires_an_explanation_is_not_saved_without_one_nor_when_the_confirmation_is_cancelled()
+        {
+            using var app = new AppSession();
+            PerdidasAlTerminarTurno(app, 1);
+            app.Do("pick gridPerdidas 2", "tap Validador_AsignarPerdida");
+            app.ScreenWhen(s => s.Contains("1. Averias"));
+            app.Do("pick gridTipoPerdidas 1");
+            app.ScreenWhen(s => s.Contains("Averia electrica"));
+            app.Do("pick gridTipoPerdidas 1", "answer");
+            Assert.Equal(LangFile.ObservacionRequeridaMsg, app.Alert?.Message);
+            app.Do("answer " + LangFile.Aceptar, "answer Rotura de correa", "answer " + LangFile.Cancelar);
+
+            Assert.StartsWith("== AsignarPerdidas", app.Platform.Screen());
+            Assert.False((bool)Proceso(app, 3)["justificado"]);
+        }
+
+        [Fact]
+        public void With_groups_of_losses_the_types_are_chosen_through_their_group_and_without_confirmation_it_saves_at_once()
+        {
+            using var app = new AppSession(p =>
+            {
+                p["configuracion"]["UsaGruposDePerdidas"] = true;
+                p["configuracion"]["confirmacionAlJustificarPerdida"] = false;
+            });
+            PerdidasAlTerminarTurno(app, 1);
+            app.Do("pick gridPerdidas 2", "tap Validador_AsignarPerdida");
+            string screen = app.ScreenWhen(s => s.Contains("1. Paros tecnicos"));
+            Assert.Contains("2. Paros organizativos", screen);
+            app.Do("pick gridTipoPerdidas 2");
+            app.ScreenWhen(s => s.Contains("1. Falta de recursos"));
+            app.Do("pick gridTipoPerdidas 1");
+            app.ScreenWhen(s => s.Contains("2. Falta de operario"));
+            app.Do("pick gridTipoPerdidas 2");
+
+            app.ScreenWhen(s => s.StartsWith("== Perdidas") && s.Contains("| Falta de operario |"));
+            Assert.Equal(202, (int?)Proceso(app, 3)["idObservacion"]);
+        }
+
+        [Fact]
+        public void A_multi_loss_splits_the_stop_in_stretches_each_justified_with_its_loss()
+        {
+            using var app = new AppSession();
+            PerdidasAlTerminarTurno(app, 1);
+            var inicio = DateTime.Parse((string)Proceso(app, 3)["inicio"]);
+            var corte = DateTime.Parse(inicio.AddMinutes(8).ToString("yyyy-MM-dd HH:mm"));
+            app.Do("pick gridPerdidas 2", "tap Validador_AsignarMultiPerdida");
+            app.ScreenWhen(s => s.StartsWith("== AsignarMultiPerdida") && s.Contains("1. "));
+            app.Do($"set #7 1 {corte:yyyy-MM-dd HH:mm}");
+            string screen = app.ScreenWhen(s => s.Contains("2. "));
+            Assert.Contains($"2. Fecha inicio | {corte}", screen);
+
+            foreach (var (row, grupo, tipo) in new[] { (1, 1, 2), (2, 3, 1) })
+            {
+                app.Do($"pick #7 {row}");
+                app.ScreenWhen(s => s.StartsWith("== AsignarPerdidas") && s.Contains("3. "));
+                app.Do($"pick gridTipoPerdidas {grupo}");
+                app.ScreenWhen(s => !s.Contains("3. "));
+                app.Do($"pick gridTipoPerdidas {tipo}");
+                app.ScreenWhen(s => s.StartsWith("== AsignarMultiPerdida"));
+            }
+            screen = app.Platform.Screen();
+            Assert.Contains("1. Fecha inicio", screen);
+            Assert.Contains("| Pérdida | Averia electrica", screen);
+            Assert.Contains("| Pérdida | Falta de material", screen);
+
+            app.Do("tap JustificarMultiPerdida_button");
+            app.ScreenWhen(s => app.Alert != null);
+            Assert.Equal(LangFile.OperacionCorrecta, app.Alert.Title);
+            app.Do("answer " + LangFile.Aceptar);
+            screen = app.ScreenWhen(s => s.StartsWith("== Perdidas") && s.Contains("| Falta de material |"));
+            Assert.Contains("2.  | Parada | OF-24001 | Falta de material |", screen);
+            Assert.Contains("3.  | Parada | OF-24001 | Averia electrica |", screen);
+
+            var tramos = Procesos(app, 1).Where(h => (int)h["idProcesos_Tipo"] == 2 && DateTime.Parse((string)h["inicio"]) >= inicio).OrderBy(h => (string)h["inicio"]).ToArray();
+            Assert.Equal(new[] { 102, 201 }, tramos.Select(h => (int)h["idObservacion"]));
+            Assert.All(tramos, h => Assert.True((bool)h["justificado"]));
+            Assert.Equal((string)tramos[0]["fin"], (string)tramos[1]["inicio"]);
+        }
+
+        [Fact]
+        public void Ending_a_shift_where_stops_must_be_justified_lists_the_machines_with_losses_until_they_are_justified()
+        {
+            using var app = new AppSession(p => p["maquinas"][0]["justificar_paradas_app"] = true);
+            TerminarTurno(app, 1);
+            Assert.Equal(LangFile.ErrorPerdidas, app.Alert?.Message);
+            app.Do("answer " + LangFile.Justificar);
+            string screen = app.ScreenWhen(s => s.StartsWith("== PerdidasSinJustificar"));
+            Assert.Contains("1. Torno CNC 01", screen);
+
+            app.Do("pick PerdidasSinJustificarLista 1");
+            app.ScreenWhen(s => s.StartsWith("== Perdidas") && s.Contains("2. "));
+            app.Do("pick gridPerdidas 2", "tap Validador_AsignarPerdida");
+            app.ScreenWhen(s => s.Contains("1. Averias"));
+            app.Do("pick gridTipoPerdidas 1");
+            app.ScreenWhen(s => s.Contains("Averia electrica"));
+            app.Do("pick gridTipoPerdidas 2", "answer " + LangFile.Aceptar);
+            app.ScreenWhen(s => s.StartsWith("== Perdidas") && s.Contains("| Averia electrica |"));
+
+            app.Do("tap <");
+            screen = app.ScreenWhen(s => s.StartsWith("== Turnos") && s.Contains("1. Torno CNC 01 | Comenzar turno"));
+            Assert.Contains("1. Torno CNC 01 | Comenzar turno", screen);
+        }
+
+        [Fact]
+        public void A_stop_shorter_than_TiempoParada_needs_no_justification_and_the_shift_ends_without_asking()
+        {
+            using var app = new AppSession(p => p["configuracion"]["TiempoParada"] = 30);
+            app.LogIn();
+            app.Do("pick MaquinaslogueableslistView 1 Comenzar turno");
+            app.ScreenWhen(s => s.Contains("Aceptar Turno"));
+            app.Do("tap Aceptar Turno");
+            app.ScreenWhen(s => s.Contains("1. Torno CNC 01 | Terminar turno"));
+            app.Do("pick MaquinaslogueableslistView 1 Terminar turno");
+
+            string screen = app.ScreenWhen(s => s.Contains("1. Torno CNC 01 | Comenzar turno"));
+            Assert.Contains("1. Torno CNC 01 | Comenzar turno", screen);
+            Assert.Null(app.Platform.Pending);
+            Assert.False((bool)Proceso(app, 3)["justificado"]);
+        }
+
+        [Fact]
+        public void On_an_offline_station_a_stop_entered_by_hand_is_saved_justified_unless_it_ends_before_it_starts()
+        {
+            using var app = new AppSession();
+            PerdidasAlTerminarTurno(app, 7);
+            app.Do("tap Asignar_Pararada_Justificada");
+            app.ScreenWhen(s => s.StartsWith("== AsignarParadaJustificada") && s.Contains("3. Falta de recursos"));
+            app.Do("pick gridTipoPerdidas 3");
+            app.ScreenWhen(s => s.Contains("1. Falta de material"));
+            app.Do("pick gridTipoPerdidas 1");
+
+            var dia = DateTime.Today;
+            app.Do($"set fechaInicio {dia.AddMinutes(20):yyyy-MM-dd HH:mm}", $"set fechaFin {dia.AddMinutes(5):yyyy-MM-dd HH:mm}", "tap Guardar", "wait 1");
+            Assert.StartsWith("== AsignarParadaJustificada", app.Platform.Screen());
+            Assert.Single(Procesos(app, 7));
+
+            app.Do($"set fechaFin {dia.AddMinutes(35):yyyy-MM-dd HH:mm}", "tap Guardar");
+            app.ScreenWhen(s => s.StartsWith("== Perdidas"));
+            var parada = Procesos(app, 7).Last();
+            Assert.Equal(2, (int)parada["idProcesos_Tipo"]);
+            Assert.Equal(201, (int)parada["idObservacion"]);
+            Assert.True((bool)parada["justificado"]);
+            Assert.Equal($"{dia.AddMinutes(20):yyyy-MM-ddTHH:mm}:00", (string)parada["inicio"]);
+            Assert.Equal($"{dia.AddMinutes(35):yyyy-MM-ddTHH:mm}:00", (string)parada["fin"]);
+        }
+    }
+}
