@@ -205,7 +205,7 @@ namespace Xamarin.Forms
             OnPropertyChanging(property.PropertyName);
             slot.Value = value;
             slot.IsSet = true;
-            // as in Xamarin.Forms, a two-way binding carries the value to its source before the change is announced
+            // As Xamarin.Forms does, a two-way binding carries the value to its source before the change is announced.
             if (!fromBinding && slot.Binding != null) slot.Binding.ValueChangedOnTarget(value);
             Changed(property, old, value);
         }

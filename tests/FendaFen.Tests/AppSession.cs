@@ -6,7 +6,6 @@ using System.Threading;
 using FendaFen.Portable;
 using FendaFen.Server;
 using Microsoft.AspNetCore.Builder;
-using Microsoft.Extensions.DependencyInjection;
 using Xamarin.Forms.Internals;
 using Zentaria;
 
@@ -81,10 +80,17 @@ namespace FendaFen.Tests
             return ScreenWhen(s => s.StartsWith("== Maquinas") && s.Contains("1. "));
         }
 
-        // What the plant's server holds now.
-        public Plant Plant => server.Services.GetRequiredService<Plant>();
+        // Opens the machine of this row of the machines screen: the page for its kind shows.
+        public string OpenMachine(int row)
+        {
+            Do($"pick MaquinaslistView {row}");
+            return ScreenWhen(s => !s.StartsWith("== Maquinas"));
+        }
 
         public AlertArguments Alert => Platform.Pending as AlertArguments;
+
+        // The plant that the server holds: a test reads what a write left in it, or changes a setting before the app reads it.
+        public Plant Plant => (Plant)server.Services.GetService(typeof(Plant));
 
         public void Dispose()
         {

@@ -6,7 +6,7 @@ using FendaFen.Portable.Idiomas;
 namespace FendaFen.Tests
 {
     // Losses and stops: the losses page, assigning a loss, multi-loss, unjustified losses, justifying a stop by hand.
-    // Torno CNC 01 has a stop of 20 minutes to justify (historicoProcesos 3) and one of 3, shorter than TiempoParada (13).
+    // Torno CNC 01 has a stop of 20 minutes to justify (historicoProcesos 3) and one of 3, shorter than TiempoParada (16).
     public class PerdidasTests
     {
         // Starts the shift on the machine of this row of the shift screen and ends it: the app warns of the losses to
