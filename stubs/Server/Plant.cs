@@ -144,7 +144,7 @@ namespace FendaFen.Server
         public static JsonObject OperacionActual(this JsonObject plant, int idMaquina)
             => plant.List("historicoOperaciones").LastOrDefault(h => (int)h["idMaquina"] == idMaquina && h["fin"] == null);
 
-        static readonly string[] estados = { "", "Ejecucion", "Parada", "Preparacion", "Mantenimiento", "Otro", "Alarma", "Alarma", "Apagada" };
+        internal static readonly string[] estados = { "", "Ejecucion", "Parada", "Preparacion", "Mantenimiento", "Otro", "Alarma", "Alarma", "Apagada" };
         static readonly string[] imagenes = { "", "estadoejecucion.png", "estadoparada.png", "estadopreparacion.png", "estadomantenimiento.png", "estadoapagada.png", "estadoalarma.png", "estadoalarma.png", "estadoapagada.png" };
         static readonly string[] graficos = { "", "ejecucion", "parada", "preparacion", "mantenimiento", "apagado", "alarma", "alarma", "apagado" };
 

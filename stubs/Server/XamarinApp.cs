@@ -119,6 +119,25 @@ namespace FendaFen.Server
             // The offline station's run ends with its pieces.
             app.MapPost("/XamarinApp/finalizarAsignacionOffline", (JsonObject body) => Perdidas.Imputar(plant, body, true));
             // A5 losses and stops
+            // A stop entered by hand, justified with its loss: its id, or -1 when it does not end after it starts.
+            app.MapPost("/XamarinApp/asignar_parada_justificada", (JsonObject body) =>
+            {
+                DateTime inicio = DateTime.Parse((string)body["fechaInicio"]), fin = DateTime.Parse((string)body["fechaFin"]);
+                int id = -1;
+                if (fin > inicio)
+                    plant.Write(p =>
+                    {
+                        var lista = p["historicoProcesos"].AsArray();
+                        id = Plant.NextId(lista);
+                        lista.Add(new JsonObject
+                        {
+                            ["id"] = id, ["idMaquina"] = body["idMaquina"]?.DeepClone(), ["idHistoricoOperaciones"] = body["idHistoricoOperaciones"]?.DeepClone(),
+                            ["idProcesos_Tipo"] = 2, ["inicio"] = Plant.Date(inicio), ["fin"] = Plant.Date(fin), ["justificado"] = true,
+                            ["idObservacion"] = int.Parse((string)body["observacionPerdida"]["id"]), ["observacion"] = "",
+                        });
+                    });
+                return Json(JsonValue.Create(id));
+            });
             // A6 quality
             // A7 consumables and tools
             // A8 documents, manuals, maintenance, notes, incidents, alarms, programs
