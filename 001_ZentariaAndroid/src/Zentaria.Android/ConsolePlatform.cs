@@ -188,7 +188,8 @@ namespace Zentaria
         static bool HasText(Element element) => Property(element, "Text") != null || Property(element, "Value") != null || Property(element, "HeaderText") != null;
 
         static bool Tappable(Element element)
-            => element.GetType().GetMethod("SendClicked") != null || element is View view && view.GestureRecognizers.OfType<TapGestureRecognizer>().Any();
+            => element.GetType().GetMethod("SendClicked") != null || Property(element, "IsToggled") != null || Property(element, "IsChecked") != null
+                || element is View view && view.GestureRecognizers.OfType<TapGestureRecognizer>().Any();
 
         // The page's named elements: its fields (x:Name fields and those of pages built in code).
         static Dictionary<Element, string> Names(Page page)
@@ -256,11 +257,11 @@ namespace Zentaria
         static BindableProperty Property(Element element, string name)
             => element.GetType().GetField(name + "Property", BindingFlags.Public | BindingFlags.Static | BindingFlags.FlattenHierarchy)?.GetValue(null) as BindableProperty;
 
-        // What shows TEXT in a row of a list (a button or a tappable view inside the row's view).
+        // What shows TEXT in a row of a list (a button or a tappable view inside the row's view), or the image of that file.
         static Element InRow(Element list, int index, string text)
         {
             var row = Row(list, index);
-            return new[] { row }.Concat(row.Descendants()).Where(Visible).FirstOrDefault(e => ElementText.OwnText(e) == text)
+            return new[] { row }.Concat(row.Descendants()).Where(Visible).FirstOrDefault(e => ElementText.OwnText(e) == text || (e as Image)?.Source?.ToString() == text)
                 ?? throw new ArgumentException($"row {index + 1} shows no \"{text}\"");
         }
 
