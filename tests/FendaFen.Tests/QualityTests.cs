@@ -1,0 +1,79 @@
+using System.IO;
+using System.Linq;
+using System.Text.Json.Nodes;
+using FendaFen.Portable.Idiomas;
+using FendaFen.Server;
+
+namespace FendaFen.Tests
+{
+    public class QualityTests
+    {
+        // Logs in, starts the shift on the machine of that row and opens its quality page from the machine's menu.
+        static string OpenQuality(AppSession app, int row, string user = "ana", string password = "ana123")
+        {
+            app.LogIn(user, password);
+            app.StartShift(row);
+            app.OpenMachine(row);
+            app.ScreenWhen(s => s.Contains("Calidad"));
+            app.Do("tap Calidad");
+            return app.ScreenWhen(s => s.Contains("TabViewItem") && s.Contains("Validar\"") || app.Alert != null);
+        }
+
+        static JsonObject[] Pieza(AppSession app, int historico, string pieza) => app.Plant.Read(p => Calidad.Array(Calidad.Registros(p)
+            .Where(v => (int)v["idHistorico_operaciones"] == historico && (string)v["frecuencia"] == pieza))).AsArray().OfType<JsonObject>().ToArray();
+
+        static void Configurar(AppSession app, string clave, JsonNode valor) => app.Plant.Write(p => p["configuracion"][clave] = valor);
+
+        [Fact]
+        public void The_operator_measures_the_next_piece_with_a_picture_and_validates_it()
+        {
+            using var app = new AppSession();
+            string foto = Path.GetTempFileName();
+            File.WriteAllBytes(foto, new byte[] { 1, 2, 3 });
+            Plugin.Media.CrossMedia.Photos.Enqueue(foto);
+            string screen = OpenQuality(app, 1);
+            Assert.Contains("\"Pieza 10/50\"", screen);
+            Assert.Contains("\"Últimas validadas(5/50)\"", screen);
+            Assert.Contains("1. Diametro exterior | 25 | 24.95 | 25.05", screen);
+
+            app.Do("fill RadList_ValoresPieza1 1 25.02", "fill RadList_ValoresPieza1 2 120.01", "pick RadList_ValoresPieza1 3 camaraicono.png",
+                "pick RadList_ValoresPieza1 3 Sí", "tap Validar");
+            Assert.Equal(LangFile.deseaValidarValoresCalidad + " Pieza 10/50?", app.Alert?.Message);
+            app.Do("answer Continuar");
+            app.ScreenWhen(s => app.Alert?.Message == LangFile.ValoresCalidadGuardados);
+            app.Do("answer Aceptar");
+
+            screen = app.ScreenWhen(s => s.Contains("\"Pieza 25/50\""));
+            Assert.Contains("\"Pieza 15/50\"", screen);
+            Assert.Contains("\"Últimas validadas(10/50)\"", screen);
+            var pieza = Pieza(app, 1, "10");
+            Assert.Equal(new[] { "25.02", "120.01", "1" }, pieza.OrderBy(v => (int)v["idOFs_Operaciones_Valor"]).Select(v => (string)v["valor"]));
+            Assert.All(pieza, v => Assert.True((bool)v["validada"]));
+            Assert.Equal("AQID", app.Plant.Read(p => p["imagenesCalidad"][0]["base64"]).ToString());
+            Assert.Equal(app.Plant.Read(p => p["imagenesCalidad"][0]["nombre"]).ToString(), (string)pieza.Single(v => (int)v["idOFs_Operaciones_Valor"] == 3)["foto"]);
+        }
+
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void A_value_out_of_limits_is_refused_unless_the_plant_allows_it(bool permitir)
+        {
+            using var app = new AppSession();
+            Configurar(app, "Permitir_valorCalidadFueraLimites", permitir);
+            OpenQuality(app, 1);
+            app.Do("fill RadList_ValoresPieza1 1 25.20", "fill RadList_ValoresPieza1 2 120.01", "pick RadList_ValoresPieza1 3 Sí", "tap Validar", "answer Continuar");
+
+            string aviso = permitir ? LangFile.valoresFueraRango + LangFile.quiereContinuar : LangFile.valoresFueraRango;
+            app.ScreenWhen(s => app.Alert?.Message == aviso);
+            Assert.Equal(aviso, app.Alert?.Message);
+            if (permitir)
+            {
+                app.Do("answer Continuar");
+                app.ScreenWhen(s => app.Alert?.Message == LangFile.ValoresCalidadGuardados);
+            }
+            var diametro = Pieza(app, 1, "10").Single(v => (int)v["idOFs_Operaciones_Valor"] == 1);
+            Assert.Equal(permitir, (bool?)diametro["validada"] == true);
+            Assert.Equal(permitir, (bool?)diametro["valorFueraLimites"] == true);
+        }
+    }
+}
