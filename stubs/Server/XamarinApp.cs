@@ -46,6 +46,17 @@ namespace FendaFen.Server
             // A4 planning and operations
             // A5 losses and stops
             // A6 quality
+            app.MapPost("/XamarinApp/getHistoricoCalidadPadre", (JsonObject r) => Json(plant.Read(p => Calidad.HistoricoPadre(p, r))));
+            app.MapPost("/XamarinApp/getHistoricoCalidadPiezas", (JsonObject r) => Json(plant.Read(p => Calidad.HistoricoPiezas(p, r))));
+            app.MapPost("/XamarinApp/getHistoricoCalidadCotas", (JsonObject r) => Json(plant.Read(p => Calidad.HistoricoCotas(p, r))));
+            app.MapGet("/XamarinApp/getdatosSerieUtillaje/{ids?}", (string ids) => Json(plant.Read(p => Calidad.Utillajes(p, ids))));
+            app.MapPost("/XamarinApp/Set_ValoresCalidadHistorico", (JsonObject r) => Calidad.Escribir(plant, p => Calidad.RevisarCotas(p, r, false)));
+            app.MapPost("/XamarinApp/Validar_ValoresCalidadHistorico", (JsonObject r) => Calidad.Escribir(plant, p => Calidad.RevisarCotas(p, r, true)));
+            app.MapPost("/XamarinApp/Validar_ValoresCalidadHistoricoPiezas", (JsonObject r) => Calidad.Escribir(plant, p => Calidad.ValidarPiezasResponsable(p, r)));
+            app.MapPost("/XamarinApp/Validar_ValoresCalidadHistoricoPadre", (JsonObject r) => Calidad.Escribir(plant, p => Calidad.ValidarPiezasResponsable(p, r)));
+            app.MapPost("/XamarinApp/SetValoresAuditoriaHistorico", (JsonObject r) => Calidad.Escribir(plant, p => Calidad.Auditoria(p, r)));
+            app.MapPost("/XamarinApp/uploadImages", (HttpRequest request) => Calidad.Subir(plant, request));
+            app.MapGet("/XamarinApp/Get_ImagenesHistoricoValoresCalidad/{imagen}", (string imagen) => Calidad.Imagen(plant, imagen));
             // A7 consumables and tools
             // A8 documents, manuals, maintenance, notes, incidents, alarms, programs
         }

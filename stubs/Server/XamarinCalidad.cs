@@ -34,8 +34,7 @@ namespace FendaFen.Server
                 return Calidad.Array(Calidad.Registros(p).Where(v => historicos.Contains((int)v["idHistorico_operaciones"])));
             })));
             // The serial numbers of the measuring tools (utillajes) that the characteristics name.
-            app.MapGet("/XamarinCalidad/getdatosSerieUtillaje/{ids?}", (string ids) => Json(plant.Read(p => Calidad.Array(
-                p.List("utillajesNSerie").Where(u => (ids ?? "").Split(',').Contains(((int)u["idConsumible"]).ToString()))))));
+            app.MapGet("/XamarinCalidad/getdatosSerieUtillaje/{ids?}", (string ids) => Json(plant.Read(p => Calidad.Utillajes(p, ids))));
             // The pieces to measure that the app computes from the frequencies, still without a value.
             app.MapPost("/XamarinCalidad/Crear_ValoresCalidad", (JsonObject r) => Calidad.Escribir(plant, p =>
             {
@@ -76,13 +75,16 @@ namespace FendaFen.Server
     {
         public static JsonArray Array(IEnumerable<JsonNode> nodes) => new JsonArray(nodes.Select(n => n.DeepClone()).ToArray());
 
-        // A write whose answer is a number (how many values it wrote), as the app parses it.
-        public static IResult Escribir(Plant plant, Func<JsonObject, int> cambio)
+        // A write and its answer (how many values it wrote, as the app parses it, or what it made).
+        public static IResult Escribir(Plant plant, Func<JsonObject, JsonNode> cambio)
         {
-            int n = 0;
-            plant.Write(p => n = cambio(p));
-            return Json(JsonValue.Create(n));
+            JsonNode answer = null;
+            plant.Write(p => answer = cambio(p));
+            return Json(answer);
         }
+
+        public static JsonArray Utillajes(JsonObject p, string ids)
+            => Array(p.List("utillajesNSerie").Where(u => (ids ?? "").Split(',').Contains(((int)u["idConsumible"]).ToString())));
 
         public static JsonArray Lista(JsonObject p) => (JsonArray)(p["historicoValoresCalidad"] ??= new JsonArray());
 
@@ -179,6 +181,120 @@ namespace FendaFen.Server
                 }
             }
             return Array(filas.OrderByDescending(f => (string)f["fechaValidacion"]));
+        }
+
+        // The quality history (XamarinApp/getHistoricoCalidad...): the measured pieces of each operation, grouped by run and
+        // piece; a supervisor's revision (medicionResponsable, validadaResponsable ...) is kept beside the operator's value.
+        static IEnumerable<IGrouping<(int, string), JsonObject>> Piezas(JsonObject p, int idOperacion) => Registros(p)
+            .Where(v => (bool?)v["validada"] == true && Historico(p, (int)v["idHistorico_operaciones"]) is JsonObject h && (int)h["idOperacion"] == idOperacion)
+            .GroupBy(v => ((int)v["idHistorico_operaciones"], (string)v["frecuencia"]));
+
+        static JsonObject Historico(JsonObject p, int id) => p.List("historicoOperaciones").FirstOrDefault(h => (int)h["id"] == id);
+
+        static JsonObject Caracteristica(JsonObject p, JsonObject v) => p.List("calidadCaracteristicas").First(c => (int)c["id"] == (int)v["idOFs_Operaciones_Valor"]);
+
+        static bool Mal(JsonObject v) => (bool?)v["valorFueraLimites"] == true;
+
+        public static JsonArray HistoricoPadre(JsonObject p, JsonObject r) => Array(p.List("operaciones").Select(o =>
+        {
+            var piezas = Piezas(p, (int)o["id"]).ToList();
+            if (piezas.Count == 0) return null;
+            var of = p.List("ofs").First(f => (int)f["id"] == (int)o["idOF"]);
+            var h = Historico(p, piezas.Max(g => g.Key.Item1));
+            return new JsonObject
+            {
+                ["OF"] = of["numero"]?.DeepClone(), ["idOFs_Operacion"] = (int)o["id"], ["Pieza"] = of["pieza"]?.DeepClone(), ["Parte"] = of["parte"]?.DeepClone(),
+                ["Operacion"] = o["nombre"]?.DeepClone(), ["Lote"] = h["lote"]?.DeepClone(), ["Colada"] = h["colada"]?.DeepClone(), ["NSerie"] = h["nSerie"]?.DeepClone(),
+                ["operario"] = p.NombreOperario((int)h["numOperario"]), ["fechaFin"] = h["fin"]?.DeepClone(),
+                ["correctas"] = piezas.Count(g => !g.Any(Mal)).ToString(), ["incorrectas"] = piezas.Count(g => g.Any(Mal)).ToString(),
+            };
+        }).Where(f => f != null && ((bool?)r["incorrectas"] != true || (string)f["incorrectas"] != "0")
+            && new[] { "OF", "Pieza", "Parte", "Operacion" }.Any(k => ((string)f[k] ?? "").Contains((string)r["palabraBuscar"] ?? "", StringComparison.OrdinalIgnoreCase))));
+
+        public static JsonArray HistoricoPiezas(JsonObject p, JsonObject r) => Array(Piezas(p, (int)r["idOfs_Operacion"]).Select(g =>
+        {
+            var h = Historico(p, g.Key.Item1);
+            var criticos = g.Where(v => (bool?)Caracteristica(p, v)["critico"] == true).ToList();
+            var ultima = g.OrderBy(v => (string)v["fechaValidacion"]).Last();
+            var validador = Usuario(p, (int?)ultima["idOperarioValidacion"] ?? 0);
+            return new JsonObject
+            {
+                ["cantidad"] = g.Key.Item2 + "/" + (int)p.List("operaciones").First(o => (int)o["id"] == (int)h["idOperacion"])["cantidad"] + (g.Any(v => (bool?)v["auditoria"] == true) ? "(A)" : ""),
+                ["valores"] = string.Join(",", g.Select(v => (int)v["id"])), ["frecuencia"] = int.Parse(g.Key.Item2), ["idOFs_Operacion"] = (int)h["idOperacion"],
+                ["esPrimeraPiezaOk"] = g.Any(v => (bool?)v["esPrimera"] == true), ["pintarRojo"] = criticos.Any(Mal), ["pintarNaranja"] = !criticos.Any(Mal) && g.Any(Mal),
+                ["operario"] = validador == null ? (string)r["textoDesatendido"] : (string)validador["Nombre"] + " " + (string)validador["Apellido1"],
+                ["criticosOk"] = criticos.Count(v => !Mal(v)) + "/" + criticos.Count, ["otrosOk"] = g.Except(criticos).Count(v => !Mal(v)) + "/" + g.Except(criticos).Count(),
+                ["totalOk"] = g.Count(v => !Mal(v)) + "/" + g.Count(), ["fechaValidacion"] = ultima["fechaValidacion"]?.DeepClone(),
+                ["observacionResponsable"] = ultima["observacionResponsable"]?.DeepClone(), ["validadas"] = g.All(v => (int?)v["validadaResponsable"] == 1),
+                ["sinValidar"] = g.Any(v => (int?)v["validadaResponsable"] != 1), ["idMaquina"] = (int)h["idMaquina"], ["nombreMaquina"] = p.Maquina((int)h["idMaquina"])?["nombre"]?.DeepClone(),
+            };
+        }).OrderBy(f => (int)f["idMaquina"]).ThenBy(f => (int)f["frecuencia"]));
+
+        // The characteristics of a piece with its values (the records that the piece's row named).
+        public static JsonArray HistoricoCotas(JsonObject p, JsonObject r)
+        {
+            var ids = ((string)r["idsValores"] ?? "").Split(',');
+            return Array(Registros(p).Where(v => ids.Contains(((int)v["id"]).ToString())).Select(v =>
+            {
+                var c = Valor(p, Caracteristica(p, v), (int)v["idHistorico_operaciones"]);
+                var fila = new JsonObject
+                {
+                    ["idMaquina"] = v["idMaquina"]?.DeepClone(), ["critico"] = (bool?)c["critico"] ?? false, ["valor"] = c["valor"]?.DeepClone(), ["icono64"] = "",
+                    ["valorNominal"] = c["valorNominal"]?.DeepClone() ?? 0, ["toleranciaMin"] = c["toleranciaMin"]?.DeepClone() ?? 0, ["toleranciaMax"] = c["toleranciaMax"]?.DeepClone() ?? 0,
+                    ["utillajeNombre"] = c["utillajeNombre"]?.DeepClone(), ["idUtillaje"] = c["utillaje"]?.DeepClone(), ["dejaImagen"] = (bool?)c["dejaImagen"] ?? false,
+                    ["tipoValor"] = c["tipoValor"]?.DeepClone(), ["esFuncion"] = false, ["esFuncionEnabled"] = true, ["funcion"] = "", ["orden"] = c["orden"]?.DeepClone(), ["frecuencia"] = int.Parse((string)v["frecuencia"]),
+                    ["medicion"] = v["valor"]?.DeepClone(), ["medicionResponsable"] = (v["medicionResponsable"] ?? v["valor"])?.DeepClone(), ["validada"] = (bool?)v["validada"] == true ? 1 : 0,
+                    ["editable"] = (int?)v["validadaResponsable"] != 1, ["esAuditoria"] = (bool?)v["auditoria"] == true, ["mostrarValoresFueraLimites"] = true,
+                };
+                foreach (var campo in new[] { "idHistorico_operaciones", "idOFs_Operaciones_Valor", "valorFueraLimites", "fecha", "fechaValidacionResponsable", "validadaResponsable",
+                    "idUtillajeNSerie", "foto", "observacion", "observacionResponsable", "idOperarioResponsable", "idOperario" })
+                    fila[campo] ??= v[campo]?.DeepClone();
+                return fila;
+            }).OrderBy(f => (int)f["orden"]));
+        }
+
+        // A supervisor's revision of a piece's values (GridTerceroHistoricoModel), validated or only saved.
+        public static int RevisarCotas(JsonObject p, JsonObject r, bool validar) => Medidas(r).Count(v =>
+        {
+            var registro = Registros(p).FirstOrDefault(h => (int)h["idHistorico_operaciones"] == (int)v["idHistorico_operaciones"]
+                && (int)h["idOFs_Operaciones_Valor"] == (int)v["idOFs_Operaciones_Valor"] && (string)h["frecuencia"] == ((int)v["frecuencia"]).ToString());
+            if (registro == null) return false;
+            foreach (var campo in new[] { "medicionResponsable", "observacionResponsable", "valorFueraLimites", "foto", "idUtillajeNSerie" })
+                registro[campo] = v[campo]?.DeepClone();
+            if (validar)
+            {
+                registro["validadaResponsable"] = 1;
+                registro["fechaValidacionResponsable"] = Plant.Date(DateTime.Now);
+                registro["idOperarioResponsable"] = v["idOperario"]?.DeepClone();
+            }
+            return true;
+        });
+
+        // A supervisor validates the records of the pieces chosen (ModelValidacionPiezas: a record's id, or every
+        // record of an operation when the piece is -1).
+        public static int ValidarPiezasResponsable(JsonObject p, JsonObject r) => Medidas(r).Sum(m => Registros(p)
+            .Where(v => (int)m["frecuencia"] == -1 ? Piezas(p, (int)m["idOfs_Operacion"]).Any(g => g.Contains(v)) : (int)v["id"] == (int)m["idOFs_Operaciones_Valor"])
+            .Where(v => (int?)v["validadaResponsable"] != 1).ToList().Count(v =>
+            {
+                v["validadaResponsable"] = 1;
+                v["fechaValidacionResponsable"] = Plant.Date(DateTime.Now);
+                v["idOperarioResponsable"] = m["idOperario"]?.DeepClone();
+                v["observacionResponsable"] = m["observacionResponsable"]?.DeepClone();
+                return true;
+            }));
+
+        // An audit of a piece of an operation run on a machine: a new record per characteristic, to measure; their ids.
+        public static JsonArray Auditoria(JsonObject p, JsonObject r)
+        {
+            var h = p.List("historicoOperaciones").Last(x => (int)x["idOperacion"] == (int)r["idOfs_Operacion"] && (int)x["idMaquina"] == (int)r["idMaquina"]);
+            var lista = Lista(p);
+            return Array(p.List("calidadCaracteristicas").Where(c => (int)c["idOperacion"] == (int)r["idOfs_Operacion"]).ToList().Select(c =>
+            {
+                var registro = new JsonObject { ["id"] = Plant.NextId(lista), ["idMaquina"] = (int)h["idMaquina"], ["idHistorico_operaciones"] = (int)h["id"], ["idOFs_Operaciones_Valor"] = (int)c["id"],
+                    ["frecuencia"] = ((int)r["frecuencia"]).ToString(), ["validada"] = true, ["auditoria"] = true, ["fecha"] = Plant.Date(DateTime.Now), ["fechaValidacion"] = Plant.Date(DateTime.Now), ["idUtillajeNSerie"] = -1 };
+                lista.Add(registro);
+                return new JsonObject { ["valor_id"] = (int)registro["id"] };
+            }));
         }
 
         // A picture the app uploads (multipart "file"): kept in the plant under a new name, which the answer gives.
