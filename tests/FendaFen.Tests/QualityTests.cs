@@ -75,5 +75,50 @@ namespace FendaFen.Tests
             Assert.Equal(permitir, (bool?)diametro["validada"] == true);
             Assert.Equal(permitir, (bool?)diametro["valorFueraLimites"] == true);
         }
+
+        [Fact]
+        public void The_operator_corrects_a_last_validated_piece_which_waits_again_for_validation()
+        {
+            using var app = new AppSession();
+            OpenQuality(app, 1);
+            app.Do("tap Ver últimas validadas");
+            string grid = app.ScreenWhen(s => s.Contains("5. OF-24001"));
+            Assert.Contains("3. OF-24001 | Eje de transmision | Eje |  | Torneado exterior | 3 |  |  |  | Ana Garcia | 2/3", grid);
+
+            app.Do("pick gridUltimasValidadas 3", "tap " + System.Text.RegularExpressions.Regex.Matches(grid, @"(#\d+) +RadButton +""Aceptar""").Last().Groups[1].Value);
+            string screen = app.ScreenWhen(s => s.Contains("Diametro exterior | 25 | 24.95 | 25.05 | - | 25.08"));
+            Assert.StartsWith("== Calidad_UltimasValidadas", screen);
+            Assert.Contains("\"Pieza seleccionada: Pieza 3/50\"", screen);
+            app.Do("fill RadList_ValoresPieza1 1 25.04", "tap Btn_Aceptar1");
+            app.ScreenWhen(s => app.Alert?.Message == LangFile.ValoresCalidadGuardados);
+
+            var diametro = Pieza(app, 1, "3").Single(v => (int)v["idOFs_Operaciones_Valor"] == 1);
+            Assert.Equal("25.04", (string)diametro["valor"]);
+            Assert.False((bool)diametro["valorFueraLimites"]);
+            Assert.False((bool)diametro["validada"]);
+        }
+
+        [Fact]
+        public void The_supervisor_revises_and_validates_a_piece_of_the_quality_history()
+        {
+            using var app = new AppSession();
+            app.LogIn("luis", "luis123");
+            app.Do("tap Aceptar");
+            app.ScreenWhen(s => s.StartsWith("== Maquinas") && s.Contains("1. "));
+            app.Do("tap Historico_calidad_Menu_button");
+            Assert.Contains("1.  | OF-24001 | Eje de transmis- | ion | Eje | Torneado exteri- | or", app.ScreenWhen(s => s.Contains("OF-24001")));
+
+            app.Do("pick gridPadre 1");
+            Assert.Contains("3. 3/50 | 7,8,9 | 3 | 1 | Pieza 3/50 | False | True | False | Ana Garcia | 0/1 | 2/2 | 2/3", app.ScreenWhen(s => s.Contains("5. 5/50")));
+            app.Do("pick #3 3");
+            Assert.Contains("1. Diametro exterior | 25 | 24.95 | 25.05 | - | 25.08 | 25.08", app.ScreenWhen(s => s.Contains("Diametro exterior")));
+            app.Do("fill RadList_ValoresPieza1 1 25.03", "tap botonValidar", "answer Retocada a medida");
+            app.ScreenWhen(s => app.Alert?.Message == LangFile.ValoresCalidadGuardados);
+            app.Do("answer Aceptar");
+
+            Assert.Contains("3. 3/50 | 7,8,9 | 3 | 1 | Pieza 3/50 | False | False | False | Ana Garcia | 1/1 | 2/2 | 3/3", app.ScreenWhen(s => s.Contains("Retocada a medida")));
+            var diametro = Pieza(app, 1, "3").Single(v => (int)v["idOFs_Operaciones_Valor"] == 1);
+            Assert.Equal(("25.03", 1, 2), ((string)diametro["medicionResponsable"], (int)diametro["validadaResponsable"], (int)diametro["idOperarioResponsable"]));
+        }
     }
 }
