@@ -297,6 +297,58 @@ namespace FendaFen.Server
             }));
         }
 
+        // The pieces waiting for validation on a machine (Hmi/cargarPiezasSinValidar...): each finished execution of a
+        // run not validated yet, with the pieces its time makes at the operation's cycle time.
+        static IEnumerable<(JsonObject proceso, JsonObject operacion, JsonObject of, int segundos, int piezas)> SinValidar(JsonObject p, int idMaquina) => p.List("historicoProcesos")
+            .Where(h => (int)h["idMaquina"] == idMaquina && (int)h["idProcesos_Tipo"] == 1 && h["fin"] != null && Historico(p, (int)h["idHistoricoOperaciones"]) != null
+                && !p.List("validacionesCalidad").Any(v => (int)v["idHistorico_Procesos"] == (int)h["id"]))
+            .Select(h =>
+            {
+                var o = p.List("operaciones").First(x => (int)x["id"] == (int)Historico(p, (int)h["idHistoricoOperaciones"])["idOperacion"]);
+                int segundos = (int)(DateTime.Parse((string)h["fin"]) - DateTime.Parse((string)h["inicio"])).TotalSeconds;
+                return (h, o, p.List("ofs").First(f => (int)f["id"] == (int)o["idOF"]), segundos, segundos / Math.Max(1, (int)o["tiempoEstimado"]));
+            });
+
+        public static JsonObject PiezasSinValidar(JsonObject p, JsonObject r) => new JsonObject { ["data"] = Array(SinValidar(p, int.Parse((string)r["idMaquina"])).Select(x => new JsonObject
+        {
+            ["idOperacion"] = (int)x.operacion["id"], ["idHistorico_Procesos"] = (int)x.proceso["id"], ["nombrePieza"] = x.of["pieza"]?.DeepClone(), ["nombrePrograma"] = x.operacion["nombre"]?.DeepClone(),
+            ["tiempoEjecucion"] = x.segundos, ["cantidad"] = x.piezas, ["fechaIni"] = x.proceso["inicio"]?.DeepClone(), ["fechaFin"] = x.proceso["fin"]?.DeepClone(),
+            ["numeroOF"] = x.of["numero"]?.DeepClone(), ["parte"] = x.operacion["nombre"]?.DeepClone(), ["idPlanificado"] = 0, ["detallado"] = true, ["visible"] = true, ["resumen"] = false, ["ocultado"] = false,
+        })) };
+
+        public static JsonObject PiezasSinValidarResumen(JsonObject p, JsonObject r) => new JsonObject { ["data"] = Array(SinValidar(p, int.Parse((string)r["idMaquina"]))
+            .GroupBy(x => (int)x.operacion["id"]).Select(g => new JsonObject
+            {
+                ["idOperacion"] = g.Key, ["nombrePieza"] = g.First().of["pieza"]?.DeepClone(), ["nombrePrograma"] = g.First().operacion["nombre"]?.DeepClone(), ["egoera"] = 1, ["idPlanificado"] = 0,
+                ["tiempoEjecucion"] = g.Sum(x => x.segundos), ["fechaIni"] = g.Min(x => (string)x.proceso["inicio"]), ["fechaFin"] = g.Max(x => (string)x.proceso["fin"]),
+                ["numeroOF"] = g.First().of["numero"]?.DeepClone(), ["numeroOF1"] = g.First().of["numero"]?.DeepClone(), ["parte"] = g.First().operacion["nombre"]?.DeepClone(),
+                ["porProducirTotal"] = (int)g.First().operacion["cantidad"], ["cantidadEstimadas"] = g.Sum(x => x.piezas),
+                ["validados"] = p.List("validacionesCalidad").Where(v => (int)v["idOperacion"] == g.Key).Sum(v => (int)v["correctas"]),
+            })) };
+
+        // Validating the pieces: those of the executions named (idHistoricos, each correct or not), or every execution
+        // waiting of the operations named with their correct and incorrect counts.
+        public static int ValidarPiezas(JsonObject p, JsonObject r)
+        {
+            var validaciones = (JsonArray)(p["validacionesCalidad"] ??= new JsonArray());
+            string[] Lista(string campo) => ((string)r[campo] ?? "").Split(',');
+            var pendientes = SinValidar(p, int.Parse((string)r["idMaquina"])).ToList();
+            var hechas = string.IsNullOrEmpty((string)r["idHistoricos"])
+                ? pendientes.Where(x => Lista("idOperaciones").Contains(((int)x.operacion["id"]).ToString())).GroupBy(x => (int)x.operacion["id"]).SelectMany(g =>
+                {
+                    int i = System.Array.IndexOf(Lista("idOperaciones"), g.Key.ToString());
+                    return g.Select((x, n) => (x, correctas: n == 0 ? int.Parse(Lista("correctos")[i]) : 0, incorrectas: n == 0 ? int.Parse(Lista("incorrectos")[i]) : 0));
+                }).ToList()
+                : pendientes.Where(x => Lista("idHistoricos").Contains(((int)x.proceso["id"]).ToString())).Select(x =>
+                {
+                    bool correcta = bool.Parse(Lista("egoeras")[System.Array.IndexOf(Lista("idHistoricos"), ((int)x.proceso["id"]).ToString())]);
+                    return (x, correctas: correcta ? x.piezas : 0, incorrectas: correcta ? 0 : x.piezas);
+                }).ToList();
+            foreach (var (x, correctas, incorrectas) in hechas)
+                validaciones.Add(new JsonObject { ["idHistorico_Procesos"] = (int)x.proceso["id"], ["idOperacion"] = (int)x.operacion["id"], ["correctas"] = correctas, ["incorrectas"] = incorrectas, ["fecha"] = Plant.Date(DateTime.Now) });
+            return hechas.Count;
+        }
+
         // A picture the app uploads (multipart "file"): kept in the plant under a new name, which the answer gives.
         public static IResult Subir(Plant plant, HttpRequest request)
         {
