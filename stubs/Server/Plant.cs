@@ -164,6 +164,7 @@ namespace FendaFen.Server
             datos["estadoNombre"] = estados[tipo];
             datos["imagenestado"] = imagenes[tipo];
             datos[graficos[tipo] + "ChartVisible"] = true;
+            datos["idProcesos_tipoAnterior"] = (int?)plant.List("historicoProcesos").LastOrDefault(h => (int)h["idMaquina"] == idMaquina && h["fin"] != null)?["idProcesos_Tipo"] ?? 0;
             datos["sinJustificar"] = plant.List("historicoProcesos").Any(h => (int)h["idMaquina"] == idMaquina && (int)h["idProcesos_Tipo"] == 2 && (bool?)h["justificado"] == false);
             foreach (var permiso in new[] { "asignarOperaciones_hmi", "preparacion_hmi", "calidad_hmi", "perdidas_hmi", "camara_hmi", "gestorDocumental_hmi",
                 "planificado_hmi", "mantenimiento_hmi", "herramientas_hmi", "cabezal_hmi", "cambioPlaca_hmi", "roturaHerramienta_hmi", "observaciones_hmi" })
@@ -185,15 +186,32 @@ namespace FendaFen.Server
             datos["idOperacion_Tipo"] = (int?)operacion?["idOperacion_Tipo"] ?? 0;
             datos["idHistoricoOperaciones"] = (int?)historico?["id"] ?? 0;
             datos["Operario"] = historico == null ? "" : plant.NombreOperario((int)historico["numOperario"]) ?? "";
+            datos["idOperario"] = (int?)historico?["numOperario"] ?? 0;
+            datos["observaciones"] = (string)operacion?["observaciones"] ?? "-";
+            datos["nombrePrograma"] = (string)maquina["programa"] ?? "-";
+            datos["hechasCantidad"] = historico == null ? "" : (int?)historico["hechas"] + "/" + (int?)operacion?["cantidad"];
+            datos["labelNumeroSerieHP"] = (string)historico?["nSerie"] ?? "";
+            datos["hayFotoOperacion"] = historico != null && plant.List("imagenesOperacion").Any(i => (int)i["idHistoricoOperaciones"] == (int)historico["id"]);
+            var corridas = historico == null ? new List<JsonObject>() : plant.List("historicoOperaciones").Where(h => (int)h["idOperacion"] == (int)historico["idOperacion"]).ToList();
+            datos["contadorManualTotal"] = corridas.Sum(h => (int?)h["hechas"] ?? 0);
+            datos["contadorAutomaticoTotal"] = corridas.Sum(h => (int?)h["contadorAutomatico"] ?? (int?)h["hechas"] ?? 0);
             datos["cantidad"] = (int?)operacion?["cantidad"] ?? 0;
             datos["hechas"] = (int?)historico?["hechas"] ?? 0;
             datos["piezasAchatarradas"] = (int?)historico?["achatarradas"] ?? 0;
             datos["numeroSerieHP"] = string.IsNullOrEmpty((string)historico?["nSerie"]) ? "-" : (string)historico["nSerie"]; // "-": no serial number, as the app compares it
             datos["coladaHP"] = (string)historico?["colada"] ?? "";
             datos["loteHP"] = (string)historico?["lote"] ?? "";
+            var mantenimiento = plant.List("historicoMantenimientos").LastOrDefault(h => (int)h["idMaquina"] == idMaquina && h["fin"] == null);
+            datos["idMantenimiento"] = (int?)mantenimiento?["idMantenimiento"] ?? 0;
+            datos["textoMantenimiento"] = (string)plant.List("mantenimientos").FirstOrDefault(m => (int)m["id"] == (int)datos["idMantenimiento"])?["nombre"] ?? "";
             int segundos = (int?)operacion?["tiempoEstimado"] ?? 0;
             datos["tiempoEstimadoSegundos"] = segundos * ((int?)operacion?["cantidad"] ?? 0);
             datos["tiempoEstimado"] = TimeSpan.FromSeconds(segundos).ToString(@"hh\:mm\:ss");
+            foreach (var pide in new[] { "solicitar_N_Serie", "solicitar_Colada", "solicitar_Lote" })
+                datos[pide] = (bool?)operacion?[pide] ?? false;
+            datos["idRuta"] = (int?)of?["id"] ?? 0;
+            datos["sugerirPiezas"] = (bool?)plant["configuracion"]?["sugerirPiezasTerminadas"] ?? false;
+            datos["ordenOperacion"] = int.TryParse((string)operacion?["secuencia"], out int orden) ? orden : -1;
             return datos;
         }
     }

@@ -3,8 +3,10 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using FendaFen.Portable;
+using FendaFen.Portable.Idiomas;
 using FendaFen.Server;
 using Microsoft.AspNetCore.Builder;
+using Microsoft.Extensions.DependencyInjection;
 using Xamarin.Forms.Internals;
 using Zentaria;
 
@@ -18,8 +20,10 @@ namespace FendaFen.Tests
     {
         readonly WebApplication server;
 
-        public AppSession()
+        // stored: the app starts with what an earlier run stored (Application.Properties); else as just installed.
+        public AppSession(bool stored = false)
         {
+            if (!stored && File.Exists(Xamarin.Forms.Application.PropertiesPath)) File.Delete(Xamarin.Forms.Application.PropertiesPath);
             server = PlantServer.Create(new[] { "--urls", "http://127.0.0.1:0", "--Logging:LogLevel:Default=Warning" });
             server.StartAsync().GetAwaiter().GetResult();
             string address = server.Urls.First().TrimEnd('/') + "/";
@@ -56,8 +60,8 @@ namespace FendaFen.Tests
             return ScreenWhen(s => s.StartsWith("== Turnos") && s.Contains("1. "));
         }
 
-        // Starts the shift on the machines of these rows of the shift screen (the hours the popup proposes), then
-        // goes on to the machines screen once it lists the machines.
+        // Starts the shift on the machines of these rows of the shift screen (the hours the popup proposes; the machine's
+        // notes that show are ignored), then goes on to the machines screen once it lists the machines.
         public string StartShift(params int[] rows)
         {
             foreach (int row in rows)
@@ -65,7 +69,8 @@ namespace FendaFen.Tests
                 Do($"pick MaquinaslogueableslistView {row} Comenzar turno");
                 ScreenWhen(s => s.Contains("Aceptar Turno"));
                 Do("tap Aceptar Turno");
-                ScreenWhen(s => !s.Contains("Aceptar Turno"));
+                ScreenWhen(s => s.Split('\n').Any(l => l.StartsWith($"      {row}. ") && l.EndsWith(LangFile.TerminarTurno)));
+                while (Alert?.Title == LangFile.Nota) Do("answer " + LangFile.Ignorar);
             }
             Do("tap Aceptar");
             return ScreenWhen(s => s.StartsWith("== Maquinas") && s.Contains("1. "));

@@ -1,7 +1,8 @@
 // The platform's part of the Android head, on a terminal: it runs the UI loop, shows the page on top as text (its
 // type, title and visible elements: name or #index, kind, text or value; list and grid rows numbered) and the alerts
 // when they show, and turns the user's commands into what a renderer does:
-//   show | tap NAME|TEXT | set NAME VALUE | pick NAME ROW [TEXT] | done NAME | answer TEXT | back | wait SECONDS | quit
+//   show | tap NAME|TEXT | set NAME VALUE | pick NAME ROW [TEXT|KIND] | type NAME ROW TEXT | double NAME ROW | done NAME |
+//   answer TEXT | back | wait SECONDS | network off|on | quit
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -95,18 +96,32 @@ namespace Zentaria
                         loop.Invoke(() =>
                         {
                             if (inside.Length == 0) Rows(Find(list)).TapRow(int.Parse(index) - 1);
-                            else Tap(InRow(Find(list), int.Parse(index) - 1, inside));
+                            else Tap(InRow(Find(list), int.Parse(index) - 1, e => ElementText.OwnText(e) == inside || e.GetType().Name == inside, $"no \"{inside}\""));
                         });
                         break;
-                    case "fill":
-                        var (rowsView, line2) = Split(rest);
-                        var (rowIndex, text) = Split(line2);
-                        loop.Invoke(() => Fill(Find(rowsView), int.Parse(rowIndex) - 1, text));
+                    case "type":
+                        var (rowsOf, rest2) = Split(rest);
+                        var (at, typed) = Split(rest2);
+                        loop.Invoke(() =>
+                        {
+                            var box = InRow(Find(rowsOf), int.Parse(at) - 1, e => e is Entry || e is Editor, "no box to type in");
+                            Set(box, typed);
+                            if (box is Entry) Invoke(box, "SendCompleted");
+                        });
+                        break;
+                    case "double":
+                        var (grid, number) = Split(rest);
+                        loop.Invoke(() =>
+                        {
+                            var view = Find(grid);
+                            (view.GetType().GetMethod("DoubleTapRow") ?? throw new ArgumentException($"{view.GetType().Name} takes no double tap")).Invoke(view, new object[] { int.Parse(number) - 1 });
+                        });
                         break;
                     case "done": loop.Invoke(() => Invoke(Find(rest), "SendCompleted")); break;
                     case "answer": loop.Invoke(() => Answer(rest)); break;
                     case "back": loop.Invoke(Back); break;
-                    default: Print("commands: show, tap NAME|TEXT, set NAME VALUE, pick NAME ROW [TEXT], fill NAME ROW VALUE, done NAME, answer TEXT, back, wait SECONDS, quit"); return;
+                    case "network": Xamarin.Essentials.Connectivity.Switched = rest == "off" ? Xamarin.Essentials.NetworkAccess.None : (Xamarin.Essentials.NetworkAccess?)null; break;
+                    default: Print("commands: show, tap NAME|TEXT, set NAME VALUE, pick NAME ROW [TEXT|KIND], type NAME ROW TEXT, double NAME ROW, done NAME, answer TEXT, back, wait SECONDS, network off|on, quit"); return;
                 }
             }
             catch (Exception e)
@@ -188,8 +203,7 @@ namespace Zentaria
         static bool HasText(Element element) => Property(element, "Text") != null || Property(element, "Value") != null || Property(element, "HeaderText") != null;
 
         static bool Tappable(Element element)
-            => element.GetType().GetMethod("SendClicked") != null || Property(element, "IsToggled") != null || Property(element, "IsChecked") != null
-                || element is View view && view.GestureRecognizers.OfType<TapGestureRecognizer>().Any();
+            => element.GetType().GetMethod("SendClicked") != null || element is View view && view.GestureRecognizers.OfType<TapGestureRecognizer>().Any();
 
         // The page's named elements: its fields (x:Name fields and those of pages built in code).
         static Dictionary<Element, string> Names(Page page)
@@ -257,27 +271,14 @@ namespace Zentaria
         static BindableProperty Property(Element element, string name)
             => element.GetType().GetField(name + "Property", BindingFlags.Public | BindingFlags.Static | BindingFlags.FlattenHierarchy)?.GetValue(null) as BindableProperty;
 
-        // What shows TEXT in a row of a list (a button or a tappable view inside the row's view), or the image of that file.
-        static Element InRow(Element list, int index, string text)
+        // What the user finds in a row of a list or grid (a button or a tappable view that shows a text, a box to type in),
+        // among the views built for the row.
+        static Element InRow(Element list, int index, Func<Element, bool> wanted, string missing)
         {
-            var row = Row(list, index);
-            return new[] { row }.Concat(row.Descendants()).Where(Visible).FirstOrDefault(e => ElementText.OwnText(e) == text || (e as Image)?.Source?.ToString() == text)
-                ?? throw new ArgumentException($"row {index + 1} shows no \"{text}\"");
-        }
-
-        static Element Row(Element list, int index)
-            => list.GetType().GetMethod("RowView", new[] { typeof(int) })?.Invoke(list, new object[] { index }) as Element
-                ?? throw new ArgumentException($"{list.GetType().Name} has no views in its rows");
-
-        // Typing into the first entry of a row of a list, then its return key.
-        static void Fill(Element list, int index, string value)
-        {
-            var row = Row(list, index);
-            var entry = new[] { row }.Concat(row.Descendants()).Where(Visible).OfType<VisualElement>()
-                .FirstOrDefault(e => e.IsEnabled && Property(e, "Text") != null && e.GetType().GetMethod("SendCompleted") != null)
-                ?? throw new ArgumentException($"row {index + 1} has no entry");
-            Set(entry, value);
-            Invoke(entry, "SendCompleted");
+            var views = list is ItemsView items ? new[] { items.RowView(index) }
+                : (list as IRowViews ?? throw new ArgumentException($"{list.GetType().Name} has no views in its rows")).RowViews(index);
+            return views.SelectMany(v => new[] { v }.Concat(v.Descendants())).Where(Visible).FirstOrDefault(wanted)
+                ?? throw new ArgumentException($"row {index + 1} shows {missing}");
         }
 
         static IRowsView Rows(Element element) => element as IRowsView ?? throw new ArgumentException($"{element.GetType().Name} has no rows");
