@@ -4,6 +4,8 @@
 // shows a popup's content while IsOpen).
 using System;
 using System.Collections.ObjectModel;
+using System.Collections.Specialized;
+using System.Linq;
 using System.Windows.Input;
 using Telerik.XamarinForms.Common;
 using Telerik.XamarinForms.Primitives.SideDrawer;
@@ -163,6 +165,7 @@ namespace Telerik.XamarinForms.Primitives
             Items.CollectionChanged += (s, e) =>
             {
                 if (e.OldItems != null) foreach (TabViewItem item in e.OldItems) RemoveLogicalChild(item);
+                if (e.Action == NotifyCollectionChangedAction.Reset) foreach (var item in LogicalChildren.OfType<TabViewItem>().ToList()) RemoveLogicalChild(item);
                 if (e.NewItems != null) foreach (TabViewItem item in e.NewItems) AddLogicalChild(item);
                 if (SelectedItem == null && Items.Count > 0) SelectedItem = Items[0];
             };

@@ -169,11 +169,11 @@ namespace Zentaria
             return text.ToString();
         });
 
-        // Hidden elements, and everything inside them, are not on the screen.
+        // Hidden elements and closed popups, and everything inside them, are not on the screen.
         static bool Visible(Element element)
         {
             for (var e = element; e != null && !(e is Page); e = e.Parent)
-                if (e is VisualElement visual && !visual.IsVisible) return false;
+                if (e is VisualElement visual && !visual.IsVisible || e is Telerik.XamarinForms.Primitives.RadPopup popup && !popup.IsOpen) return false;
             return true;
         }
 
