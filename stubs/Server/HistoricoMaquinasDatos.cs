@@ -32,10 +32,16 @@ namespace FendaFen.Server
                         ["contadorTotalOperacionManual"] = todas.Sum(h => (int?)h["hechas"] ?? 0),
                         ["contadorTotalOperacionAutomatico"] = todas.Sum(h => (int?)h["contadorAutomatico"] ?? (int?)h["hechas"] ?? 0),
                         ["contadorTotalOperacionManualAchatarradas"] = todas.Sum(h => (int?)h["achatarradas"] ?? 0),
+                        ["contadorManualApartadas"] = (int?)actual["apartadas"] ?? 0,
+                        ["contadorTotalOperacionManualApartadas"] = todas.Sum(h => (int?)h["apartadas"] ?? 0),
+                        ["piezasSugeridas"] = p.Sugeridas(actual),
+                        ["piezasSugeridasTotal"] = todas.Sum(h => (int?)h["hechas"] ?? 0) + p.Sugeridas(actual),
                     });
                 }
                 return contadores;
             })));
+            // A2 machines: the times of the operation running on the machine (the machine page's percentage and times).
+            app.MapPost("/HistoricoMaquinasDatos/cargar_tiempos", (JsonObject body) => Json(plant.Read(p => XamarinMaquinasHome.Tiempos(p, int.Parse((string)body["idMaquina"])))));
         }
 
         public static int[] Ids(string text)

@@ -134,7 +134,7 @@ namespace FendaFen.Server
         public static string NombreOperario(this JsonObject plant, int numOperario)
             => plant.Usuario(numOperario) is JsonObject u ? (string)u["Nombre"] + " " + (string)u["Apellido1"] : null;
     
-        static IEnumerable<JsonObject> List(this JsonObject plant, string name)
+        public static IEnumerable<JsonObject> List(this JsonObject plant, string name)
             => plant[name]?.AsArray().OfType<JsonObject>() ?? Enumerable.Empty<JsonObject>();
 
         // The process (state) that is open on the machine now, and the operation running on it, if any.
@@ -185,15 +185,28 @@ namespace FendaFen.Server
             datos["idOperacion_Tipo"] = (int?)operacion?["idOperacion_Tipo"] ?? 0;
             datos["idHistoricoOperaciones"] = (int?)historico?["id"] ?? 0;
             datos["Operario"] = historico == null ? "" : plant.NombreOperario((int)historico["numOperario"]) ?? "";
+            datos["idOperario"] = (int?)historico?["numOperario"] ?? 0;
+            datos["observaciones"] = (string)operacion?["observaciones"] ?? "-";
+            datos["nombrePrograma"] = (string)maquina["programa"] ?? "-";
+            datos["hechasCantidad"] = historico == null ? "" : (int?)historico["hechas"] + "/" + (int?)operacion?["cantidad"];
+            datos["labelNumeroSerieHP"] = (string)historico?["nSerie"] ?? "";
+            var corridas = historico == null ? new List<JsonObject>() : plant.List("historicoOperaciones").Where(h => (int)h["idOperacion"] == (int)historico["idOperacion"]).ToList();
+            datos["contadorManualTotal"] = corridas.Sum(h => (int?)h["hechas"] ?? 0);
+            datos["contadorAutomaticoTotal"] = corridas.Sum(h => (int?)h["contadorAutomatico"] ?? (int?)h["hechas"] ?? 0);
             datos["cantidad"] = (int?)operacion?["cantidad"] ?? 0;
             datos["hechas"] = (int?)historico?["hechas"] ?? 0;
             datos["piezasAchatarradas"] = (int?)historico?["achatarradas"] ?? 0;
-            datos["numeroSerieHP"] = (string)historico?["nSerie"] ?? "";
+            datos["numeroSerieHP"] = string.IsNullOrEmpty((string)historico?["nSerie"]) ? "-" : (string)historico["nSerie"]; // "-": no serial number, as the app compares it
             datos["coladaHP"] = (string)historico?["colada"] ?? "";
             datos["loteHP"] = (string)historico?["lote"] ?? "";
             int segundos = (int?)operacion?["tiempoEstimado"] ?? 0;
             datos["tiempoEstimadoSegundos"] = segundos * ((int?)operacion?["cantidad"] ?? 0);
             datos["tiempoEstimado"] = TimeSpan.FromSeconds(segundos).ToString(@"hh\:mm\:ss");
+            foreach (var pide in new[] { "solicitar_N_Serie", "solicitar_Colada", "solicitar_Lote" })
+                datos[pide] = (bool?)operacion?[pide] ?? false;
+            datos["idRuta"] = (int?)of?["id"] ?? 0;
+            datos["sugerirPiezas"] = (bool?)plant["configuracion"]?["sugerirPiezasTerminadas"] ?? false;
+            datos["ordenOperacion"] = int.TryParse((string)operacion?["secuencia"], out int orden) ? orden : -1;
             return datos;
         }
     }

@@ -1,7 +1,7 @@
 // The platform's part of the Android head, on a terminal: it runs the UI loop, shows the page on top as text (its
 // type, title and visible elements: name or #index, kind, text or value; list and grid rows numbered) and the alerts
 // when they show, and turns the user's commands into what a renderer does:
-//   show | tap NAME|TEXT | set NAME VALUE | pick NAME ROW [TEXT] | type NAME ROW TEXT | done NAME | answer TEXT | back | wait SECONDS | quit
+//   show | tap NAME|TEXT | set NAME VALUE | pick NAME ROW [TEXT] | done NAME | answer TEXT | back | wait SECONDS | quit
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -95,18 +95,18 @@ namespace Zentaria
                         loop.Invoke(() =>
                         {
                             if (inside.Length == 0) Rows(Find(list)).TapRow(int.Parse(index) - 1);
-                            else Tap(InRow(Find(list), int.Parse(index) - 1, e => ElementText.OwnText(e) == inside, $"no \"{inside}\""));
+                            else Tap(InRow(Find(list), int.Parse(index) - 1, inside));
                         });
                         break;
-                    case "type":
-                        var (rowsOf, rest2) = Split(rest);
-                        var (at, typed) = Split(rest2);
-                        loop.Invoke(() => Set(InRow(Find(rowsOf), int.Parse(at) - 1, e => e is Entry || e is Editor, "no box to type in"), typed));
+                    case "fill":
+                        var (rowsView, line2) = Split(rest);
+                        var (rowIndex, text) = Split(line2);
+                        loop.Invoke(() => Fill(Find(rowsView), int.Parse(rowIndex) - 1, text));
                         break;
                     case "done": loop.Invoke(() => Invoke(Find(rest), "SendCompleted")); break;
                     case "answer": loop.Invoke(() => Answer(rest)); break;
                     case "back": loop.Invoke(Back); break;
-                    default: Print("commands: show, tap NAME|TEXT, set NAME VALUE, pick NAME ROW [TEXT], type NAME ROW TEXT, done NAME, answer TEXT, back, wait SECONDS, quit"); return;
+                    default: Print("commands: show, tap NAME|TEXT, set NAME VALUE, pick NAME ROW [TEXT], fill NAME ROW VALUE, done NAME, answer TEXT, back, wait SECONDS, quit"); return;
                 }
             }
             catch (Exception e)
@@ -185,7 +185,7 @@ namespace Zentaria
             return false;
         }
 
-        static bool HasText(Element element) => Property(element, "Text") != null || Property(element, "Value") != null;
+        static bool HasText(Element element) => Property(element, "Text") != null || Property(element, "Value") != null || Property(element, "HeaderText") != null;
 
         static bool Tappable(Element element)
             => element.GetType().GetMethod("SendClicked") != null || element is View view && view.GestureRecognizers.OfType<TapGestureRecognizer>().Any();
@@ -256,14 +256,28 @@ namespace Zentaria
         static BindableProperty Property(Element element, string name)
             => element.GetType().GetField(name + "Property", BindingFlags.Public | BindingFlags.Static | BindingFlags.FlattenHierarchy)?.GetValue(null) as BindableProperty;
 
-        // What the user finds in a row of a list or grid (a button or a tappable view that shows a text, a box to type in),
-        // among the views built for the row.
-        static Element InRow(Element list, int index, Func<Element, bool> wanted, string missing)
+        // What shows TEXT in a row of a list or grid (a button, a tappable view, a button's picture inside the row's views).
+        static Element InRow(Element list, int index, string text)
+            => InRowViews(list, index).FirstOrDefault(e => ElementText.OwnText(e) == text)
+                ?? throw new ArgumentException($"row {index + 1} shows no \"{text}\"");
+
+        // The visible views built for a row: a list's row view, or a grid's cells, and all inside them.
+        static IEnumerable<Element> InRowViews(Element list, int index)
         {
-            var views = list is ItemsView items ? new[] { items.RowView(index) }
-                : (list as IRowViews ?? throw new ArgumentException($"{list.GetType().Name} has no views in its rows")).RowViews(index);
-            return views.SelectMany(v => new[] { v }.Concat(v.Descendants())).Where(Visible).FirstOrDefault(wanted)
-                ?? throw new ArgumentException($"row {index + 1} shows {missing}");
+            var views = list.GetType().GetMethod("RowView", new[] { typeof(int) })?.Invoke(list, new object[] { index }) is Element row ? new[] { row }
+                : list.GetType().GetMethod("RowViews", new[] { typeof(int) })?.Invoke(list, new object[] { index }) as IEnumerable<Element>
+                    ?? throw new ArgumentException($"{list.GetType().Name} has no views in its rows");
+            return views.SelectMany(v => new[] { v }.Concat(v.Descendants())).Where(Visible);
+        }
+
+        // Typing into the first entry of a row of a list, then its return key.
+        static void Fill(Element list, int index, string value)
+        {
+            var entry = InRowViews(list, index).OfType<VisualElement>()
+                .FirstOrDefault(e => e.IsEnabled && Property(e, "Text") != null && e.GetType().GetMethod("SendCompleted") != null)
+                ?? throw new ArgumentException($"row {index + 1} has no entry");
+            Set(entry, value);
+            Invoke(entry, "SendCompleted");
         }
 
         static IRowsView Rows(Element element) => element as IRowsView ?? throw new ArgumentException($"{element.GetType().Name} has no rows");

@@ -17,12 +17,6 @@ namespace Xamarin.Forms.Platform
         void TapRow(int index);
     }
 
-    // A list whose rows are views built from its templates: the views of a row, where the user taps or types.
-    public interface IRowViews
-    {
-        IEnumerable<Element> RowViews(int index);
-    }
-
     public static class ElementText
     {
         // The texts that an element tree shows: each visible element's Text (or Value), joined.
@@ -41,10 +35,10 @@ namespace Xamarin.Forms.Platform
             foreach (var child in element.LogicalChildren) Collect(child, parts);
         }
 
-        // The element's own Text, else its Value, else null; a button that shows only a picture shows its file.
+        // The element's own Text, else its Value, else a tab's header, else null; a button that shows only a picture shows its file.
         public static string OwnText(object element)
         {
-            foreach (var name in new[] { "Text", "Value" })
+            foreach (var name in new[] { "Text", "Value", "HeaderText" })
             {
                 var property = element.GetType().GetProperty(name, BindingFlags.Public | BindingFlags.Instance);
                 if (property != null && property.GetIndexParameters().Length == 0)
