@@ -355,7 +355,7 @@ namespace FendaFen.Portable
                         case 2: //usuario escoje
                             Rotura_herramientas_Gestion_Cabezal_SinNSerie rotura_herramientas_Gestion_Cabezal_SinNSerie = new Rotura_herramientas_Gestion_Cabezal_SinNSerie(maquinaActual, lConsumibles, consumibleActual, botonAzul, almacenVuelta, consumibleVuelta, listaAlmacenesVuelta, listaConsumiblesVuelta, almacenDestino);
                             NavigationPage.SetHasNavigationBar(rotura_herramientas_Gestion_Cabezal_SinNSerie, false);
-                            await Navigation.PushAsync(rotura_herramientas_Gestion_Cabezal_SinNSerie);
+                            await Navigation.PushModalAsync(rotura_herramientas_Gestion_Cabezal_SinNSerie);
                             break;
                     }
 

@@ -94,20 +94,20 @@ namespace FendaFen.Portable
                     {
                         Roturadeherramienta_Gestion gestion = new Roturadeherramienta_Gestion(this.maquinaActual, this.almacenSeleccionado, this.consumibleSeleccionado, listaAlmacenesTodos, listaConsumiblesVuelta);
                         NavigationPage.SetHasNavigationBar(gestion, false);
-                        await Navigation.PushAsync(gestion);
+                        await Navigation.PushModalAsync(gestion);
                     }
                     else
                     {
                         Roturadeherramienta vuelta = new Roturadeherramienta(this.maquinaActual);
                         NavigationPage.SetHasNavigationBar(vuelta, false);
-                        await Navigation.PushAsync(vuelta);
+                        await Navigation.PushModalAsync(vuelta);
                     }
                 }
                 else
                 {
                     Roturadeherramienta vuelta1 = new Roturadeherramienta(this.maquinaActual);
                     NavigationPage.SetHasNavigationBar(vuelta1, false);
-                    await Navigation.PushAsync(vuelta1);
+                    await Navigation.PushModalAsync(vuelta1);
                 }
             }
         }
@@ -184,7 +184,7 @@ namespace FendaFen.Portable
         {
             Roturadeherramienta gestion = new Roturadeherramienta(this.maquinaActual);
             NavigationPage.SetHasNavigationBar(gestion, false);
-            await Navigation.PushAsync(gestion);
+            await Navigation.PushModalAsync(gestion);
         }
 
         private async void Btn_Cancelar_Clicked(object sender, EventArgs e)
@@ -195,7 +195,7 @@ namespace FendaFen.Portable
             }
             Roturadeherramienta gestion = new Roturadeherramienta(this.maquinaActual);
             NavigationPage.SetHasNavigationBar(gestion, false);
-            await Navigation.PushAsync(gestion);
+            await Navigation.PushModalAsync(gestion);
         }
 
         private async void Btn_Aceptar_Clicked(object sender, EventArgs e)
