@@ -69,10 +69,10 @@ namespace FendaFen.Tests
             using var app = Consumibles();
             app.Do("tap Alta");
             app.ScreenWhen(s => s.Contains("2. Almacen taller"));
-            app.Do("set comboTipoConsumibles Broca", "set comboConsumibles Broca HSS D8", "set comboAlmacenes Almacen central", "fill gridNseries 1 BR08-002", "tap Aceptar");
+            app.Do("set comboTipoConsumibles Broca", "set comboConsumibles Broca HSS D8", "set comboAlmacenes Almacen central", "type gridNseries 1 BR08-002", "tap Aceptar");
             Assert.Equal(LangFile.existeElementoAlta, app.Alert?.Message);
 
-            app.Do("answer Aceptar", "fill gridNseries 1 BR08-010", "tap Aceptar");
+            app.Do("answer Aceptar", "type gridNseries 1 BR08-010", "tap Aceptar");
             string screen = Principal(app, s => s.Contains("BR08-010"));
             Assert.Contains("| Broca HSS D8 | Broca | BR08-010 | Almacen central | 1 | 00:00:00 / 02:00:00", screen);
 
@@ -200,7 +200,7 @@ namespace FendaFen.Tests
         }
 
         [Fact]
-        public void When_units_are_booked_out_by_choice_the_user_picks_the_units_to_book_out_and_to_put_into_the_spindle_head()
+        public void When_units_are_booked_out_by_choice_the_user_picks_the_units_to_book_out_and_to_put_into_the_spindle_head_and_a_tool()
         {
             using var app = Consumibles(tipoBaja: 2);
             app.Do($"pick gridConsumibles {Row(app.Platform.Screen(), "gridConsumibles", "Plaquita")}", "tap Baja");
@@ -220,8 +220,20 @@ namespace FendaFen.Tests
             screen = app.ScreenWhen(s => s.StartsWith("== Roturadeherramienta\n") && s.Contains("3_NS_5"));
             Assert.StartsWith("4. 4 | PL-12 | Plaquita CNMG 120408 | Plaquita | 3_NS_5 |", Rows(screen, Posiciones(screen))[3]);
 
+            app.Do($"pick {Posiciones(screen)} 1 engranaje.png");
+            app.ScreenWhen(s => s.Contains("3_NS_2 | 00:15:00"));
+            app.Do("pick gridConsumiblesHijos 2 Dar de baja", "answer Sí");
+            app.ScreenWhen(s => s.Contains("2. 2 | - | - | - | - | Añadir"));
+            app.Do("pick gridConsumiblesHijos 2 Añadir");
+            app.ScreenWhen(s => s.StartsWith("== Rotura_herramientas_Gestion_Cabezal\n") && s.Contains("1. "));
+            app.Do("pick gridConsumibles 1", "tap Aceptar");
+            screen = app.ScreenWhen(s => s.StartsWith("== Rotura_herramientas_Gestion_Cabezal_SinNSerie") && s.Contains("1. "));
+            Assert.Equal(new[] { "1. | 3_NS_3 | Almacen central | 00:30:00" }, Rows(screen, "gridConsumibles").Select(r => Regex.Replace(r, " +", " ")));
+            app.Do("pick gridConsumibles 1", "tap Aceptar");
+            app.ScreenWhen(s => s.StartsWith("== Roturadeherramienta_Gestion") && s.Contains("2. 2 | 3_NS_3"));
+
             Assert.Equal(new[] { false, true, false }, Bajas(app, 8, 9, 10));
-            Assert.Equal(new[] { "3/4/" }, Sitios(app, 10));
+            Assert.Equal(new[] { "3/2/1", "3/4/" }, Sitios(app, 8, 10));
         }
     }
 }

@@ -17,6 +17,12 @@ namespace Xamarin.Forms.Platform
         void TapRow(int index);
     }
 
+    // A list whose rows are views built from its templates: the views of a row, where the user taps or types.
+    public interface IRowViews
+    {
+        IEnumerable<Element> RowViews(int index);
+    }
+
     public static class ElementText
     {
         // The texts that an element tree shows: each visible element's Text (or Value), joined.
@@ -35,7 +41,8 @@ namespace Xamarin.Forms.Platform
             foreach (var child in element.LogicalChildren) Collect(child, parts);
         }
 
-        // The element's own Text, else its Value, else a tab's header, else null; a button that shows only a picture shows its file.
+        // The element's own Text, else its Value, else a tab's header, else null; a button that shows only a picture
+        // shows its file.
         public static string OwnText(object element)
         {
             foreach (var name in new[] { "Text", "Value", "HeaderText" })
