@@ -11,11 +11,12 @@ namespace FendaFen.Tests
     // (tool breakage, the tools' inserts), reached from the lathe's page (machine 1, whose spindle head is warehouse 3).
     public class ConsumiblesTests
     {
-        // Logged in, the shift started, the lathe open, its menu button tapped: the page shows once it has loaded.
-        static AppSession Open(string button, Func<string, bool> loaded, int tipoBaja = 1)
+        // Logged in, the shift started, the lathe open, its menu button tapped: the page shows once it has loaded. The
+        // plant may be changed first (the way the plant books units out: 1 the oldest, 2 those the user picks).
+        static AppSession Open(string button, Func<string, bool> loaded, Action<JsonObject> cambio = null)
         {
             var app = new AppSession();
-            app.Plant.Write(p => p["configuracion"]["tipo_baja_consumibles"] = tipoBaja);
+            if (cambio != null) app.Plant.Write(cambio);
             app.LogIn();
             app.StartShift(1);
             app.OpenMachine(1);
@@ -24,8 +25,9 @@ namespace FendaFen.Tests
             return app;
         }
 
-        static AppSession Consumibles(int tipoBaja = 1) => Open("Herramientas", s => s.Contains("Aceite de corte 5L |"), tipoBaja);
-        static AppSession Cabezal(int tipoBaja = 1) => Open("Cabezal", s => s.Contains("FP50-001"), tipoBaja);
+        static Action<JsonObject> TipoBaja(int tipo) => p => p["configuracion"]["tipo_baja_consumibles"] = tipo;
+        static AppSession Consumibles(Action<JsonObject> cambio = null) => Open("Herramientas", s => s.Contains("Aceite de corte 5L |"), cambio);
+        static AppSession Cabezal() => Open("Cabezal", s => s.Contains("FP50-001"));
 
         // The rows that a list or grid of the screen shows.
         static string[] Rows(string screen, string list)
@@ -64,12 +66,16 @@ namespace FendaFen.Tests
         }
 
         [Fact]
-        public void Booking_in_a_tool_by_serial_number_refuses_one_in_use_and_units_without_one_are_numbered()
+        public void Booking_in_asks_for_what_and_where_and_each_serial_number_refuses_one_in_use_and_numbers_units_without_one()
         {
             using var app = Consumibles();
             app.Do("tap Alta");
             app.ScreenWhen(s => s.Contains("2. Almacen taller"));
-            app.Do("set comboTipoConsumibles Broca", "set comboConsumibles Broca HSS D8", "set comboAlmacenes Almacen central", "type gridNseries 1 BR08-002", "tap Aceptar");
+            app.Do("set comboTipoConsumibles Broca", "tap Aceptar");
+            Assert.Equal(LangFile.DebeSeleccionar, app.Alert?.Message);
+            app.Do("answer Aceptar", "set comboConsumibles Broca HSS D8", "set comboAlmacenes Almacen central", "tap Aceptar");
+            Assert.Equal(LangFile.RellenarTodosNSeries, app.Alert?.Message);
+            app.Do("answer Aceptar", "type gridNseries 1 BR08-002", "tap Aceptar");
             Assert.Equal(LangFile.existeElementoAlta, app.Alert?.Message);
 
             app.Do("answer Aceptar", "type gridNseries 1 BR08-010", "tap Aceptar");
@@ -202,7 +208,7 @@ namespace FendaFen.Tests
         [Fact]
         public void When_units_are_booked_out_by_choice_the_user_picks_the_units_to_book_out_and_to_put_into_the_spindle_head_and_a_tool()
         {
-            using var app = Consumibles(tipoBaja: 2);
+            using var app = Consumibles(TipoBaja(2));
             app.Do($"pick gridConsumibles {Row(app.Platform.Screen(), "gridConsumibles", "Plaquita")}", "tap Baja");
             string screen = app.ScreenWhen(s => s.StartsWith("== AltasBajasConsumibles_Baja") && s.Contains("3_NS_5"));
             Assert.DoesNotContain("Cantidad", screen);
@@ -234,6 +240,13 @@ namespace FendaFen.Tests
 
             Assert.Equal(new[] { false, true, false }, Bajas(app, 8, 9, 10));
             Assert.Equal(new[] { "3/2/1", "3/4/" }, Sitios(app, 8, 10));
+        }
+
+        [Fact]
+        public void A_machine_without_a_warehouse_of_its_own_has_no_spindle_head_to_show()
+        {
+            using var app = Open("Cabezal", s => s.Contains("(waiting for an answer)"), p => p["almacenes"][2]["idMaquina"] = null);
+            Assert.Equal(LangFile.maquinaSinAlmacenesAsignados, app.Alert?.Message);
         }
     }
 }
