@@ -118,9 +118,13 @@ namespace Telerik.XamarinForms.Input
     public delegate void ComboBoxSelectionChangedEventHandler(RadComboBox sender, ComboBoxSelectionChangedEventArgs e);
 
     // SelectedItem and SelectedIndex follow each other; a change raises SelectionChanged with the item that came and went.
+    // New items leave an item already chosen as it is (Incidencia's filters give their combos new lists after a choice).
     public class RadComboBox : View, IRowsView
     {
-        public static readonly BindableProperty ItemsSourceProperty = Prop.Of<RadComboBox, IEnumerable>(nameof(ItemsSource), null, (c, o, n) => c.OnSelectedIndexChanged(c.SelectedIndex));
+        public static readonly BindableProperty ItemsSourceProperty = Prop.Of<RadComboBox, IEnumerable>(nameof(ItemsSource), null, (c, o, n) =>
+        {
+            if (c.SelectedItem == null) c.OnSelectedIndexChanged(c.SelectedIndex);
+        });
         public static readonly BindableProperty SelectedItemProperty = Prop.Of<RadComboBox, object>(nameof(SelectedItem), null, (c, o, n) => c.OnSelectedItemChanged(o, n), BindingMode.TwoWay);
         public static readonly BindableProperty SelectedIndexProperty = Prop.Of<RadComboBox, int>(nameof(SelectedIndex), -1, (c, o, n) => c.OnSelectedIndexChanged((int)n), BindingMode.TwoWay);
         public static readonly BindableProperty DisplayMemberPathProperty = Prop.Of<RadComboBox, string>(nameof(DisplayMemberPath));
@@ -144,7 +148,7 @@ namespace Telerik.XamarinForms.Input
 
         public event ComboBoxSelectionChangedEventHandler SelectionChanged;
 
-        // The item at SelectedIndex (again when the items come after the index).
+        // The item at SelectedIndex (again when the items come after the index and nothing is chosen).
         void OnSelectedIndexChanged(int index)
         {
             if (syncing) return;

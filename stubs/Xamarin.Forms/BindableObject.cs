@@ -181,7 +181,7 @@ namespace Xamarin.Forms
         internal void SetValueFromBinding(BindableProperty property, object value) => SetValueCore(property, value, fromBinding: true);
 
         // What a renderer does when the user changes a value (an entry's text, a switch ...): the value is set and two-way
-        // bindings carry it back to their source.
+        // bindings carry it back to their source, before the change is announced (a handler reads the source's new value).
         public void SetValueFromRenderer(BindableProperty property, object value) => SetValueCore(property, value, fromBinding: false);
 
         void SetValueCore(BindableProperty property, object value, bool fromBinding)
@@ -205,8 +205,8 @@ namespace Xamarin.Forms
             OnPropertyChanging(property.PropertyName);
             slot.Value = value;
             slot.IsSet = true;
-            Changed(property, old, value);
             if (!fromBinding && slot.Binding != null) slot.Binding.ValueChangedOnTarget(value);
+            Changed(property, old, value);
         }
 
         void Changed(BindableProperty property, object old, object value)

@@ -1,7 +1,7 @@
 // The platform's part of the Android head, on a terminal: it runs the UI loop, shows the page on top as text (its
 // type, title and visible elements: name or #index, kind, text or value; list and grid rows numbered) and the alerts
 // when they show, and turns the user's commands into what a renderer does:
-//   show | tap NAME|TEXT | set NAME VALUE | pick NAME ROW [TEXT] | type NAME ROW TEXT | double NAME ROW | done NAME |
+//   show | tap NAME|TEXT | set NAME VALUE | pick NAME ROW [TEXT|KIND] | type NAME ROW TEXT | double NAME ROW | done NAME |
 //   answer TEXT | back | wait SECONDS | quit
 using System;
 using System.Collections.Generic;
@@ -96,7 +96,7 @@ namespace Zentaria
                         loop.Invoke(() =>
                         {
                             if (inside.Length == 0) Rows(Find(list)).TapRow(int.Parse(index) - 1);
-                            else Tap(InRow(Find(list), int.Parse(index) - 1, e => ElementText.OwnText(e) == inside, $"no \"{inside}\""));
+                            else Tap(InRow(Find(list), int.Parse(index) - 1, e => ElementText.OwnText(e) == inside || e.GetType().Name == inside, $"no \"{inside}\""));
                         });
                         break;
                     case "type":
