@@ -284,6 +284,11 @@ namespace FendaFen.Portable
                     {
                         Application.Current.Properties["fichajes"] = "1";
                     }
+                    else
+                    {
+                        foreach (itemNotasMaquinas nota in listaNotas.data)
+                            Device.BeginInvokeOnMainThread(() => AlertasNotas(nota));
+                    }
 
 
                     if (obj == null) { return; }
