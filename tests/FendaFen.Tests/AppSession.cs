@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using FendaFen.Portable;
+using FendaFen.Portable.Idiomas;
 using FendaFen.Server;
 using Microsoft.AspNetCore.Builder;
 using Xamarin.Forms.Internals;
@@ -18,8 +19,10 @@ namespace FendaFen.Tests
     {
         readonly WebApplication server;
 
-        public AppSession()
+        // stored: the app starts with what an earlier run stored (Application.Properties); else as just installed.
+        public AppSession(bool stored = false)
         {
+            if (!stored && File.Exists(Xamarin.Forms.Application.PropertiesPath)) File.Delete(Xamarin.Forms.Application.PropertiesPath);
             server = PlantServer.Create(new[] { "--urls", "http://127.0.0.1:0", "--Logging:LogLevel:Default=Warning" });
             server.StartAsync().GetAwaiter().GetResult();
             string address = server.Urls.First().TrimEnd('/') + "/";
@@ -56,8 +59,8 @@ namespace FendaFen.Tests
             return ScreenWhen(s => s.StartsWith("== Turnos") && s.Contains("1. "));
         }
 
-        // Starts the shift on the machines of these rows of the shift screen (the hours the popup proposes), then
-        // goes on to the machines screen once it lists the machines.
+        // Starts the shift on the machines of these rows of the shift screen (the hours the popup proposes; the machine's
+        // notes that show are ignored), then goes on to the machines screen once it lists the machines.
         public string StartShift(params int[] rows)
         {
             foreach (int row in rows)
@@ -65,7 +68,8 @@ namespace FendaFen.Tests
                 Do($"pick MaquinaslogueableslistView {row} Comenzar turno");
                 ScreenWhen(s => s.Contains("Aceptar Turno"));
                 Do("tap Aceptar Turno");
-                ScreenWhen(s => !s.Contains("Aceptar Turno"));
+                ScreenWhen(s => s.Split('\n').Any(l => l.StartsWith($"      {row}. ") && l.EndsWith(LangFile.TerminarTurno)));
+                while (Alert?.Title == LangFile.Nota) Do("answer " + LangFile.Ignorar);
             }
             Do("tap Aceptar");
             return ScreenWhen(s => s.StartsWith("== Maquinas") && s.Contains("1. "));
@@ -79,6 +83,9 @@ namespace FendaFen.Tests
         }
 
         public AlertArguments Alert => Platform.Pending as AlertArguments;
+
+        // The plant that the server holds: a test reads what a write left in it, or changes a setting before the app reads it.
+        public Plant Plant => (Plant)server.Services.GetService(typeof(Plant));
 
         public void Dispose()
         {

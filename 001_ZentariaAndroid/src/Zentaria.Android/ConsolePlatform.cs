@@ -2,7 +2,7 @@
 // type, title and visible elements: name or #index, kind, text or value; list and grid rows numbered) and the alerts
 // when they show, and turns the user's commands into what a renderer does:
 //   show | tap NAME|TEXT | set NAME VALUE | pick NAME ROW [TEXT|KIND] | type NAME ROW TEXT | double NAME ROW | done NAME |
-//   answer TEXT | back | wait SECONDS | quit
+//   answer TEXT | back | wait SECONDS | network off|on | quit
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -102,7 +102,12 @@ namespace Zentaria
                     case "type":
                         var (rowsOf, rest2) = Split(rest);
                         var (at, typed) = Split(rest2);
-                        loop.Invoke(() => Set(InRow(Find(rowsOf), int.Parse(at) - 1, e => e is Entry || e is Editor, "no box to type in"), typed));
+                        loop.Invoke(() =>
+                        {
+                            var box = InRow(Find(rowsOf), int.Parse(at) - 1, e => e is Entry || e is Editor, "no box to type in");
+                            Set(box, typed);
+                            if (box is Entry) Invoke(box, "SendCompleted");
+                        });
                         break;
                     case "double":
                         var (grid, number) = Split(rest);
@@ -115,7 +120,8 @@ namespace Zentaria
                     case "done": loop.Invoke(() => Invoke(Find(rest), "SendCompleted")); break;
                     case "answer": loop.Invoke(() => Answer(rest)); break;
                     case "back": loop.Invoke(Back); break;
-                    default: Print("commands: show, tap NAME|TEXT, set NAME VALUE, pick NAME ROW [TEXT], type NAME ROW TEXT, double NAME ROW, done NAME, answer TEXT, back, wait SECONDS, quit"); return;
+                    case "network": Xamarin.Essentials.Connectivity.Switched = rest == "off" ? Xamarin.Essentials.NetworkAccess.None : (Xamarin.Essentials.NetworkAccess?)null; break;
+                    default: Print("commands: show, tap NAME|TEXT, set NAME VALUE, pick NAME ROW [TEXT|KIND], type NAME ROW TEXT, double NAME ROW, done NAME, answer TEXT, back, wait SECONDS, network off|on, quit"); return;
                 }
             }
             catch (Exception e)
@@ -194,7 +200,7 @@ namespace Zentaria
             return false;
         }
 
-        static bool HasText(Element element) => Property(element, "Text") != null || Property(element, "Value") != null;
+        static bool HasText(Element element) => Property(element, "Text") != null || Property(element, "Value") != null || Property(element, "HeaderText") != null;
 
         static bool Tappable(Element element)
             => element.GetType().GetMethod("SendClicked") != null || element is View view && view.GestureRecognizers.OfType<TapGestureRecognizer>().Any();

@@ -41,10 +41,11 @@ namespace Xamarin.Forms.Platform
             foreach (var child in element.LogicalChildren) Collect(child, parts);
         }
 
-        // The element's own Text, else its Value, else null; a button that shows only a picture shows its file.
+        // The element's own Text, else its Value, else a tab's header, else null; a button that shows only a picture
+        // shows its file.
         public static string OwnText(object element)
         {
-            foreach (var name in new[] { "Text", "Value" })
+            foreach (var name in new[] { "Text", "Value", "HeaderText" })
             {
                 var property = element.GetType().GetProperty(name, BindingFlags.Public | BindingFlags.Instance);
                 if (property != null && property.GetIndexParameters().Length == 0)

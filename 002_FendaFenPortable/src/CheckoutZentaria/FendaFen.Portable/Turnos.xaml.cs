@@ -286,8 +286,7 @@ namespace FendaFen.Portable
                     }
                     else
                     {
-                        foreach (itemNotasMaquinas nota in listaNotas.data)
-                            Device.BeginInvokeOnMainThread(() => AlertasNotas(nota));
+                        listaNotas.data.ToList().ForEach(AlertasNotas);
                     }
 
 
