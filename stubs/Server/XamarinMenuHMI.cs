@@ -2,6 +2,7 @@
 using System;
 using System.Linq;
 using System.Text.Json.Nodes;
+using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Builder;
 using static FendaFen.Server.PlantServer;
 
@@ -13,7 +14,14 @@ namespace FendaFen.Server
         {
             // A1 start, session and settings
             app.MapGet("/XamarinMenuHMI/Get_Actualizaciones/{platform}", (string platform) => Json(plant.Read(p => p["versiones"]?[platform])));
-            // A2 machines
+            // A2 machines: the machine menu's forms of the offline stations and machining centres.
+            app.MapPost("/XamarinMenuHMI/AsignarEstado", (JsonObject body) => Maquinas.CambiarEstado(plant, body, null));
+            app.MapPost("/XamarinMenuHMI/TerminarEstado", (JsonObject body) => Maquinas.CambiarEstado(plant, body, p => 2));
+            app.MapPost("/XamarinMenuHMI/AchatarrarPieza", (JsonObject body) => Maquinas.Achatarrar(plant, body));
+            app.MapPost("/XamarinMenuHMI/Add_imagen_operacion", (HttpRequest request) => XamarinApp.AddImagen(plant, request));
+            app.MapGet("/XamarinMenuHMI/Get_ImagenesOperacion/{idHistoricoOperaciones:int}", (int idHistoricoOperaciones) => XamarinApp.Imagen(plant, idHistoricoOperaciones));
+            app.MapGet("/XamarinMenuHMI/Eliminar_ImagenesOperacion/{idHistoricoOperaciones:int}", (int idHistoricoOperaciones) =>
+                XamarinApp.EliminarImagenes(plant, i => (int)i["idHistoricoOperaciones"] == idHistoricoOperaciones));
             // A3 HMI and installations: the parameters that the operators enter on a machine, and a new value of one.
             app.MapPost("/XamarinMenuHMI/Get_maquinas_parametrosMaquinaById", (JsonObject body) => Json(plant.Read(p =>
                 new JsonArray(p.List("parametrosMaquina").Where(m => (int)m["idMaquina"] == int.Parse((string)body["idMaquina"])).Select(m => m.DeepClone()).ToArray()))));
@@ -33,6 +41,7 @@ namespace FendaFen.Server
                 return Json(guardados);
             });
             // A4 planning and operations
+            app.MapPost("/XamarinMenuHMI/asignar_OF_a_operacion", (System.Text.Json.Nodes.JsonObject body) => Perdidas.Asignar(plant, body));
             // A5 losses and stops
             // A6 quality
             // A7 consumables and tools

@@ -6,6 +6,7 @@ using FendaFen.Portable;
 using FendaFen.Portable.Idiomas;
 using FendaFen.Server;
 using Microsoft.AspNetCore.Builder;
+using Microsoft.Extensions.DependencyInjection;
 using Xamarin.Forms.Internals;
 using Zentaria;
 
