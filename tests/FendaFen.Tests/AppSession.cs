@@ -1,11 +1,13 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Text.Json.Nodes;
 using System.Threading;
 using FendaFen.Portable;
 using FendaFen.Portable.Idiomas;
 using FendaFen.Server;
 using Microsoft.AspNetCore.Builder;
+using Microsoft.Extensions.DependencyInjection;
 using Xamarin.Forms.Internals;
 using Zentaria;
 
@@ -19,11 +21,13 @@ namespace FendaFen.Tests
     {
         readonly WebApplication server;
 
+        // The plant is seed.json, changed first by "plant" if given (a configuration switch, a machine's field ...).
         // stored: the app starts with what an earlier run stored (Application.Properties); else as just installed.
-        public AppSession(bool stored = false)
+        public AppSession(Action<JsonObject> plant = null, bool stored = false)
         {
             if (!stored && File.Exists(Xamarin.Forms.Application.PropertiesPath)) File.Delete(Xamarin.Forms.Application.PropertiesPath);
             server = PlantServer.Create(new[] { "--urls", "http://127.0.0.1:0", "--Logging:LogLevel:Default=Warning" });
+            if (plant != null) Plant.Write(plant);
             server.StartAsync().GetAwaiter().GetResult();
             string address = server.Urls.First().TrimEnd('/') + "/";
             Environment.SetEnvironmentVariable("FENDAFEN_SERVIDOR", address);
