@@ -84,6 +84,11 @@ namespace Xamarin.Forms
                 page.SendAppearing();
             }
             ModalPushed?.Invoke(this, new ModalPushedEventArgs(page));
+            foreach (var pending in page.PendingModals.ToList())
+            {
+                page.PendingModals.Remove(pending);
+                PushModal(pending);
+            }
         }
 
         internal Page PopModal()

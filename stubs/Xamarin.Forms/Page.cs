@@ -82,9 +82,11 @@ namespace Xamarin.Forms
         public Task PushAsync(Page page, bool animated) => Required(nameof(PushAsync)).PushAsync(page, animated);
         public Task PushModalAsync(Page page) => PushModalAsync(page, true);
 
+        // A page not shown yet keeps the pages it pushes until it is pushed itself (Xamarin.Forms' navigation proxy).
         public Task PushModalAsync(Page page, bool animated)
         {
-            App.PushModal(page);
+            if (this.page != null && this.page.Parent == null) this.page.PendingModals.Add(page);
+            else App.PushModal(page);
             return Task.CompletedTask;
         }
 
@@ -103,6 +105,8 @@ namespace Xamarin.Forms
         public static readonly BindableProperty PaddingProperty = BindableProperty.Create(nameof(Padding), typeof(Thickness), typeof(Page), default(Thickness));
         public static readonly BindableProperty IconImageSourceProperty = BindableProperty.Create(nameof(IconImageSource), typeof(ImageSource), typeof(Page), null);
         public static readonly BindableProperty BackgroundImageSourceProperty = BindableProperty.Create(nameof(BackgroundImageSource), typeof(ImageSource), typeof(Page), null);
+
+        internal readonly List<Page> PendingModals = new List<Page>();
 
         public string Title { get => (string)GetValue(TitleProperty); set => SetValue(TitleProperty, value); }
         public bool IsBusy { get => (bool)GetValue(IsBusyProperty); set => SetValue(IsBusyProperty, value); }
