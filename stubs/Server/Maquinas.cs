@@ -15,10 +15,8 @@ namespace FendaFen.Server
             // A1 start, session and settings
             // A2 machines
             // The machine page's data: the machine as the machines screen reads it, and the values of its axes.
-            app.MapPost("/Maquinas/GetDatosMaquinasXamarin_ById", (JsonObject body) => Json(plant.Read(p =>
-                p.Maquina(int.Parse((string)body["idMaquina"])) == null ? null : new JsonObject { ["data"] = new JsonArray(p.DatosMaquina(int.Parse((string)body["idMaquina"]))) })));
-            app.MapPost("/Maquinas/GetDatosEjesMaquina", (JsonObject body) => Json(plant.Read(p =>
-                new JsonObject { ["data"] = new JsonArray(p["ejesMaquinas"].AsArray().Where(e => (int)e["idMaquina"] == int.Parse((string)body["idMaquina"])).Select(e => e.DeepClone()).ToArray()) })));
+            app.MapPost("/Maquinas/GetDatosMaquinasXamarin_ById", (JsonObject body) => DatosById(plant, body));
+            app.MapPost("/Maquinas/GetDatosEjesMaquina", (JsonObject body) => Ejes(plant, body));
             app.MapPost("/Maquinas/AsignarEstado", (JsonObject body) => CambiarEstado(plant, body, null));
             app.MapPost("/Maquinas/AsignarEstadoAnterior", (JsonObject body) => CambiarEstado(plant, body, p => (int?)p.List("historicoProcesos")
                 .LastOrDefault(h => (int)h["idMaquina"] == (int)body["idMaquina"] && h["fin"] != null)?["idProcesos_Tipo"] ?? 2));
@@ -40,6 +38,15 @@ namespace FendaFen.Server
             app.MapGet("/Maquinas/historicoAlarmas/{id:int}", (int id) =>
                 Json(plant.Read(p => new JsonObject { ["data"] = XamarinAlarmas.Alarmas(p, a => (int)a["idMaquina"] == id) })));
         }
+
+        // A2 machines: the machine (as the machines screen reads it) and the values of its axes.
+        public static IResult DatosById(Plant plant, JsonObject body) => Json(plant.Read(p =>
+            p.Maquina(int.Parse((string)body["idMaquina"])) == null ? null : new JsonObject { ["data"] = new JsonArray(p.DatosMaquina(int.Parse((string)body["idMaquina"]))) }));
+
+        public static IResult Ejes(Plant plant, JsonObject body) => Json(plant.Read(p => new JsonObject
+        {
+            ["data"] = new JsonArray(p.List("ejesMaquinas").Where(e => (int)e["idMaquina"] == int.Parse((string)body["idMaquina"])).Select(e => e.DeepClone()).ToArray())
+        }));
 
         // A2 machines: the machine's state changes (a maintenance begun: 4, A8). The open process ends at fechaIni and one of the kind asked for opens
         // (-1, or ending a state: a stop, which waits to be justified), on the operation that runs on the machine.

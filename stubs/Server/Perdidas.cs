@@ -61,7 +61,36 @@ namespace FendaFen.Server
         public static void Map(WebApplication app, Plant plant)
         {
             // A1 start, session and settings
-            // A2 machines
+            // A2 machines: the machine's processes of a day (d/M/yyyy), and one marked repeated.
+            app.MapPost("/Perdidas/getHistoricoProcesos", (JsonObject body) => Json(plant.Read(p =>
+            {
+                var dia = System.DateTime.ParseExact((string)body["fechaCal"], "d/M/yyyy", System.Globalization.CultureInfo.InvariantCulture);
+                return new JsonObject { ["data"] = new JsonArray(p.List("historicoProcesos").Where(h => (int)h["idMaquina"] == (int)body["idMaquina"]
+                    && System.DateTime.Parse((string)h["inicio"]).Date <= dia && (h["fin"] == null || System.DateTime.Parse((string)h["fin"]).Date >= dia)).Select(h =>
+                {
+                    var run = p.List("historicoOperaciones").FirstOrDefault(o => (int)o["id"] == (int)h["idHistoricoOperaciones"]);
+                    var operacion = run == null ? null : p.List("operaciones").First(o => (int)o["id"] == (int)run["idOperacion"]);
+                    var of = operacion == null ? null : p.List("ofs").First(o => (int)o["id"] == (int)operacion["idOF"]);
+                    int tipo = (int)h["idProcesos_Tipo"];
+                    return (JsonNode)new JsonObject
+                    {
+                        ["id"] = h["id"].ToString(), ["idTipoProceso"] = tipo, ["tipoproceso"] = PlantData.Estado(tipo), ["refOF"] = (string)of?["numero"] ?? "-",
+                        ["numeroPlano"] = (string)of?["numeroPlano"] ?? "-", ["parte"] = (string)of?["parte"] ?? "-", ["descripcion"] = (string)operacion?["nombre"] ?? "-",
+                        ["nombrePrograma"] = (string)p.Maquina((int)h["idMaquina"])["programa"] ?? "-", ["fechaini"] = h["inicio"]?.DeepClone(),
+                        ["fechafin"] = h["fin"]?.DeepClone() ?? Plant.Date(System.DateTime.Now), ["tiempoEstimado"] = (int?)operacion?["tiempoEstimado"] ?? 0,
+                        ["repetido"] = (bool?)h["repetido"] ?? false,
+                    };
+                }).ToArray()) };
+            })));
+            app.MapPost("/Perdidas/set_Repetido_historico_procesos", (JsonObject body) =>
+            {
+                bool hecho = false;
+                plant.Write(p =>
+                {
+                    foreach (var h in p.List("historicoProcesos").Where(h => h["id"].ToString() == (string)body["idHistorico_Procesos"])) { h["repetido"] = true; hecho = true; }
+                });
+                return hecho ? Results.Ok() : Results.NotFound();
+            });
             // A3 HMI and installations
             // A4 planning and operations
             // The work orders' operations for the machine: those planned on it (and those it can also make, ensennarCompatibles),

@@ -137,6 +137,10 @@ namespace FendaFen.Server
         public static IEnumerable<JsonObject> List(this JsonObject plant, string name)
             => plant[name]?.AsArray().OfType<JsonObject>() ?? Enumerable.Empty<JsonObject>();
 
+        // Whether a machine is active on a device: those it saved, all until it saves some.
+        public static bool Activa(this JsonObject plant, string dispositivo, int idMaquina)
+            => !(plant["dispositivos"]?[dispositivo] is JsonNode guardadas) || ((string)guardadas).Split(',').Contains(idMaquina.ToString());
+
         // The process (state) that is open on the machine now, and the operation running on it, if any.
         public static JsonObject ProcesoActual(this JsonObject plant, int idMaquina)
             => plant.List("historicoProcesos").LastOrDefault(h => (int)h["idMaquina"] == idMaquina && h["fin"] == null);
@@ -147,6 +151,9 @@ namespace FendaFen.Server
         static readonly string[] estados = { "", "Ejecucion", "Parada", "Preparacion", "Mantenimiento", "Otro", "Alarma", "Alarma", "Apagada" };
         static readonly string[] imagenes = { "", "estadoejecucion.png", "estadoparada.png", "estadopreparacion.png", "estadomantenimiento.png", "estadoapagada.png", "estadoalarma.png", "estadoalarma.png", "estadoapagada.png" };
         static readonly string[] graficos = { "", "ejecucion", "parada", "preparacion", "mantenimiento", "apagado", "alarma", "alarma", "apagado" };
+
+        // The name of a kind of process (state).
+        public static string Estado(int tipo) => tipo > 0 && tipo < estados.Length ? estados[tipo] : "";
 
         // A machine as the app's MaquinaData reads it: the machine, its state now, and the operation, work order and
         // quantities of what runs on it.

@@ -49,6 +49,47 @@ namespace FendaFen.Server
                     .Select(i => (JsonNode)new JsonObject { ["id"] = i["id"]?.DeepClone(), ["fotoOperario"] = i["fotoOperario"]?.DeepClone() }).ToArray()))));
             app.MapGet("/XamarinApp/Get_ImagenesOperacion/{idHistoricoOperaciones:int}", (int idHistoricoOperaciones) => Imagen(plant, idHistoricoOperaciones));
             app.MapGet("/XamarinApp/Eliminar_ImagenesOperacion/{id:int}", (int id) => EliminarImagenes(plant, i => (int)i["id"] == id));
+            // A2 machines: the machines of this device (the active ones show on the machines screen); all until it saves some.
+            app.MapGet("/XamarinApp/estadoMaquinas/{dispositivo}", (string dispositivo) => Json(plant.Read(p => new JsonArray(p.List("maquinas").Select(m =>
+                (JsonNode)new JsonObject { ["idMaquina"] = m["id"]?.DeepClone(), ["nombreMaquina"] = m["nombre"]?.DeepClone(), ["activa"] = p.Activa(dispositivo, (int)m["id"]) }).ToArray()))));
+            app.MapPost("/XamarinApp/guardarConfiguracionMaquinas", (JsonObject body) =>
+            {
+                plant.Write(p => ((JsonObject)(p["dispositivos"] ??= new JsonObject()))[(string)body["idDispositivo"]] = (string)body["maquinasActivas"]);
+                return Json(true);
+            });
+            // A2 machines: the processes open on an offline station (those with an operation), the work order of one,
+            // and ending one (the operation's run on the station ends with it).
+            app.MapPost("/XamarinApp/Get_procesosAsignadosMaquina", (JsonObject body) => Json(plant.Read(p => new JsonObject
+            {
+                ["data"] = new JsonArray(p.List("historicoProcesos").Where(h => (int)h["idMaquina"] == int.Parse((string)body["idMaquina"]) && h["fin"] == null && (int)h["idHistoricoOperaciones"] > 0)
+                    .Select(h => (JsonNode)Proceso(p, h)).ToArray())
+            })));
+            app.MapPost("/XamarinApp/Get_InfoProcesoEnCurso", (JsonObject body) => Json(plant.Read(p =>
+            {
+                var proceso = p.List("historicoProcesos").FirstOrDefault(h => (int)h["id"] == int.Parse((string)body["idHistoricoProcesos"]));
+                var run = proceso == null ? null : p.List("historicoOperaciones").FirstOrDefault(o => (int)o["id"] == (int)proceso["idHistoricoOperaciones"]);
+                var operacion = run == null ? null : p.List("operaciones").First(o => (int)o["id"] == (int)run["idOperacion"]);
+                var of = operacion == null ? null : p.List("ofs").First(o => (int)o["id"] == (int)operacion["idOF"]);
+                return new JsonObject { ["data"] = of == null ? new JsonArray() : new JsonArray(new JsonObject
+                {
+                    ["id"] = of["id"]?.DeepClone(), ["idOperacion"] = operacion["id"].ToString(), ["idMaquina"] = proceso["idMaquina"].ToString(), ["refOF"] = of["numero"]?.DeepClone(),
+                    ["nombrePieza"] = of["pieza"]?.DeepClone(), ["nombreParte"] = of["parte"]?.DeepClone(), ["cliente"] = of["cliente"]?.DeepClone(), ["tiempoEstimado"] = operacion["tiempoEstimado"]?.DeepClone(),
+                }) };
+            })));
+            app.MapPost("/XamarinApp/finalizarAsignacionOffline", (JsonObject body) =>
+            {
+                bool hecho = false;
+                plant.Write(p =>
+                {
+                    var proceso = p.List("historicoProcesos").FirstOrDefault(h => (int)h["id"] == int.Parse((string)body["idHistoricoProcesos"]) && h["fin"] == null);
+                    if (proceso == null) return;
+                    var ahora = Plant.Date(System.DateTime.Now);
+                    proceso["fin"] = ahora;
+                    foreach (var run in p.List("historicoOperaciones").Where(o => (int)o["id"] == (int)proceso["idHistoricoOperaciones"] && o["fin"] == null)) run["fin"] = ahora;
+                    hecho = true;
+                });
+                return hecho ? Results.Ok() : Results.NotFound();
+            });
             // A3 HMI and installations
             // A4 planning and operations
             // A5 losses and stops
@@ -88,6 +129,20 @@ namespace FendaFen.Server
                 mantenimiento["fechaUltimo"] = ahora;
             });
             return hecho == null ? Results.NotFound() : Json(plant.Read(p => hecho));
+        }
+
+        // A process open on an offline station as its list shows it.
+        public static JsonObject Proceso(JsonObject p, JsonObject h)
+        {
+            var run = p.List("historicoOperaciones").First(o => (int)o["id"] == (int)h["idHistoricoOperaciones"]);
+            var operacion = p.List("operaciones").First(o => (int)o["id"] == (int)run["idOperacion"]);
+            var of = p.List("ofs").First(o => (int)o["id"] == (int)operacion["idOF"]);
+            return new JsonObject
+            {
+                ["idHistorico_Procesos"] = h["id"].ToString(), ["refOF"] = of["numero"]?.DeepClone(), ["cliente"] = of["cliente"]?.DeepClone(), ["pieza"] = of["pieza"]?.DeepClone(),
+                ["parte"] = of["parte"]?.DeepClone(), ["operacion"] = operacion["nombre"]?.DeepClone(), ["idOperacion"] = operacion["id"]?.DeepClone(), ["fechaini"] = h["inicio"]?.DeepClone(),
+                ["operario"] = p.NombreOperario((int)run["numOperario"]), ["parado"] = (int)h["idProcesos_Tipo"] == 2,
+            };
         }
 
         // A2 machines: a picture of an operation's run is kept (its id is the answer).

@@ -13,10 +13,17 @@ namespace FendaFen.Server
         {
             // Every machine of the plant with its state and what runs on it (the app keeps those the user may see).
             app.MapGet("/XamarinMaquinasHome/GetDatosMaquinasXamarin/{dispositivo}", (string dispositivo) => Json(plant.Read(p =>
-                new JsonObject { ["data"] = new JsonArray(p["maquinas"].AsArray().OfType<JsonObject>().Select(m => (JsonNode)p.DatosMaquina((int)m["id"])).ToArray()) })));
+                new JsonObject { ["data"] = new JsonArray(p["maquinas"].AsArray().OfType<JsonObject>().Select(m => (JsonNode)Activa(p.DatosMaquina((int)m["id"]), p, dispositivo)).ToArray()) })));
 
             app.MapGet("/XamarinMaquinasHome/getTiemposMaquinas", () => Json(plant.Read(p => Tiempos(p, null))));
             app.MapGet("/XamarinMaquinasHome/getTiemposMaquinasById/{idMaquina:int}", (int idMaquina) => Json(plant.Read(p => Tiempos(p, idMaquina))));
+        }
+
+        // A2 machines: a machine shows on this device's machines screen while it is active on it (MaquinasActivas).
+        static JsonObject Activa(JsonObject datos, JsonObject p, string dispositivo)
+        {
+            datos["activa"] = p.Activa(dispositivo, (int)datos["id"]);
+            return datos;
         }
 
         // Seconds of execution and of preparation that the operation running on each machine has taken, in all and

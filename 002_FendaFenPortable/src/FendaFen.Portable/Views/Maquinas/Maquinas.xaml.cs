@@ -120,7 +120,7 @@ namespace FendaFen.Portable
         {
             if (maq.puestoOffline)
             {
-                MaquinaOffline maquinaOffline = new MaquinaOffline(maq, null);
+                var maquinaOffline = new MaquinaOfflineSeleccionEnproceso(maq);
                 NavigationPage.SetHasNavigationBar(maquinaOffline, false);
                 OnDisappearingIOS();
                 Navigation.PushModalAsync(maquinaOffline, false);
