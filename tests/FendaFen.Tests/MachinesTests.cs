@@ -107,5 +107,58 @@ namespace FendaFen.Tests
             Assert.Equal(LangFile.ErrorPreparacionIni, app.Alert?.Message);
             Assert.Equal(2, StatesOfLathe(app).Count(t => t == 3));
         }
+
+        [Fact]
+        public void Stopping_and_resuming_the_operation_changes_the_kind_of_its_process()
+        {
+            using var app = new AppSession();
+            OpenLathe(app);
+
+            app.Do("tap Parar");
+            app.ScreenWhen(s => s.Contains("\"Parada\""));
+            Assert.Equal(2, StatesOfLathe(app).Last());
+            app.Do("tap Reanudar");
+            app.ScreenWhen(s => s.Contains("\"Ejecucion\""));
+            Assert.Equal(new[] { 1, 2, 1 }, StatesOfLathe(app).Skip(3).ToArray());
+        }
+
+        [Fact]
+        public void The_process_history_lists_the_machines_processes_of_the_day()
+        {
+            using var app = new AppSession();
+            OpenLathe(app);
+
+            app.Do("tap ...", "tap Procesos");
+            string screen = app.ScreenWhen(s => s.StartsWith("== HistoricoProcesos") && s.Contains("4. "));
+            Assert.Contains("1. Preparacion | OF-24001", screen);
+            Assert.Contains("3. Parada | OF-24001", screen);
+            Assert.Contains("4. Ejecucion | OF-24001", screen);
+        }
+
+        [Fact]
+        public void A_station_with_several_posts_lists_its_processes_in_course_and_opens_the_one_chosen()
+        {
+            using var app = new AppSession();
+            app.Plant.Write(p => p["maquinas"].AsArray().OfType<JsonObject>().First(m => (int)m["id"] == 7)["multipuesto"] = true);
+            app.LogIn();
+            app.StartShift(1);
+            app.Do("pick MaquinaslistView 7");
+
+            string screen = app.ScreenWhen(s => s.StartsWith("== MaquinaOfflineSeleccionEnproceso") && s.Contains("1. "));
+            Assert.Contains("1. OF-24003 | Talleres Norte | Brida de acero | Brida | Montaje de brida", screen);
+            app.Do("pick gridOperacionesAsignadas 1");
+            Assert.StartsWith("== MaquinaOffline\n", app.ScreenWhen(s => s.StartsWith("== MaquinaOffline\n")));
+        }
+
+        [Fact]
+        public void A_single_post_station_goes_straight_to_the_station()
+        {
+            using var app = new AppSession();
+            app.LogIn();
+            app.StartShift(1);
+            app.Do("pick MaquinaslistView 7");
+
+            Assert.StartsWith("== MaquinaOffline\n", app.ScreenWhen(s => s.StartsWith("== MaquinaOffline\n")));
+        }
     }
 }
