@@ -160,5 +160,20 @@ namespace FendaFen.Tests
 
             Assert.StartsWith("== MaquinaOffline\n", app.ScreenWhen(s => s.StartsWith("== MaquinaOffline\n")));
         }
+
+        [Fact]
+        public void The_supervisor_deactivates_the_machines_of_this_device()
+        {
+            using var app = new AppSession();
+            app.LogIn("luis", "luis123");
+            app.StartShift(1);
+
+            app.Do("tap Máquinas configuradas");
+            Assert.Contains("7. Puesto de montaje 07", app.ScreenWhen(s => s.StartsWith("== MaquinasActivas") && s.Contains("7. ")));
+            app.Do("set switch_SelectAll false", "tap Back_button");
+
+            app.ScreenWhen(s => app.Plant.Read(p => p["dispositivos"]) != null);
+            Assert.Equal("", (string)app.Plant.Read(p => p["dispositivos"]).AsObject().Single().Value);
+        }
     }
 }
