@@ -107,7 +107,8 @@ namespace Xamarin.Forms
                 if (setter.Property == null || target == null || i >= old.Count) continue;
                 var (property, wasSet, value) = old[i++];
                 if (setter.Value is BindingBase) target.RemoveBinding(property);
-                if (wasSet) target.SetValue(property, value);
+                if (target.GetBinding(property) is BindingBase own) own.Refresh();   // the property's own binding shows its source's value now
+                else if (wasSet) target.SetValue(property, value);
                 else target.ClearValue(property);
             }
             foreach (var action in ExitActions) action.DoInvoke(bindable);
