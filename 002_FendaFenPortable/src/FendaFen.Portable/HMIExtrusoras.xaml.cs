@@ -35,7 +35,7 @@ namespace FendaFen.Portable
             Device.StartTimer(new TimeSpan(0, 0, 0, 5), () =>
             {
                 Task.Run(() => CargarCampos());
-                var navigationStack = GlobalObject.Navigation.NavigationStack;
+                var navigationStack = GlobalObject.Navigation.ModalStack;
                 if (navigationStack.Count > 0 && navigationStack[navigationStack.Count - 1] == this)
                     return true;
                 else
@@ -45,7 +45,7 @@ namespace FendaFen.Portable
             Device.StartTimer(new TimeSpan(0, 0, 0, 5), () =>
             {
                 DibujarCampos();
-                var navigationStack = GlobalObject.Navigation.NavigationStack;
+                var navigationStack = GlobalObject.Navigation.ModalStack;
                 if (navigationStack.Count > 0 && navigationStack[navigationStack.Count - 1] == this)
                     return true;
                 else

@@ -202,7 +202,8 @@ namespace FendaFen.Portable.Models.MaquinaModel
             }
         }
 
-        public class HMIParametrosClass
+        // Las filas de parametros activan su boton de validar con guardarActivado.
+        public class HMIParametrosClass : System.ComponentModel.INotifyPropertyChanged
         {
             public int id { get; set; }
             public int idMaquinas_parametros { get; set; }
@@ -214,8 +215,14 @@ namespace FendaFen.Portable.Models.MaquinaModel
             public DateTime fechaMinimo { get; set; }
             public string ultimaFecha { get; set; }
             public bool isValido { get; set; }
-            public bool guardarActivado { get; set; }
+            private bool _guardarActivado;
+            public bool guardarActivado
+            {
+                get { return _guardarActivado; }
+                set { _guardarActivado = value; PropertyChanged?.Invoke(this, new System.ComponentModel.PropertyChangedEventArgs(nameof(guardarActivado))); }
+            }
             public bool primeraVez { get; set; }
+            public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged;
         }
 
         public class ValoresEjesMaquinaList

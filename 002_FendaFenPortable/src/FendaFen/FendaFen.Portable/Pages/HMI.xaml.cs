@@ -64,7 +64,7 @@ namespace FendaFen.Portable
             {
                 Task.Run(() =>
                     CargarCampos());
-                var navigationStack = GlobalObject.Navigation.NavigationStack;
+                var navigationStack = GlobalObject.Navigation.ModalStack;
 
                 if (navigationStack.Count > 0 &&
                     navigationStack[navigationStack.Count - 1] == this)
@@ -77,7 +77,7 @@ namespace FendaFen.Portable
             Device.StartTimer(TimeSpan.FromSeconds(120), () =>
             {
                 DibujarCampos();
-                var navigationStack = GlobalObject.Navigation.NavigationStack;
+                var navigationStack = GlobalObject.Navigation.ModalStack;
 
                 if (navigationStack.Count > 0 &&
                     navigationStack[navigationStack.Count - 1] == this)

@@ -2105,6 +2105,7 @@ namespace FendaFen.Portable.ViewModels.Maquinas
             {
                 activarGuardar(args);
             });
+            Xamarin.Forms.MessagingCenter.Subscribe<Instalaciones, FendaFen.Portable.Models.MaquinaModel.MaquinaModel.HMIParametrosClass>(this, "activarGuardar", (sender, args) => activarGuardar(args));
 
             Xamarin.Forms.MessagingCenter.Subscribe<Instalaciones>(this, "dispose", (sender) =>
             {
@@ -2118,6 +2119,7 @@ namespace FendaFen.Portable.ViewModels.Maquinas
             Xamarin.Forms.MessagingCenter.Unsubscribe<Instalaciones, double>(this, "alturaValorEjeTemperatura");
             Xamarin.Forms.MessagingCenter.Unsubscribe<InstalacionesSinProceso, double>(this, "alturaValorEjeTemperatura");
             Xamarin.Forms.MessagingCenter.Unsubscribe<InstalacionesSinProceso, FendaFen.Portable.Models.MaquinaModel.MaquinaModel.HMIParametrosClass>(this, "activarGuardar");
+            Xamarin.Forms.MessagingCenter.Unsubscribe<Instalaciones, FendaFen.Portable.Models.MaquinaModel.MaquinaModel.HMIParametrosClass>(this, "activarGuardar");
             Xamarin.Forms.MessagingCenter.Unsubscribe<Instalaciones>(this, "dispose");
         }
 

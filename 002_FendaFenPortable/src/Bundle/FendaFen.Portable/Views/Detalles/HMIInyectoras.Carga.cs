@@ -32,7 +32,7 @@ namespace FendaFen.Portable
             {
                 Task.Run(() => CargarCampos());
                 DibujarCampos();
-                var navigationStack = GlobalObject.Navigation.NavigationStack;
+                var navigationStack = GlobalObject.Navigation.ModalStack;
                 return navigationStack.Count > 0 && navigationStack[navigationStack.Count - 1] == this;
             });
         }

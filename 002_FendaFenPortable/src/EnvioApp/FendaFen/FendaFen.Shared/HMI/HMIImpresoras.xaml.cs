@@ -32,7 +32,7 @@ namespace FendaFen.Portable
 			Device.StartTimer(TimeSpan.FromSeconds(5), () =>
 			{
 				Task.Run(() => CargarCampos());
-				var navStack = GlobalObject.Navigation.NavigationStack;
+				var navStack = GlobalObject.Navigation.ModalStack;
 				if (navStack.Count > 0 && navStack[navStack.Count - 1] == this)
 				{
 					return true;
@@ -43,7 +43,7 @@ namespace FendaFen.Portable
 			Device.StartTimer(TimeSpan.FromSeconds(5), () =>
 			{
 				DibujarCampos();
-				var navStack = GlobalObject.Navigation.NavigationStack;
+				var navStack = GlobalObject.Navigation.ModalStack;
 				if (navStack.Count > 0 && navStack[navStack.Count - 1] == this)
 				{
 					return true;
