@@ -66,6 +66,15 @@ namespace FendaFen.Server
                 });
                 return Results.Ok();
             });
+
+            // The shift's end reached: the operator's sign-in open on the machine is closed.
+            app.MapPost("/FichajesApp/cerrarFichajeAutomatico", (JsonObject body) =>
+            {
+                plant.Write(p => p["fichajes"].AsArray().OfType<JsonObject>()
+                    .Where(f => f["fin"] == null && (int)f["idMaquina"] == (int)body["maquina"] && (int)f["numOperario"] == (int)body["numoperario"])
+                    .ToList().ForEach(f => f["fin"] = Plant.Date(System.DateTime.Now)));
+                return Results.Ok();
+            });
         }
     }
 }
