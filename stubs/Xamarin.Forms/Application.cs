@@ -150,14 +150,18 @@ namespace Xamarin.Forms
         void Unsubscribe<TSender>(object subscriber, string message) where TSender : class;
     }
 
-    // Delivers a message to the subscribers of its name, sender type and argument type. Subscribers are held weakly.
+    // Delivers a message to the subscribers of its name, sender type and argument type. Subscribers are held weakly, and so
+    // is a callback whose target is the subscriber itself (as Xamarin.Forms keeps it): a page or view model that nothing
+    // else holds any more stops hearing messages.
     public class MessagingCenter : IMessagingCenter
     {
         sealed class Subscription
         {
             public WeakReference Subscriber;
             public object Source;
-            public Action<object, object> Callback;
+            public WeakReference WeakTarget;
+            public object StrongTarget;
+            public System.Reflection.MethodInfo Method;
         }
 
         readonly Dictionary<(string, Type, Type), List<Subscription>> subscriptions = new Dictionary<(string, Type, Type), List<Subscription>>();
@@ -181,23 +185,25 @@ namespace Xamarin.Forms
         void IMessagingCenter.Send<TSender>(TSender sender, string message) => Deliver(message, typeof(TSender), null, sender, null);
 
         void IMessagingCenter.Subscribe<TSender, TArgs>(object subscriber, string message, Action<TSender, TArgs> callback, TSender source)
-            => Add(message, typeof(TSender), typeof(TArgs), subscriber, source, (s, a) => callback((TSender)s, (TArgs)a));
+            => Add(message, typeof(TSender), typeof(TArgs), subscriber, source, callback);
 
         void IMessagingCenter.Subscribe<TSender>(object subscriber, string message, Action<TSender> callback, TSender source)
-            => Add(message, typeof(TSender), null, subscriber, source, (s, a) => callback((TSender)s));
+            => Add(message, typeof(TSender), null, subscriber, source, callback);
 
         void IMessagingCenter.Unsubscribe<TSender, TArgs>(object subscriber, string message) => Remove(message, typeof(TSender), typeof(TArgs), subscriber);
         void IMessagingCenter.Unsubscribe<TSender>(object subscriber, string message) => Remove(message, typeof(TSender), null, subscriber);
 
-        void Add(string message, Type sender, Type args, object subscriber, object source, Action<object, object> callback)
+        void Add(string message, Type sender, Type args, object subscriber, object source, Delegate callback)
         {
             if (subscriber == null) throw new ArgumentNullException(nameof(subscriber));
             if (callback == null) throw new ArgumentNullException(nameof(callback));
+            bool weak = ReferenceEquals(callback.Target, subscriber);
             lock (subscriptions)
             {
                 var key = (message, sender, args);
                 if (!subscriptions.TryGetValue(key, out var list)) subscriptions[key] = list = new List<Subscription>();
-                list.Add(new Subscription { Subscriber = new WeakReference(subscriber), Source = source, Callback = callback });
+                list.Add(new Subscription { Subscriber = new WeakReference(subscriber), Source = source, Method = callback.Method,
+                    WeakTarget = weak ? new WeakReference(callback.Target) : null, StrongTarget = weak ? null : callback.Target });
             }
         }
 
@@ -217,8 +223,12 @@ namespace Xamarin.Forms
                     .Where(p => p.Key.Item1 == message && p.Key.Item3 == argsType && p.Key.Item2 == senderType)
                     .SelectMany(p => p.Value).ToList();
             foreach (var s in targets)
-                if (s.Subscriber.IsAlive && (s.Source == null || ReferenceEquals(s.Source, sender)))
-                    s.Callback(sender, args);
+            {
+                var target = s.WeakTarget != null ? s.WeakTarget.Target : s.StrongTarget;
+                if (!s.Subscriber.IsAlive || s.WeakTarget != null && target == null || s.Source != null && !ReferenceEquals(s.Source, sender)) continue;
+                try { s.Method.Invoke(target, argsType == null ? new[] { sender } : new[] { sender, args }); }
+                catch (System.Reflection.TargetInvocationException e) { System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(e.InnerException).Throw(); }
+            }
         }
     }
 }
