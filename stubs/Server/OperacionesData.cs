@@ -121,6 +121,19 @@ namespace FendaFen.Server
             };
         }
 
+        // A run of a multiple assignment as the time split reads it (DistribucionTiemposModel).
+        public static JsonObject Distribucion(this JsonObject plant, JsonObject run)
+        {
+            var fila = plant.Fila(run);
+            var operacion = plant.Por("operaciones", (int)run["idOperacion"]);
+            return new JsonObject { ["idMaquina"] = run["idMaquina"]?.DeepClone(), ["idOperario"] = run["numOperario"]?.DeepClone(), ["idOperacion"] = run["idOperacion"]?.DeepClone(),
+                ["idHistorico_operaciones"] = run["id"]?.DeepClone(), ["idHOAM"] = (int?)run["idHOAM"] ?? (int)run["id"], ["numeroOF"] = fila["numeroOF"]?.DeepClone(),
+                ["nombreCliente"] = fila["nombreCliente"]?.DeepClone(), ["nombrePieza"] = fila["nombrePieza"]?.DeepClone(), ["nombreOperacion"] = fila["nombreOperacion"]?.DeepClone(),
+                ["nSerie"] = fila["nSerie"]?.DeepClone(), ["colada"] = fila["colada"]?.DeepClone(), ["lote"] = fila["lote"]?.DeepClone(),
+                ["porcentaje"] = (double?)run["porcentaje"] ?? 100, ["cantidadTotal"] = operacion["cantidad"]?.DeepClone(),
+                ["tiempoEstimado"] = (int)operacion["tiempoEstimado"] * (int)operacion["cantidad"], ["terminado"] = Bool(run["terminado"]) };
+        }
+
         // The operations that ran on a machine and were stopped before they were finished: the machine's pending ones.
         public static IEnumerable<JsonObject> Pendientes(this JsonObject plant, int idMaquina) => plant.Lista("historicoOperaciones")
             .Where(h => (int)h["idMaquina"] == idMaquina && Bool(h["parado"]) && !Bool(h["terminado"]) && !Bool(plant.Por("operaciones", (int)h["idOperacion"])["terminada"])
@@ -157,17 +170,17 @@ namespace FendaFen.Server
         }
 
         // Starts a run of the operation on the machine, in the state given (1 execution, 3 preparation); the runs open on it
-        // are stopped unless they stay as a multiple assignment.
-        public static JsonObject Asignar(this JsonObject plant, int idMaquina, int idOperacion, int numOperario, int tipo, string nSerie, string colada, string lote, bool multiple = false)
+        // are stopped, unless this one joins them (a multiple assignment's next operation).
+        public static JsonObject Asignar(this JsonObject plant, int idMaquina, int idOperacion, int numOperario, int tipo, string nSerie, string colada, string lote, bool junto = false)
         {
-            if (!multiple)
+            if (!junto)
                 foreach (var abierto in plant.Lista("historicoOperaciones").Where(h => (int)h["idMaquina"] == idMaquina && h["fin"] == null).ToList())
                     plant.Imputar(abierto, 0, 0, 0, false, true);
             var runs = plant["historicoOperaciones"].AsArray();
             var run = new JsonObject { ["id"] = Plant.NextId(runs), ["idMaquina"] = idMaquina, ["idOperacion"] = idOperacion, ["numOperario"] = numOperario,
                 ["inicio"] = Plant.Date(DateTime.Now), ["fin"] = null, ["hechas"] = 0, ["achatarradas"] = 0, ["nSerie"] = nSerie ?? "", ["colada"] = colada ?? "", ["lote"] = lote ?? "" };
             runs.Add(run);
-            plant.CambiarEstado(idMaquina, tipo == 3 ? 3 : 1, (int)run["id"]);
+            if (!junto) plant.CambiarEstado(idMaquina, tipo == 3 ? 3 : 1, (int)run["id"]);
             return run;
         }
     }

@@ -52,8 +52,19 @@ namespace FendaFen.Server
                 if (string.IsNullOrEmpty(nSerie) && !string.IsNullOrEmpty(colada))
                     nSerie = (string)p.Lista("numerosSerie").FirstOrDefault(n => (int)n["idParte"] == (int)p.OF(operacion)["idParte"] && (string)n["colada"] == colada
                         && (string)n["lote"] == (lote ?? "") && !p.Runs(idOperacion).Any(h => (string)h["nSerie"] == (string)n["numeroSerie"] && OperacionesData.Bool(h["terminado"])))?["numeroSerie"];
-                run = p.Asignar(idMaquina, idOperacion, OperacionesData.Int(body["numoperario"]), OperacionesData.Int(body["idProcesoTipo"]), nSerie, colada, lote,
-                    body["asignacionMultiple"] is JsonArray multiple && multiple.Count > 0);
+                run = p.Asignar(idMaquina, idOperacion, OperacionesData.Int(body["numoperario"]), OperacionesData.Int(body["idProcesoTipo"]), nSerie, colada, lote);
+                // A multiple assignment: every operation of the list runs on the machine at once, with its share of the time.
+                var filas = body["asignacionMultiple"]?.AsArray().OfType<JsonObject>().Where(f => OperacionesData.Int(f["idOperacion"]) > 0).ToList();
+                if (filas == null || filas.Count == 0) return;
+                int idOperacionManual = p.Lista("historicoOperaciones").Max(h => (int?)h["idOperacionManual"] ?? 0) + 1;
+                for (int i = 0; i < filas.Count; i++)
+                {
+                    var junto = i == 0 ? run : p.Asignar(idMaquina, OperacionesData.Int(filas[i]["idOperacion"]), OperacionesData.Int(body["numoperario"]), 1,
+                        (string)filas[i]["nSerie"], (string)filas[i]["colada"], (string)filas[i]["lote"], true);
+                    junto["idOperacionManual"] = idOperacionManual;
+                    junto["idHOAM"] = junto["id"]?.DeepClone();
+                    junto["porcentaje"] = double.TryParse((string)filas[i]["porcentajeString"], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out double porcentaje) ? porcentaje : 100.0 / filas.Count;
+                }
             });
             return run == null ? Results.NotFound() : Json(JsonValue.Create(((int)run["id"]).ToString()));
         }

@@ -207,6 +207,8 @@ namespace FendaFen.Server
             datos["idRuta"] = (int?)of?["id"] ?? 0;
             datos["sugerirPiezas"] = (bool?)plant["configuracion"]?["sugerirPiezasTerminadas"] ?? false;
             datos["ordenOperacion"] = int.TryParse((string)operacion?["secuencia"], out int orden) ? orden : -1;
+            datos["idOperacionManual"] = (int?)historico?["idOperacionManual"] ?? 0;
+            datos["fechaIni"] = (string)proceso?["inicio"] ?? Plant.Date(DateTime.Now);
             return datos;
         }
     }

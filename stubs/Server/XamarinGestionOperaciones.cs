@@ -88,12 +88,51 @@ namespace FendaFen.Server
                 plant.Write(p =>
                 {
                     foreach (var dato in body["data"]?.AsArray().OfType<JsonObject>() ?? Enumerable.Empty<JsonObject>())
-                        p.Imputar(p.Por("historicoOperaciones", OperacionesData.Int(dato["idHistorico_operaciones"])), OperacionesData.Int(dato["piezasTerminadas"]),
-                            OperacionesData.Int(dato["piezasAchatarradas"]), OperacionesData.Int(dato["piezasApartadas"]),
+                    {
+                        // A multiple assignment's run got its pieces with the time split (Update_CantidadesDistribucionPreparacion).
+                        int pieza(string campo) => OperacionesData.Int(dato["idHOAM"]) > 0 ? 0 : OperacionesData.Int(dato[campo]);
+                        p.Imputar(p.Por("historicoOperaciones", OperacionesData.Int(dato["idHistorico_operaciones"])), pieza("piezasTerminadas"), pieza("piezasAchatarradas"), pieza("piezasApartadas"),
                             !OperacionesData.Bool(body["soloImputarCantidades"]) && OperacionesData.Bool(dato["terminado"]),
                             !OperacionesData.Bool(body["soloImputarCantidades"]) && OperacionesData.Bool(dato["parado"]));
+                    }
                 });
                 return Json(new JsonObject { ["data"] = body["data"]?.AsArray().Count ?? 0 });
+            });
+            // The operations that run on the machine now, with their share of its time (a multiple assignment).
+            app.MapGet("/XamarinGestionOperaciones/Get_Operaciones_Multiples_Actuales/{idMaquina:int}", (int idMaquina) => Json(plant.Read(p =>
+                new JsonArray(p.Lista("historicoOperaciones").Where(h => h["fin"] == null && (int)h["idMaquina"] == idMaquina).Select(h => (JsonNode)p.Distribucion(h)).ToArray()))));
+            app.MapGet("/XamarinGestionOperaciones/Get_DistribucionPreparacion/{idMaquina:int}", (int idMaquina) => Json(plant.Read(p =>
+            {
+                var actual = p.OperacionActual(idMaquina);
+                int grupo = (int?)actual?["idOperacionManual"] ?? -1;
+                return new JsonArray(p.Lista("historicoOperaciones").Where(h => h["fin"] == null && (int)h["idMaquina"] == idMaquina && (h == actual || grupo > 0 && (int?)h["idOperacionManual"] == grupo))
+                    .Select(h => (JsonNode)p.Distribucion(h)).ToArray());
+            })));
+            // The pieces of each operation of the time split (idHOAM: its run), and its end (terminado, or the piece's).
+            app.MapPost("/XamarinGestionOperaciones/Update_CantidadesDistribucionPreparacion", (JsonArray filas) =>
+            {
+                int imputadas = 0;
+                plant.Write(p =>
+                {
+                    foreach (var fila in filas.OfType<JsonObject>())
+                        if (p.Por("historicoOperaciones", OperacionesData.Int(fila["idHOAM"])) is JsonObject run)
+                        {
+                            bool terminar = OperacionesData.Bool(fila["terminado"]) || OperacionesData.Bool(fila["piezaTerminada"]);
+                            p.Imputar(run, OperacionesData.Int(fila["cantidadTerminada"]), OperacionesData.Int(fila["cantidadAchatarrada"]), OperacionesData.Int(fila["cantidadApartada"]), terminar, false);
+                            imputadas++;
+                        }
+                });
+                return Json(JsonValue.Create(imputadas));
+            });
+            // Before a new preparation, the operations of the machine's multiple assignment get the pieces they made.
+            app.MapGet("/XamarinGestionOperaciones/Update_CantidadesDistribucion_By_idOperacionManual/{idOperacionManual:int}", (int idOperacionManual) =>
+            {
+                plant.Write(p =>
+                {
+                    foreach (var run in p.Lista("historicoOperaciones").Where(h => h["fin"] == null && (int?)h["idOperacionManual"] == idOperacionManual).ToList())
+                        p.Imputar(run, p.Sugeridas(run), 0, 0, false, false);
+                });
+                return Json(JsonValue.Create(idOperacionManual));
             });
             // The next shift does not go on with the preparation the machine was left in.
             app.MapGet("/XamarinGestionOperaciones/UpdateContinuarConPreparacion/{idMaquina:int}", (int idMaquina) =>

@@ -1,0 +1,81 @@
+using System.Linq;
+using System.Text.Json.Nodes;
+using FendaFen.Server;
+
+namespace FendaFen.Tests
+{
+    // Planning and operations: planned work, assigning work orders, serial numbers, operators, finishing and stopping
+    // operations and pieces, multiple assignments, the preparation split and palletising.
+    public class PlanningTests
+    {
+        // Logged in as ana with the shift started on the lathe (machine 1), its page open once it shows its work order.
+        static AppSession Torno(System.Action<JsonObject> planta = null)
+        {
+            // The pages of an earlier run are gone, as in a new process (their view models still listen to MessagingCenter).
+            System.GC.Collect();
+            System.GC.WaitForPendingFinalizers();
+            var app = new AppSession();
+            if (planta != null) app.Plant.Write(planta);
+            app.LogIn();
+            app.StartShift(1);
+            app.OpenMachine(1);
+            app.ScreenWhen(s => s.Contains("Torno CNC 01") && s.Contains("OF-24001"));
+            return app;
+        }
+
+        static JsonObject Run(AppSession app, int id) => (JsonObject)app.Plant.Read(p => p.Por("historicoOperaciones", id));
+
+        [Fact]
+        public void Planned_work_lists_the_lathes_operations_and_on_request_those_it_can_also_make_and_cannot_make_yet()
+        {
+            using var app = Torno();
+            app.Do("tap Planificado");
+            string screen = app.ScreenWhen(s => s.Contains("Mandrinado"));
+            Assert.Contains("1. OF-24001 | Talleres Norte | Eje de transmision | Torneado exterior | 50", screen);
+            Assert.Contains("2. OF-24001 | Talleres Norte | Eje de transmision | Roscado | 50", screen);
+            Assert.Contains("3. OF-24004 | Hidraulicas Este | Casquillo guia | Mandrinado | 30", screen);
+
+            // The final check of OF-24004 can also run on the lathe, but the boring before it has made no piece yet.
+            app.Do("tap Ver compatibles", "tap Ver operaciones no realizables");
+            Assert.Contains("4. OF-24004 | Hidraulicas Este | Casquillo guia | Control final | 30", app.ScreenWhen(s => s.Contains("Control final")));
+            app.Do("back");
+            Assert.StartsWith("== Maquina", app.ScreenWhen(s => s.StartsWith("== Maquina")));
+        }
+
+        [Fact]
+        public void Assigning_an_operation_searched_for_starts_it_on_the_lathe_and_leaves_the_one_before_pending()
+        {
+            using var app = Torno();
+            app.Do("tap Asignar operaciones");
+            app.ScreenWhen(s => s.Contains("Mandrinado"));
+            app.Do("tap Buscar", "show", "set #12 casquillo", "tap #14");
+            string screen = app.ScreenWhen(s => s.Contains("Control final"));
+            Assert.Contains("1. OF-24004 | Hidraulicas Este | Casquillo guia | Casquillo | Mandrinado | 30", screen);
+            Assert.DoesNotContain("Roscado", screen);
+
+            app.Do("pick gridOF 1");
+            Assert.Contains("OF-24004", app.ScreenWhen(s => s.StartsWith("== Maquina") && s.Contains("OF-24004")));
+            var run = (JsonObject)app.Plant.Read(p => p.OperacionActual(1));
+            Assert.Equal(6, (int)run["idOperacion"]);
+            Assert.True((bool)Run(app, 1)["parado"]);
+        }
+
+        [Fact]
+        public void Finishing_the_lathes_operation_saves_the_pieces_it_proposes_and_ends_it()
+        {
+            using var app = Torno();
+            app.Do("tap Terminar operación");
+            app.ScreenWhen(s => s.Contains("Torneado exterior | "));
+            app.Do("pick #5 1 Estado", "pick #5 1 Terminada");
+            Assert.Contains("Torneado exterior | 38 | 0 | 0", app.ScreenWhen(s => s.Contains("| 38 |")));
+            app.Do("tap Guardar", "answer Aceptar");
+            app.ScreenWhen(s => app.Alert != null);
+            app.Do("answer Cancelar");
+            app.ScreenWhen(s => s.StartsWith("== Maquina") && s.Contains("\"-\""));
+
+            Assert.Equal(50, (int)Run(app, 1)["hechas"]);
+            Assert.True((bool)app.Plant.Read(p => p.Por("operaciones", 1))["terminada"]);
+            Assert.Null(app.Plant.Read(p => p.OperacionActual(1)));
+        }
+    }
+}
