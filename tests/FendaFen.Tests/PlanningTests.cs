@@ -48,7 +48,7 @@ namespace FendaFen.Tests
             using var app = Torno();
             app.Do("tap Asignar operaciones");
             app.ScreenWhen(s => s.Contains("Mandrinado"));
-            app.Do("tap Buscar", "show", "set #12 casquillo", "tap #14");
+            app.Do("tap Buscar", "show", "set #12 casquillo", "tap #16");
             string screen = app.ScreenWhen(s => s.Contains("Control final"));
             Assert.Contains("1. OF-24004 | Hidraulicas Este | Casquillo guia | Casquillo | Mandrinado | 30", screen);
             Assert.DoesNotContain("Roscado", screen);
@@ -58,6 +58,33 @@ namespace FendaFen.Tests
             var run = (JsonObject)app.Plant.Read(p => p.OperacionActual(1));
             Assert.Equal(6, (int)run["idOperacion"]);
             Assert.True((bool)Run(app, 1)["parado"]);
+        }
+
+        [Fact]
+        public void A_serialised_operation_asks_for_the_piece_a_new_serial_number_is_added_and_a_missing_heat_completed()
+        {
+            using var app = Torno();
+            app.Do("tap Asignar operaciones");
+            app.ScreenWhen(s => s.Contains("Mandrinado"));
+            app.Do("tap Buscar", "show", "set #12 brida", "tap chck_SoloMaqCompatibles", "tap #16");
+            app.ScreenWhen(s => s.Contains("Temple por induccion"));
+            app.Do("pick gridOF 1");
+            // The quench's pieces: those it has not made yet, with their heat.
+            string screen = app.ScreenWhen(s => s.Contains("BR-004"));
+            Assert.Contains("1. BR-003 | C-5522 | BR-003", screen);
+            Assert.Contains("2. BR-004 |  | BR-004", screen);
+
+            app.Do("tap Nuevo", "show", "set #13 BR-005", "set #16 C-5530", "tap #19");
+            Assert.Contains("3. BR-005 | C-5530 | BR-005", app.ScreenWhen(s => s.Contains("BR-005")));
+            // BR-004 has no heat yet: choosing it asks for one, then starts the quench on it.
+            app.Do("pick #8 2", "show", "set #16 C-5523", "tap #19");
+            Assert.Contains("BR-004", app.ScreenWhen(s => s.StartsWith("== Maquina") && s.Contains("BR-004")));
+
+            var run = (JsonObject)app.Plant.Read(p => p.OperacionActual(1));
+            Assert.Equal((4, "BR-004", "C-5523"), ((int)run["idOperacion"], (string)run["nSerie"], (string)run["colada"]));
+            var series = app.Plant.Read(p => p["numerosSerie"]).AsArray();
+            Assert.Contains(series, n => (string)n["numeroSerie"] == "BR-005" && (string)n["colada"] == "C-5530");
+            Assert.Contains(series, n => (string)n["numeroSerie"] == "BR-004" && (string)n["colada"] == "C-5523");
         }
 
         [Fact]
