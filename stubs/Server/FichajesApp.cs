@@ -56,6 +56,25 @@ namespace FendaFen.Server
                 });
                 return Results.Ok();
             });
+
+            // A8 notes: a note that the operator marks as read at the shift's start is no longer open.
+            app.MapPost("/FichajesApp/marcarNotaComoLeida", (JsonObject nota) =>
+            {
+                plant.Write(p =>
+                {
+                    foreach (var n in p["notas"].AsArray().OfType<JsonObject>().Where(n => (int)n["id"] == (int)nota["id"])) n["abierto"] = false;
+                });
+                return Results.Ok();
+            });
+
+            // The shift's end reached: the operator's sign-in open on the machine is closed.
+            app.MapPost("/FichajesApp/cerrarFichajeAutomatico", (JsonObject body) =>
+            {
+                plant.Write(p => p["fichajes"].AsArray().OfType<JsonObject>()
+                    .Where(f => f["fin"] == null && (int)f["idMaquina"] == (int)body["maquina"] && (int)f["numOperario"] == (int)body["numoperario"])
+                    .ToList().ForEach(f => f["fin"] = Plant.Date(System.DateTime.Now)));
+                return Results.Ok();
+            });
         }
     }
 }

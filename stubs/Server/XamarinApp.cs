@@ -42,7 +42,47 @@ namespace FendaFen.Server
                 });
                 return Json(answer);
             });
+            // The operator who starts a shift on a machine takes the process open on it.
+            app.MapGet("/XamarinApp/copiar_proceso_operario/{idMaquina:int}/{numOperario:int}", (int idMaquina, int numOperario) =>
+            {
+                plant.Write(p => { if (p.ProcesoActual(idMaquina) is JsonObject proceso) proceso["numOperario"] = numOperario; });
+                return Results.Ok();
+            });
+            // The app's log entries, kept with those of Log/registrar.
+            app.MapPost("/XamarinApp/Insert_Logs_Zitu", (JsonObject entry) =>
+            {
+                plant.Write(p => ((JsonArray)(p["logs"] ??= new JsonArray())).Add(entry.DeepClone()));
+                return Results.Ok();
+            });
+            // The operations of the machine's work orders that go out of the workshop, with their exit and entry.
+            app.MapPost("/XamarinApp/cargarOFsFueraTaller", (JsonObject body) => Json(plant.Read(p => new JsonObject
+            {
+                ["data"] = new JsonArray(p["fueraTaller"].AsArray().OfType<JsonObject>().Where(f => (int)f["idMaquina"] == int.Parse((string)body["idMaquina"])).Select(f =>
+                {
+                    var operacion = p["operaciones"].AsArray().OfType<JsonObject>().First(o => (int)o["id"] == (int)f["idOperacion"]);
+                    var of = p["ofs"].AsArray().OfType<JsonObject>().First(o => (int)o["id"] == (int)operacion["idOF"]);
+                    return (JsonNode)new JsonObject
+                    {
+                        ["id"] = f["id"]?.DeepClone(), ["idOperacion"] = f["idOperacion"]?.DeepClone(), ["refOF"] = of["id"]?.DeepClone(),
+                        ["nomrePieza"] = of["pieza"]?.DeepClone(), ["nombreParte"] = of["parte"]?.DeepClone(),
+                        ["cliente"] = of["cliente"]?.DeepClone(), ["subCliente"] = f["subCliente"]?.DeepClone(), ["planificado"] = f["id"]?.DeepClone(),
+                        ["tiempoEstimado"] = operacion["tiempoEstimado"]?.DeepClone(), ["fechaSalida"] = f["fechaSalida"]?.DeepClone() ?? "1900-01-01T00:00:00",
+                        ["fechaEntrada"] = f["fechaEntrada"]?.DeepClone() ?? "1900-01-01T00:00:00", ["fuera"] = f["fechaSalida"] != null && f["fechaEntrada"] == null,
+                        ["idHPFuera"] = f["idHPFuera"]?.DeepClone() ?? 0,
+                    };
+                }).ToArray()),
+            })));
+            // Exit (the operations chosen leave the workshop now) and entry (they come back now).
+            app.MapPost("/XamarinApp/DarSalidaTaller", (JsonObject body) => FueraTaller(plant, body, "fechaSalida"));
+            app.MapPost("/XamarinApp/DarEntradaTaller", (JsonObject body) => FueraTaller(plant, body, "fechaEntrada"));
             // A2 machines
+            // A2 machines: the pictures of an operation's run. A picture comes as the file "path::run::user::machine".
+            app.MapPost("/XamarinApp/Add_imagen_operacion", (HttpRequest request) => AddImagen(plant, request));
+            app.MapGet("/XamarinApp/Get_TodasImagenesOperacion/{idHistoricoOperaciones:int}", (int idHistoricoOperaciones) => Json(plant.Read(p =>
+                new JsonArray(p.List("imagenesOperacion").Where(i => (int)i["idHistoricoOperaciones"] == idHistoricoOperaciones)
+                    .Select(i => (JsonNode)new JsonObject { ["id"] = i["id"]?.DeepClone(), ["fotoOperario"] = i["fotoOperario"]?.DeepClone() }).ToArray()))));
+            app.MapGet("/XamarinApp/Get_ImagenesOperacion/{idHistoricoOperaciones:int}", (int idHistoricoOperaciones) => Imagen(plant, idHistoricoOperaciones));
+            app.MapGet("/XamarinApp/Eliminar_ImagenesOperacion/{id:int}", (int id) => EliminarImagenes(plant, i => (int)i["id"] == id));
             // A3 HMI and installations
             // A4 planning and operations
             // The heats and lots of the pieces (serial numbers) of the operation's part: all, those it finished, and those it has
@@ -79,9 +119,130 @@ namespace FendaFen.Server
             // The offline station's run ends with its pieces.
             app.MapPost("/XamarinApp/finalizarAsignacionOffline", (JsonObject body) => Perdidas.Imputar(plant, body, true));
             // A5 losses and stops
+            // A stop entered by hand, justified with its loss: its id, or -1 when it does not end after it starts.
+            app.MapPost("/XamarinApp/asignar_parada_justificada", (JsonObject body) =>
+            {
+                DateTime inicio = DateTime.Parse((string)body["fechaInicio"]), fin = DateTime.Parse((string)body["fechaFin"]);
+                int id = -1;
+                if (fin > inicio)
+                    plant.Write(p =>
+                    {
+                        var lista = p["historicoProcesos"].AsArray();
+                        id = Plant.NextId(lista);
+                        lista.Add(new JsonObject
+                        {
+                            ["id"] = id, ["idMaquina"] = body["idMaquina"]?.DeepClone(), ["idHistoricoOperaciones"] = body["idHistoricoOperaciones"]?.DeepClone(),
+                            ["idProcesos_Tipo"] = 2, ["inicio"] = Plant.Date(inicio), ["fin"] = Plant.Date(fin), ["justificado"] = true,
+                            ["idObservacion"] = int.Parse((string)body["observacionPerdida"]["id"]), ["observacion"] = "",
+                        });
+                    });
+                return Json(JsonValue.Create(id));
+            });
             // A6 quality
+            app.MapPost("/XamarinApp/getHistoricoCalidadPadre", (JsonObject r) => Json(plant.Read(p => Calidad.HistoricoPadre(p, r))));
+            app.MapPost("/XamarinApp/getHistoricoCalidadPiezas", (JsonObject r) => Json(plant.Read(p => Calidad.HistoricoPiezas(p, r))));
+            app.MapPost("/XamarinApp/getHistoricoCalidadCotas", (JsonObject r) => Json(plant.Read(p => Calidad.HistoricoCotas(p, r))));
+            app.MapGet("/XamarinApp/getdatosSerieUtillaje/{ids?}", (string ids) => Json(plant.Read(p => Calidad.Utillajes(p, ids))));
+            app.MapPost("/XamarinApp/Set_ValoresCalidadHistorico", (JsonObject r) => Calidad.Escribir(plant, p => Calidad.RevisarCotas(p, r, false)));
+            app.MapPost("/XamarinApp/Validar_ValoresCalidadHistorico", (JsonObject r) => Calidad.Escribir(plant, p => Calidad.RevisarCotas(p, r, true)));
+            app.MapPost("/XamarinApp/Validar_ValoresCalidadHistoricoPiezas", (JsonObject r) => Calidad.Escribir(plant, p => Calidad.ValidarPiezasResponsable(p, r)));
+            app.MapPost("/XamarinApp/Validar_ValoresCalidadHistoricoPadre", (JsonObject r) => Calidad.Escribir(plant, p => Calidad.ValidarPiezasResponsable(p, r)));
+            app.MapPost("/XamarinApp/SetValoresAuditoriaHistorico", (JsonObject r) => Calidad.Escribir(plant, p => Calidad.Auditoria(p, r)));
+            app.MapPost("/XamarinApp/uploadImages", (HttpRequest request) => Calidad.Subir(plant, request));
+            app.MapGet("/XamarinApp/Get_ImagenesHistoricoValoresCalidad/{imagen}", (string imagen) => Calidad.Imagen(plant, imagen));
             // A7 consumables and tools
             // A8 documents, manuals, maintenance, notes, incidents, alarms, programs
+            app.MapPost("/XamarinApp/Get_MantenimientosRecientes_Xamarin", (JsonObject body) => Documentos.Recientes(plant, body));
+            app.MapPost("/XamarinApp/RealizarMantenimiento", (JsonObject body, HttpRequest request) => Mantenimiento(plant, body, request, (bool)body["asignarAMaquina"]));
+            app.MapPost("/XamarinApp/FinalizarMantenimiento", (JsonObject body, HttpRequest request) => Mantenimiento(plant, body, request, false));
+            // The document of a maintenance, as base64 text.
+            app.MapGet("/XamarinApp/Get_DocumentoMantenimiento/{pdf}", (string pdf) => plant.Read(p => p["mantenimientos"].AsArray().OfType<JsonObject>()
+                .FirstOrDefault(m => (string)m["PDF"] == pdf)?["archivo"]) is JsonNode archivo && Documentos.Archivo((string)archivo) is string base64
+                ? Results.Text(base64) : Results.NotFound());
+        }
+
+        // Doing a maintenance of a machine: done now, or (empieza) begun now on the machine, where it stays until
+        // FinalizarMantenimiento ends it; its last time is when it is done.
+        static IResult Mantenimiento(Plant plant, JsonObject body, HttpRequest request, bool empieza)
+        {
+            var user = plant.UserOf(request);
+            JsonObject hecho = null;
+            plant.Write(p =>
+            {
+                int idMaquina = (int)body["idMaquina"], id = (int)body["idMantenimiento"];
+                var mantenimiento = p["mantenimientos"].AsArray().OfType<JsonObject>().FirstOrDefault(m => (int)m["id"] == id && (int)m["idMaquina"] == idMaquina);
+                if (mantenimiento == null) return;
+                var historico = p["historicoMantenimientos"].AsArray();
+                string ahora = Plant.Date(System.DateTime.Now);
+                hecho = historico.OfType<JsonObject>().LastOrDefault(h => (int)h["idMantenimiento"] == id && h["fin"] == null);
+                if (hecho == null) historico.Add(hecho = new JsonObject
+                {
+                    ["id"] = Plant.NextId(historico), ["idMantenimiento"] = id, ["idMaquina"] = idMaquina, ["numOperario"] = user?["numOperario"]?.DeepClone(),
+                    ["inicio"] = ahora, ["fin"] = null, ["esNuevo"] = body["esNuevo"]?.DeepClone(),
+                });
+                if (empieza) return;
+                hecho["fin"] = ahora;
+                mantenimiento["fechaUltimo"] = ahora;
+            });
+            return hecho == null ? Results.NotFound() : Json(plant.Read(p => hecho));
+        }
+
+        // The entries out of the workshop whose ids the app sends (",1,2") take the date now; an exit starts a new trip.
+        static IResult FueraTaller(Plant plant, JsonObject body, string fecha)
+        {
+            var ids = HistoricoMaquinasDatos.Ids((string)body["idPlanificados"]);
+            plant.Write(p =>
+            {
+                foreach (var f in p["fueraTaller"].AsArray().OfType<JsonObject>().Where(f => ids.Contains((int)f["id"])))
+                {
+                    if (fecha == "fechaSalida") f["fechaEntrada"] = null;
+                    f[fecha] = Plant.Date(System.DateTime.Now);
+                }
+            });
+            return Results.Ok();
+        }
+
+        // A2 machines: a picture of an operation's run is kept (its id is the answer).
+        public static IResult AddImagen(Plant plant, HttpRequest request)
+        {
+            var file = request.Form.Files.FirstOrDefault();
+            var partes = (file?.FileName ?? "").Trim('"').Split("::");
+            if (file == null || partes.Length < 3) return Results.BadRequest();
+            using var datos = new System.IO.MemoryStream();
+            file.CopyTo(datos);
+            int id = 0;
+            plant.Write(p =>
+            {
+                var lista = (JsonArray)(p["imagenesOperacion"] ??= new JsonArray());
+                id = Plant.NextId(lista);
+                lista.Add(new JsonObject
+                {
+                    ["id"] = id, ["idHistoricoOperaciones"] = int.Parse(partes[1]), ["idUsuario"] = int.Parse(partes[2]),
+                    ["idMaquina"] = partes.Length > 3 ? int.Parse(partes[3]) : (int?)p.List("historicoOperaciones").FirstOrDefault(h => (int)h["id"] == int.Parse(partes[1]))?["idMaquina"],
+                    ["fotoOperario"] = System.Convert.ToBase64String(datos.ToArray()), ["fecha"] = Plant.Date(System.DateTime.Now),
+                });
+            });
+            return Results.Ok(id);
+        }
+
+        // The last picture of a run (its base64), or nothing.
+        public static IResult Imagen(Plant plant, int idHistoricoOperaciones)
+            => Results.Text((string)plant.Read(p => p.List("imagenesOperacion").LastOrDefault(i => (int)i["idHistoricoOperaciones"] == idHistoricoOperaciones)?["fotoOperario"]) ?? "");
+
+        // Deletes the pictures that match; the answer is how many.
+        public static IResult EliminarImagenes(Plant plant, System.Func<JsonObject, bool> cuales)
+        {
+            int borradas = 0;
+            plant.Write(p =>
+            {
+                var lista = p["imagenesOperacion"]?.AsArray();
+                foreach (var imagen in lista?.OfType<JsonObject>().Where(cuales).ToList() ?? new System.Collections.Generic.List<JsonObject>())
+                {
+                    lista.Remove(imagen);
+                    borradas++;
+                }
+            });
+            return Results.Text(borradas.ToString());
         }
     }
 }
