@@ -197,6 +197,8 @@ namespace FendaFen.Server
             datos["hechas"] = (int?)historico?["hechas"] ?? 0;
             datos["piezasAchatarradas"] = (int?)historico?["achatarradas"] ?? 0;
             datos["numeroSerieHP"] = string.IsNullOrEmpty((string)historico?["nSerie"]) ? "-" : (string)historico["nSerie"]; // "-": no serial number, as the app compares it
+            datos["numSerie"] = (string)historico?["nSerie"] ?? "";
+            datos["idHistorico_piezas"] = (int?)historico?["id"] ?? 0;
             datos["coladaHP"] = (string)historico?["colada"] ?? "";
             datos["loteHP"] = (string)historico?["lote"] ?? "";
             var mantenimiento = plant.List("historicoMantenimientos").LastOrDefault(h => (int)h["idMaquina"] == idMaquina && h["fin"] == null);

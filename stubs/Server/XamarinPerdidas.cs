@@ -27,7 +27,7 @@ namespace FendaFen.Server
             // The machine's stops still to justify.
             app.MapPost("/XamarinPerdidas/Get_paradasNoJustificadas", (JsonObject body) =>
                 Json(plant.Read(p => new JsonObject { ["data"] = Bonos.Filas(p, new[] { int.Parse((string)body["idMaquina"]) }, DateTime.MaxValue) })));
-            // A scrapped piece's loss: counted on the machine's operation, and written on the piece's record.
+            // A scrapped piece's loss: counted on the machine's operation, and written on the piece's run.
             app.MapPost("/XamarinPerdidas/Insert_perdida_historico_contador", (JsonObject body) =>
             {
                 plant.Write(p =>
@@ -46,7 +46,7 @@ namespace FendaFen.Server
                 bool hecho = false;
                 plant.Write(p =>
                 {
-                    var pieza = p.List("historicoPiezas").FirstOrDefault(h => (int)h["id"] == (int)body["idHistorico_piezas"]);
+                    var pieza = p.List("historicoOperaciones").FirstOrDefault(h => (int)h["id"] == (int)body["idHistorico_piezas"]);
                     if (pieza == null) return;
                     pieza["idPerdida"] = int.Parse((string)body["id"]);
                     pieza["observacion"] = (string)body["descripcion"] ?? "";

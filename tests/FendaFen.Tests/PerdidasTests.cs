@@ -9,6 +9,17 @@ namespace FendaFen.Tests
     // Torno CNC 01 has a stop of 20 minutes to justify (historicoProcesos 3) and one of 3, shorter than TiempoParada (16).
     public class PerdidasTests
     {
+        // Starts the shift on Torno CNC 01, opens it and its losses page (the machine page's "Pérdidas").
+        static string PerdidasDelTorno(AppSession app)
+        {
+            app.LogIn();
+            app.StartShift(1);
+            app.OpenMachine(1);
+            app.ScreenWhen(s => s.Contains("\"Pérdidas\""));
+            app.Do("tap Pérdidas");
+            return app.ScreenWhen(s => s.StartsWith("== Perdidas") && s.Contains("2. "));
+        }
+
         // Starts the shift on the machine of this row of the shift screen and ends it: the app warns of the losses to
         // justify; "Sí" opens the machine's losses page.
         static string PerdidasAlTerminarTurno(AppSession app, int row)
@@ -40,7 +51,7 @@ namespace FendaFen.Tests
         public void The_losses_page_lists_the_machines_processes_filters_its_stops_opens_its_links_and_marks_one_repeated()
         {
             using var app = new AppSession();
-            string screen = PerdidasAlTerminarTurno(app, 1);
+            string screen = PerdidasDelTorno(app);
             Assert.Contains("Bonos - Torno CNC 01", screen);
             Assert.Contains("1.  | Ejecucion | OF-24001 |", screen);
             Assert.Contains("2.  | Parada | OF-24001 |", screen);
@@ -68,10 +79,33 @@ namespace FendaFen.Tests
         }
 
         [Fact]
+        public void Scrapping_a_piece_with_a_serial_number_asks_its_loss_which_the_machine_counts_on_its_operation_and_piece()
+        {
+            using var app = new AppSession(p => p["operaciones"][0]["solicitar_N_Serie"] = true);
+            app.LogIn();
+            app.StartShift(1);
+            app.OpenMachine(1);
+            app.ScreenWhen(s => s.Contains("\"Achatarrar\""));
+            app.Do("tap Achatarrar", "answer " + LangFile.Aceptar);
+            app.ScreenWhen(s => s.StartsWith("== AsignarPerdidas") && s.Contains("3. "));
+            app.Do("pick gridTipoPerdidas 2");
+            app.ScreenWhen(s => s.Contains("1. Cambio de herramienta"));
+            app.Do("pick gridTipoPerdidas 1");
+
+            app.ScreenWhen(s => s.StartsWith("== Maquina") && app.Alert != null);
+            Assert.Equal(LangFile.DeseaComenzarOtraPieza, app.Alert?.Message);
+            var perdida = (JsonObject)app.Plant.Read(p => p["perdidasPiezas"][0]);
+            Assert.Equal(111, (int)perdida["idPerdida"]);
+            Assert.Equal(1, (int)perdida["piezasAchatarradas"]);
+            Assert.Equal(1, (int)perdida["idHistoricoOperaciones"]);
+            Assert.Equal(111, (int)app.Plant.Read(p => p["historicoOperaciones"][0]["idPerdida"]));
+        }
+
+        [Fact]
         public void Assigning_a_loss_asks_its_explanation_and_a_confirmation_and_the_stop_leaves_the_ones_to_justify()
         {
             using var app = new AppSession();
-            PerdidasAlTerminarTurno(app, 1);
+            PerdidasDelTorno(app);
             app.Do("pick gridPerdidas 2", "tap Validador_AsignarPerdida");
             string screen = app.ScreenWhen(s => s.StartsWith("== AsignarPerdidas") && s.Contains("1. "));
             Assert.Contains("1. Averias | Fallos de la maquina", screen);
@@ -98,7 +132,7 @@ namespace FendaFen.Tests
         public void A_loss_that_requires_an_explanation_is_not_saved_without_one_nor_when_the_confirmation_is_cancelled()
         {
             using var app = new AppSession();
-            PerdidasAlTerminarTurno(app, 1);
+            PerdidasDelTorno(app);
             app.Do("pick gridPerdidas 2", "tap Validador_AsignarPerdida");
             app.ScreenWhen(s => s.Contains("1. Averias"));
             app.Do("pick gridTipoPerdidas 1");
@@ -119,7 +153,7 @@ namespace FendaFen.Tests
                 p["configuracion"]["UsaGruposDePerdidas"] = true;
                 p["configuracion"]["confirmacionAlJustificarPerdida"] = false;
             });
-            PerdidasAlTerminarTurno(app, 1);
+            PerdidasDelTorno(app);
             app.Do("pick gridPerdidas 2", "tap Validador_AsignarPerdida");
             string screen = app.ScreenWhen(s => s.Contains("1. Paros tecnicos"));
             Assert.Contains("2. Paros organizativos", screen);
@@ -137,7 +171,7 @@ namespace FendaFen.Tests
         public void A_multi_loss_splits_the_stop_in_stretches_each_justified_with_its_loss()
         {
             using var app = new AppSession();
-            PerdidasAlTerminarTurno(app, 1);
+            PerdidasDelTorno(app);
             var inicio = DateTime.Parse((string)Proceso(app, 3)["inicio"]);
             var corte = DateTime.Parse(inicio.AddMinutes(8).ToString("yyyy-MM-dd HH:mm"));
             app.Do("pick gridPerdidas 2", "tap Validador_AsignarMultiPerdida");
