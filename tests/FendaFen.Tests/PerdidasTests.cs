@@ -233,6 +233,24 @@ namespace FendaFen.Tests
         }
 
         [Fact]
+        public void Closing_the_session_where_stops_must_be_justified_opens_the_losses_page_which_keeps_the_user_while_some_remain()
+        {
+            using var app = new AppSession(p => p["maquinas"][0]["justificar_paradas_app"] = true);
+            app.LogIn();
+            app.StartShift(1);
+            app.Do("tap CerrarSesion_Menu_button", "answer " + LangFile.CerrarSesion);
+            app.ScreenWhen(s => app.Alert != null);
+            app.Do("answer " + LangFile.Si);
+            string screen = app.ScreenWhen(s => s.StartsWith("== Perdidas") && s.Contains("2. "));
+            Assert.Contains("Bonos - Torno CNC 01", screen);
+
+            app.Do("tap <");
+            Assert.Equal(LangFile.AvisoPerdidas, app.Alert?.Message);
+            app.Do("answer " + LangFile.Aceptar);
+            Assert.StartsWith("== Perdidas", app.Platform.Screen());
+        }
+
+        [Fact]
         public void A_stop_shorter_than_TiempoParada_needs_no_justification_and_the_shift_ends_without_asking()
         {
             using var app = new AppSession(p => p["configuracion"]["TiempoParada"] = 30);
