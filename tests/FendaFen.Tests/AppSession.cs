@@ -4,8 +4,10 @@ using System.Linq;
 using System.Text.Json.Nodes;
 using System.Threading;
 using FendaFen.Portable;
+using FendaFen.Portable.Idiomas;
 using FendaFen.Server;
 using Microsoft.AspNetCore.Builder;
+using Microsoft.Extensions.DependencyInjection;
 using Xamarin.Forms.Internals;
 using Zentaria;
 
@@ -20,16 +22,12 @@ namespace FendaFen.Tests
         readonly WebApplication server;
 
         // The plant is seed.json, changed first by "plant" if given (a configuration switch, a machine's field ...).
-        public AppSession(Action<JsonObject> plant = null)
+        // stored: the app starts with what an earlier run stored (Application.Properties); else as just installed.
+        public AppSession(Action<JsonObject> plant = null, bool stored = false)
         {
-            string seed = null;
-            if (plant != null)
-            {
-                var data = JsonNode.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "seed.json"))).AsObject();
-                plant(data);
-                File.WriteAllText(seed = Path.GetTempFileName(), data.ToJsonString());
-            }
-            server = PlantServer.Create(new[] { "--urls", "http://127.0.0.1:0", "--Logging:LogLevel:Default=Warning" }, seed);
+            if (!stored && File.Exists(Xamarin.Forms.Application.PropertiesPath)) File.Delete(Xamarin.Forms.Application.PropertiesPath);
+            server = PlantServer.Create(new[] { "--urls", "http://127.0.0.1:0", "--Logging:LogLevel:Default=Warning" });
+            if (plant != null) Plant.Write(plant);
             server.StartAsync().GetAwaiter().GetResult();
             string address = server.Urls.First().TrimEnd('/') + "/";
             Environment.SetEnvironmentVariable("FENDAFEN_SERVIDOR", address);
@@ -65,8 +63,8 @@ namespace FendaFen.Tests
             return ScreenWhen(s => s.StartsWith("== Turnos") && s.Contains("1. "));
         }
 
-        // Starts the shift on the machines of these rows of the shift screen (the hours the popup proposes), then
-        // goes on to the machines screen once it lists the machines.
+        // Starts the shift on the machines of these rows of the shift screen (the hours the popup proposes; the machine's
+        // notes that show are ignored), then goes on to the machines screen once it lists the machines.
         public string StartShift(params int[] rows)
         {
             foreach (int row in rows)
@@ -74,7 +72,8 @@ namespace FendaFen.Tests
                 Do($"pick MaquinaslogueableslistView {row} Comenzar turno");
                 ScreenWhen(s => s.Contains("Aceptar Turno"));
                 Do("tap Aceptar Turno");
-                ScreenWhen(s => !s.Contains("Aceptar Turno"));
+                ScreenWhen(s => s.Split('\n').Any(l => l.StartsWith($"      {row}. ") && l.EndsWith(LangFile.TerminarTurno)));
+                while (Alert?.Title == LangFile.Nota) Do("answer " + LangFile.Ignorar);
             }
             Do("tap Aceptar");
             return ScreenWhen(s => s.StartsWith("== Maquinas") && s.Contains("1. "));
