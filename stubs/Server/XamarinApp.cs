@@ -120,6 +120,7 @@ namespace FendaFen.Server
             app.MapPost("/XamarinApp/finalizarAsignacionOffline", (JsonObject body) => Perdidas.Imputar(plant, body, true));
             // A5 losses and stops
             // A6 quality
+            app.MapGet("/XamarinApp/getNumValoresCalidad/{idOperacion}/{nSerie}", (int idOperacion) => Json(plant.Read(p => p.List("calidadCaracteristicas").Count(c => (int)c["idOperacion"] == idOperacion))));
             app.MapPost("/XamarinApp/getHistoricoCalidadPadre", (JsonObject r) => Json(plant.Read(p => Calidad.HistoricoPadre(p, r))));
             app.MapPost("/XamarinApp/getHistoricoCalidadPiezas", (JsonObject r) => Json(plant.Read(p => Calidad.HistoricoPiezas(p, r))));
             app.MapPost("/XamarinApp/getHistoricoCalidadCotas", (JsonObject r) => Json(plant.Read(p => Calidad.HistoricoCotas(p, r))));

@@ -25,6 +25,9 @@ namespace FendaFen.Server
             app.MapGet("/XamarinCalidad/Get_TodosValoresCalidad/{idOperacion}", (int idOperacion) => Json(plant.Read(p =>
                 Calidad.Array(Calidad.OperacionesOF(p, idOperacion).SelectMany(o => p.List("calidadCaracteristicas").Where(c => (int)c["idOperacion"] == (int)o["id"])
                     .Select(c => Calidad.Valor(p, c, (int?)p.List("historicoOperaciones").LastOrDefault(h => (int)h["idOperacion"] == (int)o["id"])?["id"] ?? 0, idOperacion)))))));
+            // The time frequencies (minutes) of the operation's characteristics measured by time.
+            app.MapGet("/XamarinCalidad/Get_Tiempo_Calidad/{idOperacion}", (int idOperacion) => Json(plant.Read(p => Calidad.Array(p.List("calidadCaracteristicas")
+                .Where(c => (int)c["idOperacion"] == idOperacion && (int?)c["tipoFrecuencia"] == 2).Select(c => (int)c["frecuenciaMinutos"]).Distinct().Select(m => JsonValue.Create(m))))));
             app.MapPost("/XamarinCalidad/Get_HistoricoValoresCalidad", (JsonObject r) => Json(plant.Read(p =>
                 Calidad.Array(Calidad.Registros(p).Where(v => (int)v["idHistorico_operaciones"] == (int)r["idHistoricoOperaciones"] && (int)v["idMaquina"] == (int)r["idMaquina"])))));
             app.MapGet("/XamarinCalidad/CargarTodosHistoricoValoresCalidad/{idOperacion}/{nSerie}", (int idOperacion, string nSerie) => Json(plant.Read(p =>

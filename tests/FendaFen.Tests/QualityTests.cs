@@ -36,7 +36,7 @@ namespace FendaFen.Tests
             Assert.Contains("\"Últimas validadas(5/50)\"", screen);
             Assert.Contains("1. Diametro exterior | 25 | 24.95 | 25.05", screen);
 
-            app.Do("fill RadList_ValoresPieza1 1 25.02", "fill RadList_ValoresPieza1 2 120.01", "pick RadList_ValoresPieza1 3 camaraicono.png",
+            app.Do("type RadList_ValoresPieza1 1 25.02", "type RadList_ValoresPieza1 2 120.01", "pick RadList_ValoresPieza1 3 Image",
                 "pick RadList_ValoresPieza1 3 Sí", "tap Validar");
             Assert.Equal(LangFile.deseaValidarValoresCalidad + " Pieza 10/50?", app.Alert?.Message);
             app.Do("answer Continuar");
@@ -61,7 +61,7 @@ namespace FendaFen.Tests
             using var app = new AppSession();
             Configurar(app, "Permitir_valorCalidadFueraLimites", permitir);
             OpenQuality(app, 1);
-            app.Do("fill RadList_ValoresPieza1 1 25.20", "fill RadList_ValoresPieza1 2 120.01", "pick RadList_ValoresPieza1 3 Sí", "tap Validar", "answer Continuar");
+            app.Do("type RadList_ValoresPieza1 1 25.20", "type RadList_ValoresPieza1 2 120.01", "pick RadList_ValoresPieza1 3 Sí", "tap Validar", "answer Continuar");
 
             string aviso = permitir ? LangFile.valoresFueraRango + LangFile.quiereContinuar : LangFile.valoresFueraRango;
             app.ScreenWhen(s => app.Alert?.Message == aviso);
@@ -89,7 +89,7 @@ namespace FendaFen.Tests
             string screen = app.ScreenWhen(s => s.Contains("Diametro exterior | 25 | 24.95 | 25.05 | - | 25.08"));
             Assert.StartsWith("== Calidad_UltimasValidadas", screen);
             Assert.Contains("\"Pieza seleccionada: Pieza 3/50\"", screen);
-            app.Do("fill RadList_ValoresPieza1 1 25.04", "tap Btn_Aceptar1");
+            app.Do("type RadList_ValoresPieza1 1 25.04", "tap Btn_Aceptar1");
             app.ScreenWhen(s => app.Alert?.Message == LangFile.ValoresCalidadGuardados);
 
             var diametro = Pieza(app, 1, "3").Single(v => (int)v["idOFs_Operaciones_Valor"] == 1);
@@ -112,7 +112,7 @@ namespace FendaFen.Tests
             Assert.Contains("3. 3/50 | 7,8,9 | 3 | 1 | Pieza 3/50 | False | True | False | Ana Garcia | 0/1 | 2/2 | 2/3", app.ScreenWhen(s => s.Contains("5. 5/50")));
             app.Do("pick #3 3");
             Assert.Contains("1. Diametro exterior | 25 | 24.95 | 25.05 | - | 25.08 | 25.08", app.ScreenWhen(s => s.Contains("Diametro exterior")));
-            app.Do("fill RadList_ValoresPieza1 1 25.03", "tap botonValidar", "answer Retocada a medida");
+            app.Do("type RadList_ValoresPieza1 1 25.03", "tap botonValidar", "answer Retocada a medida");
             app.ScreenWhen(s => app.Alert?.Message == LangFile.ValoresCalidadGuardados);
             app.Do("answer Aceptar");
 
