@@ -98,6 +98,8 @@ namespace FendaFen.Server
             });
             // A5 losses and stops
             // A6 quality
+            app.MapPost("/Perdidas/GetCombo", () => Json(plant.Read(p => Calidad.Array(p.List("diccionarioPerdidas").SelectMany(g => g["perdidas"].AsArray().OfType<JsonObject>())
+                .Select(x => new JsonObject { ["value"] = (int)x["id"], ["text"] = x["nombre"]?.DeepClone() })))));
             // A7 consumables and tools
             // A8 documents, manuals, maintenance, notes, incidents, alarms, programs
         }
