@@ -120,5 +120,26 @@ namespace FendaFen.Tests
             var diametro = Pieza(app, 1, "3").Single(v => (int)v["idOFs_Operaciones_Valor"] == 1);
             Assert.Equal(("25.03", 1, 2), ((string)diametro["medicionResponsable"], (int)diametro["validadaResponsable"], (int)diametro["idOperarioResponsable"]));
         }
+
+        [Fact]
+        public void The_validator_turns_a_process_into_a_stop_with_its_loss_and_validates_it()
+        {
+            using var app = new AppSession();
+            app.LogIn();
+            app.StartShift(1);
+            app.OpenMachine(1);
+            app.Do("tap Btn_menu", "tap Validador");
+            string screen = app.ScreenWhen(s => s.Contains("4.  | Ejecución"));
+            Assert.Contains("2.  | Ejecución | OF-24001 | Eje de transmision | Eje | Torneado exterior |", screen);
+            Assert.Contains("1. Pieza fuera de cota", screen);
+
+            app.Do("pick gridValidador 2 CheckBox", "tap Tipo", "set comboTipo Parada", "set comboPerdidas Pieza fuera de cota");
+            app.Do("tap " + System.Text.RegularExpressions.Regex.Matches(app.Platform.Screen(), @"(#\d+) +RadButton +""Aceptar""").First().Groups[1].Value, "tap Validar");
+
+            Assert.Contains("2.  | parada | OF-24001 | Eje de transmision | Eje | Torneado exterior |", app.ScreenWhen(s => s.Contains("| parada |")));
+            app.ScreenWhen(s => (bool?)app.Plant.Read(p => p["historicoProcesos"][1]["validado"]) == true);
+            var proceso = app.Plant.Read(p => p["historicoProcesos"][1]);
+            Assert.Equal((2, 1, true), ((int)proceso["idProcesos_Tipo"], (int)proceso["idPerdida"], (bool)proceso["validado"]));
+        }
     }
 }
