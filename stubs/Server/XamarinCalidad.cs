@@ -66,6 +66,27 @@ namespace FendaFen.Server
                 pendientes.ForEach(v => lista.Remove(v));
                 return pendientes.Count;
             }));
+            // The measurements by time due on the operation's run on the machine (one every frecuenciaMinutos since the run began),
+            // or one more now (Crear_CotaCalidad_Tiempo); those not there yet wait for their values.
+            app.MapPost("/XamarinCalidad/Crear_ValoresCalidad_Tiempo", (JsonObject r) => Calidad.Escribir(plant, p => Calidad.MedicionesTiempo(p, r, false)));
+            app.MapPost("/XamarinCalidad/Crear_CotaCalidad_Tiempo", (JsonObject r) => Calidad.Escribir(plant, p => Calidad.MedicionesTiempo(p, r, true)));
+            // A new operator or tool on the run (reset in the operation's settings): its pieces waiting are dropped, to be
+            // counted again from the last validated one.
+            app.MapPost("/XamarinCalidad/crear_frecuencias_teoricas", (JsonObject r) => Calidad.Escribir(plant, p =>
+            {
+                var run = p.OperacionActual((int)r["idMaquina"]);
+                if ((bool?)r["resetearEnCambioOperario"] == true || (bool?)r["cambioDeHerramienta"] == true)
+                    Calidad.Registros(p).Where(v => (int)v["idHistorico_operaciones"] == ((int?)run?["id"] ?? 0) && (bool?)v["validada"] != true).ToList().ForEach(v => Calidad.Lista(p).Remove(v));
+                return 1;
+            }));
+            // The serial number of the operation's open runs' pieces waiting.
+            app.MapGet("/XamarinCalidad/actualizar_frecuencias_teoricas/{idOperacion}/{nSerie}", (int idOperacion, string nSerie) => Calidad.Escribir(plant, p =>
+                Calidad.Registros(p).Where(v => (bool?)v["validada"] != true && Calidad.Run(p, v) is JsonObject h && (int)h["idOperacion"] == idOperacion && h["fin"] == null)
+                    .Count(v => (v["nSerie"] = nSerie) != null)));
+            // A serial piece's number in its operation: its place among the serial numbers the operation's runs made.
+            app.MapGet("/XamarinCalidad/get_posicion_pieza/{idOperacion}/{nSerie}/{idMaquina}", (int idOperacion, string nSerie) => Json(plant.Read(p =>
+                JsonValue.Create(p.List("historicoOperaciones").Where(h => (int)h["idOperacion"] == idOperacion).OrderBy(h => (string)h["inicio"])
+                    .Select(h => (string)h["nSerie"]).Distinct().ToList().IndexOf(nSerie) + 1))));
             app.MapPost("/XamarinCalidad/uploadImages", (HttpRequest request) => Calidad.Subir(plant, request));
             app.MapGet("/XamarinCalidad/Get_ImagenesHistoricoValoresCalidad/{imagen}", (string imagen) => Calidad.Imagen(plant, imagen));
             app.MapGet("/XamarinCalidad/get_ultimas_validadas/{idOperacion}", (int idOperacion) => Json(plant.Read(p =>
@@ -102,8 +123,10 @@ namespace FendaFen.Server
             return p.List("operaciones").Where(o => of != null && (int)o["idOF"] == (int)of);
         }
 
+        // What a characteristic has when the plant does not say: no tool, counted by piece, no frequency (-1) ...
         static readonly (string, JsonNode)[] defectos = { ("icono", ""), ("icono64", ""), ("nombreControl", ""), ("nombreTolerancia", ""), ("unidades", ""),
-            ("funcion", ""), ("ruta", ""), ("utillaje", -1), ("utillajeNombre", "-"), ("idUtillajeNSerie", -1), ("tipoFrecuencia", 1), ("valorVariable", ""), ("importanciaCaracteristica", "") };
+            ("funcion", ""), ("ruta", ""), ("utillaje", -1), ("utillajeNombre", "-"), ("idUtillajeNSerie", -1), ("tipoFrecuencia", 1), ("valorVariable", ""), ("importanciaCaracteristica", ""),
+            ("frecuencia1_cant", -1), ("frecuencia2_cant", -1), ("frecuencia3_cant", -1), ("frecuencia4_cant", -1), ("frecuencia5_cant", -1) };
 
         // A characteristic as the app's ValorCalidad reads it, for a run of its operation (historicoOperaciones).
         public static JsonObject Valor(JsonObject p, JsonObject c, int idHistoricoOperaciones, int? idOperacionActual = null)
@@ -350,6 +373,30 @@ namespace FendaFen.Server
             foreach (var (x, correctas, incorrectas) in hechas)
                 validaciones.Add(new JsonObject { ["idHistorico_Procesos"] = (int)x.proceso["id"], ["idOperacion"] = (int)x.operacion["id"], ["correctas"] = correctas, ["incorrectas"] = incorrectas, ["fecha"] = Plant.Date(DateTime.Now) });
             return hechas.Count;
+        }
+
+        public static JsonObject Run(JsonObject p, JsonObject v) => Historico(p, (int)v["idHistorico_operaciones"]);
+
+        public static int MedicionesTiempo(JsonObject p, JsonObject r, bool otra)
+        {
+            var run = p.OperacionActual((int)r["idMaquina"]);
+            if (run == null || (int)run["idOperacion"] != (int)r["idOperacion"]) return 0;
+            var lista = Lista(p);
+            int creadas = 0;
+            foreach (var c in p.List("calidadCaracteristicas").Where(c => (int)c["idOperacion"] == (int)r["idOperacion"] && (int?)c["tipoFrecuencia"] == 2).ToList())
+            {
+                var hechas = Registros(p).Where(v => (int)v["idHistorico_operaciones"] == (int)run["id"] && (int)v["idOFs_Operaciones_Valor"] == (int)c["id"]).Select(v => int.Parse((string)v["frecuencia"])).ToList();
+                int debidas = otra ? hechas.DefaultIfEmpty(0).Max() + 1 : (int)(DateTime.Now - DateTime.Parse((string)run["inicio"])).TotalMinutes / (int)c["frecuenciaMinutos"] + 1;
+                for (int n = 1; n <= debidas; n++)
+                    if (!hechas.Contains(n))
+                    {
+                        lista.Add(new JsonObject { ["id"] = Plant.NextId(lista), ["idMaquina"] = (int)run["idMaquina"], ["idHistorico_operaciones"] = (int)run["id"], ["idOFs_Operaciones_Valor"] = (int)c["id"],
+                            ["frecuencia"] = n.ToString(), ["tipoFrecuencia"] = 2, ["validada"] = false, ["fecha"] = Plant.Date(DateTime.Parse((string)run["inicio"]).AddMinutes((n - 1) * (int)c["frecuenciaMinutos"])),
+                            ["idUtillajeNSerie"] = -1, ["nSerie"] = r["nSerie"]?.DeepClone(), ["colada"] = r["colada"]?.DeepClone(), ["lote"] = r["lote"]?.DeepClone() });
+                        creadas++;
+                    }
+            }
+            return creadas;
         }
 
         // A picture the app uploads (multipart "file"): kept in the plant under a new name, which the answer gives.

@@ -20,7 +20,7 @@ namespace FendaFen.Tests
         }
 
         static JsonObject[] Pieza(AppSession app, int historico, string pieza) => app.Plant.Read(p => Calidad.Array(Calidad.Registros(p)
-            .Where(v => (int)v["idHistorico_operaciones"] == historico && (string)v["frecuencia"] == pieza))).AsArray().OfType<JsonObject>().ToArray();
+            .Where(v => (int)v["idHistorico_operaciones"] == historico && (pieza == null || (string)v["frecuencia"] == pieza)))).AsArray().OfType<JsonObject>().ToArray();
 
         static void Configurar(AppSession app, string clave, JsonNode valor) => app.Plant.Write(p => p["configuracion"][clave] = valor);
 
@@ -140,6 +140,29 @@ namespace FendaFen.Tests
             app.ScreenWhen(s => (bool?)app.Plant.Read(p => p["historicoProcesos"][1]["validado"]) == true);
             var proceso = app.Plant.Read(p => p["historicoProcesos"][1]);
             Assert.Equal((2, 1, true), ((int)proceso["idProcesos_Tipo"], (int)proceso["idPerdida"], (bool)proceso["validado"]));
+        }
+
+        [Fact]
+        public void The_supervisor_measures_the_timed_characteristics_due_on_the_injection_machine()
+        {
+            using var app = new AppSession();
+            app.LogIn("luis", "luis123");
+            app.Do("tap Aceptar");
+            app.ScreenWhen(s => s.StartsWith("== Maquinas") && s.Contains("1. "));
+            app.OpenMachine(2);
+            app.ScreenWhen(s => s.Contains("\"Calidad\""));
+            app.Do("tap Calidad");
+            string screen = app.ScreenWhen(s => s.Contains("2. Rebabas"));
+            Assert.StartsWith("== CalidadTiempo", screen);
+            Assert.Contains("1. Peso | 48 | 47.5 | 48.5 | 2 | A", screen);
+            Assert.Equal(new[] { "1", "2", "3", "4", "5" }, Pieza(app, 2, null).Where(v => (int)v["idOFs_Operaciones_Valor"] == 4).Select(v => (string)v["frecuencia"]));
+
+            app.Do("type RadList_ValoresPieza1 1 48.1", "pick RadList_ValoresPieza1 2 Sí", "tap Btn_ValidarAnteriores", "answer Aceptar");
+            app.ScreenWhen(s => app.Alert?.Message == LangFile.ValoresCalidadGuardados);
+
+            var medidas = Pieza(app, 2, null).Where(v => (int)v["idOFs_Operaciones_Valor"] == 4).ToArray();
+            Assert.Equal(new[] { "48.1", "48.1", "48.1", "48.1", "48.1" }, medidas.Select(v => (string)v["valor"]));
+            Assert.All(medidas, v => Assert.True((bool)v["validada"]));
         }
     }
 }
