@@ -44,7 +44,7 @@ namespace FendaFen.Server
                 registro["id"] = Plant.NextId(p[lista].AsArray());
                 registro["fecha"] = Plant.Date(System.DateTime.Now);
                 p[lista].AsArray().Add(registro);
-                if (aMaquina) p.Maquina(idMaquina)["nombrePrograma"] = (string)body["nombrePrograma"];
+                if (aMaquina) p.Maquina(idMaquina)["programa"] = (string)body["nombrePrograma"];
                 hecho = true;
             });
             return hecho ? Results.Ok() : Results.BadRequest();
