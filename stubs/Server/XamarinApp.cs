@@ -119,7 +119,37 @@ namespace FendaFen.Server
             // The offline station's run ends with its pieces.
             app.MapPost("/XamarinApp/finalizarAsignacionOffline", (JsonObject body) => Perdidas.Imputar(plant, body, true));
             // A5 losses and stops
+            // A stop entered by hand, justified with its loss: its id, or -1 when it does not end after it starts.
+            app.MapPost("/XamarinApp/asignar_parada_justificada", (JsonObject body) =>
+            {
+                DateTime inicio = DateTime.Parse((string)body["fechaInicio"]), fin = DateTime.Parse((string)body["fechaFin"]);
+                int id = -1;
+                if (fin > inicio)
+                    plant.Write(p =>
+                    {
+                        var lista = p["historicoProcesos"].AsArray();
+                        id = Plant.NextId(lista);
+                        lista.Add(new JsonObject
+                        {
+                            ["id"] = id, ["idMaquina"] = body["idMaquina"]?.DeepClone(), ["idHistoricoOperaciones"] = body["idHistoricoOperaciones"]?.DeepClone(),
+                            ["idProcesos_Tipo"] = 2, ["inicio"] = Plant.Date(inicio), ["fin"] = Plant.Date(fin), ["justificado"] = true,
+                            ["idObservacion"] = int.Parse((string)body["observacionPerdida"]["id"]), ["observacion"] = "",
+                        });
+                    });
+                return Json(JsonValue.Create(id));
+            });
             // A6 quality
+            app.MapPost("/XamarinApp/getHistoricoCalidadPadre", (JsonObject r) => Json(plant.Read(p => Calidad.HistoricoPadre(p, r))));
+            app.MapPost("/XamarinApp/getHistoricoCalidadPiezas", (JsonObject r) => Json(plant.Read(p => Calidad.HistoricoPiezas(p, r))));
+            app.MapPost("/XamarinApp/getHistoricoCalidadCotas", (JsonObject r) => Json(plant.Read(p => Calidad.HistoricoCotas(p, r))));
+            app.MapGet("/XamarinApp/getdatosSerieUtillaje/{ids?}", (string ids) => Json(plant.Read(p => Calidad.Utillajes(p, ids))));
+            app.MapPost("/XamarinApp/Set_ValoresCalidadHistorico", (JsonObject r) => Calidad.Escribir(plant, p => Calidad.RevisarCotas(p, r, false)));
+            app.MapPost("/XamarinApp/Validar_ValoresCalidadHistorico", (JsonObject r) => Calidad.Escribir(plant, p => Calidad.RevisarCotas(p, r, true)));
+            app.MapPost("/XamarinApp/Validar_ValoresCalidadHistoricoPiezas", (JsonObject r) => Calidad.Escribir(plant, p => Calidad.ValidarPiezasResponsable(p, r)));
+            app.MapPost("/XamarinApp/Validar_ValoresCalidadHistoricoPadre", (JsonObject r) => Calidad.Escribir(plant, p => Calidad.ValidarPiezasResponsable(p, r)));
+            app.MapPost("/XamarinApp/SetValoresAuditoriaHistorico", (JsonObject r) => Calidad.Escribir(plant, p => Calidad.Auditoria(p, r)));
+            app.MapPost("/XamarinApp/uploadImages", (HttpRequest request) => Calidad.Subir(plant, request));
+            app.MapGet("/XamarinApp/Get_ImagenesHistoricoValoresCalidad/{imagen}", (string imagen) => Calidad.Imagen(plant, imagen));
             // A7 consumables and tools
             // A8 documents, manuals, maintenance, notes, incidents, alarms, programs
             app.MapPost("/XamarinApp/Get_MantenimientosRecientes_Xamarin", (JsonObject body) => Documentos.Recientes(plant, body));
