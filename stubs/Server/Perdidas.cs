@@ -23,13 +23,16 @@ namespace FendaFen.Server
             return new JsonObject { ["data"] = new JsonArray(lista.ToArray()) };
         }
 
-        // The run that a request names (idHistoricoOperaciones, else the machine's open one) gets its pieces and ends or stops.
+        // The run that a request names (idHistoricoOperaciones, the process's, else the machine's open one) gets its pieces and
+        // ends or stops.
         public static IResult Imputar(Plant plant, JsonObject body, bool terminar)
         {
             int id = 0;
             plant.Write(p =>
             {
-                var run = p.Por("historicoOperaciones", OperacionesData.Int(body["idHistoricoOperaciones"])) ?? p.OperacionActual(OperacionesData.Int(body["idMaquina"]));
+                var run = p.Por("historicoOperaciones", OperacionesData.Int(body["idHistoricoOperaciones"]))
+                    ?? p.Por("historicoOperaciones", OperacionesData.Int(p.Por("historicoProcesos", OperacionesData.Int(body["idHistoricoProcesos"]))?["idHistoricoOperaciones"]))
+                    ?? p.OperacionActual(OperacionesData.Int(body["idMaquina"]));
                 id = (int?)run?["id"] ?? 0;
                 p.Imputar(run, OperacionesData.Int(body["piezasTerminadas"]), OperacionesData.Int(body["piezasAchatarradas"]), OperacionesData.Int(body["piezasApartadas"]), terminar, !terminar);
             });

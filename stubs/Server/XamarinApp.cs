@@ -110,20 +110,6 @@ namespace FendaFen.Server
                     ["nombrePieza"] = of["pieza"]?.DeepClone(), ["nombreParte"] = of["parte"]?.DeepClone(), ["cliente"] = of["cliente"]?.DeepClone(), ["tiempoEstimado"] = operacion["tiempoEstimado"]?.DeepClone(),
                 }) };
             })));
-            app.MapPost("/XamarinApp/finalizarAsignacionOffline", (JsonObject body) =>
-            {
-                bool hecho = false;
-                plant.Write(p =>
-                {
-                    var proceso = p.List("historicoProcesos").FirstOrDefault(h => (int)h["id"] == int.Parse((string)body["idHistoricoProcesos"]) && h["fin"] == null);
-                    if (proceso == null) return;
-                    var ahora = Plant.Date(System.DateTime.Now);
-                    proceso["fin"] = ahora;
-                    foreach (var run in p.List("historicoOperaciones").Where(o => (int)o["id"] == (int)proceso["idHistoricoOperaciones"] && o["fin"] == null)) run["fin"] = ahora;
-                    hecho = true;
-                });
-                return hecho ? Results.Ok() : Results.NotFound();
-            });
             // A3 HMI and installations
             // A4 planning and operations
             // The heats and lots of the pieces (serial numbers) of the operation's part: all, those it finished, and those it has
@@ -157,7 +143,7 @@ namespace FendaFen.Server
                 });
                 return Json(JsonValue.Create(id));
             });
-            // The offline station's run ends with its pieces.
+            // The offline station's run (named, or the one of the process named: idHistoricoProcesos) ends with its pieces.
             app.MapPost("/XamarinApp/finalizarAsignacionOffline", (JsonObject body) => Perdidas.Imputar(plant, body, true));
             // A5 losses and stops
             // A stop entered by hand, justified with its loss: its id, or -1 when it does not end after it starts.

@@ -25,6 +25,17 @@ namespace FendaFen.Tests
 
         static JsonObject Run(AppSession app, int id) => (JsonObject)app.Plant.Read(p => p.Por("historicoOperaciones", id));
 
+        static JsonObject Proceso(AppSession app, int id) => (JsonObject)app.Plant.Read(p => p.Por("historicoProcesos", id));
+
+        // The lathe's losses page (its processes listed).
+        static AppSession PerdidasDelTorno()
+        {
+            var app = Torno();
+            app.Do("tap Pérdidas");
+            app.ScreenWhen(s => s.StartsWith("== Perdidas") && s.Contains("5. "));
+            return app;
+        }
+
         [Fact]
         public void Planned_work_lists_the_lathes_operations_and_on_request_those_it_can_also_make_and_cannot_make_yet()
         {
@@ -103,6 +114,63 @@ namespace FendaFen.Tests
             Assert.Equal(50, (int)Run(app, 1)["hechas"]);
             Assert.True((bool)app.Plant.Read(p => p.Por("operaciones", 1))["terminada"]);
             Assert.Null(app.Plant.Read(p => p.OperacionActual(1)));
+        }
+    
+        [Fact]
+        public void A_stop_without_work_order_is_given_one_from_the_losses_page()
+        {
+            using var app = PerdidasDelTorno();
+            // Row 5: a short stop of the morning that ran no operation (process 16).
+            app.Do("pick gridPerdidas 5", "tap Validador_AsignarOF");
+            app.ScreenWhen(s => s.StartsWith("== AsignarOF") && s.Contains("Mandrinado"));
+            app.Do("pick gridOF 3");
+            app.ScreenWhen(s => s.StartsWith("== Perdidas"));
+
+            var run = Run(app, (int)Proceso(app, 16)["idHistoricoOperaciones"]);
+            Assert.Equal(6, (int)run["idOperacion"]);
+            Assert.Equal((string)Proceso(app, 16)["fin"], (string)run["fin"]);
+        }
+
+        [Fact]
+        public void The_offline_station_enters_an_operation_made_earlier_with_its_pieces()
+        {
+            using var app = new AppSession();
+            // Ending the shift on the station asks to justify its stop: its losses page offers deferred operations.
+            app.LogIn();
+            app.Do("pick MaquinaslogueableslistView 7 Comenzar turno");
+            app.ScreenWhen(s => s.Contains("Aceptar Turno"));
+            app.Do("tap Aceptar Turno");
+            app.ScreenWhen(s => s.Contains("7. ") && s.Contains("Terminar turno"));
+            app.Do("pick MaquinaslogueableslistView 7 Terminar turno");
+            app.ScreenWhen(s => app.Alert != null);
+            app.Do("answer Sí");
+            app.ScreenWhen(s => s.StartsWith("== Perdidas") && s.Contains("1. "));
+
+            app.Do("tap Asignar_Operacion_Indiferido");
+            app.ScreenWhen(s => s.Contains("Montaje de brida"));
+            app.Do("tap Ver operaciones no realizables");
+            app.ScreenWhen(s => s.Contains("Control final"));
+            app.Do("pick gridOF 2");
+            string screen = app.ScreenWhen(s => s.StartsWith("== AsignarOFIndiferida") && s.Contains("\"30\""));
+            Assert.Matches(@"lbl_PiezasRestantes\s+Label\s+""30""", screen);
+            app.Do("set ntry_PiezasTerminadas 5", "tap Guardar");
+            app.ScreenWhen(s => s.StartsWith("== Perdidas"));
+
+            var run = (JsonObject)app.Plant.Read(p => p.Lista("historicoOperaciones").Last());
+            Assert.Equal((7, 7, 5, true), ((int)run["idMaquina"], (int)run["idOperacion"], (int)run["hechas"], (bool)run["terminado"]));
+        }
+
+        [Fact]
+        public void Another_operator_is_given_the_operation_of_a_stop_by_a_double_tap()
+        {
+            using var app = PerdidasDelTorno();
+            app.Do("pick gridPerdidas 2", "tap Validador_AsignarOperario");
+            Assert.Contains("2. 103 | Marta Lopez", app.ScreenWhen(s => s.StartsWith("== AsignarOperario") && s.Contains("2. ")));
+            app.Do("double gridUsuarios 2");
+            app.ScreenWhen(s => s.StartsWith("== Perdidas"));
+
+            Assert.Equal(103, (int)Proceso(app, 3)["numOperario"]);
+            Assert.Equal(103, (int)Run(app, 1)["numOperario"]);
         }
     }
 }
