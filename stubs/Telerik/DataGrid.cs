@@ -205,7 +205,9 @@ namespace Telerik.XamarinForms.DataGrid
                 column.CellContentTemplate != null ? ElementText.Of(cells[templated.IndexOf(column)]) : column.FormatValue(item)));
         }
 
-        IEnumerable<Element> IRowViews.RowViews(int index) => rows.ViewsOf(index);
+        // The views a user reaches in a row: those of the columns shown.
+        IEnumerable<Element> IRowViews.RowViews(int index)
+            => Columns.Where(c => c.CellContentTemplate != null).Zip(rows.ViewsOf(index), (column, view) => (column, view)).Where(p => p.column.IsVisible).Select(p => p.view);
 
         void IRowsView.TapRow(int index)
         {
