@@ -253,8 +253,8 @@ namespace Zentaria
         // What a user's typing or choosing does: a picker takes the row that shows the value, else the value is set.
         static void Set(Element element, string value)
         {
-            // "set LIST ROW VALUE": what takes a value inside that row of a list (a picker, an entry ...).
-            if (element is ItemsView && Split(value) is var (row, inner) && int.TryParse(row, out int index))
+            // "set LIST ROW VALUE": what takes a value inside that row of a list or grid (a picker, an entry, a number ...).
+            if ((element is ItemsView || element is IRowViews) && Split(value) is var (row, inner) && int.TryParse(row, out int index))
             {
                 Set(InRow(element, index - 1, e => !(e is Label) && Takes(e).Any(), "nothing that takes a value"), inner);
                 return;
