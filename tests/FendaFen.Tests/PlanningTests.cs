@@ -172,5 +172,42 @@ namespace FendaFen.Tests
             Assert.Equal(103, (int)Proceso(app, 3)["numOperario"]);
             Assert.Equal(103, (int)Run(app, 1)["numOperario"]);
         }
+    
+        [Fact]
+        public void Two_operations_share_the_lathe_and_its_preparation_and_each_gets_its_pieces_when_it_ends()
+        {
+            using var app = Torno(p =>
+            {
+                var torno = p.Maquina(1);
+                torno["distribuirTiempoOperacion"] = true;
+                torno["distribuirTiempoPreparacion"] = true;
+                p["configuracion"]["pedirCantidadesPreparacion"] = true;
+                p["configuracion"]["appLimitarTerminadasSuperiorAPlanificadas"] = false;
+            });
+            app.Do("tap Asignar operaciones");
+            app.ScreenWhen(s => s.StartsWith("== DistribucionPreparacion") && s.Contains("2. "));
+            foreach (var (fila, operacion) in new[] { (1, 2), (2, 3) })
+            {
+                app.Do($"pick gridAsignacionMultiple {fila} Frame");
+                app.ScreenWhen(s => s.StartsWith("== AsignarOF") && s.Contains("Mandrinado"));
+                app.Do($"pick gridOF {operacion}");
+                app.ScreenWhen(s => s.StartsWith("== DistribucionPreparacion"));
+            }
+            app.Do("tap Aceptar");
+            app.ScreenWhen(s => s.StartsWith("== Maquina"));
+            var runs = app.Plant.Read(p => new JsonArray(p.Lista("historicoOperaciones").Where(h => (int)h["idMaquina"] == 1 && h["fin"] == null).Select(h => h.DeepClone()).ToArray())).AsArray();
+            Assert.Equal(new[] { 2, 6 }, runs.Select(h => (int)h["idOperacion"]));
+            Assert.All(runs, h => Assert.Equal(50, (double)h["porcentaje"]));
+            Assert.Single(runs.Select(h => (int)h["idOperacionManual"]).Distinct());
+
+            // Preparation on both, then its end asks for each one's pieces.
+            app.Do("tap Preparación", "answer Aceptar");
+            app.ScreenWhen(s => (int?)app.Plant.Read(p => p.ProcesoActual(1))["idProcesos_Tipo"] == 3);
+            app.Do("tap Preparación");
+            app.ScreenWhen(s => s.StartsWith("== DistribucionPreparacion") && s.Contains("2. "));
+            app.Do("set gridAsignacionMultiple 1 4", "set gridAsignacionMultiple 2 2", "tap Aceptar");
+            app.ScreenWhen(s => s.StartsWith("== Maquina"));
+            Assert.Equal((4, 2), ((int)Run(app, (int)runs[0]["id"])["hechas"], (int)Run(app, (int)runs[1]["id"])["hechas"]));
+        }
     }
 }

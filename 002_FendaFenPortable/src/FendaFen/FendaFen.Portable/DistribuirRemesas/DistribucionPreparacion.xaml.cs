@@ -52,14 +52,14 @@ namespace FendaFen.Portable  {
                     FontSize = 20,
                     BackgroundColor = new Xamarin.Forms.Color(0, 0, 0, 0.20)
                 };
-                p_entryMasedit.BorderStyle = (Telerik.XamarinForms.Input.BorderStyle)root.Resources["border-entry_key"];
+                p_entryMasedit.BorderStyle = (Telerik.XamarinForms.Input.BorderStyle)root.ObtenerRecurso("border-entry_key");
                 p_entryMasedit.HorizontalOptions = LayoutOptions.FillAndExpand;
                 p_entryMasedit.HorizontalTextAlignment = TextAlignment.Start;
                 be = new BindingExtension();
                 be.Path = "porcentaje_editable";
                 p_entryMasedit.SetBinding(VisualElement.IsEnabledProperty, ((IMarkupExtension<BindingBase>)be).ProvideValue(null));
                 p_entryMasedit.Keyboard = Keyboard.Numeric;
-                p_entryMasedit.Style = (Style)root.Resources["valores-listado_key_entry"];
+                p_entryMasedit.Style = (Style)root.ObtenerRecurso("valores-listado_key_entry");
                 be = new BindingExtension();
                 be.Path = "porcentaje";
                 p_entryMasedit.SetBinding(Telerik.XamarinForms.Input.RadEntry.TextProperty, ((IMarkupExtension<BindingBase>)be).ProvideValue(null));
