@@ -1,7 +1,8 @@
 // Stand-in for Telerik UI for Xamarin: the rows of an items control (list view, data grid). It follows the control's
 // ItemsSource (also its collection changes) and keeps, for each item, the views built from the control's templates,
 // as logical children of the control, so that they take the item as BindingContext and their page's names and
-// resources, and so that the platform finds them.
+// resources, and so that the platform finds them. As a renderer realizes its cells when it lays them out, a row's views
+// are built when the platform first reaches them, not while the code that set the items still runs.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -26,7 +27,15 @@ namespace Telerik.XamarinForms.Common
         }
 
         internal IReadOnlyList<object> Items => items;
-        internal IList<Element> ViewsOf(int index) => views[index];
+        internal IList<Element> ViewsOf(int index)
+        {
+            if (views[index] == null)
+            {
+                views[index] = build(items[index]) ?? new List<Element>();
+                foreach (var view in views[index]) host.AddLogicalChild(view);
+            }
+            return views[index];
+        }
 
         internal event EventHandler Changed;
 
@@ -74,15 +83,13 @@ namespace Telerik.XamarinForms.Common
 
         void Insert(int index, object item)
         {
-            var built = build(item) ?? new List<Element>();
             items.Insert(index, item);
-            views.Insert(index, built);
-            foreach (var view in built) host.AddLogicalChild(view);
+            views.Insert(index, null);
         }
 
         void RemoveAt(int index)
         {
-            foreach (var view in views[index]) host.RemoveLogicalChild(view);
+            foreach (var view in views[index] ?? new List<Element>()) host.RemoveLogicalChild(view);
             items.RemoveAt(index);
             views.RemoveAt(index);
         }
