@@ -241,13 +241,19 @@ namespace Zentaria
                     element.SetValueFromRenderer(property, !(bool)element.GetValue(property));
                     return;
                 }
-            for (var e = element; e != null && !(e is Page); e = e.Parent)
+            // The tap reaches the view and, failing that, what holds it, or else what lies on top inside it (its last view).
+            foreach (var e in Holders(element).Concat(element.Descendants().Reverse()))
                 if (e is View view && view.GestureRecognizers.OfType<TapGestureRecognizer>().ToList() is var taps && taps.Count > 0)
                 {
                     foreach (var tap in taps) tap.SendTapped(view);
                     return;
                 }
             throw new ArgumentException($"{element.GetType().Name} does nothing on a tap");
+        }
+
+        static IEnumerable<Element> Holders(Element element)
+        {
+            for (var e = element; e != null && !(e is Page); e = e.Parent) yield return e;
         }
 
         // What a user's typing or choosing does: a picker takes the row that shows the value, else the value is set.
