@@ -209,5 +209,38 @@ namespace FendaFen.Tests
             app.ScreenWhen(s => s.StartsWith("== Maquina"));
             Assert.Equal((4, 2), ((int)Run(app, (int)runs[0]["id"])["hechas"], (int)Run(app, (int)runs[1]["id"])["hechas"]));
         }
+    
+        static JsonObject Palet(AppSession app, int id) => (JsonObject)app.Plant.Read(p => p.Por("palets", id));
+
+        [Fact]
+        public void A_free_pallet_of_the_injection_machine_is_given_an_operation_and_started()
+        {
+            using var app = new AppSession();
+            app.LogIn("luis", "luis123");
+            app.Do("tap Aceptar");
+            app.ScreenWhen(s => s.StartsWith("== Maquinas") && s.Contains("1. "));
+            app.OpenMachine(2);
+            app.ScreenWhen(s => s.StartsWith("== Maquina") && s.Contains("OF-24002"));
+
+            // The machine's palletising system: operations go onto its pallets.
+            app.Do("tap Asignar operaciones");
+            string screen = app.ScreenWhen(s => s.StartsWith("== Paletizado") && s.Contains("3. "));
+            Assert.Contains("1.  | P1 | OF-24002 - Plasticos Sur | Carcasa frontal - Carcasa | Inyeccion | 1", screen);
+            app.Do("pick gridPaletizado 2 Frame");
+            app.ScreenWhen(s => s.StartsWith("== AsignarOF") && s.Contains("Inyeccion tapa"));
+            app.Do("pick gridOF 2");
+            Assert.Contains("2.  | P2 | OF-24005 - Plasticos Sur | Tapa trasera | Inyeccion tapa | 2", app.ScreenWhen(s => s.StartsWith("== Paletizado") && s.Contains("OF-24005")));
+            app.Do("tap Guardar");
+            app.ScreenWhen(s => s.StartsWith("== Maquina"));
+            Assert.Equal((8, 2), ((int)Palet(app, 2)["idOperacion"], (int)Palet(app, 2)["estado"]));
+
+            // The pallet goes onto the machine: its operation starts, the one before waits on its pallet.
+            app.Do("tap Iniciar");
+            app.ScreenWhen(s => s.StartsWith("== Paletizado") && s.Contains("3. "));
+            app.Do("pick gridPaletizado 2 Grid", "tap Iniciar");
+            app.ScreenWhen(s => s.StartsWith("== Maquina"));
+            Assert.Equal(8, (int)app.Plant.Read(p => p.OperacionActual(2))["idOperacion"]);
+            Assert.Equal((1, 2), ((int)Palet(app, 2)["estado"], (int)Palet(app, 1)["estado"]));
+        }
     }
 }
