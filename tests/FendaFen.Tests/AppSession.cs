@@ -26,7 +26,8 @@ namespace FendaFen.Tests
         public AppSession(Action<JsonObject> plant = null, bool stored = false)
         {
             if (!stored && File.Exists(Xamarin.Forms.Application.PropertiesPath)) File.Delete(Xamarin.Forms.Application.PropertiesPath);
-            server = PlantServer.Create(new[] { "--urls", "http://127.0.0.1:0", "--Logging:LogLevel:Default=Warning" });
+            // No watching of the settings files: each session's watcher would take one of the few the system allows.
+            server = PlantServer.Create(new[] { "--urls", "http://127.0.0.1:0", "--Logging:LogLevel:Default=Warning", "--hostBuilder:reloadConfigOnChange=false" });
             if (plant != null) Plant.Write(plant);
             server.StartAsync().GetAwaiter().GetResult();
             string address = server.Urls.First().TrimEnd('/') + "/";
@@ -95,6 +96,7 @@ namespace FendaFen.Tests
         {
             Platform.Dispose();
             server.StopAsync().GetAwaiter().GetResult();
+            ((IDisposable)server).Dispose();
         }
     }
 }
