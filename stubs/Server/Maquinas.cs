@@ -18,8 +18,7 @@ namespace FendaFen.Server
             app.MapPost("/Maquinas/GetDatosMaquinasXamarin_ById", (JsonObject body) => DatosById(plant, body));
             app.MapPost("/Maquinas/GetDatosEjesMaquina", (JsonObject body) => Ejes(plant, body));
             app.MapPost("/Maquinas/AsignarEstado", (JsonObject body) => CambiarEstado(plant, body, null));
-            app.MapPost("/Maquinas/AsignarEstadoAnterior", (JsonObject body) => CambiarEstado(plant, body, p => (int?)p.List("historicoProcesos")
-                .LastOrDefault(h => (int)h["idMaquina"] == (int)body["idMaquina"] && h["fin"] != null)?["idProcesos_Tipo"] ?? 2));
+            app.MapPost("/Maquinas/AsignarEstadoAnterior", (JsonObject body) => CambiarEstado(plant, body, p => (int?)p.ProcesoAnterior((int)body["idMaquina"])?["idProcesos_Tipo"] ?? 2));
             app.MapPost("/Maquinas/TerminarEstado", (JsonObject body) => CambiarEstado(plant, body, p => 2));
             app.MapPost("/Maquinas/AchatarrarPieza", (JsonObject body) => Achatarrar(plant, body));
             // A3 HMI and installations

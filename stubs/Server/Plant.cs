@@ -148,6 +148,10 @@ namespace FendaFen.Server
         public static JsonObject OperacionActual(this JsonObject plant, int idMaquina)
             => plant.List("historicoOperaciones").LastOrDefault(h => (int)h["idMaquina"] == idMaquina && h["fin"] == null);
 
+        // The process that ended last on the machine (by its end: the list is not in time order).
+        public static JsonObject ProcesoAnterior(this JsonObject plant, int idMaquina)
+            => plant.List("historicoProcesos").Where(h => (int)h["idMaquina"] == idMaquina && h["fin"] != null).OrderBy(h => (string)h["fin"], StringComparer.Ordinal).LastOrDefault();
+
         internal static readonly string[] estados = { "", "Ejecucion", "Parada", "Preparacion", "Mantenimiento", "Otro", "Alarma", "Alarma", "Apagada" };
         static readonly string[] imagenes = { "", "estadoejecucion.png", "estadoparada.png", "estadopreparacion.png", "estadomantenimiento.png", "estadoapagada.png", "estadoalarma.png", "estadoalarma.png", "estadoapagada.png" };
         static readonly string[] graficos = { "", "ejecucion", "parada", "preparacion", "mantenimiento", "apagado", "alarma", "alarma", "apagado" };
@@ -171,7 +175,7 @@ namespace FendaFen.Server
             datos["estadoNombre"] = estados[tipo];
             datos["imagenestado"] = imagenes[tipo];
             datos[graficos[tipo] + "ChartVisible"] = true;
-            datos["idProcesos_tipoAnterior"] = (int?)plant.List("historicoProcesos").LastOrDefault(h => (int)h["idMaquina"] == idMaquina && h["fin"] != null)?["idProcesos_Tipo"] ?? 0;
+            datos["idProcesos_tipoAnterior"] = (int?)plant.ProcesoAnterior(idMaquina)?["idProcesos_Tipo"] ?? 0;
             datos["sinJustificar"] = plant.List("historicoProcesos").Any(h => (int)h["idMaquina"] == idMaquina && (int)h["idProcesos_Tipo"] == 2 && (bool?)h["justificado"] == false);
             foreach (var permiso in new[] { "asignarOperaciones_hmi", "preparacion_hmi", "calidad_hmi", "perdidas_hmi", "camara_hmi", "gestorDocumental_hmi",
                 "planificado_hmi", "mantenimiento_hmi", "herramientas_hmi", "cabezal_hmi", "cambioPlaca_hmi", "roturaHerramienta_hmi", "observaciones_hmi" })

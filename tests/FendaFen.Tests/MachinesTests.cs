@@ -19,9 +19,10 @@ namespace FendaFen.Tests
         static JsonObject Run(AppSession app, int id)
             => (JsonObject)app.Plant.Read(p => p["historicoOperaciones"].AsArray().First(h => (int)h["id"] == id));
 
+        // The kinds of the lathe's processes in the order they began.
         static int[] StatesOfLathe(AppSession app)
-            => app.Plant.Read(p => new JsonArray(p["historicoProcesos"].AsArray().Where(h => (int)h["idMaquina"] == 1).Select(h => h["idProcesos_Tipo"].DeepClone()).ToArray()))
-                .AsArray().Select(t => (int)t).ToArray();
+            => app.Plant.Read(p => new JsonArray(p["historicoProcesos"].AsArray().Where(h => (int)h["idMaquina"] == 1)
+                .OrderBy(h => (string)h["inicio"], System.StringComparer.Ordinal).Select(h => h["idProcesos_Tipo"].DeepClone()).ToArray())).AsArray().Select(t => (int)t).ToArray();
 
         [Fact]
         public void The_machine_page_shows_the_operation_state_counts_and_times_of_the_machine()
@@ -85,7 +86,7 @@ namespace FendaFen.Tests
             Assert.Equal(LangFile.SeguroQuitarPrep, app.Alert?.Message);
             app.Do("answer Aceptar");
             Assert.Contains("\"Parada\"", app.ScreenWhen(s => s.Contains("\"Parada\"")));
-            Assert.Equal(new[] { 1, 3, 2 }, StatesOfLathe(app).Skip(3).ToArray());
+            Assert.Equal(new[] { 1, 3, 2 }, StatesOfLathe(app).TakeLast(3).ToArray());
         }
 
         [Fact]
@@ -119,7 +120,7 @@ namespace FendaFen.Tests
             Assert.Equal(2, StatesOfLathe(app).Last());
             app.Do("tap Reanudar");
             app.ScreenWhen(s => s.Contains("\"Ejecucion\""));
-            Assert.Equal(new[] { 1, 2, 1 }, StatesOfLathe(app).Skip(3).ToArray());
+            Assert.Equal(new[] { 1, 2, 1 }, StatesOfLathe(app).TakeLast(3).ToArray());
         }
 
         [Fact]
