@@ -112,17 +112,16 @@ namespace FendaFen.Server
             })));
             app.MapPost("/XamarinApp/finalizarAsignacionOffline", (JsonObject body) =>
             {
-                bool hecho = false;
+                // The process named (idHistoricoProcesos, or idProceso with the pieces) ends; its run ends with the pieces given.
                 plant.Write(p =>
                 {
-                    var proceso = p.List("historicoProcesos").FirstOrDefault(h => (int)h["id"] == int.Parse((string)body["idHistoricoProcesos"]) && h["fin"] == null);
+                    int id = OperacionesData.Int(body["idHistoricoProcesos"] ?? body["idProceso"]);
+                    var proceso = p.List("historicoProcesos").FirstOrDefault(h => (int)h["id"] == id && h["fin"] == null);
                     if (proceso == null) return;
-                    var ahora = Plant.Date(System.DateTime.Now);
-                    proceso["fin"] = ahora;
-                    foreach (var run in p.List("historicoOperaciones").Where(o => (int)o["id"] == (int)proceso["idHistoricoOperaciones"] && o["fin"] == null)) run["fin"] = ahora;
-                    hecho = true;
+                    proceso["fin"] = Plant.Date(System.DateTime.Now);
+                    if (OperacionesData.Int(body["idHistoricoOperaciones"]) <= 0) body["idHistoricoOperaciones"] = proceso["idHistoricoOperaciones"]?.DeepClone();
                 });
-                return hecho ? Results.Ok() : Results.NotFound();
+                return Perdidas.Imputar(plant, body, true);
             });
             // A3 HMI and installations
             // A4 planning and operations
@@ -157,8 +156,6 @@ namespace FendaFen.Server
                 });
                 return Json(JsonValue.Create(id));
             });
-            // The offline station's run ends with its pieces.
-            app.MapPost("/XamarinApp/finalizarAsignacionOffline", (JsonObject body) => Perdidas.Imputar(plant, body, true));
             // A5 losses and stops
             // A stop entered by hand, justified with its loss: its id, or -1 when it does not end after it starts.
             app.MapPost("/XamarinApp/asignar_parada_justificada", (JsonObject body) =>
