@@ -1,7 +1,9 @@
 using System.IO;
 using System.Linq;
 using System.Text.Json.Nodes;
+using System.Threading;
 using FendaFen.Portable.Idiomas;
+using FendaFen.Server;
 
 namespace FendaFen.Tests
 {
@@ -23,6 +25,71 @@ namespace FendaFen.Tests
         static int[] StatesOfLathe(AppSession app)
             => app.Plant.Read(p => new JsonArray(p["historicoProcesos"].AsArray().Where(h => (int)h["idMaquina"] == 1)
                 .OrderBy(h => (string)h["inicio"], System.StringComparer.Ordinal).Select(h => h["idProcesos_Tipo"].DeepClone()).ToArray())).AsArray().Select(t => (int)t).ToArray();
+
+        static JsonObject Entry(JsonObject plant, string list, int id) => plant[list].AsArray().OfType<JsonObject>().First(e => (int)e["id"] == id);
+
+        static Xamarin.Forms.Page Top => Xamarin.Forms.Application.Current.MainPage.Navigation.ModalStack.Last();
+
+        [Fact]
+        public void The_machines_screen_follows_the_plant_on_its_ten_second_refresh()
+        {
+            using var app = new AppSession();
+            app.LogIn();
+            Assert.Contains("5. Impresora 05 | Apagada", app.StartShift(1));
+            // The printer starts running, as told by its controller.
+            app.Plant.Write(p =>
+            {
+                Entry(p, "historicoProcesos", 9)["fin"] = Plant.Date(System.DateTime.Now);
+                p["historicoProcesos"].AsArray().Add(new JsonObject { ["id"] = 200, ["idMaquina"] = 5, ["idHistoricoOperaciones"] = 0, ["idProcesos_Tipo"] = 1, ["inicio"] = Plant.Date(System.DateTime.Now), ["fin"] = null });
+            });
+            for (int i = 0; i < 3 && !app.Platform.Screen().Contains("5. Impresora 05 | Ejecucion"); i++) app.ScreenWhen(s => s.Contains("5. Impresora 05 | Ejecucion"));
+            Assert.Contains("5. Impresora 05 | Ejecucion", app.Platform.Screen());
+        }
+
+        [Fact]
+        public void With_redirigirDirectamenteHMI_an_operator_of_one_machine_goes_to_it_once_the_shift_starts_and_comes_back_to_it()
+        {
+            using var app = new AppSession(p =>
+            {
+                p["configuracion"]["redirigirDirectamenteHMI"] = true;
+                var ana = p["usuarios"].AsArray().OfType<JsonObject>().First(u => (string)u["NombreDeUsuario"] == "ana");
+                (ana["idMaquinas"], ana["permisoMaquinas"]) = ("1", "2");
+            });
+            app.LogIn();
+            // The shift's hours show by themselves for the one machine.
+            app.ScreenWhen(s => s.Contains("Aceptar Turno") && s.Contains("comboFechaFin") && s.Contains("1. "));
+            Thread.Sleep(500);
+            app.Do("tap Aceptar Turno");
+            app.ScreenWhen(s => app.Alert?.Title == LangFile.Nota);
+            app.Do("answer " + LangFile.Ignorar);
+            Assert.Contains("Talleres Norte", app.ScreenWhen(s => s.StartsWith("== Maquina ") && s.Contains("Talleres Norte")));
+            var pagina = Top;
+
+            app.Do("tap " + LangFile.Maquinas);
+            app.ScreenWhen(s => Top != pagina && s.StartsWith("== Maquina ") && s.Contains("Talleres Norte"));
+            Assert.NotSame(pagina, Top);
+            Assert.IsType<FendaFen.Portable.Maquina>(Top);
+        }
+
+        [Fact]
+        public void A_kind_without_its_own_pages_opens_the_machine_page_and_so_does_a_taken_machine_the_operator_worked_on_lately()
+        {
+            using var app = new AppSession(p =>
+            {
+                Entry(p, "maquinas", 4)["tipo_maquina"] = 6;
+                p["fichajes"].AsArray().Add(new JsonObject { ["id"] = 200, ["idMaquina"] = 2, ["numOperario"] = 101, ["inicio"] = "2020-01-01T06:00:00", ["fin"] = Plant.Date(System.DateTime.Now.AddHours(-2)) });
+            });
+            app.LogIn();
+            app.StartShift(1);
+
+            // Luis's shift is open on the injection machine; Ana signed out of it two hours ago.
+            Assert.StartsWith("== Maquina ", app.OpenMachine(2));
+            Assert.Contains("\"Luis Martin\"", app.ScreenWhen(s => s.Contains("Inyectora 02") && s.Contains("Luis Martin")));
+            app.Do("tap " + LangFile.Maquinas);
+            app.ScreenWhen(s => s.StartsWith("== Maquinas") && s.Contains("1. "));
+            Assert.StartsWith("== Maquina ", app.OpenMachine(4));
+            Assert.Contains("\"Extrusora 04\"", app.ScreenWhen(s => s.Contains("Extrusora 04")));
+        }
 
         [Fact]
         public void The_machine_page_shows_the_operation_state_counts_and_times_of_the_machine()
@@ -160,6 +227,27 @@ namespace FendaFen.Tests
             app.Do("pick MaquinaslistView 7");
 
             Assert.StartsWith("== MaquinaOffline\n", app.ScreenWhen(s => s.StartsWith("== MaquinaOffline\n")));
+        }
+
+        [Fact]
+        public void Ending_the_operation_of_the_offline_station_ends_its_process_and_run_and_leaves_the_station_free()
+        {
+            using var app = new AppSession();
+            app.LogIn();
+            app.StartShift(1);
+            app.Do("pick MaquinaslistView 7");
+            app.ScreenWhen(s => s.StartsWith("== MaquinaOffline\n") && s.Contains("\"Montaje de brida\""));
+
+            app.Do("tap " + LangFile.TerminarOperacion);
+            app.ScreenWhen(s => s.StartsWith("== FinalizarPararOperacion"));
+            app.Do("tap " + LangFile.Finalizar, "answer " + LangFile.Aceptar, "answer " + LangFile.Cancelar);
+
+            string screen = app.ScreenWhen(s => s.StartsWith("== MaquinaOffline\n") && s.Contains("LabelOF                  Label                  \"-\""));
+            Assert.Contains("LabelOperacion           Label                  \"-\"", screen);
+            Assert.NotNull(app.Plant.Read(p => Entry(p, "historicoProcesos", 11))["fin"]);
+            var run = app.Plant.Read(p => Entry(p, "historicoOperaciones", 5));
+            Assert.NotNull(run["fin"]);
+            Assert.True((bool)run["terminado"]);
         }
 
         [Fact]
