@@ -251,6 +251,35 @@ namespace FendaFen.Tests
         }
 
         [Fact]
+        public void Closing_the_session_where_operations_stop_lists_the_open_ones_to_end_or_stop_and_then_goes_to_the_login()
+        {
+            using var app = new AppSession(p => (p["configuracion"]["cerrarSesionDirecto"], p["configuracion"]["cerrarSesion_pararOperacion"]) = (true, true));
+            app.LogIn();
+            app.StartShift(1, 3);
+            app.Do("tap CerrarSesion_Menu_button");
+            app.ScreenWhen(s => s.StartsWith("== CerrarSesionMaquinas") && s.Contains("2. "));
+            app.Do("tap CerrarSesion_Aceptar");
+            app.ScreenWhen(s => app.Alert?.Message == LangFile.AvisoOperacionEnCursoPerdidas);
+            app.Do("answer " + LangFile.Aceptar);
+
+            string screen = app.ScreenWhen(s => s.StartsWith("== OperacionesAbiertasLista") && s.Contains("2. "));
+            Assert.Contains("1. Torno CNC 01 | Torneado exterior", screen);
+            Assert.Contains("2. Horno de induccion 03 | Temple por induccion", screen);
+            app.Do("pick operacionesAbiertasLista 1");
+            app.ScreenWhen(s => s.StartsWith("== FinalizarPararOperacion") && s.Contains("\"12/50\""));
+            app.Do("set ntry_PiezasTerminadas 3", "tap " + LangFile.Finalizar, "answer " + LangFile.Aceptar, "answer " + LangFile.Aceptar);
+            screen = app.ScreenWhen(s => s.StartsWith("== OperacionesAbiertasLista") && s.Contains("1. ") && !s.Contains("2. "));
+            Assert.Contains("1. Horno de induccion 03 | Temple por induccion", screen);
+            app.Do("pick operacionesAbiertasLista 1");
+            app.ScreenWhen(s => s.StartsWith("== FinalizarPararOperacion") && s.Contains("\"6/20\""));
+            app.Do("tap " + LangFile.Parar, "answer " + LangFile.Aceptar);
+
+            Assert.StartsWith("== Login", app.ScreenWhen(s => s.StartsWith("== Login")));
+            Assert.Equal((15, true), ((int)Run(app, 1)["hechas"], (bool)Run(app, 1)["terminado"]));
+            Assert.True((bool)Run(app, 3)["parado"]);
+        }
+
+        [Fact]
         public void The_supervisor_deactivates_the_machines_of_this_device()
         {
             using var app = new AppSession();

@@ -230,6 +230,11 @@ namespace FendaFen.Portable.ViewModels.CerrarSesion
 
                 //Actualizamos los turnos
                 GlobalObject.Turnos.UpdateFichajes(null);
+                if (_PararOperacion && tieneOperacionesAbiertas.Count > 0)
+                {
+                    await Application.Current.MainPage.Navigation.PushModalAsync(new OperacionesAbiertasLista(tieneOperacionesAbiertas, true));
+                    return;
+                }
                 GlobalObject.Maquinas.CerrarSesionTotal();
             }
             #endregion
