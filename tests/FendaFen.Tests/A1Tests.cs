@@ -45,6 +45,7 @@ namespace FendaFen.Tests
             app.Do($"pick MaquinaslogueableslistView {row} Comenzar turno");
             app.ScreenWhen(s => s.Contains("Aceptar Turno"));
             app.Do("tap Aceptar Turno");
+            app.ScreenWhen(s => !s.Contains("PopUpCargaStack") && Row(s, row)?.EndsWith(LangFile.TerminarTurno) == true);
         }
 
         [Fact]
@@ -92,13 +93,12 @@ namespace FendaFen.Tests
             app.Plant.Write(p => p["notas"].AsArray().Add(new JsonObject { ["id"] = 9, ["idMaquina"] = 3, ["fecha"] = "2026-01-01T08:00:00", ["texto"] = "Cambiar el inductor", ["abierto"] = true }));
             app.LogIn();
             StartOnTurnos(app, 3);
-            app.ScreenWhen(_ => app.Alert != null);
             Assert.Equal("Cambiar el inductor", app.Alert?.Message);
             app.Do("answer " + LangFile.MarcarLeido);
             Assert.False((bool)Eventually(() => List(app, "notas").Single(n => (int)n["id"] == 9), n => !(bool)n["abierto"])["abierto"]);
 
             app.Do("pick MaquinaslogueableslistView 3 " + LangFile.TerminarTurno);
-            string screen = app.ScreenWhen(s => Row(s, 3) == "Horno de induccion 03 | " + LangFile.ComenzarTurno);
+            string screen = app.ScreenWhen(s => !s.Contains("PopUpCargaStack") && Row(s, 3) == "Horno de induccion 03 | " + LangFile.ComenzarTurno);
             Assert.Equal("Horno de induccion 03 | " + LangFile.ComenzarTurno, Row(screen, 3));
             Assert.NotNull(Fichaje(app, 3, 101)["fin"]);
         }
@@ -115,7 +115,7 @@ namespace FendaFen.Tests
             Assert.Equal($"{LangFile.Abierto} {LangFile.Por} Luis Martin {LangFile.CerrarAOtro}", app.Alert?.Message);
 
             app.Do("answer " + LangFile.Si);
-            string screen = app.ScreenWhen(s => Row(s, 2) == "Inyectora 02 | " + LangFile.TerminarTurno);
+            string screen = app.ScreenWhen(s => !s.Contains("PopUpCargaStack") && Row(s, 2) == "Inyectora 02 | " + LangFile.TerminarTurno);
             Assert.Equal("Inyectora 02 | " + LangFile.TerminarTurno, Row(screen, 2));
             Assert.NotNull(Fichaje(app, 2, 102)["fin"]);
             Assert.Null(Fichaje(app, 2, 101)["fin"]);
@@ -128,7 +128,6 @@ namespace FendaFen.Tests
             app.Plant.Write(p => p["configuracion"]["cerrarSesion_ensennarOperaciones"] = true);
             app.LogIn();
             StartOnTurnos(app, 3);
-            app.ScreenWhen(s => Row(s, 3) == "Horno de induccion 03 | " + LangFile.TerminarTurno);
             app.Do("pick MaquinaslogueableslistView 3 " + LangFile.TerminarTurno);
             app.ScreenWhen(_ => app.Alert != null);
             Assert.Equal(LangFile.AvisoOperaciones, app.Alert?.Message);
@@ -146,7 +145,7 @@ namespace FendaFen.Tests
             {
                 app.LogIn();
                 app.Do("pick MaquinaslogueableslistView 7 Comenzar turno");
-                string screen = app.ScreenWhen(s => s.Contains("Aceptar Turno"));
+                string screen = app.ScreenWhen(s => Rows(s, "comboFechaFin").Length > 0);
                 var inicio = Rows(screen, "comboFechaIni");
                 app.Do($"set comboFechaIni {inicio[inicio.Length - 2]}", $"set comboFechaFin {Rows(screen, "comboFechaFin")[0]}", "tap Aceptar Turno");
 

@@ -72,7 +72,7 @@ namespace FendaFen.Tests
                 Do($"pick MaquinaslogueableslistView {row} Comenzar turno");
                 ScreenWhen(s => s.Contains("Aceptar Turno"));
                 Do("tap Aceptar Turno");
-                ScreenWhen(s => s.Split('\n').Any(l => l.StartsWith($"      {row}. ") && l.EndsWith(LangFile.TerminarTurno)));
+                ScreenWhen(s => !s.Contains("PopUpCargaStack") && s.Split('\n').Any(l => l.StartsWith($"      {row}. ") && l.EndsWith(LangFile.TerminarTurno)));
                 while (Alert?.Title == LangFile.Nota) Do("answer " + LangFile.Ignorar);
             }
             Do("tap Aceptar");

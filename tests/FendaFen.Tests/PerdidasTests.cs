@@ -24,7 +24,8 @@ namespace FendaFen.Tests
             app.Do($"pick MaquinaslogueableslistView {row} Comenzar turno");
             app.ScreenWhen(s => s.Contains("Aceptar Turno"));
             app.Do("tap Aceptar Turno");
-            app.ScreenWhen(s => s.Contains($"{row}. ") && s.Contains("Terminar turno"));
+            app.ScreenWhen(s => s.Contains($"{row}. ") && s.Contains("Terminar turno") && !s.Contains("PopUpCargaStack"));
+            if (app.Alert?.Title == LangFile.Nota) app.Do("answer " + LangFile.Ignorar);
             app.Do($"pick MaquinaslogueableslistView {row} Terminar turno");
             app.ScreenWhen(s => app.Alert != null);
         }
@@ -206,8 +207,8 @@ namespace FendaFen.Tests
             app.Do("pick MaquinaslogueableslistView 1 Comenzar turno");
             app.ScreenWhen(s => s.Contains("Aceptar Turno"));
             app.Do("tap Aceptar Turno");
-            app.ScreenWhen(s => s.Contains("1. Torno CNC 01 | Terminar turno"));
-            app.Do("pick MaquinaslogueableslistView 1 Terminar turno");
+            app.ScreenWhen(s => s.Contains("1. Torno CNC 01 | Terminar turno") && !s.Contains("PopUpCargaStack"));
+            app.Do("answer " + LangFile.Ignorar, "pick MaquinaslogueableslistView 1 Terminar turno");
 
             string screen = app.ScreenWhen(s => s.Contains("1. Torno CNC 01 | Comenzar turno"));
             Assert.Contains("1. Torno CNC 01 | Comenzar turno", screen);
