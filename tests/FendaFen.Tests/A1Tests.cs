@@ -176,7 +176,8 @@ namespace FendaFen.Tests
             app.LogIn();
             app.StartShift(1);
             app.Do("tap CerrarSesion_Menu_button", "answer " + LangFile.CambiarUsuario);
-            app.ScreenWhen(s => s.StartsWith("== CambioUsuario") && s.Contains("2. "));
+            string screen = app.ScreenWhen(s => s.StartsWith("== CambioUsuario") && s.Contains("2. "));
+            Assert.Equal(new[] { "Ana Garcia Ruiz", "Marta Lopez Gil" }, Rows(screen, "OperarioslistView"));
             app.Do("pick OperarioslistView 2 Marta Lopez Gil", "set ntry_Pass marta", "tap Aceptar");
             Assert.Equal(LangFile.ErrorDatos, app.Alert?.Message);
             Assert.Equal("Torno CNC 01 | " + LangFile.TerminarTurno, Row(app.ScreenWhen(s => s.StartsWith("== Turnos") && s.Contains("1. ")), 1));
@@ -186,23 +187,26 @@ namespace FendaFen.Tests
             app.Do("tap CerrarSesion_Menu_button", "answer " + LangFile.CambiarUsuario);
             app.ScreenWhen(s => s.StartsWith("== CambioUsuario") && s.Contains("2. "));
             app.Do("pick OperarioslistView 2 Marta Lopez Gil", "set ntry_Pass marta123", "tap Aceptar");
-            string screen = app.ScreenWhen(s => s.StartsWith("== Turnos") && s.Contains("1. ") && !s.Contains(LangFile.TerminarTurno));
+            screen = app.ScreenWhen(s => s.StartsWith("== Turnos") && s.Contains("1. ") && !s.Contains(LangFile.TerminarTurno));
             Assert.Equal("Torno CNC 01 | Turno ocupado por Ana Garcia", Row(screen, 1));
         }
 
         [Fact]
-        public void Changing_user_offers_the_plants_operators()
+        public void The_operators_of_the_machine_are_offered_and_a_double_tap_assigns_one_to_the_losses_chosen()
         {
-            using var app = new AppSession();
-            app.Plant.Write(p => p["usuarios"].AsArray().Add(new JsonObject { ["Id"] = 4, ["IdDb"] = 1, ["NombreDeUsuario"] = "pedro", ["Nombre"] = "Pedro",
-                ["Apellido1"] = "Ruiz", ["Apellido2"] = "Vega", ["Usuarios_TiposId"] = "2", ["numOperario"] = 104 }));
+            using var app = new AppSession(p => p["usuarios"].AsArray().Add(new JsonObject { ["Id"] = 4, ["IdDb"] = 1, ["NombreDeUsuario"] = "pedro",
+                ["Nombre"] = "Pedro", ["Apellido1"] = "Ruiz", ["Apellido2"] = "Vega", ["Usuarios_TiposId"] = "2", ["numOperario"] = 104, ["idMaquinas"] = "1", ["permisoMaquinas"] = "2" }));
             app.LogIn();
-            app.Do("tap Aceptar");
-            app.ScreenWhen(s => s.StartsWith("== Maquinas"));
-            app.Do("tap CerrarSesion_Menu_button", "answer " + LangFile.CambiarUsuario);
+            app.StartShift(1);
+            app.OpenMachine(1);
+            app.Do("tap " + LangFile.Perdidas);
+            app.ScreenWhen(s => s.StartsWith("== Perdidas") && s.Contains("2. "));
+            app.Do("pick gridPerdidas 2", "tap Validador_AsignarOperario");
 
-            string screen = app.ScreenWhen(s => s.StartsWith("== CambioUsuario") && s.Contains("3. "));
-            Assert.Equal(new[] { "Ana Garcia Ruiz", "Marta Lopez Gil", "Pedro Ruiz Vega" }, Rows(screen, "OperarioslistView"));
+            string screen = app.ScreenWhen(s => s.StartsWith("== AsignarOperario") && s.Contains("3. "));
+            Assert.Equal(new[] { "101 | Ana Garcia Ruiz | ana", "103 | Marta Lopez Gil | marta", "104 | Pedro Ruiz Vega | pedro" }, Rows(screen, "gridUsuarios"));
+            app.Do("double gridUsuarios 3");
+            Assert.Equal(104, (int?)Eventually(() => List(app, "historicoProcesos").Single(h => (int)h["id"] == 3), h => h["numOperario"] != null)["numOperario"]);
         }
 
         [Fact]
