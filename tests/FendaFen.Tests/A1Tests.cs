@@ -33,7 +33,7 @@ namespace FendaFen.Tests
         // Another server of this machine, with its own plant (changed before the app reaches it).
         static WebApplication OtherServer(string variable, Action<JsonObject> change)
         {
-            var server = PlantServer.Create(new[] { "--urls", "http://127.0.0.1:0", "--Logging:LogLevel:Default=Warning" });
+            var server = PlantServer.Create(new[] { "--urls", "http://127.0.0.1:0", "--Logging:LogLevel:Default=Warning", "--hostBuilder:reloadConfigOnChange=false" });
             ((Plant)server.Services.GetService(typeof(Plant))).Write(change);
             server.StartAsync().GetAwaiter().GetResult();
             Environment.SetEnvironmentVariable(variable, server.Urls.First().TrimEnd('/') + "/");
