@@ -13,7 +13,22 @@ namespace FendaFen.Server
     {
         public static void Map(WebApplication app, Plant plant)
         {
-            // A3 HMI and installations
+            // A3 HMI and installations: the pieces made, scrapped and set apart that were assigned to the processes sent
+            // (idsHP "3,4"), each with its process's span.
+            app.MapPost("/Bonos/getCantidadesByIdHo", (JsonObject body) => Json(plant.Read(p =>
+            {
+                var ids = ((string)body["idsHP"] ?? "").Split(',', ';').Where(i => i.Length > 0).Select(int.Parse).ToList();
+                return new JsonArray(p.List("cantidadesProcesos").Where(c => ids.Contains((int)c["idHistoricoProcesos"])).Select(c =>
+                {
+                    var cantidad = (JsonObject)c.DeepClone();
+                    var proceso = p.List("historicoProcesos").First(h => (int)h["id"] == (int)c["idHistoricoProcesos"]);
+                    cantidad["fechaini"] = proceso["inicio"]?.DeepClone();
+                    cantidad["fechafin"] = (string)proceso["fin"] ?? Plant.Date(DateTime.Now);
+                    cantidad["nombreMaquina"] = p.Maquina((int)c["idMaquina"])["nombre"]?.DeepClone();
+                    cantidad["nombreOperario"] = p.NombreOperario((int)c["idOperario"]);
+                    return (JsonNode)cantidad;
+                }).ToArray());
+            })));
             // A5 losses and stops
             // The processes of the machines asked (idsMaquina "1,2"; "-1" every machine) since the date sent, and those
             // still to justify.

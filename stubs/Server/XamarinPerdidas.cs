@@ -14,7 +14,33 @@ namespace FendaFen.Server
         {
             // A1 start, session and settings
             // A2 machines
-            // A3 HMI and installations
+            // A3 HMI and installations: the quantities of the processes as the user left them (new ones go to the first
+            // process sent), and the run's pieces made and scrapped change by as much.
+            app.MapPost("/XamarinPerdidas/Update_HMI_CantidadesPiezasAsignadas", (JsonObject body) =>
+            {
+                plant.Write(p =>
+                {
+                    var cantidades = p["cantidadesProcesos"].AsArray();
+                    foreach (var fila in body["listaHMICantidades"].AsArray().OfType<JsonObject>())
+                    {
+                        var guardada = cantidades.OfType<JsonObject>().FirstOrDefault(c => (int)c["id"] == (int)fila["id"]);
+                        var nueva = (bool)fila["eliminar"] ? null : new JsonObject
+                        {
+                            ["id"] = (int?)guardada?["id"] ?? Plant.NextId(cantidades), ["idMaquina"] = fila["idMaquina"]?.DeepClone(), ["idOperario"] = fila["idOperario"]?.DeepClone(),
+                            ["idHistoricoProcesos"] = (int?)guardada?["idHistoricoProcesos"] ?? int.Parse(((string)fila["idsHP"]).Split(',')[0]),
+                            ["idHistorico_operaciones"] = fila["idHistorico_operaciones"]?.DeepClone(), ["fecha"] = Plant.Date(DateTime.Parse((string)fila["fecha"])),
+                            ["cantidadTerminada"] = fila["cantidadTerminada"]?.DeepClone(), ["cantidadAchatarrada"] = fila["cantidadAchatarrada"]?.DeepClone(),
+                            ["cantidadApartada"] = fila["cantidadApartada"]?.DeepClone(),
+                        };
+                        var historico = p.List("historicoOperaciones").FirstOrDefault(h => (int)h["id"] == (int)(guardada ?? fila)["idHistorico_operaciones"]);
+                        foreach (var (campo, cantidad) in new[] { ("hechas", "cantidadTerminada"), ("achatarradas", "cantidadAchatarrada") })
+                            if (historico != null) historico[campo] = (int)historico[campo] + ((int?)nueva?[cantidad] ?? 0) - ((int?)guardada?[cantidad] ?? 0);
+                        if (guardada != null) cantidades.Remove(guardada);
+                        if (nueva != null) cantidades.Add(nueva);
+                    }
+                });
+                return Results.Ok();
+            });
             // A4 planning and operations
             // A5 losses and stops
             // The machine's loss types: groups, their parents and the types.

@@ -1,3 +1,4 @@
+using FendaFen.Portable.Idiomas;
 using System.Linq;
 using System.Text.Json.Nodes;
 
@@ -72,7 +73,7 @@ namespace FendaFen.Tests
             Assert.Contains("3. 3 | 00:02:11 | 2", screen);
 
             app.Do("tap Parámetros");
-            app.ScreenWhen(s => s.Contains("Potencia de consigna"));
+            app.ScreenWhen(s => s.Contains("listaParametros"));
             app.Do("type listaParametros 1 2", "type listaParametros 1 2o0");
             Assert.Contains("1. Fecha | Potencia de consigna (kW) | 2o0 | Validado", app.Platform.Screen());
             app.Do("type listaParametros 1 200", "pick listaParametros 1 Validar");
@@ -127,6 +128,28 @@ namespace FendaFen.Tests
             screen = app.ScreenWhen(s => s.Contains("Temperatura agua"));
             Assert.StartsWith("== InstalacionesSinProceso", screen);
             Assert.Contains("2. Temperatura agua | 62.5", screen);
+        }
+
+        [Fact]
+        public void The_quantities_of_a_process_are_edited_from_the_losses_page_and_a_quantity_that_is_no_number_is_refused()
+        {
+            using var app = OnMachinesScreen(shifts: 1);
+            app.OpenMachine(1);
+            string screen = "";
+            foreach (var (typed, terminadas, hechas) in new[] { ("abc", 4, 12), ("6", 6, 14) })
+            {
+                app.Do("tap Pérdidas");
+                app.ScreenWhen(s => s.StartsWith("== Perdidas") && s.Contains("1.  | Ejecucion"));
+                app.Do("pick gridPerdidas 1", "tap Editar_Cantidades");
+                screen = app.ScreenWhen(s => s.StartsWith("== EditarHMICantidades") && s.Contains("Torno CNC 01"));
+                Assert.Contains("| Torno CNC 01 | Ana Garcia | 4 | 0 | 0", screen);
+                app.Do("type gridHMICantidades 1 " + typed, "tap Guardar");
+                Assert.Equal(LangFile.OperacionCorrecta, app.Alert?.Title);
+                app.Do("answer " + LangFile.Aceptar, "back");
+                app.ScreenWhen(s => s.StartsWith("== Maquina"));
+                Assert.Equal(terminadas, (int)Entry(app, "cantidadesProcesos", 2)["cantidadTerminada"]);
+                Assert.Equal(hechas, (int)Entry(app, "historicoOperaciones", 1)["hechas"]);
+            }
         }
     }
 }
