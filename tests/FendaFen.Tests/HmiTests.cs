@@ -86,6 +86,29 @@ namespace FendaFen.Tests
         }
 
         [Fact]
+        public void The_oven_HMI_opens_from_the_shift_screen_when_the_plant_sends_an_operator_with_one_machine_straight_to_it()
+        {
+            using var app = new AppSession();
+            app.Plant.Write(p =>
+            {
+                p["configuracion"]["redirigirDirectamenteHMI"] = true;
+                (p["usuarios"][0]["idMaquinas"], p["usuarios"][0]["permisoMaquinas"]) = ("3", "2");
+                var maquinas = p["maquinas"].AsArray();
+                var horno = maquinas[2];
+                maquinas.Remove(horno);
+                maquinas.Insert(0, horno);
+            });
+            app.LogIn();
+            app.Do("tap Aceptar");
+
+            string screen = app.ScreenWhen(s => s.StartsWith("== HMIHornos") && s.Contains("OF-24003"));
+            Assert.StartsWith("== HMIHornos", screen);
+            Assert.Contains("LabelOperacion           Label                  \"TEMPLE BA-300\"", screen);
+            Assert.Contains("LabelPieza               Label                  \"Brida de acero\"", screen);
+            Assert.Contains("LabelOperario            Label                  \"Ana Garcia\"", screen);
+        }
+
+        [Fact]
         public void The_injection_moulding_HMI_shows_the_mould_and_the_work_order_of_luis_shift()
         {
             using var app = OnMachinesScreen();
