@@ -95,6 +95,7 @@ namespace FendaFen.Tests
         {
             Platform.Dispose();
             server.StopAsync().GetAwaiter().GetResult();
+            server.DisposeAsync().AsTask().GetAwaiter().GetResult();   // its file watchers too (a system allows few)
         }
     }
 }
