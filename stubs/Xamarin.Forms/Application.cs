@@ -198,6 +198,14 @@ namespace Xamarin.Forms
         public static void Unsubscribe<TSender>(object subscriber, string message) where TSender : class
             => Instance.Unsubscribe<TSender>(subscriber, message);
 
+        // Every subscription dropped (Xamarin.Forms keeps this for its own tests): the test sessions start one app after
+        // another in one process, and a new app hears none of the pages of the one before.
+        public static void ClearSubscribers()
+        {
+            var center = (MessagingCenter)Instance;
+            lock (center.subscriptions) center.subscriptions.Clear();
+        }
+
         void IMessagingCenter.Send<TSender, TArgs>(TSender sender, string message, TArgs args) => Deliver(message, typeof(TSender), typeof(TArgs), sender, args);
         void IMessagingCenter.Send<TSender>(TSender sender, string message) => Deliver(message, typeof(TSender), null, sender, null);
 

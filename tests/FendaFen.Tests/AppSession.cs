@@ -32,6 +32,7 @@ namespace FendaFen.Tests
             string address = server.Urls.First().TrimEnd('/') + "/";
             Environment.SetEnvironmentVariable("FENDAFEN_SERVIDOR", address);
             Environment.SetEnvironmentVariable("FENDAFEN_SERVIDOR2", address);
+            Xamarin.Forms.MessagingCenter.ClearSubscribers();
             Platform = new ConsolePlatform(Output);
             Platform.LoadApplication(() => new App());
         }
