@@ -6,7 +6,7 @@ using FendaFen.Portable.Idiomas;
 namespace FendaFen.Tests
 {
     // Losses and stops: the losses page, assigning a loss, multi-loss, unjustified losses, justifying a stop by hand.
-    // Torno CNC 01 has a stop of 20 minutes to justify (historicoProcesos 3) and one of 3, shorter than TiempoParada (16).
+    // Torno CNC 01 has a stop of 20 minutes to justify (historicoProcesos 3).
     public class PerdidasTests
     {
         // Starts the shift on Torno CNC 01, opens it and its losses page (the machine page's "Pérdidas").
@@ -29,13 +29,13 @@ namespace FendaFen.Tests
             return app.ScreenWhen(s => s.StartsWith("== Perdidas") && s.Contains("1. "));
         }
 
+        // (from the machines screen, its menu's "Turnos" shows the shift screen again)
         static void TerminarTurno(AppSession app, int row)
         {
             app.LogIn();
-            app.Do($"pick MaquinaslogueableslistView {row} Comenzar turno");
-            app.ScreenWhen(s => s.Contains("Aceptar Turno"));
-            app.Do("tap Aceptar Turno");
-            app.ScreenWhen(s => s.Contains($"{row}. ") && s.Contains("Terminar turno"));
+            app.StartShift(row);
+            app.Do("tap Turnos_Menu_button");
+            app.ScreenWhen(s => s.StartsWith("== Turnos") && s.Contains($"{row}. "));
             app.Do($"pick MaquinaslogueableslistView {row} Terminar turno");
             app.ScreenWhen(s => app.Alert != null);
         }
@@ -233,6 +233,34 @@ namespace FendaFen.Tests
         }
 
         [Fact]
+        public void Once_justified_a_machine_with_open_operations_goes_on_to_ending_them_where_the_plant_asks_it()
+        {
+            using var app = new AppSession(p =>
+            {
+                p["maquinas"][0]["justificar_paradas_app"] = true;
+                p["configuracion"]["cerrarSesion_ensennarOperaciones"] = true;
+                p["configuracion"]["cerrarSesion_pararOperacion"] = true;
+            });
+            TerminarTurno(app, 1);
+            app.Do("answer " + LangFile.Justificar);
+            app.ScreenWhen(s => s.StartsWith("== PerdidasSinJustificar") && s.Contains("1. "));
+            app.Do("pick PerdidasSinJustificarLista 1");
+            app.ScreenWhen(s => s.StartsWith("== Perdidas") && s.Contains("2. "));
+            app.Do("pick gridPerdidas 2", "tap Validador_AsignarPerdida");
+            app.ScreenWhen(s => s.Contains("1. Averias"));
+            app.Do("pick gridTipoPerdidas 1");
+            app.ScreenWhen(s => s.Contains("Averia electrica"));
+            app.Do("pick gridTipoPerdidas 2", "answer " + LangFile.Aceptar);
+            app.ScreenWhen(s => s.StartsWith("== Perdidas") && s.Contains("| Averia electrica |"));
+
+            app.Do("tap <");
+            app.ScreenWhen(s => app.Alert != null);
+            Assert.Equal(LangFile.AvisoOperaciones, app.Alert?.Message);
+            app.Do("answer " + LangFile.Si);
+            Assert.StartsWith("== FinalizarPararOperacion", app.ScreenWhen(s => s.StartsWith("== FinalizarPararOperacion")));
+        }
+
+        [Fact]
         public void Closing_the_session_where_stops_must_be_justified_opens_the_losses_page_which_keeps_the_user_while_some_remain()
         {
             using var app = new AppSession(p => p["maquinas"][0]["justificar_paradas_app"] = true);
@@ -255,15 +283,14 @@ namespace FendaFen.Tests
         {
             using var app = new AppSession(p => p["configuracion"]["TiempoParada"] = 30);
             app.LogIn();
-            app.Do("pick MaquinaslogueableslistView 1 Comenzar turno");
-            app.ScreenWhen(s => s.Contains("Aceptar Turno"));
-            app.Do("tap Aceptar Turno");
-            app.ScreenWhen(s => s.Contains("1. Torno CNC 01 | Terminar turno"));
+            app.StartShift(1);
+            app.Do("tap Turnos_Menu_button");
+            app.ScreenWhen(s => s.StartsWith("== Turnos") && s.Contains("1. Torno CNC 01 | Terminar turno"));
             app.Do("pick MaquinaslogueableslistView 1 Terminar turno");
 
             string screen = app.ScreenWhen(s => s.Contains("1. Torno CNC 01 | Comenzar turno"));
             Assert.Contains("1. Torno CNC 01 | Comenzar turno", screen);
-            Assert.Null(app.Platform.Pending);
+            Assert.Null(app.Alert);
             Assert.False((bool)Proceso(app, 3)["justificado"]);
         }
 
