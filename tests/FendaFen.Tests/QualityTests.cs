@@ -20,7 +20,7 @@ namespace FendaFen.Tests
         }
 
         static JsonObject[] Pieza(AppSession app, int historico, string pieza) => app.Plant.Read(p => Calidad.Array(Calidad.Registros(p)
-            .Where(v => (int)v["idHistorico_operaciones"] == historico && (string)v["frecuencia"] == pieza))).AsArray().OfType<JsonObject>().ToArray();
+            .Where(v => (int)v["idHistorico_operaciones"] == historico && (pieza == null || (string)v["frecuencia"] == pieza)))).AsArray().OfType<JsonObject>().ToArray();
 
         static void Configurar(AppSession app, string clave, JsonNode valor) => app.Plant.Write(p => p["configuracion"][clave] = valor);
 
@@ -36,7 +36,7 @@ namespace FendaFen.Tests
             Assert.Contains("\"Últimas validadas(5/50)\"", screen);
             Assert.Contains("1. Diametro exterior | 25 | 24.95 | 25.05", screen);
 
-            app.Do("fill RadList_ValoresPieza1 1 25.02", "fill RadList_ValoresPieza1 2 120.01", "pick RadList_ValoresPieza1 3 camaraicono.png",
+            app.Do("type RadList_ValoresPieza1 1 25.02", "type RadList_ValoresPieza1 2 120.01", "pick RadList_ValoresPieza1 3 Image",
                 "pick RadList_ValoresPieza1 3 Sí", "tap Validar");
             Assert.Equal(LangFile.deseaValidarValoresCalidad + " Pieza 10/50?", app.Alert?.Message);
             app.Do("answer Continuar");
@@ -61,7 +61,7 @@ namespace FendaFen.Tests
             using var app = new AppSession();
             Configurar(app, "Permitir_valorCalidadFueraLimites", permitir);
             OpenQuality(app, 1);
-            app.Do("fill RadList_ValoresPieza1 1 25.20", "fill RadList_ValoresPieza1 2 120.01", "pick RadList_ValoresPieza1 3 Sí", "tap Validar", "answer Continuar");
+            app.Do("type RadList_ValoresPieza1 1 25.20", "type RadList_ValoresPieza1 2 120.01", "pick RadList_ValoresPieza1 3 Sí", "tap Validar", "answer Continuar");
 
             string aviso = permitir ? LangFile.valoresFueraRango + LangFile.quiereContinuar : LangFile.valoresFueraRango;
             app.ScreenWhen(s => app.Alert?.Message == aviso);
@@ -89,7 +89,7 @@ namespace FendaFen.Tests
             string screen = app.ScreenWhen(s => s.Contains("Diametro exterior | 25 | 24.95 | 25.05 | - | 25.08"));
             Assert.StartsWith("== Calidad_UltimasValidadas", screen);
             Assert.Contains("\"Pieza seleccionada: Pieza 3/50\"", screen);
-            app.Do("fill RadList_ValoresPieza1 1 25.04", "tap Btn_Aceptar1");
+            app.Do("type RadList_ValoresPieza1 1 25.04", "tap Btn_Aceptar1");
             app.ScreenWhen(s => app.Alert?.Message == LangFile.ValoresCalidadGuardados);
 
             var diametro = Pieza(app, 1, "3").Single(v => (int)v["idOFs_Operaciones_Valor"] == 1);
@@ -112,13 +112,57 @@ namespace FendaFen.Tests
             Assert.Contains("3. 3/50 | 7,8,9 | 3 | 1 | Pieza 3/50 | False | True | False | Ana Garcia | 0/1 | 2/2 | 2/3", app.ScreenWhen(s => s.Contains("5. 5/50")));
             app.Do("pick #3 3");
             Assert.Contains("1. Diametro exterior | 25 | 24.95 | 25.05 | - | 25.08 | 25.08", app.ScreenWhen(s => s.Contains("Diametro exterior")));
-            app.Do("fill RadList_ValoresPieza1 1 25.03", "tap botonValidar", "answer Retocada a medida");
+            app.Do("type RadList_ValoresPieza1 1 25.03", "tap botonValidar", "answer Retocada a medida");
             app.ScreenWhen(s => app.Alert?.Message == LangFile.ValoresCalidadGuardados);
             app.Do("answer Aceptar");
 
             Assert.Contains("3. 3/50 | 7,8,9 | 3 | 1 | Pieza 3/50 | False | False | False | Ana Garcia | 1/1 | 2/2 | 3/3", app.ScreenWhen(s => s.Contains("Retocada a medida")));
             var diametro = Pieza(app, 1, "3").Single(v => (int)v["idOFs_Operaciones_Valor"] == 1);
             Assert.Equal(("25.03", 1, 2), ((string)diametro["medicionResponsable"], (int)diametro["validadaResponsable"], (int)diametro["idOperarioResponsable"]));
+        }
+
+        [Fact]
+        public void The_validator_turns_a_process_into_a_stop_with_its_loss_and_validates_it()
+        {
+            using var app = new AppSession();
+            app.LogIn();
+            app.StartShift(1);
+            app.OpenMachine(1);
+            app.Do("tap Btn_menu", "tap Validador");
+            string screen = app.ScreenWhen(s => s.Contains("4.  | Ejecución"));
+            Assert.Contains("2.  | Ejecución | OF-24001 | Eje de transmision | Eje | Torneado exterior |", screen);
+            Assert.Contains("1. Pieza fuera de cota", screen);
+
+            app.Do("pick gridValidador 2 CheckBox", "tap Tipo", "set comboTipo Parada", "set comboPerdidas Pieza fuera de cota");
+            app.Do("tap " + System.Text.RegularExpressions.Regex.Matches(app.Platform.Screen(), @"(#\d+) +RadButton +""Aceptar""").First().Groups[1].Value, "tap Validar");
+
+            Assert.Contains("2.  | parada | OF-24001 | Eje de transmision | Eje | Torneado exterior |", app.ScreenWhen(s => s.Contains("| parada |")));
+            app.ScreenWhen(s => (bool?)app.Plant.Read(p => p["historicoProcesos"][1]["validado"]) == true);
+            var proceso = app.Plant.Read(p => p["historicoProcesos"][1]);
+            Assert.Equal((2, 1, true), ((int)proceso["idProcesos_Tipo"], (int)proceso["idPerdida"], (bool)proceso["validado"]));
+        }
+
+        [Fact]
+        public void The_supervisor_measures_the_timed_characteristics_due_on_the_injection_machine()
+        {
+            using var app = new AppSession();
+            app.LogIn("luis", "luis123");
+            app.Do("tap Aceptar");
+            app.ScreenWhen(s => s.StartsWith("== Maquinas") && s.Contains("1. "));
+            app.OpenMachine(2);
+            app.ScreenWhen(s => s.Contains("\"Calidad\""));
+            app.Do("tap Calidad");
+            string screen = app.ScreenWhen(s => s.Contains("2. Rebabas"));
+            Assert.StartsWith("== CalidadTiempo", screen);
+            Assert.Contains("1. Peso | 48 | 47.5 | 48.5 | 2 | A", screen);
+            Assert.Equal(new[] { "1", "2", "3", "4", "5" }, Pieza(app, 2, null).Where(v => (int)v["idOFs_Operaciones_Valor"] == 4).Select(v => (string)v["frecuencia"]));
+
+            app.Do("type RadList_ValoresPieza1 1 48.1", "pick RadList_ValoresPieza1 2 Sí", "tap Btn_ValidarAnteriores", "answer Aceptar");
+            app.ScreenWhen(s => app.Alert?.Message == LangFile.ValoresCalidadGuardados);
+
+            var medidas = Pieza(app, 2, null).Where(v => (int)v["idOFs_Operaciones_Valor"] == 4).ToArray();
+            Assert.Equal(new[] { "48.1", "48.1", "48.1", "48.1", "48.1" }, medidas.Select(v => (string)v["valor"]));
+            Assert.All(medidas, v => Assert.True((bool)v["validada"]));
         }
     }
 }
