@@ -28,6 +28,16 @@ namespace FendaFen.Server
             // The time frequencies (minutes) of the operation's characteristics measured by time.
             app.MapGet("/XamarinCalidad/Get_Tiempo_Calidad/{idOperacion}", (int idOperacion) => Json(plant.Read(p => Calidad.Array(p.List("calidadCaracteristicas")
                 .Where(c => (int)c["idOperacion"] == idOperacion && (int?)c["tipoFrecuencia"] == 2).Select(c => (int)c["frecuenciaMinutos"]).Distinct().Select(m => JsonValue.Create(m))))));
+            // A serial piece: the characteristics on the run that made it on the machine, and every characteristic of its work
+            // order on the runs of the same piece.
+            app.MapGet("/XamarinCalidad/get_valores_calidad_seriado/{idOperacion}/{nSerie}/{idMaquina}", (int idOperacion, string nSerie, int idMaquina) => Json(plant.Read(p =>
+                Calidad.Array(p.List("calidadCaracteristicas").Where(c => (int)c["idOperacion"] == idOperacion).Select(c => Calidad.Valor(p, c, (int?)p.List("historicoOperaciones")
+                    .LastOrDefault(h => (int)h["idOperacion"] == idOperacion && (string)h["nSerie"] == nSerie && (int)h["idMaquina"] == idMaquina)?["id"] ?? 0))))));
+            app.MapGet("/XamarinCalidad/getTodosValoresCalidadSeriado/{idOperacion}/{nSerie}", (int idOperacion, string nSerie) => Json(plant.Read(p =>
+                Calidad.Array(Calidad.OperacionesOF(p, idOperacion).SelectMany(o => p.List("calidadCaracteristicas").Where(c => (int)c["idOperacion"] == (int)o["id"])
+                    .Select(c => Calidad.Valor(p, c, (int?)p.List("historicoOperaciones").LastOrDefault(h => (int)h["idOperacion"] == (int)o["id"] && (string)h["nSerie"] == nSerie)?["id"] ?? 0, idOperacion)))))));
+            app.MapGet("/XamarinCalidad/get_ultimas_validadas_seriado/{idMaquina}/{idHistoricoOperaciones}", (int idMaquina) => Json(plant.Read(p =>
+                Calidad.UltimasValidadas(p, h => (int)h["idMaquina"] == idMaquina && !string.IsNullOrEmpty((string)h["nSerie"])))));
             app.MapPost("/XamarinCalidad/Get_HistoricoValoresCalidad", (JsonObject r) => Json(plant.Read(p =>
                 Calidad.Array(Calidad.Registros(p).Where(v => (int)v["idHistorico_operaciones"] == (int)r["idHistoricoOperaciones"] && (int)v["idMaquina"] == (int)r["idMaquina"])))));
             app.MapGet("/XamarinCalidad/CargarTodosHistoricoValoresCalidad/{idOperacion}/{nSerie}", (int idOperacion, string nSerie) => Json(plant.Read(p =>

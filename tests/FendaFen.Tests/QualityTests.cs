@@ -16,7 +16,7 @@ namespace FendaFen.Tests
             app.OpenMachine(row);
             app.ScreenWhen(s => s.Contains("Calidad"));
             app.Do("tap Calidad");
-            return app.ScreenWhen(s => s.Contains("TabViewItem") && s.Contains("Validar\"") || app.Alert != null);
+            return app.ScreenWhen(s => s.Contains("Validar\"") || app.Alert != null);
         }
 
         static JsonObject[] Pieza(AppSession app, int historico, string pieza) => app.Plant.Read(p => Calidad.Array(Calidad.Registros(p)
@@ -163,6 +163,27 @@ namespace FendaFen.Tests
             var medidas = Pieza(app, 2, null).Where(v => (int)v["idOFs_Operaciones_Valor"] == 4).ToArray();
             Assert.Equal(new[] { "48.1", "48.1", "48.1", "48.1", "48.1" }, medidas.Select(v => (string)v["valor"]));
             Assert.All(medidas, v => Assert.True((bool)v["validada"]));
+        }
+
+        [Fact]
+        public void The_serial_piece_on_the_oven_is_measured_and_an_earlier_piece_reopens_from_the_last_validated()
+        {
+            using var app = new AppSession();
+            string screen = OpenQuality(app, 3);
+            screen = app.ScreenWhen(s => s.Contains("2. Profundidad de temple"));
+            Assert.StartsWith("== CalidadSeriado", screen);
+            Assert.Contains("\"Pieza BA-0007 N.Pieza: 3\"", screen);
+
+            app.Do("type RadList_ValoresPieza1 1 58.6", "type RadList_ValoresPieza1 2 2.2", "tap Validar", "answer Continuar");
+            app.ScreenWhen(s => app.Alert?.Message == LangFile.ValoresCalidadGuardados);
+            Assert.Equal(new[] { "58.6", "2.2" }, Pieza(app, 3, "3").OrderBy(v => (int)v["idOFs_Operaciones_Valor"]).Select(v => (string)v["valor"]));
+
+            app.Do("answer Aceptar", "tap Ver últimas validadas");
+            string grid = app.ScreenWhen(s => s.Contains("3. OF-24003"));
+            Assert.Contains("1. OF-24003 | Brida de acero | Brida |  | Temple por induccion | 3 | C-7781 |  | BA-0007 | Ana Garcia | 2/2", grid);
+            app.Do("pick gridUltimasValidadas 2", "tap " + System.Text.RegularExpressions.Regex.Matches(grid, @"(#\d+) +RadButton +""Aceptar""").Last().Groups[1].Value);
+            screen = app.ScreenWhen(s => s.Contains("BR-002") && s.Contains("| 1.9"));
+            Assert.Contains("1. Dureza superficial | 58 | 56 | 60 | Durometro HR-150 | 57.2", screen);
         }
     }
 }

@@ -509,6 +509,7 @@ namespace FendaFen.Portable.ViewModels.Calidad
         private void procesarListaValoresHistorico()
         {
             ValoresEditables = (listaHistoricoValores.Where(valor => valor.validada == true).Count() == 0);
+            asociarValoresUtillajes();
             procesarCotasHistorico();
         }
 
