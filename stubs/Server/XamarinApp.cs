@@ -120,6 +120,9 @@ namespace FendaFen.Server
             app.MapPost("/XamarinApp/finalizarAsignacionOffline", (JsonObject body) => Perdidas.Imputar(plant, body, true));
             // A5 losses and stops
             // A6 quality
+            // The runs of the machine with what they made and the quality values recorded on them, newest first.
+            app.MapGet("/XamarinApp/GetHistoricoProduccion/{idMaquina}/{idDb}", (int idMaquina) => Json(plant.Read(p => new JsonObject { ["data"] = Calidad.Array(p.List("historicoOperaciones")
+                .Where(h => (int)h["idMaquina"] == idMaquina).OrderByDescending(h => (string)h["inicio"]).Select(h => Calidad.Produccion(p, h))) })));
             app.MapGet("/XamarinApp/getNumValoresCalidad/{idOperacion}/{nSerie}", (int idOperacion) => Json(plant.Read(p => p.List("calidadCaracteristicas").Count(c => (int)c["idOperacion"] == idOperacion))));
             app.MapPost("/XamarinApp/getHistoricoCalidadPadre", (JsonObject r) => Json(plant.Read(p => Calidad.HistoricoPadre(p, r))));
             app.MapPost("/XamarinApp/getHistoricoCalidadPiezas", (JsonObject r) => Json(plant.Read(p => Calidad.HistoricoPiezas(p, r))));

@@ -409,6 +409,20 @@ namespace FendaFen.Server
             return creadas;
         }
 
+        // A run as the production history (CotasCalidad) reads it.
+        public static JsonObject Produccion(JsonObject p, JsonObject h)
+        {
+            var o = p.List("operaciones").First(x => (int)x["id"] == (int)h["idOperacion"]);
+            var valores = Registros(p).Where(v => (int)v["idHistorico_operaciones"] == (int)h["id"] && (bool?)v["validada"] == true).ToList();
+            return new JsonObject
+            {
+                ["id_operaciones_Tipos"] = o["idOperacion_Tipo"]?.DeepClone(), ["nombre"] = (string)p.List("ofs").First(f => (int)f["id"] == (int)o["idOF"])["numero"] + " - " + (string)o["nombre"],
+                ["cantidadTotal"] = (int)o["cantidad"], ["hechos"] = (int)h["hechas"], ["cantidad"] = (int)h["hechas"] - (int)h["achatarradas"], ["edicion"] = 0, ["lote"] = 0,
+                ["fechaIni"] = h["inicio"]?.DeepClone(), ["fechaFin"] = h["fin"]?.DeepClone() ?? Plant.Date(DateTime.Now), ["valor"] = valores.Count, ["valorFueraLimites"] = valores.Any(Mal),
+                ["observacion"] = valores.Select(v => (string)v["observacionResponsable"]).LastOrDefault(t => !string.IsNullOrEmpty(t)) ?? "", ["textoIncidencia"] = "", ["fotoOperario"] = "",
+            };
+        }
+
         // A picture the app uploads (multipart "file"): kept in the plant under a new name, which the answer gives.
         public static IResult Subir(Plant plant, HttpRequest request)
         {

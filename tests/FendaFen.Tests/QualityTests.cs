@@ -185,5 +185,27 @@ namespace FendaFen.Tests
             screen = app.ScreenWhen(s => s.Contains("BR-002") && s.Contains("| 1.9"));
             Assert.Contains("1. Dureza superficial | 58 | 56 | 60 | Durometro HR-150 | 57.2", screen);
         }
+
+        [Fact]
+        public void The_dimensions_page_lists_the_machine_runs_with_their_quality_and_opens_one()
+        {
+            using var app = new AppSession();
+            app.LogIn();
+            app.StartShift(1);
+            app.OpenMachine(1);
+            app.Do("tap HMI");
+            app.ScreenWhen(s => s.StartsWith("== HMI"));
+            app.Do("tap Cotas de calidad");
+            string screen = app.ScreenWhen(s => s.Contains("1. OF-24001"));
+            Assert.Contains("1. OF-24001 - Torneado exterior | 11 | 0 | 0 |", screen);
+            Assert.Contains("| Diametro alto, pieza retocada |", screen);
+
+            app.Do("pick gridHistoricoProduccion 1");
+            screen = app.ScreenWhen(s => s.StartsWith("== CotasCalidad2"));
+            Assert.Contains("\"OF-24001 - Torneado exterior\"", screen);
+            Assert.Contains("\"15\"", screen);
+            app.Do("tap Cancelar");
+            Assert.StartsWith("== CotasCalidad", app.ScreenWhen(s => !s.StartsWith("== CotasCalidad2")));
+        }
     }
 }

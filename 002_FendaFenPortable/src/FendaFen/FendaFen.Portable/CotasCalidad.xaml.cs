@@ -103,13 +103,13 @@ namespace FendaFen.Portable
             Drawer.IsOpen = false;
             CotasCalidad2 cotas2 = new CotasCalidad2(maquinaActual, selectedItem);
             NavigationPage.SetHasNavigationBar(cotas2, true);
-            Navigation.PushAsync(cotas2);
+            Navigation.PushModalAsync(cotas2);
         }
 
         public void Back(object sender, EventArgs args)
         {
             Device.BeginInvokeOnMainThread(async () => {
-                await Navigation.PopAsync().ConfigureAwait(true);
+                await Navigation.PopModalAsync().ConfigureAwait(true);
             });
         }
 

@@ -19,7 +19,7 @@ namespace FendaFen.Portable
 
         public void Back(object sender, EventArgs args)
         {
-            Navigation.PopAsync();
+            Navigation.PopModalAsync();
         }
     }
 }

@@ -258,7 +258,7 @@ namespace FendaFen.Portable
             Drawer.IsOpen = false;
             var report = new CotasCalidad(maquinaActual);
             Xamarin.Forms.NavigationPage.SetHasNavigationBar(report, true);
-            this.Navigation.PushAsync(report);
+            this.Navigation.PushModalAsync(report);
         }
 
         void Maquina_clicked(object sender, System.EventArgs e)
