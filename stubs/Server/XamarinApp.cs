@@ -120,6 +120,8 @@ namespace FendaFen.Server
             app.MapPost("/XamarinApp/finalizarAsignacionOffline", (JsonObject body) => Perdidas.Imputar(plant, body, true));
             // A5 losses and stops
             // A6 quality
+            app.MapPost("/XamarinApp/Get_ValoresCalidad", (JsonObject r) => Json(plant.Read(p => new JsonObject { ["data"] = Calidad.Array(p.List("calidadCaracteristicas")
+                .Where(c => (int)c["idOperacion"] == (int)r["idOperacion"]).Select(c => Calidad.Valor(p, c, (int)r["idHistoricoOperaciones"]))) })));
             // The runs of the machine with what they made and the quality values recorded on them, newest first.
             app.MapGet("/XamarinApp/GetHistoricoProduccion/{idMaquina}/{idDb}", (int idMaquina) => Json(plant.Read(p => new JsonObject { ["data"] = Calidad.Array(p.List("historicoOperaciones")
                 .Where(h => (int)h["idMaquina"] == idMaquina).OrderByDescending(h => (string)h["inicio"]).Select(h => Calidad.Produccion(p, h))) })));
