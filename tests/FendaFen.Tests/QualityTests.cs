@@ -207,5 +207,40 @@ namespace FendaFen.Tests
             app.Do("tap Cancelar");
             Assert.StartsWith("== CotasCalidad", app.ScreenWhen(s => !s.StartsWith("== CotasCalidad2")));
         }
+
+        [Fact]
+        public void When_the_plant_allows_it_the_operator_validates_every_piece_waiting_with_the_first_one()
+        {
+            using var app = new AppSession();
+            Configurar(app, "permitirValidarTodasCalidad", true);
+            string screen = OpenQuality(app, 1);
+            Assert.DoesNotContain("\"Pieza 15/50\"", screen);
+            app.Do("type RadList_ValoresPieza1 1 25.01", "type RadList_ValoresPieza1 2 120.02", "pick RadList_ValoresPieza1 3 Sí", "tap Validar todas", "answer Continuar");
+            app.ScreenWhen(s => app.Alert?.Message == LangFile.ValoresCalidadGuardados);
+
+            var diametros = app.Plant.Read(p => Calidad.Array(Calidad.Registros(p).Where(v => (int)v["idHistorico_operaciones"] == 1 && (int)v["idOFs_Operaciones_Valor"] == 1))).AsArray();
+            Assert.Equal(14, diametros.Count);
+            Assert.All(diametros.Skip(5), v => Assert.Equal(("25.01", true), ((string)v["valor"], (bool)v["validada"])));
+        }
+
+        [Theory]
+        [InlineData(false, "Pieza 10/50", "10,11,12,15")]
+        [InlineData(true, "Pieza 6/50", "6,7,8,9,10,15")]
+        public void Another_operator_measures_from_the_last_validated_piece_when_the_operation_resets_its_frequencies(bool resetear, string primera, string pendientes)
+        {
+            using var app = new AppSession();
+            app.Plant.Write(p =>
+            {
+                p["calidadConfiguracion"][0]["resetearFrecuencia"] = resetear;
+                foreach (var c in new[] { 1, 2, 3 })
+                    foreach (var pieza in new[] { "10", "15" })
+                        Calidad.Lista(p).Add(new JsonObject { ["id"] = 100 + c * 10 + pieza.Length + int.Parse(pieza), ["idMaquina"] = 1, ["idHistorico_operaciones"] = 1, ["idOFs_Operaciones_Valor"] = c,
+                            ["frecuencia"] = pieza, ["validada"] = false, ["idOperario"] = -1, ["idUtillajeNSerie"] = -1, ["fecha"] = "2026-01-01T00:00:00" });
+            });
+            OpenQuality(app, 1, "luis", "luis123");
+            Assert.Contains("TabViewItem            \"" + primera + "\"", app.ScreenWhen(s => s.Contains("\"" + primera + "\"")));
+            Assert.StartsWith(pendientes + ",20", string.Join(",", Calidad.Registros(app.Plant.Read(p => p).AsObject())
+                .Where(v => (int)v["idOFs_Operaciones_Valor"] == 1 && (bool?)v["validada"] != true).Select(v => int.Parse((string)v["frecuencia"])).OrderBy(n => n)));
+        }
     }
 }
