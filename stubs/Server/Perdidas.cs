@@ -1,4 +1,5 @@
 // The plant server's replacement: Perdidas/*.
+using System;
 using System.Linq;
 using System.Text.Json.Nodes;
 using Microsoft.AspNetCore.Builder;
@@ -52,8 +53,19 @@ namespace FendaFen.Server
                 if (string.IsNullOrEmpty(nSerie) && !string.IsNullOrEmpty(colada))
                     nSerie = (string)p.Lista("numerosSerie").FirstOrDefault(n => (int)n["idParte"] == (int)p.OF(operacion)["idParte"] && (string)n["colada"] == colada
                         && (string)n["lote"] == (lote ?? "") && !p.Runs(idOperacion).Any(h => (string)h["nSerie"] == (string)n["numeroSerie"] && OperacionesData.Bool(h["terminado"])))?["numeroSerie"];
-                run = p.Asignar(idMaquina, idOperacion, OperacionesData.Int(body["numoperario"]), OperacionesData.Int(body["idProcesoTipo"]), nSerie, colada, lote,
-                    body["asignacionMultiple"] is JsonArray multiple && multiple.Count > 0);
+                run = p.Asignar(idMaquina, idOperacion, OperacionesData.Int(body["numoperario"]), OperacionesData.Int(body["idProcesoTipo"]), nSerie, colada, lote);
+                // A multiple assignment: every operation of the list runs on the machine at once, with its share of the time.
+                var filas = body["asignacionMultiple"]?.AsArray().OfType<JsonObject>().Where(f => OperacionesData.Int(f["idOperacion"]) > 0).ToList();
+                if (filas == null || filas.Count == 0) return;
+                int idOperacionManual = p.Lista("historicoOperaciones").Max(h => (int?)h["idOperacionManual"] ?? 0) + 1;
+                for (int i = 0; i < filas.Count; i++)
+                {
+                    var junto = i == 0 ? run : p.Asignar(idMaquina, OperacionesData.Int(filas[i]["idOperacion"]), OperacionesData.Int(body["numoperario"]), 1,
+                        (string)filas[i]["nSerie"], (string)filas[i]["colada"], (string)filas[i]["lote"], true);
+                    junto["idOperacionManual"] = idOperacionManual;
+                    junto["idHOAM"] = junto["id"]?.DeepClone();
+                    junto["porcentaje"] = double.TryParse((string)filas[i]["porcentajeString"], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out double porcentaje) ? porcentaje : 100.0 / filas.Count;
+                }
             });
             return run == null ? Results.NotFound() : Json(JsonValue.Create(((int)run["id"]).ToString()));
         }
@@ -61,7 +73,36 @@ namespace FendaFen.Server
         public static void Map(WebApplication app, Plant plant)
         {
             // A1 start, session and settings
-            // A2 machines
+            // A2 machines: the machine's processes of a day (d/M/yyyy), and one marked repeated.
+            app.MapPost("/Perdidas/getHistoricoProcesos", (JsonObject body) => Json(plant.Read(p =>
+            {
+                var dia = System.DateTime.ParseExact((string)body["fechaCal"], "d/M/yyyy", System.Globalization.CultureInfo.InvariantCulture);
+                return new JsonObject { ["data"] = new JsonArray(p.List("historicoProcesos").Where(h => (int)h["idMaquina"] == (int)body["idMaquina"]
+                    && System.DateTime.Parse((string)h["inicio"]).Date <= dia && (h["fin"] == null || System.DateTime.Parse((string)h["fin"]).Date >= dia)).Select(h =>
+                {
+                    var run = p.List("historicoOperaciones").FirstOrDefault(o => (int)o["id"] == (int)h["idHistoricoOperaciones"]);
+                    var operacion = run == null ? null : p.List("operaciones").First(o => (int)o["id"] == (int)run["idOperacion"]);
+                    var of = operacion == null ? null : p.List("ofs").First(o => (int)o["id"] == (int)operacion["idOF"]);
+                    int tipo = (int)h["idProcesos_Tipo"];
+                    return (JsonNode)new JsonObject
+                    {
+                        ["id"] = h["id"].ToString(), ["idTipoProceso"] = tipo, ["tipoproceso"] = PlantData.Estado(tipo), ["refOF"] = (string)of?["numero"] ?? "-",
+                        ["numeroPlano"] = (string)of?["numeroPlano"] ?? "-", ["parte"] = (string)of?["parte"] ?? "-", ["descripcion"] = (string)operacion?["nombre"] ?? "-",
+                        ["nombrePrograma"] = (string)p.Maquina((int)h["idMaquina"])["programa"] ?? "-", ["fechaini"] = h["inicio"]?.DeepClone(),
+                        ["fechafin"] = h["fin"]?.DeepClone() ?? Plant.Date(System.DateTime.Now), ["tiempoEstimado"] = (int?)operacion?["tiempoEstimado"] ?? 0,
+                        ["repetido"] = (bool?)h["repetido"] ?? false,
+                    };
+                }).ToArray()) };
+            })));
+            app.MapPost("/Perdidas/set_Repetido_historico_procesos", (JsonObject body) =>
+            {
+                bool hecho = false;
+                plant.Write(p =>
+                {
+                    foreach (var h in p.List("historicoProcesos").Where(h => h["id"].ToString() == (string)body["idHistorico_Procesos"])) { h["repetido"] = true; hecho = true; }
+                });
+                return hecho ? Results.Ok() : Results.NotFound();
+            });
             // A3 HMI and installations
             // A4 planning and operations
             // The work orders' operations for the machine: those planned on it (and those it can also make, ensennarCompatibles),
@@ -97,6 +138,54 @@ namespace FendaFen.Server
                 return Json(new JsonObject { ["data"] = numOperario });
             });
             // A5 losses and stops
+            // The loss types under a group (0: every parent) and under a parent (-1: every type); the request names
+            // the one it hangs from "idMaquina".
+            app.MapPost("/Perdidas/Get_GruposTiposObservacionesPorMaquina", (JsonObject body) => Json(plant.Read(p => Bonos.TiposDeMaquina(p, 0, (int)body["idMaquina"]))));
+            app.MapPost("/Perdidas/Get_GruposPadresTiposObservacionesPorMaquina", (JsonObject body) =>
+                Json(plant.Read(p => Bonos.Tipos(p, 1, t => (int)body["idMaquina"] == 0 || (int)t["idSuperior"] == (int)body["idMaquina"]))));
+            app.MapPost("/Perdidas/Get_TiposObservacionesPorMaquina_v2", (JsonObject body) =>
+                Json(plant.Read(p => Bonos.Tipos(p, 2, t => (int)body["idMaquina"] == -1 || (int)t["idSuperior"] == (int)body["idMaquina"]))));
+            app.MapPost("/Perdidas/guardarObservaciones", (JsonObject body) =>
+            {
+                plant.Write(p => Bonos.Justificar(p, (string)body["Procesos"], int.Parse((string)body["idTipo"]), (string)body["observacion"]));
+                return Results.Ok();
+            });
+            app.MapPost("/Perdidas/set_Repetido_historico_procesos", (JsonObject body) =>
+            {
+                var ids = ((string)body["idHistorico_Procesos"]).Split(';').Select(int.Parse).ToList();
+                plant.Write(p => p.List("historicoProcesos").Where(h => ids.Contains((int)h["id"])).ToList().ForEach(h => h["repetido"] = true));
+                return Results.Ok();
+            });
+            // A stop split in the stretches of its timeline, each justified with its loss ("-1": none); the last one
+            // reaches the end of the stop when asked (justificarHastaFinProceso).
+            app.MapPost("/Perdidas/justificarMultiPerdida", (JsonObject body) =>
+            {
+                var ids = ((string)body["idsHistoricoProceso"]).Split(',').Select(int.Parse).ToList();
+                var tramos = body["timelinePerdidas"].AsArray().OfType<JsonObject>().OrderBy(t => DateTime.Parse((string)t["fechaInicio"])).ToList();
+                bool hecho = false;
+                plant.Write(p =>
+                {
+                    var lista = p["historicoProcesos"].AsArray();
+                    var procesos = p.List("historicoProcesos").Where(h => ids.Contains((int)h["id"])).OrderBy(h => DateTime.Parse((string)h["inicio"])).ToList();
+                    if (procesos.Count == 0 || tramos.Count == 0) return;
+                    string finOriginal = (string)procesos.Last()["fin"];
+                    foreach (var sobra in procesos.Skip(tramos.Count)) lista.Remove(sobra);
+                    for (int i = 0; i < tramos.Count; i++)
+                    {
+                        var h = i < procesos.Count ? procesos[i] : (JsonObject)procesos[0].DeepClone();
+                        if (i >= procesos.Count) { h["id"] = Plant.NextId(lista); lista.Add(h); }
+                        bool ultimo = i == tramos.Count - 1;
+                        h["inicio"] = Plant.Date(DateTime.Parse((string)tramos[i]["fechaInicio"]));
+                        h["fin"] = ultimo && (bool?)body["justificarHastaFinProceso"] == true ? finOriginal : Plant.Date(DateTime.Parse((string)tramos[i]["fechaFin"]));
+                        var observacion = tramos[i]["observacion"];
+                        h["justificado"] = (string)observacion["id"] != "-1";
+                        h["idObservacion"] = int.Parse((string)observacion["id"]);
+                        h["observacion"] = (string)observacion["descripcion"] ?? "";
+                    }
+                    hecho = true;
+                });
+                return Json(JsonValue.Create(hecho));
+            });
             // A6 quality
             app.MapPost("/Perdidas/GetCombo", () => Json(plant.Read(p => Calidad.Array(p.List("diccionarioPerdidas").SelectMany(g => g["perdidas"].AsArray().OfType<JsonObject>())
                 .Select(x => new JsonObject { ["value"] = (int)x["id"], ["text"] = x["nombre"]?.DeepClone() })))));

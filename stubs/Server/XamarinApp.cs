@@ -83,6 +83,47 @@ namespace FendaFen.Server
                     .Select(i => (JsonNode)new JsonObject { ["id"] = i["id"]?.DeepClone(), ["fotoOperario"] = i["fotoOperario"]?.DeepClone() }).ToArray()))));
             app.MapGet("/XamarinApp/Get_ImagenesOperacion/{idHistoricoOperaciones:int}", (int idHistoricoOperaciones) => Imagen(plant, idHistoricoOperaciones));
             app.MapGet("/XamarinApp/Eliminar_ImagenesOperacion/{id:int}", (int id) => EliminarImagenes(plant, i => (int)i["id"] == id));
+            // A2 machines: the machines of this device (the active ones show on the machines screen); all until it saves some.
+            app.MapGet("/XamarinApp/estadoMaquinas/{dispositivo}", (string dispositivo) => Json(plant.Read(p => new JsonArray(p.List("maquinas").Select(m =>
+                (JsonNode)new JsonObject { ["idMaquina"] = m["id"]?.DeepClone(), ["nombreMaquina"] = m["nombre"]?.DeepClone(), ["activa"] = p.Activa(dispositivo, (int)m["id"]) }).ToArray()))));
+            app.MapPost("/XamarinApp/guardarConfiguracionMaquinas", (JsonObject body) =>
+            {
+                plant.Write(p => ((JsonObject)(p["dispositivos"] ??= new JsonObject()))[(string)body["idDispositivo"]] = (string)body["maquinasActivas"]);
+                return Json(true);
+            });
+            // A2 machines: the processes open on an offline station (those with an operation), the work order of one,
+            // and ending one (the operation's run on the station ends with it).
+            app.MapPost("/XamarinApp/Get_procesosAsignadosMaquina", (JsonObject body) => Json(plant.Read(p => new JsonObject
+            {
+                ["data"] = new JsonArray(p.List("historicoProcesos").Where(h => (int)h["idMaquina"] == int.Parse((string)body["idMaquina"]) && h["fin"] == null && (int)h["idHistoricoOperaciones"] > 0)
+                    .Select(h => (JsonNode)Proceso(p, h)).ToArray())
+            })));
+            app.MapPost("/XamarinApp/Get_InfoProcesoEnCurso", (JsonObject body) => Json(plant.Read(p =>
+            {
+                var proceso = p.List("historicoProcesos").FirstOrDefault(h => (int)h["id"] == int.Parse((string)body["idHistoricoProcesos"]));
+                var run = proceso == null ? null : p.List("historicoOperaciones").FirstOrDefault(o => (int)o["id"] == (int)proceso["idHistoricoOperaciones"]);
+                var operacion = run == null ? null : p.List("operaciones").First(o => (int)o["id"] == (int)run["idOperacion"]);
+                var of = operacion == null ? null : p.List("ofs").First(o => (int)o["id"] == (int)operacion["idOF"]);
+                return new JsonObject { ["data"] = of == null ? new JsonArray() : new JsonArray(new JsonObject
+                {
+                    ["id"] = of["id"]?.DeepClone(), ["idOperacion"] = operacion["id"].ToString(), ["idMaquina"] = proceso["idMaquina"].ToString(), ["refOF"] = of["numero"]?.DeepClone(),
+                    ["nombrePieza"] = of["pieza"]?.DeepClone(), ["nombreParte"] = of["parte"]?.DeepClone(), ["cliente"] = of["cliente"]?.DeepClone(), ["tiempoEstimado"] = operacion["tiempoEstimado"]?.DeepClone(),
+                }) };
+            })));
+            app.MapPost("/XamarinApp/finalizarAsignacionOffline", (JsonObject body) =>
+            {
+                bool hecho = false;
+                plant.Write(p =>
+                {
+                    var proceso = p.List("historicoProcesos").FirstOrDefault(h => (int)h["id"] == int.Parse((string)body["idHistoricoProcesos"]) && h["fin"] == null);
+                    if (proceso == null) return;
+                    var ahora = Plant.Date(System.DateTime.Now);
+                    proceso["fin"] = ahora;
+                    foreach (var run in p.List("historicoOperaciones").Where(o => (int)o["id"] == (int)proceso["idHistoricoOperaciones"] && o["fin"] == null)) run["fin"] = ahora;
+                    hecho = true;
+                });
+                return hecho ? Results.Ok() : Results.NotFound();
+            });
             // A3 HMI and installations
             // A4 planning and operations
             // The heats and lots of the pieces (serial numbers) of the operation's part: all, those it finished, and those it has
@@ -119,6 +160,25 @@ namespace FendaFen.Server
             // The offline station's run ends with its pieces.
             app.MapPost("/XamarinApp/finalizarAsignacionOffline", (JsonObject body) => Perdidas.Imputar(plant, body, true));
             // A5 losses and stops
+            // A stop entered by hand, justified with its loss: its id, or -1 when it does not end after it starts.
+            app.MapPost("/XamarinApp/asignar_parada_justificada", (JsonObject body) =>
+            {
+                DateTime inicio = DateTime.Parse((string)body["fechaInicio"]), fin = DateTime.Parse((string)body["fechaFin"]);
+                int id = -1;
+                if (fin > inicio)
+                    plant.Write(p =>
+                    {
+                        var lista = p["historicoProcesos"].AsArray();
+                        id = Plant.NextId(lista);
+                        lista.Add(new JsonObject
+                        {
+                            ["id"] = id, ["idMaquina"] = body["idMaquina"]?.DeepClone(), ["idHistoricoOperaciones"] = body["idHistoricoOperaciones"]?.DeepClone(),
+                            ["idProcesos_Tipo"] = 2, ["inicio"] = Plant.Date(inicio), ["fin"] = Plant.Date(fin), ["justificado"] = true,
+                            ["idObservacion"] = int.Parse((string)body["observacionPerdida"]["id"]), ["observacion"] = "",
+                        });
+                    });
+                return Json(JsonValue.Create(id));
+            });
             // A6 quality
             app.MapPost("/XamarinApp/Get_ValoresCalidad", (JsonObject r) => Json(plant.Read(p => new JsonObject { ["data"] = Calidad.Array(p.List("calidadCaracteristicas")
                 .Where(c => (int)c["idOperacion"] == (int)r["idOperacion"]).Select(c => Calidad.Valor(p, c, (int)r["idHistoricoOperaciones"]))) })));
@@ -187,6 +247,20 @@ namespace FendaFen.Server
                 }
             });
             return Results.Ok();
+        }
+
+        // A process open on an offline station as its list shows it.
+        public static JsonObject Proceso(JsonObject p, JsonObject h)
+        {
+            var run = p.List("historicoOperaciones").First(o => (int)o["id"] == (int)h["idHistoricoOperaciones"]);
+            var operacion = p.List("operaciones").First(o => (int)o["id"] == (int)run["idOperacion"]);
+            var of = p.List("ofs").First(o => (int)o["id"] == (int)operacion["idOF"]);
+            return new JsonObject
+            {
+                ["idHistorico_Procesos"] = h["id"].ToString(), ["refOF"] = of["numero"]?.DeepClone(), ["cliente"] = of["cliente"]?.DeepClone(), ["pieza"] = of["pieza"]?.DeepClone(),
+                ["parte"] = of["parte"]?.DeepClone(), ["operacion"] = operacion["nombre"]?.DeepClone(), ["idOperacion"] = operacion["id"]?.DeepClone(), ["fechaini"] = h["inicio"]?.DeepClone(),
+                ["operario"] = p.NombreOperario((int)run["numOperario"]), ["parado"] = (int)h["idProcesos_Tipo"] == 2,
+            };
         }
 
         // A2 machines: a picture of an operation's run is kept (its id is the answer).
