@@ -16,7 +16,7 @@ namespace FendaFen.Tests
             app.OpenMachine(row);
             app.ScreenWhen(s => s.Contains("Calidad"));
             app.Do("tap Calidad");
-            return app.ScreenWhen(s => s.Contains("TabViewItem") && s.Contains("Validar\"") || app.Alert != null);
+            return app.ScreenWhen(s => s.Contains("Validar\"") || app.Alert != null);
         }
 
         static JsonObject[] Pieza(AppSession app, int historico, string pieza) => app.Plant.Read(p => Calidad.Array(Calidad.Registros(p)
@@ -163,6 +163,84 @@ namespace FendaFen.Tests
             var medidas = Pieza(app, 2, null).Where(v => (int)v["idOFs_Operaciones_Valor"] == 4).ToArray();
             Assert.Equal(new[] { "48.1", "48.1", "48.1", "48.1", "48.1" }, medidas.Select(v => (string)v["valor"]));
             Assert.All(medidas, v => Assert.True((bool)v["validada"]));
+        }
+
+        [Fact]
+        public void The_serial_piece_on_the_oven_is_measured_and_an_earlier_piece_reopens_from_the_last_validated()
+        {
+            using var app = new AppSession();
+            string screen = OpenQuality(app, 3);
+            screen = app.ScreenWhen(s => s.Contains("2. Profundidad de temple"));
+            Assert.StartsWith("== CalidadSeriado", screen);
+            Assert.Contains("\"Pieza BA-0007 N.Pieza: 3\"", screen);
+
+            app.Do("type RadList_ValoresPieza1 1 58.6", "type RadList_ValoresPieza1 2 2.2", "tap Validar", "answer Continuar");
+            app.ScreenWhen(s => app.Alert?.Message == LangFile.ValoresCalidadGuardados);
+            Assert.Equal(new[] { "58.6", "2.2" }, Pieza(app, 3, "3").OrderBy(v => (int)v["idOFs_Operaciones_Valor"]).Select(v => (string)v["valor"]));
+
+            app.Do("answer Aceptar", "tap Ver últimas validadas");
+            string grid = app.ScreenWhen(s => s.Contains("3. OF-24003"));
+            Assert.Contains("1. OF-24003 | Brida de acero | Brida |  | Temple por induccion | 3 | C-7781 |  | BA-0007 | Ana Garcia | 2/2", grid);
+            app.Do("pick gridUltimasValidadas 2", "tap " + System.Text.RegularExpressions.Regex.Matches(grid, @"(#\d+) +RadButton +""Aceptar""").Last().Groups[1].Value);
+            screen = app.ScreenWhen(s => s.Contains("BR-002") && s.Contains("| 1.9"));
+            Assert.Contains("1. Dureza superficial | 58 | 56 | 60 | Durometro HR-150 | 57.2", screen);
+        }
+
+        [Fact]
+        public void The_dimensions_page_lists_the_machine_runs_with_their_quality_and_opens_one()
+        {
+            using var app = new AppSession();
+            app.LogIn();
+            app.StartShift(1);
+            app.OpenMachine(1);
+            app.Do("tap HMI");
+            app.ScreenWhen(s => s.StartsWith("== HMI"));
+            app.Do("tap Cotas de calidad");
+            string screen = app.ScreenWhen(s => s.Contains("1. OF-24001"));
+            Assert.Contains("1. OF-24001 - Torneado exterior | 11 | 0 | 0 |", screen);
+            Assert.Contains("| Diametro alto, pieza retocada |", screen);
+
+            app.Do("pick gridHistoricoProduccion 1");
+            screen = app.ScreenWhen(s => s.StartsWith("== CotasCalidad2"));
+            Assert.Contains("\"OF-24001 - Torneado exterior\"", screen);
+            Assert.Contains("\"15\"", screen);
+            app.Do("tap Cancelar");
+            Assert.StartsWith("== CotasCalidad", app.ScreenWhen(s => !s.StartsWith("== CotasCalidad2")));
+        }
+
+        [Fact]
+        public void When_the_plant_allows_it_the_operator_validates_every_piece_waiting_with_the_first_one()
+        {
+            using var app = new AppSession();
+            Configurar(app, "permitirValidarTodasCalidad", true);
+            string screen = OpenQuality(app, 1);
+            Assert.DoesNotContain("\"Pieza 15/50\"", screen);
+            app.Do("type RadList_ValoresPieza1 1 25.01", "type RadList_ValoresPieza1 2 120.02", "pick RadList_ValoresPieza1 3 Sí", "tap Validar todas", "answer Continuar");
+            app.ScreenWhen(s => app.Alert?.Message == LangFile.ValoresCalidadGuardados);
+
+            var diametros = app.Plant.Read(p => Calidad.Array(Calidad.Registros(p).Where(v => (int)v["idHistorico_operaciones"] == 1 && (int)v["idOFs_Operaciones_Valor"] == 1))).AsArray();
+            Assert.Equal(14, diametros.Count);
+            Assert.All(diametros.Skip(5), v => Assert.Equal(("25.01", true), ((string)v["valor"], (bool)v["validada"])));
+        }
+
+        [Theory]
+        [InlineData(false, "Pieza 10/50", "10,11,12,15")]
+        [InlineData(true, "Pieza 6/50", "6,7,8,9,10,15")]
+        public void Another_operator_measures_from_the_last_validated_piece_when_the_operation_resets_its_frequencies(bool resetear, string primera, string pendientes)
+        {
+            using var app = new AppSession();
+            app.Plant.Write(p =>
+            {
+                p["calidadConfiguracion"][0]["resetearFrecuencia"] = resetear;
+                foreach (var c in new[] { 1, 2, 3 })
+                    foreach (var pieza in new[] { "10", "15" })
+                        Calidad.Lista(p).Add(new JsonObject { ["id"] = 100 + c * 10 + pieza.Length + int.Parse(pieza), ["idMaquina"] = 1, ["idHistorico_operaciones"] = 1, ["idOFs_Operaciones_Valor"] = c,
+                            ["frecuencia"] = pieza, ["validada"] = false, ["idOperario"] = -1, ["idUtillajeNSerie"] = -1, ["fecha"] = "2026-01-01T00:00:00" });
+            });
+            OpenQuality(app, 1, "luis", "luis123");
+            Assert.Contains("TabViewItem            \"" + primera + "\"", app.ScreenWhen(s => s.Contains("\"" + primera + "\"")));
+            Assert.StartsWith(pendientes + ",20", string.Join(",", Calidad.Registros(app.Plant.Read(p => p).AsObject())
+                .Where(v => (int)v["idOFs_Operaciones_Valor"] == 1 && (bool?)v["validada"] != true).Select(v => int.Parse((string)v["frecuencia"])).OrderBy(n => n)));
         }
     }
 }
