@@ -110,19 +110,6 @@ namespace FendaFen.Server
                     ["nombrePieza"] = of["pieza"]?.DeepClone(), ["nombreParte"] = of["parte"]?.DeepClone(), ["cliente"] = of["cliente"]?.DeepClone(), ["tiempoEstimado"] = operacion["tiempoEstimado"]?.DeepClone(),
                 }) };
             })));
-            app.MapPost("/XamarinApp/finalizarAsignacionOffline", (JsonObject body) =>
-            {
-                // The process named (idHistoricoProcesos, or idProceso with the pieces) ends; its run ends with the pieces given.
-                plant.Write(p =>
-                {
-                    int id = OperacionesData.Int(body["idHistoricoProcesos"] ?? body["idProceso"]);
-                    var proceso = p.List("historicoProcesos").FirstOrDefault(h => (int)h["id"] == id && h["fin"] == null);
-                    if (proceso == null) return;
-                    proceso["fin"] = Plant.Date(System.DateTime.Now);
-                    if (OperacionesData.Int(body["idHistoricoOperaciones"]) <= 0) body["idHistoricoOperaciones"] = proceso["idHistoricoOperaciones"]?.DeepClone();
-                });
-                return Perdidas.Imputar(plant, body, true);
-            });
             // A3 HMI and installations
             // A4 planning and operations
             // The heats and lots of the pieces (serial numbers) of the operation's part: all, those it finished, and those it has
@@ -156,6 +143,8 @@ namespace FendaFen.Server
                 });
                 return Json(JsonValue.Create(id));
             });
+            // The offline station's run (named, or the one of the process named: idHistoricoProcesos) ends with its pieces.
+            app.MapPost("/XamarinApp/finalizarAsignacionOffline", (JsonObject body) => Perdidas.Imputar(plant, body, true));
             // A5 losses and stops
             // A stop entered by hand, justified with its loss: its id, or -1 when it does not end after it starts.
             app.MapPost("/XamarinApp/asignar_parada_justificada", (JsonObject body) =>
@@ -177,6 +166,11 @@ namespace FendaFen.Server
                 return Json(JsonValue.Create(id));
             });
             // A6 quality
+            app.MapPost("/XamarinApp/Get_ValoresCalidad", (JsonObject r) => Json(plant.Read(p => new JsonObject { ["data"] = Calidad.Array(p.List("calidadCaracteristicas")
+                .Where(c => (int)c["idOperacion"] == (int)r["idOperacion"]).Select(c => Calidad.Valor(p, c, (int)r["idHistoricoOperaciones"]))) })));
+            // The runs of the machine with what they made and the quality values recorded on them, newest first.
+            app.MapGet("/XamarinApp/GetHistoricoProduccion/{idMaquina}/{idDb}", (int idMaquina) => Json(plant.Read(p => new JsonObject { ["data"] = Calidad.Array(p.List("historicoOperaciones")
+                .Where(h => (int)h["idMaquina"] == idMaquina).OrderByDescending(h => (string)h["inicio"]).Select(h => Calidad.Produccion(p, h))) })));
             app.MapGet("/XamarinApp/getNumValoresCalidad/{idOperacion}/{nSerie}", (int idOperacion) => Json(plant.Read(p => p.List("calidadCaracteristicas").Count(c => (int)c["idOperacion"] == idOperacion))));
             app.MapPost("/XamarinApp/getHistoricoCalidadPadre", (JsonObject r) => Json(plant.Read(p => Calidad.HistoricoPadre(p, r))));
             app.MapPost("/XamarinApp/getHistoricoCalidadPiezas", (JsonObject r) => Json(plant.Read(p => Calidad.HistoricoPiezas(p, r))));
