@@ -76,7 +76,7 @@ namespace FendaFen.Server
         public static void Map(WebApplication app, Plant plant)
         {
             // A1 start, session and settings
-            // A2 machines: the machine's processes of a day (d/M/yyyy), and one marked repeated.
+            // A2 machines: the machine's processes of a day (d/M/yyyy) (marking one repeated: A5's path below).
             app.MapPost("/Perdidas/getHistoricoProcesos", (JsonObject body) => Json(plant.Read(p =>
             {
                 var dia = System.DateTime.ParseExact((string)body["fechaCal"], "d/M/yyyy", System.Globalization.CultureInfo.InvariantCulture);
@@ -97,15 +97,6 @@ namespace FendaFen.Server
                     };
                 }).ToArray()) };
             })));
-            app.MapPost("/Perdidas/set_Repetido_historico_procesos", (JsonObject body) =>
-            {
-                bool hecho = false;
-                plant.Write(p =>
-                {
-                    foreach (var h in p.List("historicoProcesos").Where(h => h["id"].ToString() == (string)body["idHistorico_Procesos"])) { h["repetido"] = true; hecho = true; }
-                });
-                return hecho ? Results.Ok() : Results.NotFound();
-            });
             // A3 HMI and installations
             // A4 planning and operations
             // The work orders' operations for the machine: those planned on it (and those it can also make, ensennarCompatibles),

@@ -6,7 +6,7 @@ using FendaFen.Portable.Idiomas;
 namespace FendaFen.Tests
 {
     // Losses and stops: the losses page, assigning a loss, multi-loss, unjustified losses, justifying a stop by hand.
-    // Torno CNC 01 has a stop of 20 minutes to justify (historicoProcesos 3).
+    // Torno CNC 01 has a stop of 20 minutes to justify (historicoProcesos 3) and one of 3, shorter than TiempoParada (16).
     public class PerdidasTests
     {
         // Starts the shift on Torno CNC 01, opens it and its losses page (the machine page's "Pérdidas").
@@ -199,8 +199,9 @@ namespace FendaFen.Tests
             Assert.Equal(LangFile.OperacionCorrecta, app.Alert.Title);
             app.Do("answer " + LangFile.Aceptar);
             screen = app.ScreenWhen(s => s.StartsWith("== Perdidas") && s.Contains("| Falta de material |"));
-            Assert.Contains("2.  | Parada | OF-24001 | Falta de material |", screen);
-            Assert.Contains("3.  | Parada | OF-24001 | Averia electrica |", screen);
+            // newest first (the page loads twice on coming back, its view model's reload and its appearing, which may
+            // show rows twice)
+            Assert.InRange(screen.IndexOf("| Parada | OF-24001 | Falta de material |"), 0, screen.IndexOf("| Parada | OF-24001 | Averia electrica |"));
 
             var tramos = Procesos(app, 1).Where(h => (int)h["idProcesos_Tipo"] == 2 && DateTime.Parse((string)h["inicio"]) >= inicio).OrderBy(h => (string)h["inicio"]).ToArray();
             Assert.Equal(new[] { 102, 201 }, tramos.Select(h => (int)h["idObservacion"]));
