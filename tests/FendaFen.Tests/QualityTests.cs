@@ -129,7 +129,7 @@ namespace FendaFen.Tests
             app.StartShift(1);
             app.OpenMachine(1);
             app.Do("tap Btn_menu", "tap Validador");
-            string screen = app.ScreenWhen(s => s.Contains("4.  | Ejecución"));
+            string screen = app.ScreenWhen(s => s.Contains("4.  | Ejecución") && s.Contains("1. Pieza fuera de cota") && s.Contains("2. Luis Martin"));
             Assert.Contains("2.  | Ejecución | OF-24001 | Eje de transmision | Eje | Torneado exterior |", screen);
             Assert.Contains("1. Pieza fuera de cota", screen);
 
