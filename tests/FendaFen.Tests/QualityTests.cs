@@ -19,6 +19,18 @@ namespace FendaFen.Tests
             return app.ScreenWhen(s => s.Contains("Validar\"") || app.Alert != null);
         }
 
+        // The supervisor's quality history from the machines screen's side menu, and the pieces of its first operation.
+        static string OpenHistory(AppSession app)
+        {
+            app.LogIn("luis", "luis123");
+            app.Do("tap Aceptar");
+            app.ScreenWhen(s => s.StartsWith("== Maquinas") && s.Contains("1. "));
+            app.Do("tap Historico_calidad_Menu_button");
+            Assert.Contains("1.  | OF-24001 | Eje de transmis- | ion | Eje | Torneado exteri- | or", app.ScreenWhen(s => s.Contains("OF-24001")));
+            app.Do("pick gridPadre 1");
+            return app.ScreenWhen(s => s.Contains("5. 5/50"));
+        }
+
         static JsonObject[] Pieza(AppSession app, int historico, string pieza) => app.Plant.Read(p => Calidad.Array(Calidad.Registros(p)
             .Where(v => (int)v["idHistorico_operaciones"] == historico && (pieza == null || (string)v["frecuencia"] == pieza)))).AsArray().OfType<JsonObject>().ToArray();
 
@@ -102,14 +114,7 @@ namespace FendaFen.Tests
         public void The_supervisor_revises_and_validates_a_piece_of_the_quality_history()
         {
             using var app = new AppSession();
-            app.LogIn("luis", "luis123");
-            app.Do("tap Aceptar");
-            app.ScreenWhen(s => s.StartsWith("== Maquinas") && s.Contains("1. "));
-            app.Do("tap Historico_calidad_Menu_button");
-            Assert.Contains("1.  | OF-24001 | Eje de transmis- | ion | Eje | Torneado exteri- | or", app.ScreenWhen(s => s.Contains("OF-24001")));
-
-            app.Do("pick gridPadre 1");
-            Assert.Contains("3. 3/50 | 7,8,9 | 3 | 1 | Pieza 3/50 | False | True | False | Ana Garcia | 0/1 | 2/2 | 2/3", app.ScreenWhen(s => s.Contains("5. 5/50")));
+            Assert.Contains("3. 3/50 | 7,8,9 | 3 | 1 | Pieza 3/50 | False | True | False | Ana Garcia | 0/1 | 2/2 | 2/3", OpenHistory(app));
             app.Do("pick #3 3");
             Assert.Contains("1. Diametro exterior | 25 | 24.95 | 25.05 | - | 25.08 | 25.08", app.ScreenWhen(s => s.Contains("Diametro exterior")));
             app.Do("type RadList_ValoresPieza1 1 25.03", "tap botonValidar", "answer Retocada a medida");
@@ -129,11 +134,11 @@ namespace FendaFen.Tests
             app.StartShift(1);
             app.OpenMachine(1);
             app.Do("tap Btn_menu", "tap Validador");
-            string screen = app.ScreenWhen(s => s.Contains("4.  | Ejecución") && s.Contains("1. Pieza fuera de cota") && s.Contains("2. Luis Martin"));
-            Assert.Contains("2.  | Ejecución | OF-24001 | Eje de transmision | Eje | Torneado exterior |", screen);
-            Assert.Contains("1. Pieza fuera de cota", screen);
+            Assert.Contains("2.  | Ejecución | OF-24001 | Eje de transmision | Eje | Torneado exterior |", app.ScreenWhen(s => s.Contains("4.  | Ejecución")));
 
-            app.Do("pick gridValidador 2 CheckBox", "tap Tipo", "set comboTipo Parada", "set comboPerdidas Pieza fuera de cota");
+            app.Do("pick gridValidador 2 CheckBox", "tap Tipo");
+            Assert.Contains("1. Pieza fuera de cota", app.ScreenWhen(s => s.Contains("1. Pieza fuera de cota")));
+            app.Do("set comboTipo Parada", "set comboPerdidas Pieza fuera de cota");
             app.Do("tap " + System.Text.RegularExpressions.Regex.Matches(app.Platform.Screen(), @"(#\d+) +RadButton +""Aceptar""").First().Groups[1].Value, "tap Validar");
 
             Assert.Contains("2.  | parada | OF-24001 | Eje de transmision | Eje | Torneado exterior |", app.ScreenWhen(s => s.Contains("| parada |")));
@@ -241,6 +246,22 @@ namespace FendaFen.Tests
             Assert.Contains("TabViewItem            \"" + primera + "\"", app.ScreenWhen(s => s.Contains("\"" + primera + "\"")));
             Assert.StartsWith(pendientes + ",20", string.Join(",", Calidad.Registros(app.Plant.Read(p => p).AsObject())
                 .Where(v => (int)v["idOFs_Operaciones_Valor"] == 1 && (bool?)v["validada"] != true).Select(v => int.Parse((string)v["frecuencia"])).OrderBy(n => n)));
+        }
+
+        [Fact]
+        public void The_supervisor_audits_a_piece_the_history_did_not_measure()
+        {
+            using var app = new AppSession();
+            OpenHistory(app);
+            app.Do("tap Auditoría");
+            string popup = app.ScreenWhen(s => s.Contains("50. 50 | 1 | 1 | Pieza 50"));
+            var grids = System.Text.RegularExpressions.Regex.Matches(popup, @"(#\d+) +RadDataGrid");
+            app.Do("pick " + grids.Last().Groups[1].Value + " 12", "tap " + System.Text.RegularExpressions.Regex.Matches(popup, @"(#\d+) +RadButton +""Aceptar""").Last().Groups[1].Value);
+
+            string screen = app.ScreenWhen(s => s.StartsWith("== CalidadHistorico_cotas") && s.Contains("3. Acabado superficial"));
+            Assert.Contains("1. Diametro exterior | 25 | 24.95 | 25.05 | -\n", screen);
+            Assert.All(Pieza(app, 1, "12"), v => Assert.True((bool)v["auditoria"]));
+            Assert.Equal(3, Pieza(app, 1, "12").Length);
         }
     }
 }

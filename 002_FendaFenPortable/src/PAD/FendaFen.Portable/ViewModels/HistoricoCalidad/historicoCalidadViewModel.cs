@@ -1508,7 +1508,7 @@ namespace FendaFen.Portable.ViewModels.HistoricoCalidad
                 // Una vez cargados los datos, seleccionamos el elemento de ListaHistoricoPiezas que sea la pieza
                 CalidadHistorico_cotas calidad = new CalidadHistorico_cotas(pieza.idOfs_Operacion, valoresParseados, pieza.frecuencia, this, "", !itemSeleccionadoEnPiezas.validadas);
                 NavigationPage.SetHasNavigationBar(calidad, true);
-                await Application.Current.MainPage.Navigation.PushAsync(calidad);
+                await Application.Current.MainPage.Navigation.PushModalAsync(calidad);
             }
         }
         private async void Back()
