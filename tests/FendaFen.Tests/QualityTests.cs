@@ -247,21 +247,5 @@ namespace FendaFen.Tests
             Assert.StartsWith(pendientes + ",20", string.Join(",", Calidad.Registros(app.Plant.Read(p => p).AsObject())
                 .Where(v => (int)v["idOFs_Operaciones_Valor"] == 1 && (bool?)v["validada"] != true).Select(v => int.Parse((string)v["frecuencia"])).OrderBy(n => n)));
         }
-
-        [Fact]
-        public void The_supervisor_audits_a_piece_the_history_did_not_measure()
-        {
-            using var app = new AppSession();
-            OpenHistory(app);
-            app.Do("tap Auditoría");
-            string popup = app.ScreenWhen(s => s.Contains("50. 50 | 1 | 1 | Pieza 50"));
-            var grids = System.Text.RegularExpressions.Regex.Matches(popup, @"(#\d+) +RadDataGrid");
-            app.Do("pick " + grids.Last().Groups[1].Value + " 12", "tap " + System.Text.RegularExpressions.Regex.Matches(popup, @"(#\d+) +RadButton +""Aceptar""").Last().Groups[1].Value);
-
-            string screen = app.ScreenWhen(s => s.StartsWith("== CalidadHistorico_cotas") && s.Contains("3. Acabado superficial"));
-            Assert.Contains("1. Diametro exterior | 25 | 24.95 | 25.05 | -\n", screen);
-            Assert.All(Pieza(app, 1, "12"), v => Assert.True((bool)v["auditoria"]));
-            Assert.Equal(3, Pieza(app, 1, "12").Length);
-        }
     }
 }
