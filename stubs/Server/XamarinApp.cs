@@ -166,6 +166,11 @@ namespace FendaFen.Server
                 return Json(JsonValue.Create(id));
             });
             // A6 quality
+            app.MapPost("/XamarinApp/Get_ValoresCalidad", (JsonObject r) => Json(plant.Read(p => new JsonObject { ["data"] = Calidad.Array(p.List("calidadCaracteristicas")
+                .Where(c => (int)c["idOperacion"] == (int)r["idOperacion"]).Select(c => Calidad.Valor(p, c, (int)r["idHistoricoOperaciones"]))) })));
+            // The runs of the machine with what they made and the quality values recorded on them, newest first.
+            app.MapGet("/XamarinApp/GetHistoricoProduccion/{idMaquina}/{idDb}", (int idMaquina) => Json(plant.Read(p => new JsonObject { ["data"] = Calidad.Array(p.List("historicoOperaciones")
+                .Where(h => (int)h["idMaquina"] == idMaquina).OrderByDescending(h => (string)h["inicio"]).Select(h => Calidad.Produccion(p, h))) })));
             app.MapGet("/XamarinApp/getNumValoresCalidad/{idOperacion}/{nSerie}", (int idOperacion) => Json(plant.Read(p => p.List("calidadCaracteristicas").Count(c => (int)c["idOperacion"] == idOperacion))));
             app.MapPost("/XamarinApp/getHistoricoCalidadPadre", (JsonObject r) => Json(plant.Read(p => Calidad.HistoricoPadre(p, r))));
             app.MapPost("/XamarinApp/getHistoricoCalidadPiezas", (JsonObject r) => Json(plant.Read(p => Calidad.HistoricoPiezas(p, r))));

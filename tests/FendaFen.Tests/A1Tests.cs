@@ -33,7 +33,7 @@ namespace FendaFen.Tests
         // Another server of this machine, with its own plant (changed before the app reaches it).
         static WebApplication OtherServer(string variable, Action<JsonObject> change)
         {
-            var server = PlantServer.Create(new[] { "--urls", "http://127.0.0.1:0", "--Logging:LogLevel:Default=Warning" });
+            var server = PlantServer.Create(new[] { "--urls", "http://127.0.0.1:0", "--Logging:LogLevel:Default=Warning", "--hostBuilder:reloadConfigOnChange=false" });
             ((Plant)server.Services.GetService(typeof(Plant))).Write(change);
             server.StartAsync().GetAwaiter().GetResult();
             Environment.SetEnvironmentVariable(variable, server.Urls.First().TrimEnd('/') + "/");
@@ -45,6 +45,7 @@ namespace FendaFen.Tests
             app.Do($"pick MaquinaslogueableslistView {row} Comenzar turno");
             app.ScreenWhen(s => s.Contains("Aceptar Turno"));
             app.Do("tap Aceptar Turno");
+            app.ScreenWhen(s => !s.Contains("PopUpCargaStack") && Row(s, row)?.EndsWith(LangFile.TerminarTurno) == true);
         }
 
         [Fact]
@@ -92,13 +93,12 @@ namespace FendaFen.Tests
             app.Plant.Write(p => p["notas"].AsArray().Add(new JsonObject { ["id"] = 9, ["idMaquina"] = 3, ["fecha"] = "2026-01-01T08:00:00", ["texto"] = "Cambiar el inductor", ["abierto"] = true }));
             app.LogIn();
             StartOnTurnos(app, 3);
-            app.ScreenWhen(_ => app.Alert != null);
             Assert.Equal("Cambiar el inductor", app.Alert?.Message);
             app.Do("answer " + LangFile.MarcarLeido);
             Assert.False((bool)Eventually(() => List(app, "notas").Single(n => (int)n["id"] == 9), n => !(bool)n["abierto"])["abierto"]);
 
             app.Do("pick MaquinaslogueableslistView 3 " + LangFile.TerminarTurno);
-            string screen = app.ScreenWhen(s => Row(s, 3) == "Horno de induccion 03 | " + LangFile.ComenzarTurno);
+            string screen = app.ScreenWhen(s => !s.Contains("PopUpCargaStack") && Row(s, 3) == "Horno de induccion 03 | " + LangFile.ComenzarTurno);
             Assert.Equal("Horno de induccion 03 | " + LangFile.ComenzarTurno, Row(screen, 3));
             Assert.NotNull(Fichaje(app, 3, 101)["fin"]);
         }
@@ -115,7 +115,7 @@ namespace FendaFen.Tests
             Assert.Equal($"{LangFile.Abierto} {LangFile.Por} Luis Martin {LangFile.CerrarAOtro}", app.Alert?.Message);
 
             app.Do("answer " + LangFile.Si);
-            string screen = app.ScreenWhen(s => Row(s, 2) == "Inyectora 02 | " + LangFile.TerminarTurno);
+            string screen = app.ScreenWhen(s => !s.Contains("PopUpCargaStack") && Row(s, 2) == "Inyectora 02 | " + LangFile.TerminarTurno);
             Assert.Equal("Inyectora 02 | " + LangFile.TerminarTurno, Row(screen, 2));
             Assert.NotNull(Fichaje(app, 2, 102)["fin"]);
             Assert.Null(Fichaje(app, 2, 101)["fin"]);
@@ -128,7 +128,6 @@ namespace FendaFen.Tests
             app.Plant.Write(p => p["configuracion"]["cerrarSesion_ensennarOperaciones"] = true);
             app.LogIn();
             StartOnTurnos(app, 3);
-            app.ScreenWhen(s => Row(s, 3) == "Horno de induccion 03 | " + LangFile.TerminarTurno);
             app.Do("pick MaquinaslogueableslistView 3 " + LangFile.TerminarTurno);
             app.ScreenWhen(_ => app.Alert != null);
             Assert.Equal(LangFile.AvisoOperaciones, app.Alert?.Message);
@@ -146,7 +145,7 @@ namespace FendaFen.Tests
             {
                 app.LogIn();
                 app.Do("pick MaquinaslogueableslistView 7 Comenzar turno");
-                string screen = app.ScreenWhen(s => s.Contains("Aceptar Turno"));
+                string screen = app.ScreenWhen(s => Rows(s, "comboFechaFin").Length > 0);
                 var inicio = Rows(screen, "comboFechaIni");
                 app.Do($"set comboFechaIni {inicio[inicio.Length - 2]}", $"set comboFechaFin {Rows(screen, "comboFechaFin")[0]}", "tap Aceptar Turno");
 
@@ -177,7 +176,8 @@ namespace FendaFen.Tests
             app.LogIn();
             app.StartShift(1);
             app.Do("tap CerrarSesion_Menu_button", "answer " + LangFile.CambiarUsuario);
-            app.ScreenWhen(s => s.StartsWith("== CambioUsuario") && s.Contains("2. "));
+            string screen = app.ScreenWhen(s => s.StartsWith("== CambioUsuario") && s.Contains("2. "));
+            Assert.Equal(new[] { "Ana Garcia Ruiz", "Marta Lopez Gil" }, Rows(screen, "OperarioslistView"));
             app.Do("pick OperarioslistView 2 Marta Lopez Gil", "set ntry_Pass marta", "tap Aceptar");
             Assert.Equal(LangFile.ErrorDatos, app.Alert?.Message);
             Assert.Equal("Torno CNC 01 | " + LangFile.TerminarTurno, Row(app.ScreenWhen(s => s.StartsWith("== Turnos") && s.Contains("1. ")), 1));
@@ -187,23 +187,26 @@ namespace FendaFen.Tests
             app.Do("tap CerrarSesion_Menu_button", "answer " + LangFile.CambiarUsuario);
             app.ScreenWhen(s => s.StartsWith("== CambioUsuario") && s.Contains("2. "));
             app.Do("pick OperarioslistView 2 Marta Lopez Gil", "set ntry_Pass marta123", "tap Aceptar");
-            string screen = app.ScreenWhen(s => s.StartsWith("== Turnos") && s.Contains("1. ") && !s.Contains(LangFile.TerminarTurno));
+            screen = app.ScreenWhen(s => s.StartsWith("== Turnos") && s.Contains("1. ") && !s.Contains(LangFile.TerminarTurno));
             Assert.Equal("Torno CNC 01 | Turno ocupado por Ana Garcia", Row(screen, 1));
         }
 
         [Fact]
-        public void Changing_user_offers_the_plants_operators()
+        public void The_operators_of_the_machine_are_offered_and_a_double_tap_assigns_one_to_the_losses_chosen()
         {
-            using var app = new AppSession();
-            app.Plant.Write(p => p["usuarios"].AsArray().Add(new JsonObject { ["Id"] = 4, ["IdDb"] = 1, ["NombreDeUsuario"] = "pedro", ["Nombre"] = "Pedro",
-                ["Apellido1"] = "Ruiz", ["Apellido2"] = "Vega", ["Usuarios_TiposId"] = "2", ["numOperario"] = 104 }));
+            using var app = new AppSession(p => p["usuarios"].AsArray().Add(new JsonObject { ["Id"] = 4, ["IdDb"] = 1, ["NombreDeUsuario"] = "pedro",
+                ["Nombre"] = "Pedro", ["Apellido1"] = "Ruiz", ["Apellido2"] = "Vega", ["Usuarios_TiposId"] = "2", ["numOperario"] = 104, ["idMaquinas"] = "1", ["permisoMaquinas"] = "2" }));
             app.LogIn();
-            app.Do("tap Aceptar");
-            app.ScreenWhen(s => s.StartsWith("== Maquinas"));
-            app.Do("tap CerrarSesion_Menu_button", "answer " + LangFile.CambiarUsuario);
+            app.StartShift(1);
+            app.OpenMachine(1);
+            app.Do("tap " + LangFile.Perdidas);
+            app.ScreenWhen(s => s.StartsWith("== Perdidas") && s.Contains("2. "));
+            app.Do("pick gridPerdidas 2", "tap Validador_AsignarOperario");
 
-            string screen = app.ScreenWhen(s => s.StartsWith("== CambioUsuario") && s.Contains("3. "));
-            Assert.Equal(new[] { "Ana Garcia Ruiz", "Marta Lopez Gil", "Pedro Ruiz Vega" }, Rows(screen, "OperarioslistView"));
+            string screen = app.ScreenWhen(s => s.StartsWith("== AsignarOperario") && s.Contains("3. "));
+            Assert.Equal(new[] { "101 | Ana Garcia Ruiz | ana", "103 | Marta Lopez Gil | marta", "104 | Pedro Ruiz Vega | pedro" }, Rows(screen, "gridUsuarios"));
+            app.Do("double gridUsuarios 3");
+            Assert.Equal(104, (int?)Eventually(() => List(app, "historicoProcesos").Single(h => (int)h["id"] == 3), h => h["numOperario"] != null)["numOperario"]);
         }
 
         [Fact]

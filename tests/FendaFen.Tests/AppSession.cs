@@ -26,12 +26,14 @@ namespace FendaFen.Tests
         public AppSession(Action<JsonObject> plant = null, bool stored = false)
         {
             if (!stored && File.Exists(Xamarin.Forms.Application.PropertiesPath)) File.Delete(Xamarin.Forms.Application.PropertiesPath);
-            server = PlantServer.Create(new[] { "--urls", "http://127.0.0.1:0", "--Logging:LogLevel:Default=Warning" });
+            // No watching of the settings files: each session's watcher would take one of the few the system allows.
+            server = PlantServer.Create(new[] { "--urls", "http://127.0.0.1:0", "--Logging:LogLevel:Default=Warning", "--hostBuilder:reloadConfigOnChange=false" });
             if (plant != null) Plant.Write(plant);
             server.StartAsync().GetAwaiter().GetResult();
             string address = server.Urls.First().TrimEnd('/') + "/";
             Environment.SetEnvironmentVariable("FENDAFEN_SERVIDOR", address);
             Environment.SetEnvironmentVariable("FENDAFEN_SERVIDOR2", address);
+            Xamarin.Forms.MessagingCenter.ClearSubscribers();
             Platform = new ConsolePlatform(Output);
             Platform.LoadApplication(() => new App());
         }
@@ -72,7 +74,7 @@ namespace FendaFen.Tests
                 Do($"pick MaquinaslogueableslistView {row} Comenzar turno");
                 ScreenWhen(s => s.Contains("Aceptar Turno"));
                 Do("tap Aceptar Turno");
-                ScreenWhen(s => s.Split('\n').Any(l => l.StartsWith($"      {row}. ") && l.EndsWith(LangFile.TerminarTurno)));
+                ScreenWhen(s => !s.Contains("PopUpCargaStack") && s.Split('\n').Any(l => l.StartsWith($"      {row}. ") && l.EndsWith(LangFile.TerminarTurno)));
                 while (Alert?.Title == LangFile.Nota) Do("answer " + LangFile.Ignorar);
             }
             Do("tap Aceptar");
@@ -95,6 +97,7 @@ namespace FendaFen.Tests
         {
             Platform.Dispose();
             server.StopAsync().GetAwaiter().GetResult();
+            ((IDisposable)server).Dispose();
         }
     }
 }

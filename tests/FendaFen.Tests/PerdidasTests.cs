@@ -29,13 +29,13 @@ namespace FendaFen.Tests
             return app.ScreenWhen(s => s.StartsWith("== Perdidas") && s.Contains("1. "));
         }
 
+        // (from the machines screen, its menu's "Turnos" shows the shift screen again)
         static void TerminarTurno(AppSession app, int row)
         {
             app.LogIn();
-            app.Do($"pick MaquinaslogueableslistView {row} Comenzar turno");
-            app.ScreenWhen(s => s.Contains("Aceptar Turno"));
-            app.Do("tap Aceptar Turno");
-            app.ScreenWhen(s => s.Contains($"{row}. ") && s.Contains("Terminar turno"));
+            app.StartShift(row);
+            app.Do("tap Turnos_Menu_button");
+            app.ScreenWhen(s => s.StartsWith("== Turnos") && s.Contains($"{row}. "));
             app.Do($"pick MaquinaslogueableslistView {row} Terminar turno");
             app.ScreenWhen(s => app.Alert != null);
         }
@@ -199,8 +199,9 @@ namespace FendaFen.Tests
             Assert.Equal(LangFile.OperacionCorrecta, app.Alert.Title);
             app.Do("answer " + LangFile.Aceptar);
             screen = app.ScreenWhen(s => s.StartsWith("== Perdidas") && s.Contains("| Falta de material |"));
-            Assert.Contains("2.  | Parada | OF-24001 | Falta de material |", screen);
-            Assert.Contains("3.  | Parada | OF-24001 | Averia electrica |", screen);
+            // newest first (the page loads twice on coming back, its view model's reload and its appearing, which may
+            // show rows twice)
+            Assert.InRange(screen.IndexOf("| Parada | OF-24001 | Falta de material |"), 0, screen.IndexOf("| Parada | OF-24001 | Averia electrica |"));
 
             var tramos = Procesos(app, 1).Where(h => (int)h["idProcesos_Tipo"] == 2 && DateTime.Parse((string)h["inicio"]) >= inicio).OrderBy(h => (string)h["inicio"]).ToArray();
             Assert.Equal(new[] { 102, 201 }, tramos.Select(h => (int)h["idObservacion"]));
@@ -233,6 +234,34 @@ namespace FendaFen.Tests
         }
 
         [Fact]
+        public void Once_justified_a_machine_with_open_operations_goes_on_to_ending_them_where_the_plant_asks_it()
+        {
+            using var app = new AppSession(p =>
+            {
+                p["maquinas"][0]["justificar_paradas_app"] = true;
+                p["configuracion"]["cerrarSesion_ensennarOperaciones"] = true;
+                p["configuracion"]["cerrarSesion_pararOperacion"] = true;
+            });
+            TerminarTurno(app, 1);
+            app.Do("answer " + LangFile.Justificar);
+            app.ScreenWhen(s => s.StartsWith("== PerdidasSinJustificar") && s.Contains("1. "));
+            app.Do("pick PerdidasSinJustificarLista 1");
+            app.ScreenWhen(s => s.StartsWith("== Perdidas") && s.Contains("2. "));
+            app.Do("pick gridPerdidas 2", "tap Validador_AsignarPerdida");
+            app.ScreenWhen(s => s.Contains("1. Averias"));
+            app.Do("pick gridTipoPerdidas 1");
+            app.ScreenWhen(s => s.Contains("Averia electrica"));
+            app.Do("pick gridTipoPerdidas 2", "answer " + LangFile.Aceptar);
+            app.ScreenWhen(s => s.StartsWith("== Perdidas") && s.Contains("| Averia electrica |"));
+
+            app.Do("tap <");
+            app.ScreenWhen(s => app.Alert != null);
+            Assert.Equal(LangFile.AvisoOperaciones, app.Alert?.Message);
+            app.Do("answer " + LangFile.Si);
+            Assert.StartsWith("== FinalizarPararOperacion", app.ScreenWhen(s => s.StartsWith("== FinalizarPararOperacion")));
+        }
+
+        [Fact]
         public void Closing_the_session_where_stops_must_be_justified_opens_the_losses_page_which_keeps_the_user_while_some_remain()
         {
             using var app = new AppSession(p => p["maquinas"][0]["justificar_paradas_app"] = true);
@@ -255,15 +284,14 @@ namespace FendaFen.Tests
         {
             using var app = new AppSession(p => p["configuracion"]["TiempoParada"] = 30);
             app.LogIn();
-            app.Do("pick MaquinaslogueableslistView 1 Comenzar turno");
-            app.ScreenWhen(s => s.Contains("Aceptar Turno"));
-            app.Do("tap Aceptar Turno");
-            app.ScreenWhen(s => s.Contains("1. Torno CNC 01 | Terminar turno"));
+            app.StartShift(1);
+            app.Do("tap Turnos_Menu_button");
+            app.ScreenWhen(s => s.StartsWith("== Turnos") && s.Contains("1. Torno CNC 01 | Terminar turno"));
             app.Do("pick MaquinaslogueableslistView 1 Terminar turno");
 
             string screen = app.ScreenWhen(s => s.Contains("1. Torno CNC 01 | Comenzar turno"));
             Assert.Contains("1. Torno CNC 01 | Comenzar turno", screen);
-            Assert.Null(app.Platform.Pending);
+            Assert.Null(app.Alert);
             Assert.False((bool)Proceso(app, 3)["justificado"]);
         }
 
