@@ -1,3 +1,4 @@
+using FendaFen.Portable.Idiomas;
 using System.Linq;
 using System.Text.Json.Nodes;
 using FendaFen.Server;
@@ -20,6 +21,18 @@ namespace FendaFen.Tests
             app.StartShift(1);
             app.OpenMachine(1);
             app.ScreenWhen(s => s.Contains("Torno CNC 01") && s.Contains("OF-24001"));
+            return app;
+        }
+
+        // The offline station (machine 7), which assembles the flange BR-001 (run 5), open once it shows its work order.
+        static AppSession Puesto(System.Action<JsonObject> planta = null)
+        {
+            var app = new AppSession();
+            if (planta != null) app.Plant.Write(planta);
+            app.LogIn();
+            app.StartShift(1);
+            app.OpenMachine(7);
+            app.ScreenWhen(s => s.StartsWith("== MaquinaOffline") && s.Contains("OF-24003"));
             return app;
         }
 
@@ -241,6 +254,57 @@ namespace FendaFen.Tests
             app.ScreenWhen(s => s.StartsWith("== Maquina"));
             Assert.Equal(8, (int)app.Plant.Read(p => p.OperacionActual(2))["idOperacion"]);
             Assert.Equal((1, 2), ((int)Palet(app, 2)["estado"], (int)Palet(app, 1)["estado"]));
+        }
+    
+        [Fact]
+        public void The_offline_station_finishes_its_serialised_operation_with_its_piece()
+        {
+            using var app = Puesto();
+            app.Do("tap Terminar operación");
+            app.ScreenWhen(s => s.StartsWith("== FinalizarPararOperacion") && s.Contains("Finalizar"));
+            app.Do("tap Finalizar", "answer Aceptar");
+            app.ScreenWhen(s => app.Alert?.Message == LangFile.comenzarOtraOperacion);
+            app.Do("answer Cancelar");
+            app.ScreenWhen(s => s.StartsWith("== MaquinaOffline"));
+
+            var run = Run(app, 5);
+            Assert.Equal((1, true), ((int)run["hechas"], (bool)run["terminado"]));
+            Assert.NotNull((string)run["fin"]);
+        }
+
+        [Fact]
+        public void Stopping_an_operation_takes_no_more_finished_pieces_than_it_still_has_to_make()
+        {
+            // The station runs the final check of OF-24004 instead (30 pieces, none made, no serial numbers).
+            using var app = Puesto(p => { var run = p.Por("historicoOperaciones", 5); run["idOperacion"] = 7; run["nSerie"] = ""; });
+            app.Do("tap Terminar operación");
+            app.ScreenWhen(s => s.Contains("lbl_PiezasRestantes") && s.Contains("\"30\""));
+            app.Do("set ntry_PiezasTerminadas 40");
+            Assert.Matches(@"ntry_PiezasTerminadas\s+RadNumericInput\s+""30""", app.Platform.Screen());
+            app.Do("tap Parar", "answer Aceptar");
+            app.ScreenWhen(s => app.Alert?.Message == LangFile.comenzarOtraOperacion);
+            app.Do("answer Cancelar");
+            app.ScreenWhen(s => s.StartsWith("== MaquinaOffline"));
+
+            var run = Run(app, 5);
+            Assert.Equal((30, true), ((int)run["hechas"], (bool)run["parado"]));
+            Assert.False((bool)app.Plant.Read(p => p.Por("operaciones", 7))["terminada"]);
+        }
+
+        [Fact]
+        public void Finishing_the_stations_piece_starts_the_next_one_of_the_heat_and_lot_chosen()
+        {
+            using var app = Puesto();
+            app.Do("tap Terminar pieza");
+            app.ScreenWhen(s => s.StartsWith("== FinalizarPieza") && s.Contains("1. C-5521"));
+            app.Do("tap Finalizada", "pick rdgColadas 1", "tap Aceptar");
+            Assert.Contains("2. L-8", app.ScreenWhen(s => s.Contains("rdgLotes")));
+            app.Do("pick rdgLotes 2", "tap Aceptar");
+            app.ScreenWhen(s => s.StartsWith("== MaquinaOffline"));
+
+            Assert.Equal((1, true), ((int)Run(app, 5)["hechas"], (bool)Run(app, 5)["terminado"]));
+            var siguiente = (JsonObject)app.Plant.Read(p => p.OperacionActual(7));
+            Assert.Equal((5, "BR-002"), ((int)siguiente["idOperacion"], (string)siguiente["nSerie"]));
         }
     }
 }
