@@ -69,6 +69,33 @@ namespace FendaFen.Server
                 .Select(n => (JsonNode)new JsonObject { ["idHistorico_piezas"] = n["id"]?.DeepClone(), ["colada"] = n["colada"]?.DeepClone(), ["lote"] = n["lote"]?.DeepClone() }).ToArray());
         }
 
+        // The tools (consumables) the operation needs on the machine: the unit in its spindle head, else the warehouses' ones,
+        // with the life left after the pieces it can still make.
+        public static List<JsonObject> Herramientas(this JsonObject plant, JsonObject operacion, int idMaquina)
+        {
+            var cabezal = plant.Lista("almacenes").Where(a => (int?)a["idMaquina"] == idMaquina).Select(a => (int)a["id"]).ToList();
+            return plant.Lista("herramientasOperacion").Where(h => (int)h["idOperacion"] == (int)operacion["id"]).Select(h =>
+            {
+                var consumible = plant.Por("consumibles", (int)h["idConsumible"]);
+                var unidades = plant.Lista("historicoConsumibles").Where(u => (int)u["idConsumible"] == (int)h["idConsumible"] && (bool?)u["baja"] != true).ToList();
+                var enCabezal = unidades.FirstOrDefault(u => cabezal.Contains((int)u["idAlmacen"]));
+                var almacen = unidades.Where(u => !cabezal.Contains((int)u["idAlmacen"]) && u["idPadre"] == null).ToList();
+                var unidad = enCabezal ?? almacen.FirstOrDefault();
+                int vida = (int?)consumible?["vidaUtil"] ?? 0;
+                return new JsonObject
+                {
+                    ["orden"] = h["orden"]?.DeepClone(), ["idOperacion"] = operacion["id"]?.DeepClone(), ["idConsumible"] = h["idConsumible"]?.DeepClone(),
+                    ["referencia"] = consumible?["referencia"]?.DeepClone(), ["consumible"] = consumible?["nombre"]?.DeepClone(),
+                    ["tipo"] = plant.Por("consumiblesTipos", (int?)consumible?["idConsumibles_tipos"] ?? 0)?["nombre"]?.DeepClone(),
+                    ["ubicacion"] = unidad == null ? "" : plant.Por("almacenes", (int)unidad["idAlmacen"])?["nombre"]?.DeepClone(),
+                    ["hayEnAlmacen"] = unidad != null, ["enCabezal"] = enCabezal != null, ["cantidadAlmacen"] = almacen.Count,
+                    ["nSerie"] = (string)unidad?["nSerie"] ?? "-1", ["tieneNSerie"] = consumible?["tieneNserie"]?.DeepClone(), ["vidaUtil"] = vida,
+                    ["tUsado"] = (int?)unidad?["tUsado"] ?? 0,
+                    ["tiempoEstimadoConsumible"] = vida - ((int?)unidad?["tUsado"] ?? 0) - (int)operacion["tiempoEstimado"] * plant.Posibles(operacion),
+                };
+            }).OrderBy(h => (int?)h["orden"] ?? 0).ToList();
+        }
+
         // An operation as the planning lists read it (OFsResponse).
         public static JsonObject Planificada(this JsonObject plant, JsonObject operacion)
         {
@@ -76,6 +103,7 @@ namespace FendaFen.Server
             var anterior = plant.Anterior(operacion);
             var abierta = plant.Runs((int)operacion["id"]).LastOrDefault(h => h["fin"] == null);
             var compatibles = operacion["maquinasCompatibles"]?.AsArray().Select(m => (int)m).ToList() ?? new List<int> { (int)operacion["idMaquina"] };
+            var herramientas = plant.Herramientas(operacion, (int)operacion["idMaquina"]);
             return new JsonObject
             {
                 ["id"] = operacion["id"]?.DeepClone(), ["idOperacion"] = operacion["id"].ToString(), ["idMaquina"] = operacion["idMaquina"].ToString(),
@@ -90,8 +118,9 @@ namespace FendaFen.Server
                 ["horaServidor"] = Plant.Date(DateTime.Now), ["observaciones"] = operacion["observaciones"]?.DeepClone() ?? "",
                 ["solicitar_N_Serie"] = Bool(operacion["solicitar_N_Serie"]), ["solicitar_Colada"] = Bool(operacion["solicitar_Colada"]),
                 ["solicitar_Lote"] = Bool(operacion["solicitar_Lote"]),
-                ["cantidadConsumible"] = plant.Lista("consumiblesOperacion").Count(c => (int)c["idOperacion"] == (int)operacion["id"]) - 1,
-                ["tiempoLibreConsumible"] = 0,
+                // The tools it needs: how many are at hand (none needed: -1), and the least time left of any.
+                ["cantidadConsumible"] = herramientas.Count == 0 ? -1 : herramientas.Count(h => (bool)h["hayEnAlmacen"]),
+                ["tiempoLibreConsumible"] = herramientas.Count == 0 ? 0 : herramientas.Min(h => (int)h["tiempoEstimadoConsumible"]),
             };
         }
 

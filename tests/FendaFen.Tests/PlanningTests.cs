@@ -67,6 +67,30 @@ namespace FendaFen.Tests
         }
 
         [Fact]
+        public void A_planned_operations_tools_show_where_they_are_and_lead_on_to_the_consumables_page()
+        {
+            using var app = Torno();
+            app.Do("tap Planificado");
+            app.ScreenWhen(s => s.Contains("Mandrinado"));
+            // The threading needs no tools.
+            app.Do("pick gridOF 2 Button");
+            app.ScreenWhen(s => app.Alert != null);
+            Assert.Equal(LangFile.operacionSinHerramientas, app.Alert?.Message);
+            app.Do("answer " + LangFile.Cancelar);
+            app.ScreenWhen(s => s.StartsWith("== Planificado\n"));
+
+            // The turning's cutter and drill are in the lathe's spindle head; the drill's life runs out before the pieces left.
+            app.Do("pick gridOF 1 Button");
+            string screen = app.ScreenWhen(s => s.StartsWith("== Planificado_consumibles") && s.Contains("2. "));
+            Assert.Contains("1. FP-50 | Fresa de planear D50 | Fresa | Cabezal Torno CNC 01 | 1 | 0/0 | 03:30:00/10:00:00 | 03:58:00 | FP50-001", screen);
+            Assert.Contains("2. BR-08 | Broca HSS D8 | Broca | Cabezal Torno CNC 01 | 2 |", screen);
+            app.Do("pick gridConsumibles 2 \uE906");
+            screen = app.ScreenWhen(s => s.StartsWith("== AltasBajasConsumibles") && s.Contains("3. "));
+            Assert.Contains("BusquedaEntry            Entry                  \"Broca HSS D8\"", screen);
+            Assert.Contains("3.  | Broca HSS D8 | Broca | BR08-003 | Almacen taller", screen);
+        }
+
+        [Fact]
         public void Assigning_an_operation_searched_for_starts_it_on_the_lathe_and_leaves_the_one_before_pending()
         {
             using var app = Torno();

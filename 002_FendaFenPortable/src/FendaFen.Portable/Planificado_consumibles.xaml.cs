@@ -192,16 +192,7 @@ namespace FendaFen.Portable
                                 CellDecorationStyleSelector = MyStyleSelector,
                                 HeaderStyle = (DataGridColumnHeaderStyle)Application.Current.Resources["Cabecera-datagrid-SinFiltro"],
                                 HeaderText = FendaFen.Portable.Idiomas.LangFile.TEstimadoConsumible,
-                                CellContentTemplate = new DataTemplate(() =>
-                                {
-                                    var colEntryTEstimadoConsumible = new RadEntry
-                                    {
-                                        StyleId = "colEntryTEstimadoConsumible",
-                                        BackgroundColor = Color.White
-                                    };
-                                    colEntryTEstimadoConsumible.SetBinding(RadEntry.TextProperty, new Binding("Item.tEstimadoConsumibleString", BindingMode.TwoWay));
-                                    return colEntryTEstimadoConsumible;
-                                })
+                                CellContentTemplate = CrearPlantillaTiempoEstimado()
                             };
                             gridConsumibles.Columns.Add(__gridConsumible_tEstimadoConsumible_column);
                         }
@@ -222,16 +213,7 @@ namespace FendaFen.Portable
                                 CellDecorationStyleSelector = MyStyleSelector,
                                 HeaderStyle = (DataGridColumnHeaderStyle)Application.Current.Resources["Cabecera-datagrid-SinFiltro"],
                                 HeaderText = FendaFen.Portable.Idiomas.LangFile.TEstimadoConsumible,
-                                CellContentTemplate = new DataTemplate(() =>
-                                {
-                                    var colEntryTEstimadoConsumible = new RadEntry
-                                    {
-                                        StyleId = "colEntryTEstimadoConsumible",
-                                        BackgroundColor = Color.White
-                                    };
-                                    colEntryTEstimadoConsumible.SetBinding(RadEntry.TextProperty, new Binding("Item.tEstimadoConsumibleString", BindingMode.TwoWay));
-                                    return colEntryTEstimadoConsumible;
-                                })
+                                CellContentTemplate = CrearPlantillaLupa()
                             };
                             gridConsumibles.Columns.Add(__gridConsumible_tEstimadoConsumible_TEST_column);
                         }
