@@ -40,12 +40,13 @@ namespace FendaFen.Tests
 
         static JsonObject Proceso(AppSession app, int id) => (JsonObject)app.Plant.Read(p => p.Por("historicoProcesos", id));
 
-        // The lathe's losses page (its processes listed).
+        // The lathe's losses page (its processes listed; the morning's stop without work order, process 16, lasted ten
+        // minutes and waits to be justified).
         static AppSession PerdidasDelTorno()
         {
-            var app = Torno();
+            var app = Torno(p => p.Por("historicoProcesos", 16)["fin"] = Plant.Date(System.DateTime.Now.AddMinutes(-180)));
             app.Do("tap Pérdidas");
-            app.ScreenWhen(s => s.StartsWith("== Perdidas") && s.Contains("5. "));
+            app.ScreenWhen(s => s.StartsWith("== Perdidas") && s.Contains("3. "));
             return app;
         }
 
@@ -96,7 +97,7 @@ namespace FendaFen.Tests
             using var app = Torno();
             app.Do("tap Asignar operaciones");
             app.ScreenWhen(s => s.Contains("Mandrinado"));
-            app.Do("tap Buscar", "show", "set #12 casquillo", "tap #16");
+            app.Do("tap Buscar", "set BusquedaAvanzadaEntry casquillo", "tap Buscar_Popup_Btn");
             string screen = app.ScreenWhen(s => s.Contains("Control final"));
             Assert.Contains("1. OF-24004 | Hidraulicas Este | Casquillo guia | Casquillo | Mandrinado | 30", screen);
             Assert.DoesNotContain("Roscado", screen);
@@ -114,7 +115,7 @@ namespace FendaFen.Tests
             using var app = Torno();
             app.Do("tap Asignar operaciones");
             app.ScreenWhen(s => s.Contains("Mandrinado"));
-            app.Do("tap Buscar", "show", "set #12 brida", "tap chck_SoloMaqCompatibles", "tap #16");
+            app.Do("tap Buscar", "set BusquedaAvanzadaEntry brida", "tap chck_SoloMaqCompatibles", "tap Buscar_Popup_Btn");
             app.ScreenWhen(s => s.Contains("Temple por induccion"));
             app.Do("pick gridOF 1");
             // The quench's pieces: those it has not made yet, with their heat.
@@ -122,10 +123,10 @@ namespace FendaFen.Tests
             Assert.Contains("1. BR-003 | C-5522 | BR-003", screen);
             Assert.Contains("2. BR-004 |  | BR-004", screen);
 
-            app.Do("tap Nuevo", "show", "set #13 BR-005", "set #16 C-5530", "tap #19");
+            app.Do("tap Nuevo", "set Entry_NSerie_PopUp BR-005", "set Entry_Colada_PopUp C-5530", "tap Btn_AceptarDatosOperacion");
             Assert.Contains("3. BR-005 | C-5530 | BR-005", app.ScreenWhen(s => s.Contains("BR-005")));
             // BR-004 has no heat yet: choosing it asks for one, then starts the quench on it.
-            app.Do("pick #8 2", "show", "set #16 C-5523", "tap #19");
+            app.Do("pick gridNSeries 2", "set Entry_Colada_PopUp C-5523", "tap Btn_AceptarDatosOperacion");
             Assert.Contains("BR-004", app.ScreenWhen(s => s.StartsWith("== Maquina") && s.Contains("BR-004")));
 
             var run = (JsonObject)app.Plant.Read(p => p.OperacionActual(1));
@@ -157,8 +158,7 @@ namespace FendaFen.Tests
         public void A_stop_without_work_order_is_given_one_from_the_losses_page()
         {
             using var app = PerdidasDelTorno();
-            // Row 5: a short stop of the morning that ran no operation (process 16).
-            app.Do("pick gridPerdidas 5", "tap Validador_AsignarOF");
+            app.Do("pick gridPerdidas 3", "tap Validador_AsignarOF");
             app.ScreenWhen(s => s.StartsWith("== AsignarOF") && s.Contains("Mandrinado"));
             app.Do("pick gridOF 3");
             app.ScreenWhen(s => s.StartsWith("== Perdidas"));
