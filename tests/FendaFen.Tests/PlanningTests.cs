@@ -24,6 +24,26 @@ namespace FendaFen.Tests
             return app;
         }
 
+        // The lathe for ana as a user of database 53, whose plant asks for heats and lots (pedirColadaLote) and ends the
+        // operations before the one finished (terminarOperacionesAnteriores); the lathe runs the threading (op 2) of OF-24001.
+        static AppSession TornoBase53()
+        {
+            var app = new AppSession();
+            app.Plant.Write(p =>
+            {
+                p.Usuario(101)["IdDb"] = 53;
+                p["configuracion"]["pedirColadaLote"] = true;
+                p["configuracion"]["terminarOperacionesAnteriores"] = true;
+                p.Por("historicoOperaciones", 1)["idOperacion"] = 2;
+            });
+            app.Do("set lbl_UserID 53", "set lbl_Username ana", "set lbl_Password ana123", "tap Btn_signin");
+            app.ScreenWhen(s => s.StartsWith("== Turnos") && s.Contains("1. "));
+            app.StartShift(1);
+            app.OpenMachine(1);
+            app.ScreenWhen(s => s.Contains("20 - Roscado"));
+            return app;
+        }
+
         // The offline station (machine 7), which assembles the flange BR-001 (run 5), open once it shows its work order.
         static AppSession Puesto(System.Action<JsonObject> planta = null)
         {
@@ -329,6 +349,62 @@ namespace FendaFen.Tests
             Assert.Equal((1, true), ((int)Run(app, 5)["hechas"], (bool)Run(app, 5)["terminado"]));
             var siguiente = (JsonObject)app.Plant.Read(p => p.OperacionActual(7));
             Assert.Equal((5, "BR-002"), ((int)siguiente["idOperacion"], (string)siguiente["nSerie"]));
+        }
+    
+        [Fact]
+        public void A_plant_that_asks_for_heat_and_lot_gives_the_piece_the_heat_and_lot_chosen()
+        {
+            using var app = TornoBase53();
+            app.Do("tap Asignar operaciones");
+            app.ScreenWhen(s => s.StartsWith("== AsignarOF") && s.Contains("Mandrinado"));
+            app.Do("tap Buscar", "set BusquedaAvanzadaEntry brida", "tap chck_SoloMaqCompatibles", "tap Buscar_Popup_Btn");
+            app.ScreenWhen(s => s.Contains("Temple por induccion"));
+            // The quench's heats still to make, then the lots of the one chosen.
+            app.Do("pick gridOF 1");
+            Assert.Contains("1. C-5522", app.ScreenWhen(s => s.Contains("gridColada") && s.Contains("1. C-5522")));
+            app.Do("pick gridColada 1", "tap Aceptar");
+            Assert.Contains("1. L-9", app.ScreenWhen(s => s.Contains("gridLote") && s.Contains("1. L-9")));
+            app.Do("pick gridLote 1", "tap Aceptar");
+            app.ScreenWhen(s => s.StartsWith("== Maquina") && s.Contains("C-5522"));
+
+            var run = (JsonObject)app.Plant.Read(p => p.OperacionActual(1));
+            Assert.Equal((4, "C-5522", "L-9", "C-5522_L-9"), ((int)run["idOperacion"], (string)run["colada"], (string)run["lote"], (string)run["nSerie"]));
+        }
+
+        [Fact]
+        public void Finishing_an_operation_finishes_those_before_it_when_the_plant_asks()
+        {
+            using var app = TornoBase53();
+            // Database 53 ends the operation on its own page, with the pieces counted.
+            app.Do("tap Terminar operación");
+            app.ScreenWhen(s => s.StartsWith("== FinalizarPararOperacion") && s.Contains("\"12/50\""));
+            app.Do("set ntry_PiezasTerminadas 5", "tap Finalizar", "answer Aceptar", "answer Aceptar");
+            app.ScreenWhen(s => app.Alert?.Message == LangFile.comenzarOtraOperacion);
+            app.Do("answer Cancelar");
+            app.ScreenWhen(s => s.StartsWith("== Maquina"));
+
+            Assert.Equal((17, true), ((int)Run(app, 1)["hechas"], (bool)Run(app, 1)["terminado"]));
+            Assert.True((bool)app.Plant.Read(p => p.Por("operaciones", 1))["terminada"]);
+        }
+
+        [Fact]
+        public void A_plant_that_asks_to_close_pending_operations_offers_them_when_the_machine_opens()
+        {
+            using var app = Torno(p =>
+            {
+                p["configuracion"]["pedirCierreOperacionAnterior"] = true;
+                p.Maquina(1)["semiAutomatica"] = true;
+                p["historicoOperaciones"].AsArray().Add(new JsonObject { ["id"] = 9, ["idMaquina"] = 1, ["idOperacion"] = 6, ["numOperario"] = 101,
+                    ["inicio"] = "2024-01-01T06:00:00", ["fin"] = "2024-01-01T07:00:00", ["hechas"] = 4, ["achatarradas"] = 0, ["nSerie"] = "", ["parado"] = true });
+            });
+            app.ScreenWhen(s => app.Alert?.Message == LangFile.OperacionesPendientesAviso);
+            app.Do("answer Aceptar");
+            Assert.Contains("1. OF-24004 - Hidraulicas Este | Casquillo guia - 10 Mandrinado | 0 |", app.ScreenWhen(s => s.StartsWith("== TerminarAsignacionMultiple") && s.Contains("1. ")));
+            app.Do("pick listaPendientes 1 Estado", "pick listaPendientes 1 Terminada", "tap Guardar");
+            app.ScreenWhen(s => s.StartsWith("== Maquina"));
+
+            Assert.Equal((30, true), ((int)Run(app, 9)["hechas"], (bool)Run(app, 9)["terminado"]));
+            Assert.True((bool)app.Plant.Read(p => p.Por("operaciones", 6))["terminada"]);
         }
     }
 }
