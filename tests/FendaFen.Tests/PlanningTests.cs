@@ -406,5 +406,29 @@ namespace FendaFen.Tests
             Assert.Equal((30, true), ((int)Run(app, 9)["hechas"], (bool)Run(app, 9)["terminado"]));
             Assert.True((bool)app.Plant.Read(p => p.Por("operaciones", 6))["terminada"]);
         }
+    
+        [Fact]
+        public void A_preparation_left_to_go_on_with_is_offered_when_the_shift_starts_and_declined()
+        {
+            using var app = new AppSession();
+            // The lathe's last state was a preparation of its turning, stopped at the end of the shift to go on with.
+            app.Plant.Write(p =>
+            {
+                p["configuracion"]["pararPreparacionAlTerminarTurno"] = true;
+                var proceso = p.Por("historicoProcesos", 4);
+                proceso["idProcesos_Tipo"] = 3;
+                proceso["fin"] = Plant.Date(System.DateTime.Now.AddMinutes(-10));
+                proceso["continuar"] = true;
+            });
+            app.LogIn();
+            app.Do("pick MaquinaslogueableslistView 1 Comenzar turno");
+            app.ScreenWhen(s => s.Contains("Aceptar Turno"));
+            app.Do("tap Aceptar Turno");
+            app.ScreenWhen(s => app.Alert?.Message?.StartsWith(LangFile.DeseaComenzarConPreparacionAnterior) == true);
+            Assert.EndsWith("10 - Torneado exterior?", app.Alert.Message);
+            app.Do("answer " + LangFile.Cancelar);
+            app.ScreenWhen(s => Proceso(app, 4)["continuar"] == null);
+            Assert.Null(Proceso(app, 4)["continuar"]);
+        }
     }
 }
