@@ -430,5 +430,18 @@ namespace FendaFen.Tests
             app.ScreenWhen(s => Proceso(app, 4)["continuar"] == null);
             Assert.Null(Proceso(app, 4)["continuar"]);
         }
+    
+        [Fact]
+        public void A_sticker_read_by_the_scanner_picks_the_operation_by_the_plants_sticker_configuration()
+        {
+            using var app = Torno(p => p.Maquina(1)["escaneoPegatina_hmi"] = true);
+            app.Do("tap Asignar operaciones");
+            app.ScreenWhen(s => s.StartsWith("== AsignarOF") && s.Contains("Mandrinado"));
+            // The plant's stickers: work order and sequence, separated by ';'.
+            ZXing.Mobile.ScannerFeed.Codes.Enqueue("OF-24004;10");
+            app.Do("tap LeerPegatina");
+            app.ScreenWhen(s => s.StartsWith("== Maquina") && s.Contains("10 - Mandrinado"));
+            Assert.Equal(6, (int)app.Plant.Read(p => p.OperacionActual(1))["idOperacion"]);
+        }
     }
 }
