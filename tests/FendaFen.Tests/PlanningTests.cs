@@ -157,6 +157,18 @@ namespace FendaFen.Tests
         }
 
         [Fact]
+        public void Updating_the_lathes_quantities_adds_the_pieces_and_leaves_the_operation_running()
+        {
+            using var app = Torno();
+            app.Do("tap Terminar pieza");
+            app.ScreenWhen(s => s.StartsWith("== TerminarAsignacionMultiple") && s.Contains("Torneado exterior | 20 |"));
+            app.Do("set listaOperaciones 1 7", "tap Guardar");
+            app.ScreenWhen(s => s.StartsWith("== Maquina"));
+            Assert.Equal(19, (int)Run(app, 1)["hechas"]);
+            Assert.Null(Run(app, 1)["fin"]);
+        }
+
+        [Fact]
         public void Finishing_the_lathes_operation_saves_the_pieces_it_proposes_and_ends_it()
         {
             using var app = Torno();
