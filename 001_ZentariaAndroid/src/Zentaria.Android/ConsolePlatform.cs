@@ -203,8 +203,7 @@ namespace Zentaria
         static bool HasText(Element element) => Property(element, "Text") != null || Property(element, "Value") != null || Property(element, "HeaderText") != null;
 
         static bool Tappable(Element element)
-            => element.GetType().GetMethod("SendClicked") != null || Property(element, "IsToggled") != null || Property(element, "IsChecked") != null
-                || element is View view && view.GestureRecognizers.OfType<TapGestureRecognizer>().Any();
+            => element.GetType().GetMethod("SendClicked") != null || element is View view && view.GestureRecognizers.OfType<TapGestureRecognizer>().Any();
 
         // The page's named elements: its fields (x:Name fields and those of pages built in code).
         static Dictionary<Element, string> Names(Page page)
