@@ -9,52 +9,37 @@ namespace FendaFen.Tests
     // operations and pieces, multiple assignments, the preparation split and palletising.
     public class PlanningTests
     {
-        // Logged in as ana with the shift started on the lathe (machine 1), its page open once it shows its work order.
-        static AppSession Torno(System.Action<JsonObject> planta = null)
+        // Logged in as ana (of database 1, or the one given) with the shift started, the page of the machine open once it
+        // shows what is awaited.
+        static AppSession Abrir(int maquina, string muestra, System.Action<JsonObject> planta, int idDb = 1)
         {
             // The pages of an earlier run are gone, as in a new process (their view models still listen to MessagingCenter).
             System.GC.Collect();
             System.GC.WaitForPendingFinalizers();
-            var app = new AppSession();
-            if (planta != null) app.Plant.Write(planta);
-            app.LogIn();
+            var app = new AppSession(planta);
+            app.Do($"set lbl_UserID {idDb}", "set lbl_Username ana", "set lbl_Password ana123", "tap Btn_signin");
+            app.ScreenWhen(s => s.StartsWith("== Turnos") && s.Contains("1. "));
             app.StartShift(1);
-            app.OpenMachine(1);
-            app.ScreenWhen(s => s.Contains("Torno CNC 01") && s.Contains("OF-24001"));
+            app.OpenMachine(maquina);
+            app.ScreenWhen(s => s.Contains(muestra));
             return app;
         }
+
+        // The lathe (machine 1), which turns OF-24001 (run 1).
+        static AppSession Torno(System.Action<JsonObject> planta = null) => Abrir(1, "OF-24001", planta);
+
+        // The offline station (machine 7), which assembles the flange BR-001 (run 5).
+        static AppSession Puesto(System.Action<JsonObject> planta = null) => Abrir(7, "OF-24003", planta);
 
         // The lathe for ana as a user of database 53, whose plant asks for heats and lots (pedirColadaLote) and ends the
         // operations before the one finished (terminarOperacionesAnteriores); the lathe runs the threading (op 2) of OF-24001.
-        static AppSession TornoBase53()
+        static AppSession TornoBase53() => Abrir(1, "20 - Roscado", p =>
         {
-            var app = new AppSession();
-            app.Plant.Write(p =>
-            {
-                p.Usuario(101)["IdDb"] = 53;
-                p["configuracion"]["pedirColadaLote"] = true;
-                p["configuracion"]["terminarOperacionesAnteriores"] = true;
-                p.Por("historicoOperaciones", 1)["idOperacion"] = 2;
-            });
-            app.Do("set lbl_UserID 53", "set lbl_Username ana", "set lbl_Password ana123", "tap Btn_signin");
-            app.ScreenWhen(s => s.StartsWith("== Turnos") && s.Contains("1. "));
-            app.StartShift(1);
-            app.OpenMachine(1);
-            app.ScreenWhen(s => s.Contains("20 - Roscado"));
-            return app;
-        }
-
-        // The offline station (machine 7), which assembles the flange BR-001 (run 5), open once it shows its work order.
-        static AppSession Puesto(System.Action<JsonObject> planta = null)
-        {
-            var app = new AppSession();
-            if (planta != null) app.Plant.Write(planta);
-            app.LogIn();
-            app.StartShift(1);
-            app.OpenMachine(7);
-            app.ScreenWhen(s => s.StartsWith("== MaquinaOffline") && s.Contains("OF-24003"));
-            return app;
-        }
+            p.Usuario(101)["IdDb"] = 53;
+            p["configuracion"]["pedirColadaLote"] = true;
+            p["configuracion"]["terminarOperacionesAnteriores"] = true;
+            p.Por("historicoOperaciones", 1)["idOperacion"] = 2;
+        }, 53);
 
         static JsonObject Run(AppSession app, int id) => (JsonObject)app.Plant.Read(p => p.Por("historicoOperaciones", id));
 
