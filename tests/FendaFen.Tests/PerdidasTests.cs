@@ -40,6 +40,14 @@ namespace FendaFen.Tests
             app.ScreenWhen(s => app.Alert != null);
         }
 
+        // The app against the plant (changed first by "plant"), whose shift began some 5 hours ago: the losses page lists the
+        // processes of the shift and those still to justify, so the stops of the example stay listed once justified.
+        static AppSession Sesion(Action<JsonObject> plant = null) => new AppSession(p =>
+        {
+            p["calendario"] = new JsonArray(new JsonObject { ["nombre"] = "Turno", ["inicio"] = $"{DateTime.Now.AddHours(-5):HH}:00", ["fin"] = $"{DateTime.Now.AddHours(5):HH}:00" });
+            plant?.Invoke(p);
+        });
+
         static JsonObject Proceso(AppSession app, int id)
             => (JsonObject)app.Plant.Read(p => p["historicoProcesos"].AsArray().First(h => (int)h["id"] == id));
 
@@ -50,7 +58,7 @@ namespace FendaFen.Tests
         [Fact]
         public void The_losses_page_lists_the_machines_processes_filters_its_stops_opens_its_links_and_marks_one_repeated()
         {
-            using var app = new AppSession();
+            using var app = Sesion();
             string screen = PerdidasDelTorno(app);
             Assert.Contains("Bonos - Torno CNC 01", screen);
             Assert.Contains("1.  | Ejecucion | OF-24001 |", screen);
@@ -81,7 +89,7 @@ namespace FendaFen.Tests
         [Fact]
         public void Scrapping_a_piece_with_a_serial_number_asks_its_loss_which_the_machine_counts_on_its_operation_and_piece()
         {
-            using var app = new AppSession(p => p["operaciones"][0]["solicitar_N_Serie"] = true);
+            using var app = Sesion(p => p["operaciones"][0]["solicitar_N_Serie"] = true);
             app.LogIn();
             app.StartShift(1);
             app.OpenMachine(1);
@@ -104,7 +112,7 @@ namespace FendaFen.Tests
         [Fact]
         public void Assigning_a_loss_asks_its_explanation_and_a_confirmation_and_the_stop_leaves_the_ones_to_justify()
         {
-            using var app = new AppSession();
+            using var app = Sesion();
             PerdidasDelTorno(app);
             app.Do("pick gridPerdidas 2", "tap Validador_AsignarPerdida");
             string screen = app.ScreenWhen(s => s.StartsWith("== AsignarPerdidas") && s.Contains("1. "));
@@ -131,7 +139,7 @@ namespace FendaFen.Tests
         [Fact]
         public void A_loss_that_requires_an_explanation_is_not_saved_without_one_nor_when_the_confirmation_is_cancelled()
         {
-            using var app = new AppSession();
+            using var app = Sesion();
             PerdidasDelTorno(app);
             app.Do("pick gridPerdidas 2", "tap Validador_AsignarPerdida");
             app.ScreenWhen(s => s.Contains("1. Averias"));
@@ -148,7 +156,7 @@ namespace FendaFen.Tests
         [Fact]
         public void With_groups_of_losses_the_types_are_chosen_through_their_group_and_without_confirmation_it_saves_at_once()
         {
-            using var app = new AppSession(p =>
+            using var app = Sesion(p =>
             {
                 p["configuracion"]["UsaGruposDePerdidas"] = true;
                 p["configuracion"]["confirmacionAlJustificarPerdida"] = false;
@@ -170,7 +178,7 @@ namespace FendaFen.Tests
         [Fact]
         public void A_multi_loss_splits_the_stop_in_stretches_each_justified_with_its_loss()
         {
-            using var app = new AppSession();
+            using var app = Sesion();
             PerdidasDelTorno(app);
             var inicio = DateTime.Parse((string)Proceso(app, 3)["inicio"]);
             var corte = DateTime.Parse(inicio.AddMinutes(8).ToString("yyyy-MM-dd HH:mm"));
@@ -212,7 +220,7 @@ namespace FendaFen.Tests
         [Fact]
         public void Ending_a_shift_where_stops_must_be_justified_lists_the_machines_with_losses_until_they_are_justified()
         {
-            using var app = new AppSession(p => p["maquinas"][0]["justificar_paradas_app"] = true);
+            using var app = Sesion(p => p["maquinas"][0]["justificar_paradas_app"] = true);
             TerminarTurno(app, 1);
             Assert.Equal(LangFile.ErrorPerdidas, app.Alert?.Message);
             app.Do("answer " + LangFile.Justificar);
@@ -236,7 +244,7 @@ namespace FendaFen.Tests
         [Fact]
         public void Once_justified_a_machine_with_open_operations_goes_on_to_ending_them_where_the_plant_asks_it()
         {
-            using var app = new AppSession(p =>
+            using var app = Sesion(p =>
             {
                 p["maquinas"][0]["justificar_paradas_app"] = true;
                 p["configuracion"]["cerrarSesion_ensennarOperaciones"] = true;
@@ -264,7 +272,7 @@ namespace FendaFen.Tests
         [Fact]
         public void Closing_the_session_where_stops_must_be_justified_opens_the_losses_page_which_keeps_the_user_while_some_remain()
         {
-            using var app = new AppSession(p => p["maquinas"][0]["justificar_paradas_app"] = true);
+            using var app = Sesion(p => p["maquinas"][0]["justificar_paradas_app"] = true);
             app.LogIn();
             app.StartShift(1);
             app.Do("tap CerrarSesion_Menu_button", "answer " + LangFile.CerrarSesion);
@@ -282,7 +290,7 @@ namespace FendaFen.Tests
         [Fact]
         public void A_stop_shorter_than_TiempoParada_needs_no_justification_and_the_shift_ends_without_asking()
         {
-            using var app = new AppSession(p => p["configuracion"]["TiempoParada"] = 30);
+            using var app = Sesion(p => p["configuracion"]["TiempoParada"] = 30);
             app.LogIn();
             app.StartShift(1);
             app.Do("tap Turnos_Menu_button");
@@ -298,7 +306,7 @@ namespace FendaFen.Tests
         [Fact]
         public void On_an_offline_station_a_stop_entered_by_hand_is_saved_justified_unless_it_ends_before_it_starts()
         {
-            using var app = new AppSession();
+            using var app = Sesion();
             PerdidasAlTerminarTurno(app, 7);
             app.Do("tap Asignar_Pararada_Justificada");
             app.ScreenWhen(s => s.StartsWith("== AsignarParadaJustificada") && s.Contains("3. Falta de recursos"));
