@@ -203,7 +203,8 @@ namespace Zentaria
         static bool HasText(Element element) => Property(element, "Text") != null || Property(element, "Value") != null || Property(element, "HeaderText") != null;
 
         static bool Tappable(Element element)
-            => element.GetType().GetMethod("SendClicked") != null || element is View view && view.GestureRecognizers.OfType<TapGestureRecognizer>().Any();
+            => element.GetType().GetMethod("SendClicked") != null || Property(element, "IsToggled") != null || Property(element, "IsChecked") != null
+                || element is View view && view.GestureRecognizers.OfType<TapGestureRecognizer>().Any();
 
         // The page's named elements: its fields (x:Name fields and those of pages built in code).
         static Dictionary<Element, string> Names(Page page)
@@ -253,8 +254,8 @@ namespace Zentaria
         // What a user's typing or choosing does: a picker takes the row that shows the value, else the value is set.
         static void Set(Element element, string value)
         {
-            // "set LIST ROW VALUE": what takes a value inside that row of a list (a picker, an entry ...).
-            if (element is ItemsView && Split(value) is var (row, inner) && int.TryParse(row, out int index))
+            // "set LIST ROW VALUE": what takes a value inside that row of a list or grid (a picker, an entry, a number ...).
+            if ((element is ItemsView || element is IRowViews) && Split(value) is var (row, inner) && int.TryParse(row, out int index))
             {
                 Set(InRow(element, index - 1, e => !(e is Label) && Takes(e).Any(), "nothing that takes a value"), inner);
                 return;
