@@ -280,6 +280,34 @@ namespace FendaFen.Tests
         }
 
         [Fact]
+        public void The_machine_page_shows_its_alarm_and_asks_about_the_work_orders_referenced_on_it_marking_them_or_starting_one_that_clears_them()
+        {
+            using var app = new AppSession(p => Entry(p, "historicoProcesos", 6)["idProcesos_Tipo"] = 6);
+            app.LogIn("luis", "luis123");
+            app.Do("tap Aceptar");
+            app.ScreenWhen(s => s.StartsWith("== Maquinas") && s.Contains("2. "));
+            app.OpenMachine(2);
+            string screen = app.ScreenWhen(s => s.Contains("1. OF-24002 | Aceptar") && s.Contains("E-310"));
+            Assert.Contains("\"E-310 Temperatura del husillo alta\"", screen);
+            Assert.Contains("1. OF-24002 | Aceptar", screen);
+            app.Do("tap " + LangFile.NoContinuar);
+            app.ScreenWhen(s => app.Plant.Read(p => p["ofsReferenciadas"][0]["marcada"]) != null);
+            Assert.True((bool)app.Plant.Read(p => p["ofsReferenciadas"][0]["marcada"]));
+
+            // The work order is referenced again on the machine: starting it there clears the machine's references.
+            app.Plant.Write(p => p["ofsReferenciadas"].AsArray().Add(new JsonObject { ["idMaquina"] = 2, ["idOperacion"] = 3 }));
+            app.Do("tap " + LangFile.Maquinas);
+            app.ScreenWhen(s => s.StartsWith("== Maquinas") && s.Contains("2. "));
+            app.OpenMachine(2);
+            app.ScreenWhen(s => s.Contains("1. OF-24002 | Aceptar"));
+            app.Do("pick ListaOFsReferenciadas 1 Aceptar");
+            app.ScreenWhen(s => app.Plant.Read(p => p["ofsReferenciadas"]).AsArray().Count == 0);
+            Assert.Empty(app.Plant.Read(p => p["ofsReferenciadas"]).AsArray());
+            Assert.Equal(3, (int)app.Plant.Read(p => p.OperacionActual(2))["idOperacion"]);
+            Assert.NotEqual(2, (int)app.Plant.Read(p => p.OperacionActual(2))["id"]);
+        }
+
+        [Fact]
         public void The_supervisor_deactivates_the_machines_of_this_device()
         {
             using var app = new AppSession();
