@@ -21,6 +21,15 @@ namespace FendaFen.Tests
     {
         readonly WebApplication server;
 
+        // The plant's recent history is seeded relative to now; so that the day and the shift that the screens show hold
+        // it whatever the hour the tests run at, the tests' local time is about midday.
+        static AppSession()
+        {
+            int offset = 12 - DateTime.UtcNow.Hour;
+            Environment.SetEnvironmentVariable("TZ", offset == 0 ? "Etc/GMT" : $"Etc/GMT{(offset > 0 ? "-" : "+")}{Math.Abs(offset)}");
+            TimeZoneInfo.ClearCachedData();
+        }
+
         // The plant is seed.json, changed first by "plant" if given (a configuration switch, a machine's field ...).
         // stored: the app starts with what an earlier run stored (Application.Properties); else as just installed.
         public AppSession(Action<JsonObject> plant = null, bool stored = false)
