@@ -73,7 +73,8 @@ namespace Xamarin.Forms
 
         public void InsertPageBefore(Page page, Page before) => Required(nameof(InsertPageBefore)).InsertBefore(page, before);
         public Task<Page> PopAsync() => PopAsync(true);
-        public Task<Page> PopAsync(bool animated) => Required(nameof(PopAsync)).PopAsync(animated);
+        // A page outside any navigation (taken off its navigation page) pops nothing: Xamarin.Forms' proxy has no inner navigation.
+        public Task<Page> PopAsync(bool animated) => page != null && page.Parent == null ? Task.FromResult<Page>(null) : Required(nameof(PopAsync)).PopAsync(animated);
         public Task<Page> PopModalAsync() => PopModalAsync(true);
         public Task<Page> PopModalAsync(bool animated) => Task.FromResult(App.PopModal());
         public Task PopToRootAsync() => PopToRootAsync(true);
