@@ -167,7 +167,13 @@ namespace FendaFen.Server
             });
             // A6 quality
             app.MapPost("/XamarinApp/Get_ValoresCalidad", (JsonObject r) => Json(plant.Read(p => new JsonObject { ["data"] = Calidad.Array(p.List("calidadCaracteristicas")
-                .Where(c => (int)c["idOperacion"] == (int)r["idOperacion"]).Select(c => Calidad.Valor(p, c, (int)r["idHistoricoOperaciones"]))) })));
+                .Where(c => (int)c["idOperacion"] == (int)r["idOperacion"]).Select(c =>
+                {
+                    // Each characteristic with the last measure taken on the run.
+                    var v = Calidad.Valor(p, c, (int)r["idHistoricoOperaciones"]);
+                    v["Medicion"] = Calidad.Registros(p).LastOrDefault(h => (int)h["idHistorico_operaciones"] == (int)r["idHistoricoOperaciones"] && (int)h["idOFs_Operaciones_Valor"] == (int)c["id"])?["valor"]?.DeepClone();
+                    return v;
+                })) })));
             // The runs of the machine with what they made and the quality values recorded on them, newest first.
             app.MapGet("/XamarinApp/GetHistoricoProduccion/{idMaquina}/{idDb}", (int idMaquina) => Json(plant.Read(p => new JsonObject { ["data"] = Calidad.Array(p.List("historicoOperaciones")
                 .Where(h => (int)h["idMaquina"] == idMaquina).OrderByDescending(h => (string)h["inicio"]).Select(h => Calidad.Produccion(p, h))) })));

@@ -345,17 +345,23 @@ namespace FendaFen.Server
                 return (h, o, p.List("ofs").First(f => (int)f["id"] == (int)o["idOF"]), segundos, segundos / Math.Max(1, (int)o["tiempoEstimado"]));
             });
 
-        public static JsonObject PiezasSinValidar(JsonObject p, JsonObject r) => new JsonObject { ["data"] = Array(SinValidar(p, int.Parse((string)r["idMaquina"])).Select(x => new JsonObject
+        // A piece of an operation planned on a line (its idPlanificado) comes with its line, detailed.
+        public static JsonObject PiezasSinValidar(JsonObject p, JsonObject r) => new JsonObject { ["data"] = Array(SinValidar(p, int.Parse((string)r["idMaquina"])).Select(x =>
         {
-            ["idOperacion"] = (int)x.operacion["id"], ["idHistorico_Procesos"] = (int)x.proceso["id"], ["nombrePieza"] = x.of["pieza"]?.DeepClone(), ["nombrePrograma"] = x.operacion["nombre"]?.DeepClone(),
-            ["tiempoEjecucion"] = x.segundos, ["cantidad"] = x.piezas, ["fechaIni"] = x.proceso["inicio"]?.DeepClone(), ["fechaFin"] = x.proceso["fin"]?.DeepClone(),
-            ["numeroOF"] = x.of["numero"]?.DeepClone(), ["parte"] = x.operacion["nombre"]?.DeepClone(), ["idPlanificado"] = 0, ["detallado"] = true, ["visible"] = true, ["resumen"] = false, ["ocultado"] = false,
+            var pieza = new JsonObject
+            {
+                ["idOperacion"] = (int)x.operacion["id"], ["idHistorico_Procesos"] = (int)x.proceso["id"], ["nombrePieza"] = x.of["pieza"]?.DeepClone(), ["nombrePrograma"] = x.operacion["nombre"]?.DeepClone(),
+                ["tiempoEjecucion"] = x.segundos, ["cantidad"] = x.piezas, ["fechaIni"] = x.proceso["inicio"]?.DeepClone(), ["fechaFin"] = x.proceso["fin"]?.DeepClone(),
+                ["numeroOF"] = x.of["numero"]?.DeepClone(), ["parte"] = x.operacion["nombre"]?.DeepClone(), ["idPlanificado"] = (int?)x.operacion["idPlanificado"] ?? 0, ["visible"] = true, ["resumen"] = false, ["ocultado"] = false,
+            };
+            if (x.operacion["idPlanificado"] != null) pieza["detallado"] = true;
+            return pieza;
         })) };
 
         public static JsonObject PiezasSinValidarResumen(JsonObject p, JsonObject r) => new JsonObject { ["data"] = Array(SinValidar(p, int.Parse((string)r["idMaquina"]))
             .GroupBy(x => (int)x.operacion["id"]).Select(g => new JsonObject
             {
-                ["idOperacion"] = g.Key, ["nombrePieza"] = g.First().of["pieza"]?.DeepClone(), ["nombrePrograma"] = g.First().operacion["nombre"]?.DeepClone(), ["egoera"] = 1, ["idPlanificado"] = 0,
+                ["idOperacion"] = g.Key, ["nombrePieza"] = g.First().of["pieza"]?.DeepClone(), ["nombrePrograma"] = g.First().operacion["nombre"]?.DeepClone(), ["egoera"] = 1, ["idPlanificado"] = (int?)g.First().operacion["idPlanificado"] ?? 0,
                 ["tiempoEjecucion"] = g.Sum(x => x.segundos), ["fechaIni"] = g.Min(x => (string)x.proceso["inicio"]), ["fechaFin"] = g.Max(x => (string)x.proceso["fin"]),
                 ["numeroOF"] = g.First().of["numero"]?.DeepClone(), ["numeroOF1"] = g.First().of["numero"]?.DeepClone(), ["parte"] = g.First().operacion["nombre"]?.DeepClone(),
                 ["porProducirTotal"] = (int)g.First().operacion["cantidad"], ["cantidadEstimadas"] = g.Sum(x => x.piezas),

@@ -34,6 +34,16 @@ namespace FendaFen.Tests
         static JsonObject[] Pieza(AppSession app, int historico, string pieza) => app.Plant.Read(p => Calidad.Array(Calidad.Registros(p)
             .Where(v => (int)v["idHistorico_operaciones"] == historico && (pieza == null || (string)v["frecuencia"] == pieza)))).AsArray().OfType<JsonObject>().ToArray();
 
+        // Logs in, starts the shift on the lathe and opens its page's side menu.
+        static void OpenMachineMenu(AppSession app)
+        {
+            app.LogIn();
+            app.StartShift(1);
+            app.OpenMachine(1);
+            app.ScreenWhen(s => s.Contains("Btn_menu"));
+            app.Do("tap Btn_menu");
+        }
+
         static void Configurar(AppSession app, string clave, JsonNode valor) => app.Plant.Write(p => p["configuracion"][clave] = valor);
 
         [Fact]
@@ -246,6 +256,43 @@ namespace FendaFen.Tests
             Assert.Contains("TabViewItem            \"" + primera + "\"", app.ScreenWhen(s => s.Contains("\"" + primera + "\"")));
             Assert.StartsWith(pendientes + ",20", string.Join(",", Calidad.Registros(app.Plant.Read(p => p).AsObject())
                 .Where(v => (int)v["idOFs_Operaciones_Valor"] == 1 && (bool?)v["validada"] != true).Select(v => int.Parse((string)v["frecuencia"])).OrderBy(n => n)));
+        }
+
+        [Fact]
+        public void The_quality_viewer_shows_the_operation_characteristics_with_the_last_measure_of_the_run()
+        {
+            using var app = new AppSession();
+            OpenMachineMenu(app);
+            app.Do("tap " + LangFile.ValoresCalidadGuardados);
+            string screen = app.ScreenWhen(s => s.StartsWith("== VisorCalidad") && s.Contains("3. Acabado"));
+            Assert.Contains("1. Diametro exterior | 25.00 | mm", screen);
+            Assert.Contains("2. Longitud total | 119.90 | mm", screen);
+        }
+
+        // A piece marked wrong on its quality cell is left waiting; the summary validates what the user counts, on the
+        // operation's planning line when it has one (its page stays) or without it (back to the pieces).
+        [Theory]
+        [InlineData(true, "ValidacionPiezasResumen")]
+        [InlineData(false, "ValidacionPiezas")]
+        public void The_pieces_waiting_on_the_lathe_are_validated_one_by_one_or_by_their_summary(bool linea, string despues)
+        {
+            using var app = new AppSession();
+            if (!linea) app.Plant.Write(p => p["operaciones"][0].AsObject().Remove("idPlanificado"));
+            JsonArray Validaciones() => app.Plant.Read(p => p["validacionesCalidad"])?.AsArray();
+            OpenMachineMenu(app);
+            app.Do("tap " + LangFile.ValidacionPieza_titulo);
+            Assert.Contains("1. OF-24001 | Eje de transmision | Torneado exterior | Torneado exterior | 0.01:20:00", app.ScreenWhen(s => s.Contains("1. OF-24001")));
+            app.Do("double gridPiezas 1", "tap Aceptar");
+            app.ScreenWhen(s => Validaciones() != null);
+            Assert.Empty(Validaciones());
+
+            app.Do("tap Ver resumen");
+            Assert.Contains("1. OF-24001 | Eje de transmision | Torneado exterior | 0.01:20:00 | 50 | 20 | 20 | 0", app.ScreenWhen(s => s.Contains("| 50 | 20")));
+            app.Do("type gridResumen 1 18", "tap Validar");
+            string screen = app.ScreenWhen(s => Validaciones().Count > 0 && s.StartsWith("== " + despues + "\n"));
+            var v = Validaciones().Single();
+            Assert.Equal((2, 1, 18, 0), ((int)v["idHistorico_Procesos"], (int)v["idOperacion"], (int)v["correctas"], (int)v["incorrectas"]));
+            Assert.StartsWith("== " + despues + "\n", screen);
         }
     }
 }

@@ -16,6 +16,21 @@ namespace FendaFen.Portable
             BindingContext = vm;
         }
 
+        // Visor de calidad y validacion de piezas: cada una en su NavigationPage, donde su codigo navega
+        void VisorCalidad_clicked(object sender, System.EventArgs e)
+        {
+            vm.DrawerMenuIsOpen = false;
+            Application.Current.MainPage.Navigation.PushModalAsync(new NavigationPage(new VisorCalidad(vm.maquinaActual)));
+        }
+
+        void ValidacionPiezas_clicked(object sender, System.EventArgs e)
+        {
+            vm.DrawerMenuIsOpen = false;
+            var validacion = new NavigationPage(new ValidacionPiezas(vm.maquinaActual));
+            Models.GlobalObject.Navigation = validacion.Navigation;
+            Application.Current.MainPage.Navigation.PushModalAsync(validacion);
+        }
+
         protected override void OnAppearing()
         {
             base.OnAppearing();
