@@ -51,7 +51,7 @@ namespace FendaFen.Tests
         {
             var app = Torno(p => p.Por("historicoProcesos", 16)["fin"] = Plant.Date(System.DateTime.Now.AddMinutes(-180)));
             app.Do("tap Pérdidas");
-            app.ScreenWhen(s => s.StartsWith("== Perdidas") && s.Contains("3. "));
+            app.ScreenWhen(s => s.StartsWith("== Perdidas") && s.Contains("| Parada |  |  |"));
             return app;
         }
 
@@ -175,7 +175,9 @@ namespace FendaFen.Tests
         public void A_stop_without_work_order_is_given_one_from_the_losses_page()
         {
             using var app = PerdidasDelTorno();
-            app.Do("pick gridPerdidas 3", "tap Validador_AsignarOF");
+            // Its row: a stop without work order nor loss.
+            string fila = System.Text.RegularExpressions.Regex.Match(app.Platform.Screen(), @"(\d+)\.  \| Parada \|  \|  \|").Groups[1].Value;
+            app.Do($"pick gridPerdidas {fila}", "tap Validador_AsignarOF");
             app.ScreenWhen(s => s.StartsWith("== AsignarOF") && s.Contains("Mandrinado"));
             app.Do("pick gridOF 3");
             app.ScreenWhen(s => s.StartsWith("== Perdidas"));
