@@ -1933,6 +1933,7 @@ namespace FendaFen.Portable.ViewModels.Maquinas
 
         private void cargarDatosCiclos(CiclosRecetas[] recetaCiclo)
         {
+            ListaCiclosRecetas.Clear();
 
             int piezas = 0;
             foreach (CiclosRecetas item in recetaCiclo)
