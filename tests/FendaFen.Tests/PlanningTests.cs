@@ -249,6 +249,8 @@ namespace FendaFen.Tests
                 app.Do($"pick gridOF {operacion}");
                 app.ScreenWhen(s => s.StartsWith("== DistribucionPreparacion"));
             }
+            // Each row shows the operation chosen for it.
+            Assert.Contains("2. 2 | OF-24004 - Hidraulicas Este | Casquillo guia - Mandrinado |", app.ScreenWhen(s => s.Contains("Mandrinado")));
             app.Do("tap Aceptar");
             app.ScreenWhen(s => s.StartsWith("== Maquina"));
             var runs = app.Plant.Read(p => new JsonArray(p.Lista("historicoOperaciones").Where(h => (int)h["idMaquina"] == 1 && h["fin"] == null).Select(h => h.DeepClone()).ToArray())).AsArray();

@@ -17,19 +17,22 @@ namespace FendaFen.Portable.Models.DistribucionTiempos
         public int idOperacion { get; set; }
         public int idHistorico_operaciones { get; set; }
         public int idHOAM { get; set; }
-        public string orden { get; set; }
+        private string _orden;
+        public string orden { get { return _orden; } set { _orden = value; NotifyPropertyChanged(); } }
         public string numeroOF { get; set; }
         public string nombreCliente { get; set; }
         public string nombrePieza { get; set; }
         public string nombreOperacion { get; set; }
 
-        public string refOFPrimeraLinea { get; set; }
-        public string refOFSegundaLinea { get; set; }
-        public string nSerie { get; set; }
-        public string colada { get; set; }
+        private string _refOFPrimeraLinea, _refOFSegundaLinea, _nSerie, _colada;
+        public string refOFPrimeraLinea { get { return _refOFPrimeraLinea; } set { _refOFPrimeraLinea = value; NotifyPropertyChanged(); } }
+        public string refOFSegundaLinea { get { return _refOFSegundaLinea; } set { _refOFSegundaLinea = value; NotifyPropertyChanged(); } }
+        public string nSerie { get { return _nSerie; } set { _nSerie = value; NotifyPropertyChanged(); } }
+        public string colada { get { return _colada; } set { _colada = value; NotifyPropertyChanged(); } }
         public string lote { get; set; }
 
-        public bool nSerie_visible { get; set; }
+        private bool _nSerie_visible;
+        public bool nSerie_visible { get { return _nSerie_visible; } set { _nSerie_visible = value; NotifyPropertyChanged(); } }
         public bool colada_visible { get; set; }
         public bool lote_visible { get; set; }
 
