@@ -265,7 +265,7 @@ namespace FendaFen.Portable.Services
 
         public async Task<listadOF> getOF(string idMaquina)
         {
-            string paginaConsulta = GlobalObject.UserData.mainPath + "/perdidas/cargarOFsAsignarOperacionesTodas";
+            string paginaConsulta = GlobalObject.UserData.mainPath + "perdidas/cargarOFsAsignarOperacionesTodas";
 
             StringContent _content = new StringContent(
                 JsonConvert.SerializeObject(
