@@ -10,7 +10,7 @@ namespace FendaFen.Server
 {
     public static class Perdidas
     {
-        static JsonObject Planificadas(JsonObject p, JsonObject body, bool corto)
+        public static JsonObject Planificadas(JsonObject p, JsonObject body, bool corto)
         {
             int idMaquina = OperacionesData.Int(body["idMaquina"]);
             string texto = ((string)body["textoBusqueda"] ?? "").ToLowerInvariant();

@@ -42,6 +42,9 @@ namespace FendaFen.Server
             });
             // A4 planning and operations
             app.MapPost("/XamarinMenuHMI/asignar_OF_a_operacion", (System.Text.Json.Nodes.JsonObject body) => Perdidas.Asignar(plant, body));
+            // The next operation from a machine's menu: its run ends with its pieces, and the plant's operations to start.
+            app.MapPost("/XamarinMenuHMI/finalizarAsignacion", (JsonObject body) => Perdidas.Imputar(plant, body, true));
+            app.MapPost("/XamarinMenuHMI/cargarOFsAsignarOperacionesTodas", (JsonObject body) => Json(plant.Read(p => Perdidas.Planificadas(p, body, false))));
             // A5 losses and stops
             // A6 quality
             // A7 consumables and tools
