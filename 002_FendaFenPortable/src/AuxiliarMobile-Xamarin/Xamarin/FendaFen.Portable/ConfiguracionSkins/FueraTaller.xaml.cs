@@ -61,7 +61,7 @@ namespace FendaFen.Portable
                         oFsFuera.data[i].seleccionado = false;
                     }
 
-                    oFsFueraTodas = new ListaOFsFueraTaller(oFsFuera.data);
+                    oFsFueraTodas = new ListaOFsFueraTaller(new System.Collections.ObjectModel.ObservableCollection<OFsFueraTallerClass>(oFsFuera.data));
 
                     gridFueraTaller.ItemsSource = oFsFuera.data;
                 }
