@@ -115,6 +115,16 @@ namespace FendaFen.Tests
         }
 
         [Fact]
+        public void The_ovens_next_operation_ends_the_quench_with_its_piece_and_starts_the_flanges_assembly()
+        {
+            using var app = Abrir(3, "Temple por induccion", null);
+            app.Do("tap " + LangFile.SiguienteOp);
+            app.ScreenWhen(s => s.StartsWith("== HornosInduccion") && s.Contains("Montaje de brida"));
+            Assert.Equal(5, (int)((JsonObject)app.Plant.Read(p => p.OperacionActual(3)))["idOperacion"]);
+            Assert.Equal(7, (int)Run(app, 3)["hechas"]);
+        }
+
+        [Fact]
         public void A_serialised_operation_asks_for_the_piece_a_new_serial_number_is_added_and_a_missing_heat_completed()
         {
             using var app = Torno();
