@@ -55,6 +55,19 @@ namespace FendaFen.Tests
             => app.Plant.Read(p => new JsonArray(p["historicoProcesos"].AsArray().Where(h => (int)h["idMaquina"] == idMaquina).Select(h => h.DeepClone()).ToArray()))
                 .AsArray().OfType<JsonObject>().ToArray();
 
+        // From the unjustified losses, the first machine's losses page, where its stop is justified as an electrical fault.
+        static void JustificarPrimeraMaquina(AppSession app)
+        {
+            app.Do("pick PerdidasSinJustificarLista 1");
+            app.ScreenWhen(s => s.StartsWith("== Perdidas") && s.Contains("2. "));
+            app.Do("pick gridPerdidas 2", "tap Validador_AsignarPerdida");
+            app.ScreenWhen(s => s.Contains("1. Averias"));
+            app.Do("pick gridTipoPerdidas 1");
+            app.ScreenWhen(s => s.Contains("Averia electrica"));
+            app.Do("pick gridTipoPerdidas 2", "answer " + LangFile.Aceptar);
+            app.ScreenWhen(s => s.StartsWith("== Perdidas") && s.Contains("| Averia electrica |"));
+        }
+
         [Fact]
         public void The_losses_page_lists_the_machines_processes_filters_its_stops_opens_its_links_and_marks_one_repeated()
         {
@@ -227,14 +240,7 @@ namespace FendaFen.Tests
             string screen = app.ScreenWhen(s => s.StartsWith("== PerdidasSinJustificar"));
             Assert.Contains("1. Torno CNC 01", screen);
 
-            app.Do("pick PerdidasSinJustificarLista 1");
-            app.ScreenWhen(s => s.StartsWith("== Perdidas") && s.Contains("2. "));
-            app.Do("pick gridPerdidas 2", "tap Validador_AsignarPerdida");
-            app.ScreenWhen(s => s.Contains("1. Averias"));
-            app.Do("pick gridTipoPerdidas 1");
-            app.ScreenWhen(s => s.Contains("Averia electrica"));
-            app.Do("pick gridTipoPerdidas 2", "answer " + LangFile.Aceptar);
-            app.ScreenWhen(s => s.StartsWith("== Perdidas") && s.Contains("| Averia electrica |"));
+            JustificarPrimeraMaquina(app);
 
             app.Do("tap <");
             screen = app.ScreenWhen(s => s.StartsWith("== Turnos") && s.Contains("1. Torno CNC 01 | Comenzar turno"));
@@ -253,14 +259,7 @@ namespace FendaFen.Tests
             TerminarTurno(app, 1);
             app.Do("answer " + LangFile.Justificar);
             app.ScreenWhen(s => s.StartsWith("== PerdidasSinJustificar") && s.Contains("1. "));
-            app.Do("pick PerdidasSinJustificarLista 1");
-            app.ScreenWhen(s => s.StartsWith("== Perdidas") && s.Contains("2. "));
-            app.Do("pick gridPerdidas 2", "tap Validador_AsignarPerdida");
-            app.ScreenWhen(s => s.Contains("1. Averias"));
-            app.Do("pick gridTipoPerdidas 1");
-            app.ScreenWhen(s => s.Contains("Averia electrica"));
-            app.Do("pick gridTipoPerdidas 2", "answer " + LangFile.Aceptar);
-            app.ScreenWhen(s => s.StartsWith("== Perdidas") && s.Contains("| Averia electrica |"));
+            JustificarPrimeraMaquina(app);
 
             app.Do("tap <");
             app.ScreenWhen(s => app.Alert != null);
