@@ -169,9 +169,10 @@ namespace FendaFen.Server
             app.MapPost("/XamarinApp/Get_ValoresCalidad", (JsonObject r) => Json(plant.Read(p => new JsonObject { ["data"] = Calidad.Array(p.List("calidadCaracteristicas")
                 .Where(c => (int)c["idOperacion"] == (int)r["idOperacion"]).Select(c =>
                 {
-                    // Each characteristic with the last measure taken on the run.
+                    // Each characteristic with the last value measured on the run (a piece waiting for validation has none).
                     var v = Calidad.Valor(p, c, (int)r["idHistoricoOperaciones"]);
-                    v["Medicion"] = Calidad.Registros(p).LastOrDefault(h => (int)h["idHistorico_operaciones"] == (int)r["idHistoricoOperaciones"] && (int)h["idOFs_Operaciones_Valor"] == (int)c["id"])?["valor"]?.DeepClone();
+                    v["Medicion"] = Calidad.Registros(p).LastOrDefault(h => (int)h["idHistorico_operaciones"] == (int)r["idHistoricoOperaciones"] && (int)h["idOFs_Operaciones_Valor"] == (int)c["id"]
+                        && !string.IsNullOrEmpty((string)h["valor"]))?["valor"]?.DeepClone();
                     return v;
                 })) })));
             // The runs of the machine with what they made and the quality values recorded on them, newest first.

@@ -258,15 +258,20 @@ namespace FendaFen.Tests
                 .Where(v => (int)v["idOFs_Operaciones_Valor"] == 1 && (bool?)v["validada"] != true).Select(v => int.Parse((string)v["frecuencia"])).OrderBy(n => n)));
         }
 
+        // Opening the quality page leaves the run's next pieces waiting with no value: the viewer shows what was measured.
         [Fact]
         public void The_quality_viewer_shows_the_operation_characteristics_with_the_last_measure_of_the_run()
         {
             using var app = new AppSession();
-            OpenMachineMenu(app);
-            app.Do("tap " + LangFile.ValoresCalidadGuardados);
+            OpenQuality(app, 1);
+            app.Do("type RadList_ValoresPieza1 1 24.98", "type RadList_ValoresPieza1 2 119.85", "pick RadList_ValoresPieza1 3 Sí", "tap Validar", "answer Continuar");
+            app.ScreenWhen(s => app.Alert?.Message == LangFile.ValoresCalidadGuardados);
+            app.Do("answer Aceptar", "back");
+            app.ScreenWhen(s => s.Contains("Btn_menu"));
+            app.Do("tap Btn_menu", "tap " + LangFile.ValoresCalidadGuardados);
             string screen = app.ScreenWhen(s => s.StartsWith("== VisorCalidad") && s.Contains("3. Acabado"));
-            Assert.Contains("1. Diametro exterior | 25.00 | mm", screen);
-            Assert.Contains("2. Longitud total | 119.90 | mm", screen);
+            Assert.Contains("1. Diametro exterior | 24.98 | mm", screen);
+            Assert.Contains("2. Longitud total | 119.85 | mm", screen);
         }
 
         // A piece marked wrong on its quality cell is left waiting; the summary validates what the user counts, on the
