@@ -195,6 +195,9 @@ namespace FendaFen.Server
             datos["secuencia"] = (string)operacion?["secuencia"] ?? "";
             datos["idOperacion"] = (int?)operacion?["id"] ?? 0;
             datos["idOperacion_Tipo"] = (int?)operacion?["idOperacion_Tipo"] ?? 0;
+            // The work order's next operation by sequence, after the one running (0: none).
+            datos["existeSiguiente"] = (int?)plant.List("operaciones").Where(o => operacion != null && (int)o["idOF"] == (int)operacion["idOF"]
+                && string.CompareOrdinal((string)o["secuencia"], (string)operacion["secuencia"]) > 0).OrderBy(o => (string)o["secuencia"]).FirstOrDefault()?["id"] ?? 0;
             datos["idHistoricoOperaciones"] = (int?)historico?["id"] ?? 0;
             datos["Operario"] = historico == null ? "" : plant.NombreOperario((int)historico["numOperario"]) ?? "";
             datos["idOperario"] = (int?)historico?["numOperario"] ?? 0;

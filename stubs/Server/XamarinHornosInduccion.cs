@@ -31,8 +31,6 @@ namespace FendaFen.Server
             foreach (var campo in CentroMecanizado.Ejecucion(p, id)) horno[campo.Key] ??= campo.Value?.DeepClone();
             var historico = p.OperacionActual(id);
             var operacion = p.List("operaciones").FirstOrDefault(o => (int)o["id"] == (int)horno["idOperacion"]);
-            var siguiente = p.List("operaciones").Where(o => operacion != null && (int)o["idOF"] == (int)operacion["idOF"] && string.CompareOrdinal((string)o["secuencia"], (string)operacion["secuencia"]) > 0)
-                .OrderBy(o => (string)o["secuencia"]).FirstOrDefault();
             var anteriores = p.List("historicoProcesos").Where(h => historico != null && (int)h["idHistoricoOperaciones"] == (int)historico["id"] && h["fin"] != null);
             int ejecucion = (int?)XamarinMaquinasHome.Tiempos(p, id).OfType<JsonObject>().FirstOrDefault()?["tiempoLote"] ?? 0, estimado = (int)horno["tiempoEstimadoEjecucion"];
             double piezasHora = ejecucion == 0 ? 0 : Math.Round((int)horno["hechas"] * 3600.0 / ejecucion, 1);
@@ -44,7 +42,7 @@ namespace FendaFen.Server
                 ("tiempoEstimadoPreparacion", (int?)operacion?["tiempoPreparacion"] ?? 0),
                 ("tiempoAcumuladoOperacion", (int)anteriores.Sum(h => (DateTime.Parse((string)h["fin"]) - DateTime.Parse((string)h["inicio"])).TotalSeconds)),
                 ("piezas_hora", piezasHora), ("porcentaje_piezas_hora", (int)porcentaje), ("porcentaje_euros_hora", porcentaje),
-                ("euros_hora", Math.Round(piezasHora * ((double?)horno["coste"] ?? 0), 2)), ("existeSiguiente", (int?)siguiente?["id"] ?? 0),
+                ("euros_hora", Math.Round(piezasHora * ((double?)horno["coste"] ?? 0), 2)),
                 ("conteoPiezasManual", true), ("alarma_hmi", true), ("observaciones", (string)horno["observaciones"] ?? "-"),
             })
                 horno[nombre] = valor?.DeepClone();

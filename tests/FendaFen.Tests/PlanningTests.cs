@@ -114,6 +114,18 @@ namespace FendaFen.Tests
             Assert.True((bool)Run(app, 1)["parado"]);
         }
 
+        // The plant as seeded: OF-24001's threading follows the lathe's turning, and is the work order's last operation.
+        [Fact]
+        public void The_lathes_next_operation_ends_the_turning_and_starts_the_threading()
+        {
+            using var app = Torno();
+            app.Do("tap " + LangFile.SiguienteOp, "set Ntry_PiezasTerminadas 5", "tap Guardar");
+            string screen = app.ScreenWhen(s => s.StartsWith("== Maquina") && s.Contains("20 - Roscado"));
+            Assert.DoesNotContain(LangFile.SiguienteOp, screen);
+            Assert.Equal(2, (int)((JsonObject)app.Plant.Read(p => p.OperacionActual(1)))["idOperacion"]);
+            Assert.NotNull(Run(app, 1)["fin"]);
+        }
+
         [Fact]
         public void The_ovens_next_operation_ends_the_quench_with_its_piece_and_starts_the_flanges_assembly()
         {
