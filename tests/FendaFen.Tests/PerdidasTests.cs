@@ -248,7 +248,7 @@ namespace FendaFen.Tests
         }
 
         [Fact]
-        public void Once_justified_a_machine_with_open_operations_goes_on_to_ending_them_where_the_plant_asks_it()
+        public void Once_justified_a_machine_with_open_operations_goes_on_to_ending_them_where_the_plant_asks_it_and_its_shift_ends()
         {
             using var app = Sesion(p =>
             {
@@ -265,7 +265,13 @@ namespace FendaFen.Tests
             app.ScreenWhen(s => app.Alert != null);
             Assert.Equal(LangFile.AvisoOperaciones, app.Alert?.Message);
             app.Do("answer " + LangFile.Si);
-            Assert.StartsWith("== FinalizarPararOperacion", app.ScreenWhen(s => s.StartsWith("== FinalizarPararOperacion")));
+            Assert.Contains("1. Torno CNC 01 | Torneado exterior", app.ScreenWhen(s => s.StartsWith("== OperacionesAbiertasLista") && s.Contains("1. ")));
+            app.Do("pick operacionesAbiertasLista 1");
+            app.ScreenWhen(s => s.StartsWith("== FinalizarPararOperacion") && s.Contains("\"12/50\""));
+            app.Do("set ntry_PiezasTerminadas 3", "tap " + LangFile.Finalizar, "answer " + LangFile.Aceptar, "answer " + LangFile.Aceptar);
+            Assert.Contains("1. Torno CNC 01 | Comenzar turno", app.ScreenWhen(s => s.StartsWith("== Turnos") && s.Contains("1. Torno CNC 01 | Comenzar turno")));
+            var run = (JsonObject)app.Plant.Read(p => p["historicoOperaciones"][0]);
+            Assert.Equal((15, true), ((int)run["hechas"], (bool)run["terminado"]));
         }
 
         [Fact]

@@ -106,10 +106,10 @@ namespace FendaFen.Portable
                 //Ventana para finalizar operaciones
                 if (tieneOperacionesAbiertas)
                 {
-                    FinalizarPararOperacion finalizarPararOperacion = new FinalizarPararOperacion(new DatosMaquina {id = -1}, true);
-                    NavigationPage.SetHasNavigationBar(finalizarPararOperacion, true);
+                    OperacionesAbiertasLista operacionesAbiertasLista = new OperacionesAbiertasLista(await new OperacionesService().TieneOperacionesAbiertas(idsMaquina), cerrarSesion);
+                    NavigationPage.SetHasNavigationBar(operacionesAbiertasLista, true);
 
-                    await Application.Current.MainPage.Navigation.PushModalAsync(finalizarPararOperacion);
+                    await Application.Current.MainPage.Navigation.PushModalAsync(operacionesAbiertasLista);
                 }
             }
         }
