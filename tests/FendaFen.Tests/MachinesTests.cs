@@ -250,6 +250,32 @@ namespace FendaFen.Tests
             Assert.True((bool)run["terminado"]);
         }
 
+        // The station's run ended with its piece BR-001: its page offers assigning an operation, and no longer ending one.
+        [Fact]
+        public void The_offline_station_without_an_operation_is_given_one_from_its_own_page()
+        {
+            using var app = new AppSession(p => (Entry(p, "historicoOperaciones", 5)["fin"], Entry(p, "historicoOperaciones", 5)["terminado"]) = (Plant.Date(System.DateTime.Now.AddMinutes(-5)), true));
+            app.LogIn();
+            app.StartShift(1);
+            app.Do("pick MaquinaslistView 7");
+            string screen = app.ScreenWhen(s => s.StartsWith("== MaquinaOffline\n") && s.Contains(LangFile.AsignarOperaciones));
+            Assert.DoesNotContain(LangFile.TerminarOperacion, screen);
+
+            app.Do("tap " + LangFile.AsignarOperaciones);
+            app.ScreenWhen(s => s.StartsWith("== AsignarOF") && s.Contains("1. OF-24003"));
+            app.Do("pick gridOF 1");
+            app.ScreenWhen(s => s.Contains("1. BR-002 |"));
+            app.Do("pick gridNSeries 1");
+            screen = app.ScreenWhen(s => s.StartsWith("== MaquinaOffline\n") && s.Contains("\"BR-002\""));
+            Assert.Contains("LabelOperacion           Label                  \"Montaje de brida\"", screen);
+            Assert.Contains(LangFile.TerminarOperacion, screen);
+            var run = (JsonObject)app.Plant.Read(p => p.OperacionActual(7));
+            Assert.Equal((5, "BR-002"), ((int)run["idOperacion"], (string)run["nSerie"]));
+
+            app.Do("back");
+            Assert.Contains("7. Puesto de montaje 07 | Ejecucion | OF-24003 | Montaje de brida | 0/20", app.ScreenWhen(s => s.StartsWith("== Maquinas") && s.Contains("7. ")));
+        }
+
         [Fact]
         public void Closing_the_session_where_operations_stop_lists_the_open_ones_to_end_or_stop_and_then_goes_to_the_login()
         {

@@ -3669,7 +3669,7 @@ namespace FendaFen.Portable.ViewModels.Maquinas
             DrawerMenuIsOpen = false;
 
             var testPage = new Mantenimientos(maquinaActual);
-            Maquina.MaquinaViewModel maq = new Maquina.MaquinaViewModel(null);
+            Maquina.MaquinaViewModel maq = new Maquina.MaquinaViewModel(maquinaActual);
             navegacion.navegarMantenimientos(maq);
         }
 
@@ -3752,7 +3752,7 @@ namespace FendaFen.Portable.ViewModels.Maquinas
         {
             var estabaEnPrimerPlano = this.primerPlano;
             primerPlano = false;
-            if (estabaEnPrimerPlano)
+            if (!estabaEnPrimerPlano)
             {
                 return;
             }
