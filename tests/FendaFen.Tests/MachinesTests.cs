@@ -254,7 +254,7 @@ namespace FendaFen.Tests
         [Fact]
         public void The_offline_station_without_an_operation_is_given_one_from_its_own_page()
         {
-            using var app = new AppSession(p => (Entry(p, "historicoOperaciones", 5)["fin"], Entry(p, "historicoOperaciones", 5)["terminado"]) = (Plant.Date(System.DateTime.Now.AddMinutes(-5)), true));
+            using var app = new AppSession(p => { var run = Entry(p, "historicoOperaciones", 5); run["fin"] = Plant.Date(System.DateTime.Now.AddMinutes(-5)); run["terminado"] = true; });
             app.LogIn();
             app.StartShift(1);
             app.Do("pick MaquinaslistView 7");
