@@ -56,12 +56,14 @@ namespace Xamarin.Forms
         // Host-facing: how many times faster than the clock the app's timers tick (a test need not wait minutes).
         public static double TimerSpeed { get; set; } = 1;
 
-        // Calls back on the main thread after each interval for as long as the callback returns true.
+        // Calls back on the main thread after each interval for as long as the callback returns true. The ticks go to the
+        // loop that started the timer: once that app's loop has ended, its timers no longer tick.
         public static void StartTimer(TimeSpan interval, Func<bool> callback)
         {
             interval = TimeSpan.FromTicks((long)(interval.Ticks / TimerSpeed));
+            var loop = MainLoop.Current;
             Timer timer = null;
-            timer = new Timer(_ => BeginInvokeOnMainThread(() =>
+            timer = new Timer(_ => loop.Post(__ =>
             {
                 if (timer == null) return;
                 bool again;
@@ -69,7 +71,7 @@ namespace Xamarin.Forms
                 catch { timer?.Dispose(); timer = null; throw; }
                 if (again) timer?.Change(interval, Timeout.InfiniteTimeSpan);
                 else { timer?.Dispose(); timer = null; }
-            }), null, interval, Timeout.InfiniteTimeSpan);
+            }, null), null, interval, Timeout.InfiniteTimeSpan);
         }
 
         // Opening a link is the platform's: the loop reports it.
