@@ -236,6 +236,10 @@ namespace FendaFen.Portable
                 PopUpCarga.IsOpen = false;
                 Application.Current.MainPage.Navigation.PopModalAsync();
             }
+            else
+            {
+                PopUpCarga.IsOpen = false;
+            }
         }
 
         public async void CambiarHerramientaSeleccionada(AlmacenItem almacen, itemHerramienta item)
@@ -343,6 +347,10 @@ namespace FendaFen.Portable
                     {
                         case 1: //ordenar por el idHistorico
                             var listaOrdenada = lConsumibles.OrderBy(x => x.idHistorico).ToList();
+                            if (listaOrdenada.Count == 0)
+                            {
+                                break;
+                            }
                             if (botonAzul)
                             {
                                 GuardarHerramientaSeleccionada(listaOrdenada[0]);
