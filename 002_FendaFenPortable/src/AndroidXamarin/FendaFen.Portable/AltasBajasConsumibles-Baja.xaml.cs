@@ -95,7 +95,7 @@ namespace FendaFen.Portable
             comboConsumibles.SelectedItem = listaHerramientas.ToList().Find(x => x.nombre.Equals(consumibleSeleccionado.nombre));
             if (consumibleSeleccionado.tieneNserie == true)
             {
-                var itemsConsumibles = listaHistorico.ToList().FindAll(x => x.id == consumibleSeleccionado.id && x.ubicacion == ((itemAlmacen)comboAlmacenes.SelectedItem).nombre).ToObservableCollection();
+                var itemsConsumibles = listaHistorico.ToList().FindAll(x => x.id == consumibleSeleccionado.id && x.ubicacion == ((itemAlmacen)comboAlmacenes.SelectedItem)?.nombre).ToObservableCollection();
                 itemsConsumibles = itemsConsumibles.OrderBy(x => x.tUsado).ToObservableCollection();
                 gridConsumibles.ItemsSource = itemsConsumibles;
                 gridConsumibles.IsVisible = true;
@@ -106,7 +106,7 @@ namespace FendaFen.Portable
                 //tipo_baja_consumibles = 0 proyecto
                 if (tipo_baja_consumibles == 1) //1 fifo
                 {
-                    var historicoFifo = listaHistorico.ToList().FindAll(x => x.id == consumibleSeleccionado.id && x.ubicacion == ((itemAlmacen)comboAlmacenes.SelectedItem).nombre).ToObservableCollection();
+                    var historicoFifo = listaHistorico.ToList().FindAll(x => x.id == consumibleSeleccionado.id && x.ubicacion == ((itemAlmacen)comboAlmacenes.SelectedItem)?.nombre).ToObservableCollection();
                     if (historicoFifo != null && historicoFifo.Count != 0)
                     {
                         if ((itemAlmacen)comboAlmacenes.SelectedItem != null)
