@@ -592,8 +592,8 @@ namespace FendaFen.Portable.ViewModels.Calidad
                 }
                 else if (valor.tipoValorNumerico && !string.IsNullOrEmpty(valor.Medicion))
                 {
-                    if (double.Parse(valor.Medicion, CultureInfo.InvariantCulture) >= valor.toleranciaMin
-                        && double.Parse(valor.Medicion, CultureInfo.InvariantCulture) <= valor.toleranciaMax)
+                    if (double.Parse(valor.Medicion.Replace(',', '.'), CultureInfo.InvariantCulture) >= valor.toleranciaMin
+                        && double.Parse(valor.Medicion.Replace(',', '.'), CultureInfo.InvariantCulture) <= valor.toleranciaMax)
                     {
                         valor.valorFueraLimites = false;
                     }
@@ -719,6 +719,8 @@ namespace FendaFen.Portable.ViewModels.Calidad
             var resultado = await _calidadService.SetValoresCalidad(listaValoresAEnviar, false);
             if (resultado > 0)
             {
+                IsBusy = false;
+                BotonesEnable = true;
                 await Application.Current.MainPage.DisplayAlert("", LangFile.ValoresCalidadGuardados, "", LangFile.Aceptar);
             }
             else
