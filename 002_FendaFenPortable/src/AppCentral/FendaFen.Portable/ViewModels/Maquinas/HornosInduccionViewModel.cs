@@ -1385,7 +1385,7 @@ namespace FendaFen.Portable.ViewModels.Maquinas
                 {
                     obs = LangFile.NoHayObservaciones;
                 }
-                if (hornoActual.observaciones.Equals("-"))
+                if ("-".Equals(hornoActual.observaciones))
                 {
                     obs = LangFile.NoHayObservaciones;
                 }
@@ -2201,7 +2201,7 @@ namespace FendaFen.Portable.ViewModels.Maquinas
             int finPrevisto = -1;
             if (hornoActual.piezas_hora != 0)
             {
-                finPrevisto = (int)((hornoActual.cantidad - hornoActual.cuantasHechas) / hornoActual.piezas_hora);
+                finPrevisto = (int)((hornoActual.cantidad - hornoActual.cuantasHechas) * 3600 / hornoActual.piezas_hora);
             }
             if (finPrevisto != -1)
             {
@@ -2228,7 +2228,7 @@ namespace FendaFen.Portable.ViewModels.Maquinas
 
             if (PiezasHoraEstimado != 0)
             {
-                PorcentajeDesviacionFinPrevisto = (int)(PiezasHora / PiezasHoraEstimado);
+                PorcentajeDesviacionFinPrevisto = (int)(PiezasHora * 100 / PiezasHoraEstimado);
                 if (PorcentajeDesviacionFinPrevisto > 100)
                 {
                     PorcentajeDesviacionFinPrevisto = 100;
