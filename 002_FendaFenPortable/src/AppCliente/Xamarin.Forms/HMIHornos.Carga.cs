@@ -17,6 +17,7 @@ namespace FendaFen.Portable
 		Models.MaquinaModel.MaquinaModel.MaquinaData maquinaActual;
 		HornoDataList hornosResult = new HornoDataList { ejecuciones = new List<HornoEjecuciones>() };
 		ObservableCollection<InyectoraCampo> campos = new ObservableCollection<InyectoraCampo>();
+		bool mostrandoAlerta;
 
 		public HMIHornos(Models.MaquinaModel.MaquinaModel.MaquinaData horno) : this()
 		{
@@ -50,16 +51,27 @@ namespace FendaFen.Portable
 			}
 			catch (HttpRequestException)
 			{
-				await Application.Current.MainPage.DisplayAlert(LangFile.Error, LangFile.SinConexion, "", LangFile.Aceptar);
+				MostrarAlerta(LangFile.SinConexion);
 			}
 			catch (TaskCanceledException)
 			{
-				await Application.Current.MainPage.DisplayAlert(LangFile.Error, LangFile.TiempoEsperaAgotado, "", LangFile.Aceptar);
+				MostrarAlerta(LangFile.TiempoEsperaAgotado);
 			}
 			catch (Exception)
 			{
-				await Application.Current.MainPage.DisplayAlert(LangFile.Error, LangFile.AlgunError, "", LangFile.Aceptar);
+				MostrarAlerta(LangFile.AlgunError);
 			}
+		}
+
+		private void MostrarAlerta(string mensaje)
+		{
+			if (mostrandoAlerta) return;
+			mostrandoAlerta = true;
+			Device.BeginInvokeOnMainThread(async () =>
+			{
+				await Application.Current.MainPage.DisplayAlert(LangFile.Error, mensaje, "", LangFile.Aceptar);
+				mostrandoAlerta = false;
+			});
 		}
 	}
 
