@@ -32,6 +32,7 @@ namespace FendaFen.Portable
 
 			public static List<HornoObj> GetHornos(ListaHornos hornos)
 			{
+				lista = null;
 				if (lista == null)
 				{
 					dIni = DateTime.Now;
@@ -105,9 +106,11 @@ namespace FendaFen.Portable
 						catch (Exception er)
 						{
 							Debug.WriteLine("Clase HornoObj constructor hornos error:" + er);
+							lista[r] = null;
 							continue;
 						}
 					}
+					lista.RemoveAll(h => h == null);
 					dFin = DateTime.Now;
 				}
 
