@@ -188,10 +188,9 @@ namespace FendaFen.Portable
             scanPage.OnScanResult += (result) =>
             {
                 scanPage.IsScanning = false;
-                Application.Current.MainPage.Navigation.PopModalAsync();
                 Device.BeginInvokeOnMainThread(() =>
                 {
-
+                    Application.Current.MainPage.Navigation.PopAsync();
                 });
             };
             Application.Current.MainPage.Navigation.PushAsync(scanPage, false);
@@ -202,8 +201,11 @@ namespace FendaFen.Portable
             scanPage.OnScanResult += (result) =>
             {
                 scanPage.IsScanning = false;
-                scanPage.IsVisible = false;
-                Application.Current.MainPage.Navigation.PopModalAsync(false);
+                Device.BeginInvokeOnMainThread(() =>
+                {
+                    scanPage.IsVisible = false;
+                    Application.Current.MainPage.Navigation.PopModalAsync(false);
+                });
             };
             Application.Current.MainPage.Navigation.PushModalAsync(scanPage, false);
         }
