@@ -70,6 +70,11 @@ namespace FendaFen.Portable.ViewModels.Calidad
                         elegido.mostrarUtillaje = true;
                     }
 
+                    if (elegido == null)
+                    {
+                        continue;
+                    }
+
                     double vn = elegido.valorNominal;
                     double min = elegido.toleranciaMin;
                     double max = elegido.toleranciaMax;
@@ -170,7 +175,7 @@ namespace FendaFen.Portable.ViewModels.Calidad
                                         }
                                         else //El caso de que sea un operando
                                         {
-                                            result = double.Parse(operandoAux.Substring(1));
+                                            result = double.Parse(operandoAux.Replace(',', '.'), System.Globalization.CultureInfo.InvariantCulture);
                                         }
                                     }
                                     else
