@@ -35,7 +35,7 @@ namespace FendaFen.Portable
             GlobalObject.FueraTaller = this;
 
             this.maquinaActual = maquinaActual;
-            AsyncContext.Run(() => cargarOfsFueraTaller());
+            cargarOfsFueraTaller();
             var hambTap = new TapGestureRecognizer();
             hambTap.Tapped += HamburgetBtnPressed;
             ImageHolder.GestureRecognizers.Add(hambTap);
