@@ -377,7 +377,17 @@ namespace FendaFen.Portable
 
                     var contenido = new StringContent(JsonConvert.SerializeObject(new idHistorico_ProcesosClass(listaEjecutados.data[i].id)));
                     contenido.Headers.ContentType = new System.Net.Http.Headers.MediaTypeHeaderValue("application/json");
-                    var response = await GlobalObject.client.PostAsync(uri, contenido);
+                    HttpResponseMessage response;
+                    try
+                    {
+                        response = await GlobalObject.client.PostAsync(uri, contenido);
+                    }
+                    catch (Exception)
+                    {
+                        PopUpCarga.IsVisible = false;
+                        PopUpCargaStack.IsVisible = false;
+                        return;
+                    }
                     cont++;
                     if (response.IsSuccessStatusCode)
                     {
@@ -496,6 +506,12 @@ namespace FendaFen.Portable
             PopUpCargaStack.IsVisible = true;
             listaEjecutados.data = (ObservableCollection<ItemAsignOperacionesNew>)gridPerdidas.ItemsSource;
 
+            if (listaEjecutados.data.FirstOrDefault(f => f.seleccionado) == null)
+            {
+                PopUpCarga.IsVisible = false;
+                PopUpCargaStack.IsVisible = false;
+                return;
+            }
             AsignarOfABonosClass refPieza = new AsignarOfABonosClass();
             refPieza.fechaInicio = Convert.ToDateTime(listaEjecutados.data.LastOrDefault(f => f.seleccionado).fechaini);
             refPieza.fechaFin = Convert.ToDateTime(listaEjecutados.data.FirstOrDefault(f => f.seleccionado).fechafin);
