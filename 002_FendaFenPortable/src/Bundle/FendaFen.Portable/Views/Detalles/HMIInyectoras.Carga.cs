@@ -16,6 +16,7 @@ namespace FendaFen.Portable
         Models.MaquinaModel.MaquinaModel.MaquinaData maquinaActual;
         InyectoraDataList inyectorasResult;
         ObservableCollection<InyectoraCampo> campos = new ObservableCollection<InyectoraCampo>();
+        volatile bool alertaMostrada;
 
         public HMIInyectoras(Models.MaquinaModel.MaquinaModel.MaquinaData iny)
         {
@@ -47,20 +48,37 @@ namespace FendaFen.Portable
                 {
                     var json = Webservices.getTempJson(await response.Content.ReadAsStringAsync()).Replace("null", "-1");
                     inyectorasResult = JsonConvert.DeserializeObject<InyectoraDataList>(json);
+                    alertaMostrada = false;
                 }
             }
             catch (HttpRequestException)
             {
-                await Application.Current.MainPage.DisplayAlert(LangFile.Error, LangFile.SinConexion, "", LangFile.Aceptar);
+                MostrarAlerta(LangFile.SinConexion);
             }
             catch (TaskCanceledException)
             {
-                await Application.Current.MainPage.DisplayAlert(LangFile.Error, LangFile.TiempoEsperaAgotado, "", LangFile.Aceptar);
+                MostrarAlerta(LangFile.TiempoEsperaAgotado);
             }
             catch (Exception)
             {
-                await Application.Current.MainPage.DisplayAlert(LangFile.Error, LangFile.AlgunError, "", LangFile.Aceptar);
+                MostrarAlerta(LangFile.AlgunError);
             }
+        }
+
+        private void MostrarAlerta(string mensaje)
+        {
+            if (alertaMostrada) return;
+            alertaMostrada = true;
+            Device.BeginInvokeOnMainThread(async () =>
+            {
+                try
+                {
+                    await Application.Current.MainPage.DisplayAlert(LangFile.Error, mensaje, "", LangFile.Aceptar);
+                }
+                catch (Exception)
+                {
+                }
+            });
         }
     }
 }
