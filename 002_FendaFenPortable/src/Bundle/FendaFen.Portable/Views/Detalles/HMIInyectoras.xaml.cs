@@ -130,7 +130,7 @@ namespace FendaFen.Portable
             porcentajeHeight = 100 - (Convert.ToDouble(tiempoEjecucion * 100 / tiempoEstimado));
         }
 
-        if (porcentajeHeight < 0)
+        if (porcentajeHeight < 0 || double.IsNaN(porcentajeHeight))
         {
             porcentajeHeight = 0;
         }
