@@ -82,7 +82,7 @@ namespace FendaFen.Portable
             }
 
             //Comprobar si hay maquinas que cargar por defecto sin tipo generico
-            if (!panelMaquinas.Keys.Contains(maq.tipo_maquina) || !HmiMaquinas.Keys.Contains(maq.tipo_maquina))
+            if (!panelMaquinas.Keys.Contains(maq.tipo_maquina) && !HmiMaquinas.Keys.Contains(maq.tipo_maquina))
             {
 
                 Maquina maquina = new Maquina(maq);
@@ -242,8 +242,8 @@ namespace FendaFen.Portable
                     for (var i = 0; i < valores.Count; i++)
                     {
                         string operario = valores[i].Split(';')[1];
-                        aviso = aviso + valores[i].Split(';')[0] + " " + LangFile.Por + " " + operario;
-                        aviso = aviso + " " + LangFile.CerrarAOtro;
+                        string avisoMaquina = aviso + valores[i].Split(';')[0] + " " + LangFile.Por + " " + operario;
+                        avisoMaquina = avisoMaquina + " " + LangFile.CerrarAOtro;
 
                         try
                         {
@@ -258,9 +258,10 @@ namespace FendaFen.Portable
                         indexAux = GlobalObject.ListaFichajes.data.FindIndex(x => x.nombre.Equals(nombreAux));
                         GlobalObject.ListaFichajes.data[indexAux].activo = false;
                         GlobalObject.ListaFichajes.data[indexAux].activoTemp = false;
+                        int indexMaquina = indexAux;
 
                         Device.BeginInvokeOnMainThread(() => {
-                            alertaTurnoOccupado(indexAux, aviso, operario, terminados, idMaquinas, notas);
+                            alertaTurnoOccupado(indexMaquina, avisoMaquina, operario, terminados, idMaquinas, notas);
                         });
                     }
                 }
