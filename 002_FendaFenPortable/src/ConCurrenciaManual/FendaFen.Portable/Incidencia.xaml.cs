@@ -216,9 +216,12 @@ namespace FendaFen.Portable
                     string s = Webservices.getTempJson(await serviceResponse.Content.ReadAsStringAsync());
                     GruposConPerdidasResponse Data = JsonConvert.DeserializeObject<GruposConPerdidasResponse>(s);
                     comboGrupoIncidenciaList = new MyComboGruposDiccionarioPerdidaList(Data.data);
-                    Combo_GrupoIncidencia.BindingContext = comboGrupoIncidenciaList;
                     comboTipoIncidenciaList = new MyComboDiccionarioPerdidaList(Data.data2);
-                    Combo_TipoIncidencia.BindingContext = comboTipoIncidenciaList;
+                    Device.BeginInvokeOnMainThread(() =>
+                    {
+                        Combo_GrupoIncidencia.BindingContext = comboGrupoIncidenciaList;
+                        Combo_TipoIncidencia.BindingContext = comboTipoIncidenciaList;
+                    });
                 }
 
             }
@@ -248,7 +251,7 @@ namespace FendaFen.Portable
             ll.Add(current2);
             ll.Add(current3);
             comboGravedadList = new MyComboList(ll);
-            Combo_Gravedad.BindingContext = comboGravedadList;
+            Device.BeginInvokeOnMainThread(() => Combo_Gravedad.BindingContext = comboGravedadList);
         }
         public async void GetCombosOperaciones()
         {
