@@ -23,7 +23,7 @@ namespace FendaFen.Portable
                 var lista = new List<ValoresPieza_SourceItem>();
                 try
                 {
-                    for (int i = 0; i < listaValores.Count; i++)
+                    for (int i = this.data.Count; i < listaValores.Count; i++)
                     { lista.Add((listaValores)[i]); }
 
                     return lista;
