@@ -31,7 +31,7 @@ namespace FendaFen.Portable
 			DibujarCampos();
 			Device.StartTimer(TimeSpan.FromSeconds(5), () =>
 			{
-				Task.Run(() => CargarCampos());
+				CargarCampos();
 				var navStack = GlobalObject.Navigation.ModalStack;
 				if (navStack.Count > 0 && navStack[navStack.Count - 1] == this)
 				{
@@ -70,15 +70,15 @@ namespace FendaFen.Portable
 			}
 			catch (HttpRequestException ex)
 			{
-				await Application.Current.MainPage.DisplayAlert(LangFile.Error, LangFile.SinConexion, "", LangFile.Aceptar);
+				Device.BeginInvokeOnMainThread(() => Application.Current.MainPage.DisplayAlert(LangFile.Error, LangFile.SinConexion, "", LangFile.Aceptar));
 			}
 			catch (TaskCanceledException ex)
 			{
-				await Application.Current.MainPage.DisplayAlert(LangFile.Error, LangFile.TiempoEsperaAgotado, "", LangFile.Aceptar);
+				Device.BeginInvokeOnMainThread(() => Application.Current.MainPage.DisplayAlert(LangFile.Error, LangFile.TiempoEsperaAgotado, "", LangFile.Aceptar));
 			}
 			catch (Exception ex)
 			{
-				await Application.Current.MainPage.DisplayAlert(LangFile.Error, LangFile.AlgunError, "", LangFile.Aceptar);
+				Device.BeginInvokeOnMainThread(() => Application.Current.MainPage.DisplayAlert(LangFile.Error, LangFile.AlgunError, "", LangFile.Aceptar));
 			}
 		}
 
@@ -96,6 +96,7 @@ namespace FendaFen.Portable
 				maquinaActual.Pieza = tiempoRealImpresora.data[0].pieza;
 				maquinaActual.Operacion = tiempoRealImpresora.data[0].nombrePrograma;
 
+				maquinaActual.ejecucionChartVisible = maquinaActual.paradaChartVisible = maquinaActual.preparacionChartVisible = maquinaActual.mantenimientoChartVisible = maquinaActual.alarmaChartVisible = maquinaActual.apagadoChartVisible = false;
 				switch (maquinaActual.idProcesos_Tipo)
 				{
 					case 1:
