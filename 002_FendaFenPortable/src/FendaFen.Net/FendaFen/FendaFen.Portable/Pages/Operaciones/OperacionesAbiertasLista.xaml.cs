@@ -56,6 +56,7 @@ namespace FendaFen.Portable
                     if (Device.RuntimePlatform == "iOS")
                         MessagingCenter.Send(this, "volviendoAtras");
 
+                    MessagingCenter.Unsubscribe<FinalizarPararOperacion, int>(this, "operacionCerrada");
                     Application.Current.MainPage.Navigation.PopModalAsync();
 
                     if (cerrarSesion)
@@ -80,6 +81,7 @@ namespace FendaFen.Portable
             if (Device.RuntimePlatform == "iOS")
                 MessagingCenter.Send(this, "volviendoAtras");
 
+            MessagingCenter.Unsubscribe<FinalizarPararOperacion, int>(this, "operacionCerrada");
             Application.Current.MainPage.Navigation.PopModalAsync();
         }
 
