@@ -100,7 +100,7 @@ namespace FendaFen.Portable
 						{
 							JSonArray = JsonConvert.DeserializeObject(resultOperacion).ToString();
 							TraducirJSONSetEjecucion();
-							gridTipoPerdidas.ItemsSource = JSonArray;
+							gridTipoPerdidas.ItemsSource = OperacionPendiente;
 							recibido = false;
 						}
 						catch
@@ -125,7 +125,7 @@ namespace FendaFen.Portable
 						for (int i = 0; i < OperacionPendiente.Count; i++)
 						{
 							var propInfo = OperacionPendiente[i].GetType().GetProperty(dataGridBoundColumn.PropertyName);
-							if (propInfo != null)
+							if (propInfo != null && ReferenceEquals(OperacionPendiente[i], item))
 								propInfo.SetValue(OperacionPendiente[i], value.ToString());
 						}
 						return System.Threading.Tasks.Task.FromResult(true);
@@ -217,6 +217,9 @@ namespace FendaFen.Portable
 						{
 							switch (gridTipoPerdidas.CurrentColumn)
 							{
+								case null:
+									return String.Empty;
+
 								case var _ when gridTipoPerdidas.CurrentColumn.PropertyName == numeroOF.PropertyName:
 									return item.numeroOF;
 
@@ -248,7 +251,7 @@ namespace FendaFen.Portable
 					gridTipoPerdidas.ItemsSource = cells;
 					gridTipoPerdidas.ItemsLayout = new Telerik.XamarinForms.Primitives.DataTemplateLayout();
 
-					JSonArray = JsonConvert.SerializeObject(cells);
+					JSonArray = JsonConvert.SerializeObject(OperacionPendiente);
 				}
 				else
 				{
@@ -269,8 +272,9 @@ namespace FendaFen.Portable
 				CargarDatagrid();
 			else
 			{
-				gridTipoPerdidas.ItemsSource = JSonArray;
-				App.idparte.idParte = Convert.ToInt32(((NOFComoPeticion)gridTipoPerdidas.CurrentItem).campoID);
+				gridTipoPerdidas.ItemsSource = OperacionPendiente;
+				if (gridTipoPerdidas.CurrentItem is NOFComoPeticion actual)
+					App.idparte.idParte = Convert.ToInt32(actual.campoID);
 			}
 
 			return;
@@ -344,6 +348,9 @@ namespace FendaFen.Portable
 			catch (Exception ex)
 			{
 				Serviciorest.ExcepcionLog(ex.StackTrace.ToString(), ex.Message, "AsignarPerdidas-SeparateRow");
+				StopLoading();
+				if (GeneralWindowM.IsSupported) GeneralWindowM.Show(Traduccion.GetTraduccion(IdiomaManager.CurrentCulture.TwoLetterISOLanguageName.ToUpper(), LangFile.Errrorasignarperdidas), () => { });
+				else GeneralWindow.Show(Traduccion.GetTraduccion(IdiomaManager.CurrentCulture.TwoLetterISOLanguageName.ToUpper(), LangFile.Errrorasignarperdidas), () => { });
 			}
 		}
 
