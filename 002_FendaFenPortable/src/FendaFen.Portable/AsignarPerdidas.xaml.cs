@@ -193,7 +193,7 @@ namespace FendaFen.Portable
             } else
             {
                 //Sin seleccion, usamos la operacion actual de la máquina
-                ope = operacionesLista.First(f => maquinaActual.idOperacion == f.idOperacion);
+                ope = operacionesLista.FirstOrDefault(f => maquinaActual.idOperacion == f.idOperacion) ?? ope;
             }
 
 
