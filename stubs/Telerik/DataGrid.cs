@@ -220,7 +220,7 @@ namespace Telerik.XamarinForms.DataGrid
         {
             var info = CellInfo(index);
             CommandService.ExecuteCommand(DataGridCommandId.CellDoubleTap, info);
-            if (UserEditMode != DataGridUserEditMode.None) CommandService.ExecuteCommand(DataGridCommandId.BeginEdit, info);
+            if (UserEditMode != DataGridUserEditMode.None) CommandService.ExecuteCommand(DataGridCommandId.BeginEdit, new EditContext(info));
         }
 
         DataGridCellInfo CellInfo(int index)

@@ -9,6 +9,14 @@ namespace Telerik.XamarinForms.DataGrid.Commands
 {
     public enum DataGridCommandId { CellTap, CellDoubleTap, RowTap, ItemTap, TapRowSelectionGesture, BeginEdit }
 
+    // What the edit commands (BeginEdit) are given: the cell being edited.
+    public class EditContext
+    {
+        public EditContext(DataGridCellInfo cellInfo) => CellInfo = cellInfo;
+
+        public DataGridCellInfo CellInfo { get; }
+    }
+
     public abstract class DataGridCommand : ICommand
     {
         public DataGridCommandId Id { get; set; }

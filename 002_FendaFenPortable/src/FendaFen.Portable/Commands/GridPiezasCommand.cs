@@ -24,7 +24,7 @@ namespace FendaFen.Portable
             {
                 Device.BeginInvokeOnMainThread(() =>
                 {
-                    DataGridCellInfo info = parameter as DataGridCellInfo;
+                    DataGridCellInfo info = ((EditContext)parameter).CellInfo;
                     GlobalObject.ValidacionPiezas.CambiarEstadoCalidad((itemValidacionPiezas)info.Item);
                     this.Owner.CommandService.ExecuteDefaultCommand(DataGridCommandId.BeginEdit, parameter);
                 });
