@@ -258,6 +258,7 @@ namespace FendaFen.Portable
 			test_Menu_button.Text = IconFont.MenuHamburguesa;
 
             gridHMICantidades.AutoGenerateColumns = false;
+            gridHMICantidades.Columns.Clear();
 
             #region columnas
 
@@ -358,7 +359,7 @@ namespace FendaFen.Portable
                 {
                     column.BindingExpression = "ROW." + column.PropertyName;
                     column.CellDecorationStyleSelector = (DataGridStyleSelector)this.Resources["MyStyleSelector"];
-                    column.HeaderStyle = (DataGridColumnHeaderStyle)this.Resources["Cabecera-datagrid-SinFiltro"];
+                    column.HeaderStyle = (DataGridColumnHeaderStyle)BuscarRecurso("Cabecera-datagrid-SinFiltro");
                 }
 
                 if (column.PropertyName != "FECHA")
@@ -366,7 +367,7 @@ namespace FendaFen.Portable
 					EntryControl input = new EntryControl();
 					input.SetBinding(EntryControl.TextProperty, column.PropertyName);
 					input.Keyboard = Keyboard.Numeric;
-					DataTemplate template10 = new DataTemplate(() => { return new EntryControl { Text = input.Text, Keyboard = input.Keyboard }; });
+					DataTemplate template10 = new DataTemplate(() => { var entrada = new EntryControl { Keyboard = input.Keyboard }; entrada.SetBinding(EntryControl.TextProperty, column.BindingExpression); return entrada; });
 					column.CellContentTemplate = template10;
 				}
 				else
@@ -374,7 +375,7 @@ namespace FendaFen.Portable
 					DatePickerControl input = new DatePickerControl();
 					input.SetBinding(DatePickerControl.DateProperty, "FECHA");
 
-					DataTemplate template10 = new DataTemplate(() => { return new DatePickerControl { Date = input.Date }; });
+					DataTemplate template10 = new DataTemplate(() => { var fecha = new DatePickerControl(); fecha.SetBinding(DatePickerControl.DateProperty, column.BindingExpression); return fecha; });
 					column.CellContentTemplate = template10;
 				}
                 gridHMICantidades.Columns.Add(column);
