@@ -166,6 +166,7 @@ namespace FendaFen.Portable
                         else
                         {
                             PopUpCarga.IsOpen = false;
+                            await DisplayAlert("", response2.StatusCode.ToString(), LangFile.Aceptar);
                         }
                     }
                     else
