@@ -20,6 +20,7 @@ namespace FendaFen.Portable
         MaquinaData maquinaActual;
         ObservableCollection<ExtrusoraCapa> capas = new ObservableCollection<ExtrusoraCapa>();
         private TiempoRealImpresoraList tiempoRealExtrusora;
+        bool mostrandoAlerta;
 
         public HMIExtrusoras(MaquinaData ext)
         {
@@ -34,7 +35,7 @@ namespace FendaFen.Portable
 
             Device.StartTimer(new TimeSpan(0, 0, 0, 5), () =>
             {
-                Task.Run(() => CargarCampos());
+                CargarCampos();
                 var navigationStack = GlobalObject.Navigation.ModalStack;
                 if (navigationStack.Count > 0 && navigationStack[navigationStack.Count - 1] == this)
                     return true;
@@ -71,16 +72,27 @@ namespace FendaFen.Portable
             }
             catch (HttpRequestException hre)
             {
-                await Application.Current.MainPage.DisplayAlert(LangFile.Error, LangFile.SinConexion, "", LangFile.Aceptar);
+                MostrarAlerta(LangFile.SinConexion);
             }
             catch (TaskCanceledException tce)
             {
-                await Application.Current.MainPage.DisplayAlert(LangFile.Error, LangFile.TiempoEsperaAgotado, "", LangFile.Aceptar);
+                MostrarAlerta(LangFile.TiempoEsperaAgotado);
             }
             catch (Exception ex)
             {
-                await Application.Current.MainPage.DisplayAlert(LangFile.Error, LangFile.AlgunError, "", LangFile.Aceptar);
+                MostrarAlerta(LangFile.AlgunError);
             }
+        }
+
+        private void MostrarAlerta(string mensaje)
+        {
+            if (mostrandoAlerta) return;
+            mostrandoAlerta = true;
+            Device.BeginInvokeOnMainThread(async () =>
+            {
+                await Application.Current.MainPage.DisplayAlert(LangFile.Error, mensaje, "", LangFile.Aceptar);
+                mostrandoAlerta = false;
+            });
         }
 
         public void DibujarCampos()
@@ -95,7 +107,7 @@ namespace FendaFen.Portable
             double estimado = System.TimeSpan.Parse(maquinaActual.tiempoEstimado, System.Globalization.CultureInfo.InvariantCulture).TotalSeconds + ceroEstimado;
             double ejecuccion = System.TimeSpan.Parse(tiempoEjecucionTrozo, System.Globalization.CultureInfo.InvariantCulture).TotalSeconds;
             if (maquinaActual.cantidad == 1 && estimado != 0) { porcentajeNum = (100 - Convert.ToDouble((ejecuccion * 100) / estimado)); }
-            if (porcentajeNum < 0) { porcentajeNum = 0; }
+            if (porcentajeNum < 0 || double.IsNaN(porcentajeNum)) { porcentajeNum = 0; }
             if (porcentajeNum > 100 || !maquinaActual.hasOperacion)
             {
                 maquinaActual.porcentaje = "99";
