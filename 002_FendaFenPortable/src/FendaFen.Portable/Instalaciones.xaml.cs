@@ -72,7 +72,7 @@ namespace FendaFen.Portable
                     {
                         Command = new Command(() =>
                         {
-                            if (validadores.Children.IndexOf(grid) == 0)
+                            if (validadores.Children.Count == 1 && validadores.Children.IndexOf(grid) == 0)
                             {
                                 validadores.IsVisible = false;
                             }
