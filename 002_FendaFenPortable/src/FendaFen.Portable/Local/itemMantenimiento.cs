@@ -51,9 +51,9 @@ namespace FendaFen.Portable
         {
             get
             {
-                decimal horas = Math.Floor((decimal)tiempoEstimado / ((decimal)3600));
-                decimal minutos = Math.Floor(((decimal)tiempoEstimado - (horas * 3600))/(decimal)60);
-                decimal segundos = (decimal)tiempoEstimado - horas * 3600 - minutos * 60;
+                decimal horas = Math.Floor(Math.Abs((decimal)tiempoEstimado) / ((decimal)3600));
+                decimal minutos = Math.Floor((Math.Abs((decimal)tiempoEstimado) - (horas * 3600))/(decimal)60);
+                decimal segundos = Math.Abs((decimal)tiempoEstimado) - horas * 3600 - minutos * 60;
                 string H = "";
                 string M = "";
                 string S = "";
@@ -283,9 +283,9 @@ namespace FendaFen.Portable
                 int min = 10;
                 if (tiempoRestante != null)
                 {
-                    decimal horas = Math.Floor((decimal)tiempoRestante / ((decimal)3600));
-                    decimal minutos = Math.Floor(((decimal)tiempoRestante - (horas * 3600)) / ((decimal)60));
-                    decimal? segundos = tiempoRestante - horas * 3600 - minutos * 60;
+                    decimal horas = Math.Floor(Math.Abs((decimal)tiempoRestante) / ((decimal)3600));
+                    decimal minutos = Math.Floor((Math.Abs((decimal)tiempoRestante) - (horas * 3600)) / ((decimal)60));
+                    decimal? segundos = Math.Abs((decimal)tiempoRestante) - horas * 3600 - minutos * 60;
                     string H = "";
                     string M = "";
                     string S = "";
