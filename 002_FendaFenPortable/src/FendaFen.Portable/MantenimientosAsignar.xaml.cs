@@ -194,6 +194,7 @@ namespace FendaFen.Portable
                     VerticalItemSpacing = 5
                 }
             };
+            MantenimeintoslistView.ItemTapped += (s, e) => ClickRow(s, new ItemTappedEventArgs(null, e.Item));
             listado.Children.Add(MantenimeintoslistView);
 
             scroll.Content = listado;
@@ -370,7 +371,7 @@ namespace FendaFen.Portable
             if (numFilas >= 100)
             {
 
-                LoadOnDemandListViewNextDataSource(100);
+                this.data.AddRange(datos);
                 MantenimeintoslistView.IsLoadOnDemandEnabled = true;
 
                 Global.vaciardatos = true;
@@ -379,7 +380,7 @@ namespace FendaFen.Portable
             if (numFilas >= 5)
             {
 
-                LoadOnDemandListViewNextDataSource(100);
+                this.data.AddRange(datos);
                 MantenimeintoslistView.IsLoadOnDemandEnabled = true;
 
                 Global.vaciardatos = true;
@@ -393,7 +394,7 @@ namespace FendaFen.Portable
             }
             Global.filasenblanco = filasenblanco;
 
-            LoadOnDemandListViewNextDataSource(100);
+            this.data.AddRange(datos);
 
             MantenimeintoslistView.IsLoadOnDemandEnabled = false;
 
