@@ -598,7 +598,7 @@ namespace FendaFen.Portable.Models.AsignarOFModel
                 if (this.idMaquinas == null)
                     this.idMaquinas = "";
 
-                var isAceptedMachine = this.idMaquinas.Split('/').ToList().All(maquina => maquina == this.idMaquina);
+                var isAceptedMachine = this.idMaquinas == "" || this.idMaquinas.Split('/').ToList().Any(maquina => maquina == this.idMaquina);
 
                
                 if (cantidadConsumible < 0)
