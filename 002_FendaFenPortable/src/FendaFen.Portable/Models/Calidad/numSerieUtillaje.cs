@@ -3,7 +3,7 @@ using System.Runtime.CompilerServices;
 
 namespace FendaFen.Portable.Models.Calidad
 {
-    public class numSerieUtillaje
+    public class numSerieUtillaje : INotifyPropertyChanged
     {
         private int Id;
         private string NSerie;
