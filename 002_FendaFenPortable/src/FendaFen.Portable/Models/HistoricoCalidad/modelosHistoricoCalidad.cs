@@ -10,7 +10,7 @@ using Xamarin.Forms;
 
 namespace FendaFen.Portable.Models.HistoricoCalidad
 {
-    public class GridSegundoHistoricoModel
+    public class GridSegundoHistoricoModel : INotifyPropertyChanged
     {
         private string _cantidad;
         public string cantidad
