@@ -20,7 +20,7 @@ namespace FendaFen.Portable
             InitializeComponent();
         }
 
-        private void BtnSend_Clicked(object sender, EventArgs e)
+        private async void BtnSend_Clicked(object sender, EventArgs e)
         {
             try
             {
@@ -40,7 +40,7 @@ namespace FendaFen.Portable
                     fcm.notification = obj;
                     fcm.data = data;
 
-                    if (SendNotification(fcm).Result)
+                    if (await SendNotification(fcm))
                     {
                         DisplayAlert("Alart", "Notifications Send Successfully", "Ok");
                     }
@@ -92,9 +92,13 @@ namespace FendaFen.Portable
                 }
                 else
                 {
-                    if (response.ReasonPhrase.Equals("Unauthorized"))
-                        if (GlobalObject.GestionUsuarios.RefreshAccess() && SendNotification(fcmBody).Result)
-                            return true;
+                    if (response.ReasonPhrase.Equals("Unauthorized") && GlobalObject.GestionUsuarios.RefreshAccess())
+                    {
+                        var retryContent = new StringContent(jsonBody);
+                        retryContent.Headers.ContentType = new MediaTypeHeaderValue("application/json");
+                        var retryResponse = await httpClient.PostAsync(uri, retryContent).ConfigureAwait(false);
+                        return retryResponse.IsSuccessStatusCode;
+                    }
                 }
                 return false;
             }
