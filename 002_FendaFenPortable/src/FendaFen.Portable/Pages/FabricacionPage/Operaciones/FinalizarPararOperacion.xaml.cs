@@ -203,6 +203,7 @@ namespace FendaFen.Portable
             );
             if (!confirmation2)
             {
+                finalizandoOperacion = false;
                 main.IsEnabled = true;
                 return;
             }
@@ -342,14 +343,17 @@ namespace FendaFen.Portable
             }
             catch (HttpRequestException e)
             {
+                finalizandoOperacion = false;
                 await Xamarin.Forms.Application.Current.MainPage.DisplayAlert(LangFile.Error, LangFile.SinConexion, "", LangFile.Aceptar);
             }
             catch (TaskCanceledException e)
             {
+                finalizandoOperacion = false;
                 await Xamarin.Forms.Application.Current.MainPage.DisplayAlert(LangFile.Error, LangFile.TiempoEsperaAgotado, "", LangFile.Aceptar);
             }
             catch (Exception e)
             {
+                finalizandoOperacion = false;
                 await Xamarin.Forms.Application.Current.MainPage.DisplayAlert(LangFile.Error, LangFile.AlgunError, "", LangFile.Aceptar);
             }
         }
@@ -464,23 +468,25 @@ namespace FendaFen.Portable
                     }
                 }
 
-                if (maquinaActual.puestoOffline)
+                if (maquinaActual.puestoOffline && response.IsSuccessStatusCode)
                 {
                     GlobalObject.MaquinaOffline.limpiarPuesto();
                 }
-                primerPlano = false;
                 parandoOperacion = false;
             }
             catch (HttpRequestException e)
             {
+                parandoOperacion = false;
                 await Xamarin.Forms.Application.Current.MainPage.DisplayAlert(LangFile.Error, LangFile.SinConexion, "", LangFile.Aceptar);
             }
             catch (TaskCanceledException e)
             {
+                parandoOperacion = false;
                 await Xamarin.Forms.Application.Current.MainPage.DisplayAlert(LangFile.Error, LangFile.TiempoEsperaAgotado, "", LangFile.Aceptar);
             }
             catch (Exception e)
             {
+                parandoOperacion = false;
                 await Xamarin.Forms.Application.Current.MainPage.DisplayAlert(LangFile.Error, LangFile.AlgunError, "", LangFile.Aceptar);
             }
         }
