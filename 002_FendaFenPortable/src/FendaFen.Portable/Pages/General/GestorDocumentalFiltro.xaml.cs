@@ -52,7 +52,7 @@ namespace FendaFen.Portable
 
             gridGestorDocumental.Commands.Add(new GestorDocumentalFiltroGrid());
 
-            Task.Run(() =>
+            Device.BeginInvokeOnMainThread(() =>
             {
                 CargarListaGestorDocumental();
             });
