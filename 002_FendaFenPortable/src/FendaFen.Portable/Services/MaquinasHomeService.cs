@@ -43,7 +43,7 @@ namespace FendaFen.Portable.Services
                 }
             }
 
-            idMaquinas = idMaquinas.Substring(0, idMaquinas.Length - 1);
+            idMaquinas = idMaquinas.TrimEnd(',');
             //Comprobamos las operaciones Multiples
             int idMaquinaAux = -1;
             if (listaFichajes.Count > 0)
@@ -65,7 +65,7 @@ namespace FendaFen.Portable.Services
             listadAsignOperacionesNew listaParadasNoJustificadas = await _perdidasService.TienePerdidasSinJustificar(idMaquinas);
 
             listadAsignOperacionesNew paradasPorMaquina = new listadAsignOperacionesNew();
-            int[] maquinasArray = Array.ConvertAll(idMaquinas.Split(','), int.Parse);
+            int[] maquinasArray = Array.ConvertAll(idMaquinas.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries), int.Parse);
             for (int i = 0; i < maquinasArray.Length; i++)
             {
                 int idMaquina = maquinasArray[i];
@@ -79,7 +79,7 @@ namespace FendaFen.Portable.Services
 
 
             /* ----------------- DESACTIVAR MAQUINAS QUE NO TENGAN OPERACIONES EN CURSO O PERDIDAS SIN JUSTIFICAR -------------- */
-            int[] maquinasArray2 = Array.ConvertAll(idMaquinas.Split(','), int.Parse);
+            int[] maquinasArray2 = Array.ConvertAll(idMaquinas.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries), int.Parse);
             for (int i = 0; i < maquinasArray2.Length; i++)
             {
                 int idMaquina = maquinasArray2[i];
