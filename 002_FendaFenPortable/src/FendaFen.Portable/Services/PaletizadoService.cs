@@ -80,6 +80,7 @@ namespace FendaFen.Portable.Services
                 stringContentRequest.Headers.ContentType = new MediaTypeHeaderValue("application/json");
 
                 var response = await GlobalObject.BypassPostAsync(acualizarPaletizado, stringContentRequest);
+                response.EnsureSuccessStatusCode();
 
                 if (response.IsSuccessStatusCode)
                 {
@@ -90,6 +91,7 @@ namespace FendaFen.Portable.Services
             }
             catch (Exception)
             {
+                throw;
             }
         }
 
@@ -131,6 +133,7 @@ namespace FendaFen.Portable.Services
                 stringContentRequest.Headers.ContentType = new MediaTypeHeaderValue("application/json");
 
                 var response = await GlobalObject.BypassPostAsync(acualizarPaletizado, stringContentRequest);
+                response.EnsureSuccessStatusCode();
 
                 if (response.IsSuccessStatusCode)
                 {
@@ -141,6 +144,7 @@ namespace FendaFen.Portable.Services
             }
             catch (Exception)
             {
+                throw;
             }
         }
 

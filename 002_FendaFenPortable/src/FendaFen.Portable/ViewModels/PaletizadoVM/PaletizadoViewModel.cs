@@ -385,7 +385,19 @@ namespace FendaFen.Portable.ViewModels.PaletizadoVM
 				}
 			}
 
-			await _paletizadoService.ActualizarPaletizado(gridPaletizadoEditados);
+			try
+			{
+				await _paletizadoService.ActualizarPaletizado(gridPaletizadoEditados);
+			}
+			catch (Exception)
+			{
+				Device.BeginInvokeOnMainThread(() =>
+				{
+					Application.Current.MainPage.DisplayAlert(LangFile.Error, LangFile.AlgunError, LangFile.Aceptar);
+				});
+				IsBusy = false;
+				return;
+			}
 			IsBusy = false;
 			Back();
 		}
@@ -519,7 +531,19 @@ namespace FendaFen.Portable.ViewModels.PaletizadoVM
 			PaletizadoModel palet = GridPaletizado.FirstOrDefault(f => f.seleccionado);
 			if (palet != null)
 			{
-				await _paletizadoService.IniciarPaletizado(palet);
+				try
+				{
+					await _paletizadoService.IniciarPaletizado(palet);
+				}
+				catch (Exception)
+				{
+					Device.BeginInvokeOnMainThread(() =>
+					{
+						Application.Current.MainPage.DisplayAlert(LangFile.Error, LangFile.AlgunError, LangFile.Aceptar);
+					});
+					IsBusy = false;
+					return;
+				}
 			}
 
 			IsBusy = false;
