@@ -442,7 +442,7 @@ namespace FendaFen.Portable.Services
                     httpClient.DefaultRequestHeaders.Authorization = GlobalObject.client.DefaultRequestHeaders.Authorization;
                     var content = await httpClient.GetAsync(url);
 
-                    if (content.IsSuccessStatusCode){
+                    if (content.IsSuccessStatusCode || content.ReasonPhrase.Equals("Unauthorized")){
                         if (content.ReasonPhrase.Equals("Unauthorized")){
                             if (GlobalObject.GestionUsuarios.RefreshAccess()){
                                 return await Get_NSeries_By_IdParte(idParte, idOperacion);
@@ -481,7 +481,7 @@ namespace FendaFen.Portable.Services
                     httpClient.DefaultRequestHeaders.Authorization = GlobalObject.client.DefaultRequestHeaders.Authorization;
                     var content = await httpClient.GetAsync(url);
 
-                    if (content.IsSuccessStatusCode)
+                    if (content.IsSuccessStatusCode || content.ReasonPhrase.Equals("Unauthorized"))
                     {
                         if (content.ReasonPhrase.Equals("Unauthorized"))
                         {
