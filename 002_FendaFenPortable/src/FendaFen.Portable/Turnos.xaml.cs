@@ -306,42 +306,48 @@ namespace FendaFen.Portable
             if (PopUpHoras.IsVisible == false)
             {
                 PopUpHoras.IsVisible = true;
-
-            }
-            else
-            {
-                PopUpHoras.IsVisible = false;
                 PopUpCargaStack.IsVisible = true;
                 PopUpCarga.IsRunning = true;
                 Button b = (Button)sender;
                 idmaquinaturnos = b.ClassId;
                 Obtener_Fecha_Actual();
             }
+            else
+            {
+                PopUpHoras.IsVisible = false;
+            }
         }
 
         private async void Obtener_Fecha_Actual()
         {
-            LlamarServidor s = new LlamarServidor();
-            string responseBody = await s.EnviarPostAsync(AppServicio.ObtenerServidor() + "/Auth/SystemTime");
-
-            string fecha = JsonConvert.DeserializeObject<SystemTime>(responseBody).response;
-
-            ListaFechas.Clear();
-            for (int i = 1; i <= 7; i++)
+            try
             {
-                string f = Helpers.CharlasHelper.CalcularFecha(fecha, "FECHA_HOY", -(7 - i));
-                ListaFechas.Add(f);
-                if (f == fecha)
+                LlamarServidor s = new LlamarServidor();
+                string responseBody = await s.EnviarPostAsync(AppServicio.ObtenerServidor() + "/Auth/SystemTime");
+
+                string fecha = JsonConvert.DeserializeObject<SystemTime>(responseBody).response;
+
+                ListaFechas.Clear();
+                for (int i = 1; i <= 7; i++)
                 {
-                    break;
+                    string f = Helpers.CharlasHelper.CalcularFecha(fecha, "FECHA_HOY", -(7 - i));
+                    ListaFechas.Add(f);
+                    if (f == fecha)
+                    {
+                        break;
+                    }
                 }
+                comboFechaIni.ItemsSource = ListaFechas;
+                comboFechaFin.ItemsSource = ListaFechas;
             }
-            comboFechaIni.ItemsSource = ListaFechas;
-            comboFechaFin.ItemsSource = ListaFechas;
-
-
-            PopUpCargaStack.IsVisible = false;
-            PopUpCarga.IsRunning = false;
+            catch (Exception)
+            {
+            }
+            finally
+            {
+                PopUpCargaStack.IsVisible = false;
+                PopUpCarga.IsRunning = false;
+            }
         }
     }
 }
