@@ -77,6 +77,11 @@ namespace FendaFen.Portable.ViewModels.Calidad
             {
                 var elegido = listaValores.ToList().Find(p => p.idOFs_Operaciones_Valor == agrupado.idOFs_Operaciones_Valor && p.idHistoricoOperaciones == agrupado.idHistorico_operaciones);
 
+                if (elegido == null)
+                {
+                    continue;
+                }
+
                 if (elegido != null && elegido.utillaje > 0 && listaUtillajes.Count > 0)
                 {
                     elegido.serieUtillaje = listaUtillajes.Find(x => x.idConsumible == elegido.utillaje).numSerieLista;
@@ -231,7 +236,7 @@ namespace FendaFen.Portable.ViewModels.Calidad
                                     }
                                     else
                                     {
-                                        resultadoAcumulado = Double.Parse(f.Substring(1));
+                                        resultadoAcumulado = Double.Parse(f.Replace(',', '.'), CultureInfo.InvariantCulture);
                                     }
                                 }
                                 else
@@ -367,7 +372,7 @@ namespace FendaFen.Portable.ViewModels.Calidad
                     {
                         string f = lista[i];
 
-                        int cota1ABuscar = int.Parse(f[0].ToString());
+                        int cota1ABuscar = int.Parse(new string(f.TakeWhile(char.IsDigit).ToArray()));
 
                         try
                         {
@@ -396,9 +401,9 @@ namespace FendaFen.Portable.ViewModels.Calidad
                     else
                     {
                         string f = lista[i];
-                        char signo = lista[i - 1][1];
+                        char signo = lista[i - 1].SkipWhile(char.IsDigit).First();
 
-                        int cota1ABuscar = int.Parse(f[0].ToString());
+                        int cota1ABuscar = int.Parse(new string(f.TakeWhile(char.IsDigit).ToArray()));
 
                         try
                         {
