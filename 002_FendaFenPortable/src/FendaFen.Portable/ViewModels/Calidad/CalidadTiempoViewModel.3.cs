@@ -80,6 +80,7 @@ namespace FendaFen.Portable.ViewModels.Calidad
                 {
                     //agregamos el valor a la lista que trae del servidor
                     var cotaAuxiliar = cotasCalidadTodas.ToList().Find(p => (p.idOFs_Operaciones_Valor == agrupado.idOFs_Operaciones_Valor) && (p.idHistoricoOperaciones == agrupado.idHistorico_operaciones));
+                    if (cotaAuxiliar == null) continue;
                  
                         // si tiene utillaje buscamos el numSerie utillaje
                         if (cotaAuxiliar != null && cotaAuxiliar.utillaje > 0 && listaUtillajes.Count > 0)
@@ -212,7 +213,7 @@ namespace FendaFen.Portable.ViewModels.Calidad
                                             }
                                             else
                                             {//(else) primer caso de la función que no es valor cota
-                                                valorFuncion = double.Parse(elegido.Substring(1));
+                                                valorFuncion = double.Parse(elegido);
                                             }
 
                                         }
