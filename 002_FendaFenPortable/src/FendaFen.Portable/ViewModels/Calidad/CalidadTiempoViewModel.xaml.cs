@@ -39,6 +39,10 @@ namespace FendaFen.Portable.ViewModels.Calidad
                     foreach (var agrupado in grupo)
                     {
                         var elegido = listaValores.ToList().Find(p => p.idOFs_Operaciones_Valor == agrupado.idOFs_Operaciones_Valor && p.idHistoricoOperaciones == agrupado.idHistorico_operaciones);
+                        if (elegido == null)
+                        {
+                            continue;
+                        }
 
                         if (elegido != null && elegido.utillaje > 0)
                         {
@@ -186,7 +190,7 @@ namespace FendaFen.Portable.ViewModels.Calidad
                                             }
                                             else
                                             {
-                                                resultado = double.Parse(item.Substring(1));
+                                                resultado = double.Parse(item.Replace(',', '.'), CultureInfo.InvariantCulture);
                                             }
                                         }
                                         else
