@@ -37,6 +37,10 @@ namespace FendaFen.Portable.ViewModels.Calidad
                     foreach (var agrupado in grupoAgrupado)
                     {
                         var elegido = listaValores.ToList().Find(p => p.idOFs_Operaciones_Valor == agrupado.idOFs_Operaciones_Valor && p.idHistoricoOperaciones == agrupado.idHistorico_operaciones);
+                        if (elegido == null)
+                        {
+                            continue;
+                        }
                         if (elegido != null && elegido.utillaje > 0)
                         {
                             elegido.serieUtillaje = (listaUtillajes.Find(x => { return x.idConsumible == elegido.utillaje; })).numSerieLista;
@@ -114,7 +118,7 @@ namespace FendaFen.Portable.ViewModels.Calidad
                                             }
                                             else
                                             {
-                                                resultado = Double.Parse(arg.Substring(1));
+                                                resultado = Double.Parse(arg.Replace(',', '.'), CultureInfo.InvariantCulture);
                                             }
                                         }
                                         else//quitamos el signo
