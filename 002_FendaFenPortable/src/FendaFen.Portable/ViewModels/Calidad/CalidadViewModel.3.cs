@@ -664,7 +664,7 @@ namespace FendaFen.Portable.ViewModels.Calidad
                     {
                         if (calidad.tipoValorNumerico && !string.IsNullOrEmpty(calidad.Medicion))
                         {
-                            if (double.Parse(calidad.Medicion, NumberFormatInfo.InvariantInfo) >= calidad.toleranciaMin && double.Parse(calidad.Medicion, NumberFormatInfo.InvariantInfo) <= calidad.toleranciaMax)
+                            if (double.Parse(calidad.Medicion.Replace(',', '.'), NumberFormatInfo.InvariantInfo) >= calidad.toleranciaMin && double.Parse(calidad.Medicion.Replace(',', '.'), NumberFormatInfo.InvariantInfo) <= calidad.toleranciaMax)
                             {
                                 calidad.valorFueraLimites = false;
                             }
