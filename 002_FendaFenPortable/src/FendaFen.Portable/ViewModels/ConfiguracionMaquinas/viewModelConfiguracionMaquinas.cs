@@ -108,9 +108,6 @@ namespace FendaFen.Portable.ViewModels
             else
             {
                 crearConfiguracion(GlobalObject.MaquinasConfiguradas);
-                GlobalObject.MaquinasConfiguradas = null;
-                Application.Current.Properties.Remove("MaquinasConfiguradas");
-                IsBusy = false;
             }
         }
 
@@ -121,6 +118,10 @@ namespace FendaFen.Portable.ViewModels
             await configuracionMaquinasService.guardarConfiguracionMaquinas(stringMaquinasIds, idDispositivo);
             this.Maquinas = await configuracionMaquinasService.getEstadoMaquinas(idDispositivo);
             maquinasActivas = this.Maquinas?.Where(maquina => maquina.activa)?.Select(maquina => maquina.idMaquina)?.ToList() ?? new List<int>();
+            TodasActivas = this.Maquinas?.Count > 0 && maquinasActivas.Count == this.Maquinas.Count;
+            GlobalObject.MaquinasConfiguradas = null;
+            Application.Current.Properties.Remove("MaquinasConfiguradas");
+            IsBusy = false;
         }
 
         private void activarMaquina(int idMaquina)
