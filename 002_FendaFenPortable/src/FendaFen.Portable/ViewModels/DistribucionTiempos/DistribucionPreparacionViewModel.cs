@@ -353,7 +353,13 @@ namespace FendaFen.Portable.ViewModels.DistribucionTiempos
                     {
                         GridAsignacionMultiple = await _operacionesService.Get_DistribucionPreparacion(maquinaActual.id);
                     }
-                    catch (Exception){}
+                    catch (Exception ex)
+                    {
+                        Device.BeginInvokeOnMainThread(() =>
+                        {
+                            Application.Current.MainPage.DisplayAlert(LangFile.Error, ex.Message, LangFile.Aceptar);
+                        });
+                    }
 
                     string idMaquina = maquinaActual.id.ToString();
 
@@ -410,8 +416,12 @@ namespace FendaFen.Portable.ViewModels.DistribucionTiempos
 
                 IsBusy = false;
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                Device.BeginInvokeOnMainThread(() =>
+                {
+                    Application.Current.MainPage.DisplayAlert(LangFile.Error, ex.Message, LangFile.Aceptar);
+                });
                 IsBusy = false;                
             }
         }
@@ -757,12 +767,27 @@ namespace FendaFen.Portable.ViewModels.DistribucionTiempos
             catch (Exception ex)
             {
                 Console.WriteLine(ex.ToString());
+                IsBusy = false;
+                Device.BeginInvokeOnMainThread(() =>
+                {
+                    Application.Current.MainPage.DisplayAlert(LangFile.Error, ex.Message, LangFile.Aceptar);
+                });
             }
         }
 
         private async void TerminarPreparacion()
         {
             IsBusy = true;
+
+            if (GridAsignacionMultiple == null || GridAsignacionMultiple.Count == 0)
+            {
+                IsBusy = false;
+                Device.BeginInvokeOnMainThread(() =>
+                {
+                    Application.Current.MainPage.DisplayAlert(LangFile.Aviso, LangFile.NoHayOperaciones, LangFile.Aceptar);
+                });
+                return;
+            }
 
             System.DateTime fechaFin = new System.DateTime(1950, 1, 1, 0, 0, 0);
             System.DateTime fechaIni = System.DateTime.Now;
@@ -843,6 +868,14 @@ namespace FendaFen.Portable.ViewModels.DistribucionTiempos
 
                     await ComprobarCalidadTiempo();
                     IsBusy = false;
+                }
+                else
+                {
+                    IsBusy = false;
+                    Device.BeginInvokeOnMainThread(() =>
+                    {
+                        Application.Current.MainPage.DisplayAlert(LangFile.Error, LangFile.ErrorPreparacionFin, LangFile.Aceptar);
+                    });
                 }
             }
         }
