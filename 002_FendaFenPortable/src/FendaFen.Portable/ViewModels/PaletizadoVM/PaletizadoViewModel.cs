@@ -469,7 +469,7 @@ namespace FendaFen.Portable.ViewModels.PaletizadoVM
 					observbleDistrTiempos.Add(disTiempo);
 				}
 			}
-			if ((sum < 99.5 || sum > 100.0))
+			if ((sum < 99.5 || sum > 100.5))
 			{
 				Device.BeginInvokeOnMainThread(() => //Asegura de que se ejecute en el hilo principal de la aplicacion (UI)
 				{
