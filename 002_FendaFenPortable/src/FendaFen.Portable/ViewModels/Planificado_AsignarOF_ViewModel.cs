@@ -131,7 +131,7 @@ namespace FendaFen.Portable.ViewModels.Planificado
         private string textoBusquedaAvanzadaPrevio = "";
         private string textoBusquedaAvanzada = "";
 
-        private Dictionary<string, string> tipoParametro2NombreVariable = new Dictionary<string, string>{
+        private Dictionary<string, string> tipoParametro2NombreVariable = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase){
                                                                                                             { "of","refOF" },
                                                                                                             { "cliente","Cliente" },
                                                                                                             { "plano","nombrePlano" },
@@ -187,7 +187,7 @@ namespace FendaFen.Portable.ViewModels.Planificado
             set
             {
                 toggleVerOperacionesFinalizadas = value;
-                OnPropertyChanged("toggleVerOperacionesFinalizadas");
+                OnPropertyChanged("ToggleVerOperacionesFinalizadas");
             }
         }
 
@@ -741,6 +741,7 @@ namespace FendaFen.Portable.ViewModels.Planificado
             catch (Exception ex)
             {
                 Console.WriteLine(ex.Message);
+                OFsLargas = OFsLargas ?? new listadOF();
                 IsBusy = false;
             }
         }
@@ -1184,6 +1185,10 @@ namespace FendaFen.Portable.ViewModels.Planificado
             catch (Exception ex)
             {
                 Console.WriteLine(ex.ToString());
+                asignandoOf = false;
+                IsBusy = false;
+                Device.BeginInvokeOnMainThread(() =>
+                    Application.Current.MainPage.DisplayAlert(LangFile.Error, "", LangFile.Aceptar));
             }
         }
 
@@ -2067,7 +2072,7 @@ namespace FendaFen.Portable.ViewModels.Planificado
             if (datos.Length != parametros.Count)
             {
                 Application.Current.MainPage.DisplayAlert(LangFile.Error, LangFile.ErrorLeerPegatina, LangFile.Aceptar);
-                return parametros;
+                return new List<ParametroPegatina>();
             }
 
             parametros = parametros.Select((parametro, index) => this.transformarParametro(parametro, datos[index])).ToList();
@@ -2145,8 +2150,8 @@ namespace FendaFen.Portable.ViewModels.Planificado
 
         private ParametroPegatina transformarParametro(ParametroPegatina parametro, String dato) 
         {
-            if (this.ignorarParametro(parametro.nombre)) return parametro;
-            parametro.nombre = this.tipoParametro2NombreVariable[parametro.nombre.ToLower()];
+            if (string.IsNullOrEmpty(parametro.nombre) || parametro.nombre.ToLower().Equals("ignorar")) return parametro;
+            if (!this.ignorarParametro(parametro.nombre)) parametro.nombre = this.tipoParametro2NombreVariable[parametro.nombre.ToLower()];
             parametro.valor = dato;
             return parametro;
         }
@@ -2166,7 +2171,7 @@ namespace FendaFen.Portable.ViewModels.Planificado
 
             foreach (ParametroPegatina parametro in parametros)
             {
-                if (parametro.nombre.ToLower().Equals("ignorar"))
+                if (this.ignorarParametro(parametro.nombre))
                 {
                     continue;
                 }
@@ -2223,6 +2228,12 @@ namespace FendaFen.Portable.ViewModels.Planificado
                 }
                 else if (justificarPerdida) {
                     this.volverAAsignarPerdida();
+                }
+                else if (indiferido) {
+                    this.asignarOFIndiferida();
+                }
+                else if (perdida != null) {
+                    this.asignarOFPerdidas();
                 }
                 else {
                     this.AsignarOF_ejecutar();
