@@ -96,7 +96,7 @@ namespace FendaFen.Portable
             ObservableCollection<Models.Consumibles.itemHerramienta> listaAux;
             if(consumibleSeleccionado.tieneNserie)
             {
-                listaAux = Conversiones.ToObservableCollection(listaHistorico.ToList().FindAll(x => x.id == consumibleSeleccionado.id && x.ubicacion == ((Models.Consumibles.itemAlmacen)comboAlmacenes.SelectedItem).nombre));
+                listaAux = Conversiones.ToObservableCollection(listaHistorico.ToList().FindAll(x => x.id == consumibleSeleccionado.id && x.ubicacion == ((Models.Consumibles.itemAlmacen)comboAlmacenes.SelectedItem)?.nombre));
                 gridConsumibles.ItemsSource = Conversiones.ToObservableCollection(listaAux.OrderBy(x => x.tUsado));
                 gridConsumibles.IsVisible = true;
                 BusquedaEntry.IsVisible = true;
@@ -107,7 +107,7 @@ namespace FendaFen.Portable
                 {
                     //FIFO
                     case 1:
-                        listaAux = Conversiones.ToObservableCollection(listaHistorico.ToList().FindAll(x => x.id == consumibleSeleccionado.id && x.ubicacion == ((Models.Consumibles.itemAlmacen)comboAlmacenes.SelectedItem).nombre));
+                        listaAux = Conversiones.ToObservableCollection(listaHistorico.ToList().FindAll(x => x.id == consumibleSeleccionado.id && x.ubicacion == ((Models.Consumibles.itemAlmacen)comboAlmacenes.SelectedItem)?.nombre));
                         if (listaAux != null && listaAux.Count != 0)
                         {
                             if (posicionSeleccionada != -1)
