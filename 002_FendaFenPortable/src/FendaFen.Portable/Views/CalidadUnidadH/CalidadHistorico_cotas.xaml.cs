@@ -23,7 +23,7 @@ namespace FendaFen.Portable
             InitializeComponent();
 
             Uri itemIconUri = new Uri("icono_listado_cotas_azul_verdadero.png", UriKind.Relative);
-            ImageSource itemIcon = ImageSource.FromUri(itemIconUri);
+            ImageSource itemIcon = ImageSource.FromFile(itemIconUri.OriginalString);
             itemImage.Source = itemIcon;
 
             itemTitle.Text = nombreUnidad;
