@@ -266,7 +266,17 @@ namespace FendaFen.Portable
             var req = new HttpRequestMessage(HttpMethod.Post, turnoUrl);
             req.Content = jsonContent;
 
-            var response = await GlobalObject.client.SendAsync(req);
+            HttpResponseMessage response;
+            try
+            {
+                response = await GlobalObject.client.SendAsync(req);
+            }
+            catch (Exception)
+            {
+                iniciandoTurno = false;
+                await Xamarin.Forms.Application.Current.MainPage.DisplayAlert("Error", "Error al registrar el turno, intentalo de nuevo", "OK");
+                return;
+            }
 
             if (!response.IsSuccessStatusCode)
             {
@@ -285,7 +295,11 @@ namespace FendaFen.Portable
                 {
                     try
                     {
-                        if (resp.operario == GlobalObject.UserData.Nombre + " " + GlobalObject.UserData.Apellido1) return;
+                        if (resp.operario == GlobalObject.UserData.Nombre + " " + GlobalObject.UserData.Apellido1)
+                        {
+                            iniciandoTurno = false;
+                            return;
+                        }
                         activos.Add(idMaquinaSeleccionada);
                         aviso = LangFile.Abierto + " " + LangFile.Por + " " + resp.operario;
                         aviso = aviso + " " + LangFile.CerrarAOtro;
@@ -345,10 +359,10 @@ namespace FendaFen.Portable
                         TimeSpan diff = ultimoTurno.fechaFin.Subtract(ultimoTurno.fechaInicio);
                         int horasSiguienteTurno = diff.Hours;
                         int minutosSiguienteTurno = diff.Minutes;
-                        ultimoTurno.fechaInicio = new DateTime(now.Year, now.Month, now.Day, now.Hour, ((int)Math.Round((double)now.Minute / 5) * 5), 0);
+                        ultimoTurno.fechaInicio = new DateTime(now.Year, now.Month, now.Day, now.Hour, 0, 0).AddMinutes((int)Math.Round((double)now.Minute / 5) * 5);
                         if (!Convert.ToBoolean(Application.Current.Properties["sugerirTurnoHastaFinal"]))
                         {
-                            ultimoTurno.fechaFin = new DateTime(now.Year, now.Month, now.Day, now.Hour, ((int)Math.Round((double)now.Minute / 5) * 5), 0);
+                            ultimoTurno.fechaFin = new DateTime(now.Year, now.Month, now.Day, now.Hour, 0, 0).AddMinutes((int)Math.Round((double)now.Minute / 5) * 5);
                             ultimoTurno.fechaFin = ultimoTurno.fechaFin.AddHours(horasSiguienteTurno);
                             ultimoTurno.fechaFin = ultimoTurno.fechaFin.AddMinutes(minutosSiguienteTurno);
                         }
@@ -356,8 +370,8 @@ namespace FendaFen.Portable
                     }
                     if (!ultimoTurno.tieneTurno)
                     {
-                        ultimoTurno.fechaInicio = new DateTime(now.Year, now.Month, now.Day, now.Hour, ((int)Math.Round((double)now.Minute / 5) * 5), 0);
-                        ultimoTurno.fechaFin = new DateTime(now.Year, now.Month, now.Day, now.Hour, ((int)Math.Round((double)now.Minute / 5) * 5), 0);
+                        ultimoTurno.fechaInicio = new DateTime(now.Year, now.Month, now.Day, now.Hour, 0, 0).AddMinutes((int)Math.Round((double)now.Minute / 5) * 5);
+                        ultimoTurno.fechaFin = new DateTime(now.Year, now.Month, now.Day, now.Hour, 0, 0).AddMinutes((int)Math.Round((double)now.Minute / 5) * 5);
                         ultimoTurno.fechaFin = ultimoTurno.fechaFin.AddHours(8);
                     }
 
@@ -386,7 +400,7 @@ namespace FendaFen.Portable
                     this.comboFechaFin.ItemsSource = new ObservableCollection<comboFechas>();
                     comboFechas item = new comboFechas();
                     pos = 0;
-                    for (var dt = new DateTime(now.Year, now.Month, now.Day, now.Hour, ((int)Math.Round((double)now.Minute / 5) * 5), 0); dt <= now.AddHours(12); dt = dt.AddMinutes(5))
+                    for (var dt = new DateTime(now.Year, now.Month, now.Day, now.Hour, 0, 0).AddMinutes((int)Math.Round((double)now.Minute / 5) * 5); dt <= now.AddHours(12); dt = dt.AddMinutes(5))
                     {
                         hF = dt.Hour.ToString().Length < 2 ? ("0" + dt.Hour.ToString()) : dt.Hour.ToString();
                         mF = dt.Minute.ToString().Length < 2 ? ("0" + dt.Minute.ToString()) : dt.Minute.ToString();
@@ -408,6 +422,7 @@ namespace FendaFen.Portable
             }
             catch (Exception e)
             {
+                await Xamarin.Forms.Application.Current.MainPage.DisplayAlert("Error", e.Message, "OK");
             }
         }
 
