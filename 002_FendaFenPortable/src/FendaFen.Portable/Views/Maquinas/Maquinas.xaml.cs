@@ -388,9 +388,13 @@ namespace FendaFen.Portable
                 CerrarSesion_Menu_button.IsEnabled = true;
 
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-
+                System.Diagnostics.Debug.WriteLine(ex);
+            }
+            finally
+            {
+                CerrarSesion_Menu_button.IsEnabled = true;
             }
         }
         public void CerrarSesionTotal()
