@@ -31,6 +31,8 @@ namespace FendaFen.Portable
 
         public async void CargarValoresCalidad(MaquinaModel.MaquinaData maquinaActual)
         {
+            try
+            {
             string path = GlobalObject.UserData.mainPath + "XamarinApp/Get_ValoresCalidad";
             StringContent content = new StringContent(Newtonsoft.Json.JsonConvert.SerializeObject(new ValoresCalidadRequest(maquinaActual.idOperacion, maquinaActual.idHistoricoOperaciones,maquinaActual.id)));
             content.Headers.ContentType = new System.Net.Http.Headers.MediaTypeHeaderValue("application/json");
@@ -41,7 +43,14 @@ namespace FendaFen.Portable
                 listaValores = valorCalidad.data;
                 RadList_ValoresPieza.ItemsSource = listaValores;
             }
+            }
+            catch (Exception)
+            {
+            }
+            finally
+            {
             PopUpCarga.IsOpen = false;
+            }
         }
 
 
