@@ -133,23 +133,38 @@ namespace FendaFen.Portable
 
                 usuarios.data.OrderByDescending(x => x.Nombre);
 
-                gridUsuarios.Commands.Add(new UsuarioDataGrid());
+                Device.BeginInvokeOnMainThread(() =>
+                {
+                    gridUsuarios.Commands.Add(new UsuarioDataGrid());
 
-                gridUsuarios.ItemsSource = usuarios.data;
+                    gridUsuarios.ItemsSource = usuarios.data;
 
-                PopUpCarga.IsOpen = false;
+                    PopUpCarga.IsOpen = false;
+                });
             }
             catch (HttpRequestException er)
             {
-                await Application.Current.MainPage.DisplayAlert(LangFile.Error, LangFile.SinConexion, "", LangFile.Aceptar);
+                Device.BeginInvokeOnMainThread(async () =>
+                {
+                    PopUpCarga.IsOpen = false;
+                    await Application.Current.MainPage.DisplayAlert(LangFile.Error, LangFile.SinConexion, "", LangFile.Aceptar);
+                });
             }
             catch (TaskCanceledException e)
             {
-                await Application.Current.MainPage.DisplayAlert(LangFile.Error, LangFile.TiempoEsperaAgotado, "", LangFile.Aceptar);
+                Device.BeginInvokeOnMainThread(async () =>
+                {
+                    PopUpCarga.IsOpen = false;
+                    await Application.Current.MainPage.DisplayAlert(LangFile.Error, LangFile.TiempoEsperaAgotado, "", LangFile.Aceptar);
+                });
             }
             catch (Exception e)
             {
-                await Application.Current.MainPage.DisplayAlert(LangFile.Error, LangFile.AlgunError, "", LangFile.Aceptar);
+                Device.BeginInvokeOnMainThread(async () =>
+                {
+                    PopUpCarga.IsOpen = false;
+                    await Application.Current.MainPage.DisplayAlert(LangFile.Error, LangFile.AlgunError, "", LangFile.Aceptar);
+                });
             }
         }
         #endregion
@@ -159,10 +174,7 @@ namespace FendaFen.Portable
         {
             PopUpCarga.IsOpen = true;
             await Task.Delay(300);
-            AsyncContext.Run(() =>
-            {
-                MarcarOperario(Seleccionados, item);
-            });
+            MarcarOperario(Seleccionados, item);
         }
 
         public async void MarcarOperario(List<ItemAsignOperacionesNew> items,UsuariosResponse selectedUser)
@@ -200,6 +212,13 @@ namespace FendaFen.Portable
                         MarcarOperario(items, selectedUser);
                         return;
                     }
+                    PopUpCarga.IsOpen = false;
+                    await Application.Current.MainPage.DisplayAlert(LangFile.Error, LangFile.AlgunError, "", LangFile.Aceptar);
+                }
+                else
+                {
+                    PopUpCarga.IsOpen = false;
+                    await Application.Current.MainPage.DisplayAlert(LangFile.Error, LangFile.AlgunError, "", LangFile.Aceptar);
                 }
             }
             catch (HttpRequestException e)
