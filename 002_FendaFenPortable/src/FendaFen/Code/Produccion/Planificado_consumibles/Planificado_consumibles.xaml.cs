@@ -33,7 +33,14 @@ namespace FendaFen.Portable
 
 		public async void cargarDatosIniciales()
 		{
-			listaConsumibles = await get_Consumibles();
+			try
+			{
+				listaConsumibles = await get_Consumibles();
+			}
+			catch (Exception)
+			{
+				return;
+			}
 
          
             if (listaConsumibles.Count == 0)
