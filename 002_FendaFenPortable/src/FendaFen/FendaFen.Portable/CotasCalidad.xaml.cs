@@ -42,7 +42,7 @@ namespace FendaFen.Portable
 
             maquinaActual = maquina;
 
-            AsyncContext.Run(() => loadHistoricoProduccion());
+            loadHistoricoProduccion();
 
             var fichar = new TapGestureRecognizer();
             fichar.Tapped += HamburgetBtnPressed;
