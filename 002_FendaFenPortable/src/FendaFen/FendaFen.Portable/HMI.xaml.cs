@@ -137,7 +137,7 @@ public partial class HMI : ContentPage
 		{
 			progreso = 100d - Convert.ToDouble(tiempoConsumido * 100d / segundosEstimados);
 		}
-		if (progreso < 0d)
+		if (progreso < 0d || double.IsNaN(progreso))
 		{
 			progreso = 0d;
 		}
@@ -290,7 +290,7 @@ public partial class HMI : ContentPage
 			EjeslistView.ItemsSource = ejesListViewItemSource;
 		}
 
-		if (maquinaActualValores.ejecuciones.Count > 0 && maquinaActualValores.tiempoReal.Count > 0)
+		if (maquinaActualValores != null && maquinaActualValores.ejecuciones.Count > 0 && maquinaActualValores.tiempoReal.Count > 0)
 		{
 			int potenciaMaxima1 = maquinaActualValores.ejecuciones[0].potenMax;
 			int potenciometro1 = maquinaActualValores.tiempoReal[0].potenciometro;
