@@ -42,7 +42,7 @@ namespace FendaFen.Portable
             listaHProcesosItemsSource = new ObservableCollection<ItemProceso>();
             gridPerdidas.ItemsSource = listaHProcesosItemsSource;
             this.maquinaActual = maquinaActual;
-            AsyncContext.Run(() => CargarHProcesos(hoy));
+            CargarHProcesos(hoy);
 
             var HamburgetBtnTap = new TapGestureRecognizer();
             HamburgetBtnTap.Tapped += HamburgetBtnPressed;
@@ -299,7 +299,7 @@ namespace FendaFen.Portable
                             {
                                 if (GlobalObject.GestionUsuarios.RefreshAccess())
                                 {
-                                    AsyncContext.Run(() => FinalizarOperacion(maq));
+                                    FinalizarOperacion(maq);
                                 }
                             }
                         }
