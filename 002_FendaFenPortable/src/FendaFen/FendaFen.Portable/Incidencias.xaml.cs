@@ -111,9 +111,10 @@ namespace FendaFen.Portable
                         }
                         #endregion
                     }
-                    gridIncidencias.ItemsSource = listaIncidencias.data;
+                    var datos = listaIncidencias.data;
                     Device.BeginInvokeOnMainThread(() =>
                     {
+                        gridIncidencias.ItemsSource = datos;
                         PopUpCarga.IsOpen = false;
                     });
                     return;
