@@ -11,7 +11,7 @@ namespace FendaFen.Portable {
     }
   }
 
-  public class itemValidacionPiezasResumen {
+  public class itemValidacionPiezasResumen : INotifyPropertyChanged {
     private int IdOperacion { get; set; }
     public int idOperacion {
       get => IdOperacion;
