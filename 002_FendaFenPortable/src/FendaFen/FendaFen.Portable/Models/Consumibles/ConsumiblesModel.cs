@@ -27,9 +27,9 @@ namespace FendaFen.Portable.Models.Consumibles
             get {
 
                 string result = "";
-                var horas1 = Math.Floor((decimal)vidaUtil / (decimal)(3600));
-                var minutos1 = Math.Floor(((decimal)vidaUtil - (horas1 * 3600)) / (decimal)60);
-                var segundos1 = ((decimal)vidaUtil - (horas1 * 3600) - (minutos1 * 60));
+                var horas1 = Math.Floor(Math.Abs((decimal)vidaUtil) / (decimal)(3600));
+                var minutos1 = Math.Floor((Math.Abs((decimal)vidaUtil) - (horas1 * 3600)) / (decimal)60);
+                var segundos1 = (Math.Abs((decimal)vidaUtil) - (horas1 * 3600) - (minutos1 * 60));
 
                 string verdaderohoras1 = "";
                 string verdaderominutos1 = "";
@@ -99,9 +99,9 @@ namespace FendaFen.Portable.Models.Consumibles
             get {
 
                 string result = "";
-                var horas = Math.Floor((decimal)tUsado / (decimal)(3600));
-                var minutos = Math.Floor(((decimal)tUsado - (horas * 3600)) / (decimal)60);
-                var segundos = ((decimal)tUsado - (horas * 3600) - (minutos * 60));
+                var horas = Math.Floor(Math.Abs((decimal)tUsado) / (decimal)(3600));
+                var minutos = Math.Floor((Math.Abs((decimal)tUsado) - (horas * 3600)) / (decimal)60);
+                var segundos = (Math.Abs((decimal)tUsado) - (horas * 3600) - (minutos * 60));
 
                 string verdaderohoras = "";
                 string verdaderominutos = "";
@@ -148,9 +148,9 @@ namespace FendaFen.Portable.Models.Consumibles
 
 
                 string result2 = "";
-                var horas2 = Math.Floor((decimal)vidaUtil / (decimal)(3600));
-                var minutos2 = Math.Floor(((decimal)vidaUtil - (horas2 * 3600)) / (decimal)60);
-                var segundos2 = ((decimal)vidaUtil - (horas2 * 3600) - (minutos2 * 60));
+                var horas2 = Math.Floor(Math.Abs((decimal)vidaUtil) / (decimal)(3600));
+                var minutos2 = Math.Floor((Math.Abs((decimal)vidaUtil) - (horas2 * 3600)) / (decimal)60);
+                var segundos2 = (Math.Abs((decimal)vidaUtil) - (horas2 * 3600) - (minutos2 * 60));
 
                 string verdaderohoras2 = "";
                 string verdaderominutos2 = "";
@@ -428,9 +428,9 @@ namespace FendaFen.Portable.Models.Consumibles
         { get
             {
                 string result = "";
-                var horas2 = Math.Floor((decimal)tiempoEstimadoConsumible / (decimal)(3600));
-                var minutos2 = Math.Floor(((decimal)tiempoEstimadoConsumible - (horas2 * 3600)) / (decimal)60);
-                var segundos2 = ((decimal)tiempoEstimadoConsumible - (horas2 * 3600) - (minutos2 * 60));
+                var horas2 = Math.Floor(Math.Abs((decimal)tiempoEstimadoConsumible) / (decimal)(3600));
+                var minutos2 = Math.Floor((Math.Abs((decimal)tiempoEstimadoConsumible) - (horas2 * 3600)) / (decimal)60);
+                var segundos2 = (Math.Abs((decimal)tiempoEstimadoConsumible) - (horas2 * 3600) - (minutos2 * 60));
 
                 string verdaderohoras2 = "";
                 string verdaderominutos2 = "";
