@@ -4,6 +4,7 @@ using System.Collections.ObjectModel;
 using FendaFen.Portable.Services.MaquinasService;
 using System.Net.Http;
 using System.Threading.Tasks;
+using System.Linq;
 using FendaFen.Portable.Models.MaquinaModels;
 using Xamarin.Forms;
 using FendaFen.Portable.Models;
@@ -62,16 +63,15 @@ namespace FendaFen.Portable
             //Actualiza Estados e info cada 5 segundos
             Device.StartTimer(TimeSpan.FromSeconds(5), () =>
             {
-                Task.Run(() =>
-                    CargarCampos());
                 var navigationStack = GlobalObject.Navigation.ModalStack;
 
                 if (navigationStack.Count > 0 &&
                     navigationStack[navigationStack.Count - 1] == this)
                 {
+                    CargarCampos();
                     return true;
                 }
-                return false;
+                return navigationStack.Contains(this);
             });
 
             Device.StartTimer(TimeSpan.FromSeconds(120), () =>
@@ -197,16 +197,33 @@ namespace FendaFen.Portable
             }
             catch (HttpRequestException f)
             {
-                await Xamarin.Forms.Application.Current.MainPage.DisplayAlert(LangFile.Error, LangFile.SinConexion, "", LangFile.Aceptar);
+                await MostrarError(LangFile.SinConexion);
             }
             catch (TaskCanceledException f)
             {
-                await Xamarin.Forms.Application.Current.MainPage.DisplayAlert(LangFile.Error, LangFile.TiempoEsperaAgotado, "", LangFile.Aceptar);
+                await MostrarError(LangFile.TiempoEsperaAgotado);
             }
             catch (Exception le)
             {
-                await Xamarin.Forms.Application.Current.MainPage.DisplayAlert(LangFile.Error, LangFile.AlgunError, "", LangFile.Aceptar);
+                await MostrarError(LangFile.AlgunError);
 
+            }
+        }
+
+        bool alertaErrorVisible;
+
+        private async Task MostrarError(string mensaje)
+        {
+            if (alertaErrorVisible)
+                return;
+            alertaErrorVisible = true;
+            try
+            {
+                await Xamarin.Forms.Application.Current.MainPage.DisplayAlert(LangFile.Error, mensaje, LangFile.Aceptar);
+            }
+            finally
+            {
+                alertaErrorVisible = false;
             }
         }
 
