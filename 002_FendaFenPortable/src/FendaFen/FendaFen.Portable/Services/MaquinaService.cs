@@ -71,7 +71,7 @@ namespace FendaFen.Portable.Services
 
                         if (GlobalObject.GestionUsuarios.RefreshAccess())
                         {
-                            return await Get_paradasNoJustificadas(idMaquina, DateTime.Now, "");
+                            return await Get_paradasNoJustificadas(idMaquina, fecha, idsMaquinas);
                         }
                     }
                 }
@@ -392,7 +392,7 @@ namespace FendaFen.Portable.Services
 
                     if (GlobalObject.GestionUsuarios.RefreshAccess())
                     {
-                        estadoAsignado = await asignarEstado(id, tipoProceso, textoDescripcion, fechaFin, fechaIni, idOperacion, idPlanificado, idHistoricoProcesos, nombrePrograma, offline, idMantenimiento, fechaMantenimiento, idMantienimientoTipoPerdida, false, null, "", "", "", false);
+                        estadoAsignado = await asignarEstado(id, tipoProceso, textoDescripcion, fechaFin, fechaIni, idOperacion, idPlanificado, idHistoricoProcesos, nombrePrograma, offline, idMantenimiento, fechaMantenimiento, idMantienimientoTipoPerdida, pararPreparacion, preparacionMultiple, nSerie, colada, lote, continuar);
                     }
                 }
             }
@@ -427,7 +427,7 @@ namespace FendaFen.Portable.Services
 
                     if (GlobalObject.GestionUsuarios.RefreshAccess())
                     {
-                        estadoAsignado = await asignarEstadoAnterior(id, tipoProceso, textoDescripcion, fechaFin, fechaIni, idOperacion, idPlanificado, idHistoricoProcesos, nombrePrograma, offline, idMantenimiento, fechaMantenimiento, idMantienimientoTipoPerdida, false, null, "", "", "", false);
+                        estadoAsignado = await asignarEstadoAnterior(id, tipoProceso, textoDescripcion, fechaFin, fechaIni, idOperacion, idPlanificado, idHistoricoProcesos, nombrePrograma, offline, idMantenimiento, fechaMantenimiento, idMantienimientoTipoPerdida, pararPreparacion, preparacionMultiple, nSerie, colada, lote, continuar);
                     }
                 }
             }
@@ -585,7 +585,7 @@ namespace FendaFen.Portable.Services
 
                         if (GlobalObject.GestionUsuarios.RefreshAccess())
                         {
-                            AsyncContext.Run(() => FinalizarOperacion(maq));
+                            AsyncContext.Run(() => FinalizarOperacion(maq, operacion));
 
                         }
                     }
