@@ -70,6 +70,7 @@ namespace FendaFen.Portable.ViewModels.Calidad
         private int idObservaciones;
         private bool resetearFrecuencias;
         private bool inputarSoloDecimales;
+        private bool configuracionCargada;
 
         ObservableCollection<ValorCalidad> _listaTab1;
         public ObservableCollection<ValorCalidad> ListaTab1
@@ -412,6 +413,7 @@ namespace FendaFen.Portable.ViewModels.Calidad
         private async void initialize()
         {
             await cargarConfiguracionInicial();
+            if (!configuracionCargada) return;
             await cargarDatosIniciales();
             VisibilidadColumnas();
         }
@@ -447,6 +449,7 @@ namespace FendaFen.Portable.ViewModels.Calidad
             resetearFrecuencias = config.resetearFrecuencia;
             inputarSoloDecimales = config.inputarSoloDecimales;
             Permitir_valorCalidadFueraLimites = (Application.Current.Properties.ContainsKey("Permitir_valorCalidadFueraLimites")) ? (bool)Application.Current.Properties["Permitir_valorCalidadFueraLimites"] : false;
+            configuracionCargada = true;
         }
 
         private async Task cargarDatosIniciales()
@@ -491,9 +494,6 @@ namespace FendaFen.Portable.ViewModels.Calidad
             {
                 await _calidadService.updateNserieFrecuenciasTeoricas(maquinaActual.idOperacion, maquinaActual.numeroSerieHP);
                 procesarListaValores();
-                BotonesEnable = true;
-                IsBusy = false;
-                ContenedorDatosVisible = true;
             }
 
 
@@ -572,6 +572,10 @@ namespace FendaFen.Portable.ViewModels.Calidad
             else
             {
                 procesarCotasHistorico();
+                VisibilidadColumnas();
+                BotonesEnable = true;
+                IsBusy = false;
+                ContenedorDatosVisible = true;
             }
         }
 
@@ -762,8 +766,8 @@ namespace FendaFen.Portable.ViewModels.Calidad
                             {
                                 System.Console.WriteLine("Encontramos el fallo1");
                             }
-                            var cota1Aux = listaValores.ToList().Find(p => p.orden == cota1ABuscar);
-                            var datosAux = listaHistoricoValores.ToList().Find(x => x.idHistorico_operaciones == cota1Aux.idHistoricoOperaciones && x.idOFs_Operaciones_Valor == cota1Aux.idOFs_Operaciones_Valor && x.frecuencia == agrupado.frecuencia);
+                            var cota1Aux = (TodasCotasSeleccionado ? cotasCalidadTodas : listaValores).ToList().Find(p => p.orden == cota1ABuscar);
+                            var datosAux = (TodasCotasSeleccionado ? listaHistoricoValoresTodos : listaHistoricoValores).ToList().Find(x => x.idHistorico_operaciones == cota1Aux.idHistoricoOperaciones && x.idOFs_Operaciones_Valor == cota1Aux.idOFs_Operaciones_Valor && x.frecuencia == agrupado.frecuencia);
                             if (TodasCotasSeleccionado)
                             {
                                 cota1Aux = cotasCalidadTodas.ToList().Find(p => p.orden == cota1ABuscar);
@@ -794,8 +798,8 @@ namespace FendaFen.Portable.ViewModels.Calidad
                         {
                             cota1ABuscar = int.Parse(valorSinSigno.ToString().Substring(1));
 
-                            var cota1Aux = listaValores.ToList().Find(p => p.orden == cota1ABuscar);
-                            var datosAux = listaHistoricoValores.ToList().Find(x => x.idHistorico_operaciones == cota1Aux.idHistoricoOperaciones && x.idOFs_Operaciones_Valor == cota1Aux.idOFs_Operaciones_Valor && x.frecuencia == agrupado.frecuencia);
+                            var cota1Aux = (TodasCotasSeleccionado ? cotasCalidadTodas : listaValores).ToList().Find(p => p.orden == cota1ABuscar);
+                            var datosAux = (TodasCotasSeleccionado ? listaHistoricoValoresTodos : listaHistoricoValores).ToList().Find(x => x.idHistorico_operaciones == cota1Aux.idHistoricoOperaciones && x.idOFs_Operaciones_Valor == cota1Aux.idOFs_Operaciones_Valor && x.frecuencia == agrupado.frecuencia);
                             if (string.IsNullOrEmpty(datosAux.valor))
                             {
                                 valorSignoSU = 0;
@@ -2447,7 +2451,7 @@ namespace FendaFen.Portable.ViewModels.Calidad
                     var elegido = cotasCalidadTodas.ToList().Find(p => p.idOFs_Operaciones_Valor == valorHistorico.idOFs_Operaciones_Valor);
                     if (elegido != null)
                     {
-                        if (elegido != null && elegido.utillaje > 0 && listaUtillajes.Count > 0)
+                        if (elegido != null && elegido.utillaje > 0 && listaUtillajes.Exists(x => x.idConsumible == elegido.utillaje))
                         {
                             elegido.serieUtillaje = listaUtillajes.Find(x => x.idConsumible == elegido.utillaje).numSerieLista;
                             elegido.mostrarUtillaje = true;
@@ -2551,7 +2555,7 @@ namespace FendaFen.Portable.ViewModels.Calidad
                         calidad.serieUtillaje = elegido.serieUtillaje;
 
                         calidad.mostrarUtillaje = elegido.mostrarUtillaje;
-                        if (calidad.idUtillajeNSerie != -1)
+                        if (calidad.idUtillajeNSerie != -1 && calidad.serieUtillaje != null)
                         {
                             //esto es para setear el nserie en el picker
                             calidad.selectedIndex = calidad.serieUtillaje.IndexOf(calidad.serieUtillaje.ToList().Find(p => p.id == calidad.idUtillajeNSerie));
