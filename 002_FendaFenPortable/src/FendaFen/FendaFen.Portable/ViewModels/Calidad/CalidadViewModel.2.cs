@@ -99,6 +99,8 @@ namespace FendaFen.Portable.ViewModels.Calidad
 
             if (await _calidadService.SetValoresCalidad(listaValoresAEnviar, false) > 0)
             {
+                IsBusy = false;
+                BotonesEnable = true;
                 await Application.Current.MainPage.DisplayAlert("", LangFile.ValoresCalidadGuardados, "", LangFile.Aceptar);
             }
             else
