@@ -55,7 +55,7 @@ namespace FendaFen.Portable.ViewModels.Calidad
 
                     if (listaHistoricoValores.Count > 0)
                     {
-                        var listaHistoricoValoresAgrupada = listaHistoricoValores.ToList().FindAll(x => x.validada == true).OrderBy(x => x.frecuencia).GroupBy(x => x.frecuencia);
+                        var listaHistoricoValoresAgrupada = listaHistoricoValores.ToList().FindAll(x => x.validada == true).OrderBy(x => int.Parse(x.frecuencia)).GroupBy(x => x.frecuencia);
 
 
                         cuantasValidadas = 0;
@@ -357,7 +357,7 @@ namespace FendaFen.Portable.ViewModels.Calidad
                                 {
                                     var frecuenciaUltimasValidadas = int.Parse(listaUltimasFrecuencias[0].frecuencia);
 
-                                    var listaHistoricoValoresFrecuenciaActual = listaHistoricoValores.ToList().FindAll(x => x.validada == true && x.frecuencia != frecuenciaUltimasValidadas.ToString()).OrderByDescending(x => x.frecuencia).GroupBy(x => x.frecuencia);
+                                    var listaHistoricoValoresFrecuenciaActual = listaHistoricoValores.ToList().FindAll(x => x.validada == true && x.frecuencia != frecuenciaUltimasValidadas.ToString()).OrderByDescending(x => int.Parse(x.frecuencia)).GroupBy(x => x.frecuencia);
 
                                     int ultimaFrecuenciaActual = 0;
 
@@ -596,7 +596,7 @@ namespace FendaFen.Portable.ViewModels.Calidad
                             var listaHistoricoValoresFrecuenciaActual = listaHistoricoValores.ToList().FindAll(x => x.validada == true);
                             if (listaHistoricoValoresFrecuenciaActual.Count > 0)
                             {
-                                ultimaFrecuenciaValidada = int.Parse(listaHistoricoValoresFrecuenciaActual.OrderByDescending(x => x.frecuencia).GroupBy(x => x.frecuencia).ToList()[0].ToList()[0].frecuencia)+1;
+                                ultimaFrecuenciaValidada = int.Parse(listaHistoricoValoresFrecuenciaActual.OrderByDescending(x => int.Parse(x.frecuencia)).GroupBy(x => x.frecuencia).ToList()[0].ToList()[0].frecuencia)+1;
 
 
                             }
