@@ -1960,6 +1960,10 @@ namespace FendaFen.Portable.ViewModels.Maquinas
         {
             try
             {
+                cancellation?.Cancel();
+                cancellation = new CancellationTokenSource();
+                var token = cancellation.Token;
+                unsuscribeFromMessaginCenters();
                 subscribe2MessagingCenters();
                 maquinasParametros = await maquinasMenuService.getMaquinasParametrosByMaquina(maquinaActual.id);
                 ItemsParametros = new ObservableCollection<HMIParametrosClass>();
@@ -2001,6 +2005,10 @@ namespace FendaFen.Portable.ViewModels.Maquinas
                     Device.StartTimer(TimeSpan.FromSeconds(5), () =>
                     {
                         var viewIsActiveAndVisible = navegacion.getPrimerPlano();
+                        if (token.IsCancellationRequested)
+                        {
+                            return false;
+                        }
                         if (!viewIsActiveAndVisible)
                         {
                             return false;
@@ -2012,6 +2020,10 @@ namespace FendaFen.Portable.ViewModels.Maquinas
                     Device.StartTimer(TimeSpan.FromSeconds(30), () =>
                     {
                         var viewIsActiveAndVisible = navegacion.getPrimerPlano();
+                        if (token.IsCancellationRequested)
+                        {
+                            return false;
+                        }
                         if (primeraVez)
                         {
                             return false;
@@ -2028,8 +2040,13 @@ namespace FendaFen.Portable.ViewModels.Maquinas
                 });
                 IsBusy = false;
             }
-            catch (Exception )
+            catch (Exception ex)
             {
+                IsBusy = false;
+                Device.BeginInvokeOnMainThread(() =>
+                {
+                    Application.Current.MainPage.DisplayAlert(LangFile.Error, ex.Message, LangFile.Aceptar);
+                });
             }
         }
         public async void getParadasNoJustificadas()
@@ -2829,7 +2846,7 @@ namespace FendaFen.Portable.ViewModels.Maquinas
             if (maquinaActual.tiempoEstimadoSegundos * resta != 0)
             {
                 PorcentajeDesviacionFinPrevisto =
-                    tiempoFinPrevisto / (maquinaActual.tiempoEstimadoSegundos * resta) * 100;
+                    tiempoFinPrevisto * 100 / (maquinaActual.tiempoEstimadoSegundos * resta);
                 if (PorcentajeDesviacionFinPrevisto > 100)
                 {
                     PorcentajeDesviacionFinPrevisto = 100;
@@ -3114,9 +3131,9 @@ namespace FendaFen.Portable.ViewModels.Maquinas
             Popup_conteoOpen = false;
             hayPopUpAbierto = false;
             IsBusy = true;
-            int ntP = 0;
-            int ntA = 0;
-            int ntAp = 0;
+            int ntP = Ntry_PiezasTerminadas;
+            int ntA = Ntry_PiezasAchatarradas;
+            int ntAp = Ntry_PiezasApartadas;
             var idOperacionActual = maquinaActual.idOperacion;
             var idOperacionSiguiente = maquinaActual.existeSiguiente;
             String colada = maquinaActual.coladaHP;
