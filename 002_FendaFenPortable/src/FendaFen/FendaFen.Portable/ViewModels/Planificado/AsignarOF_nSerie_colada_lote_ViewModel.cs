@@ -629,6 +629,8 @@ namespace FendaFen.Portable.ViewModels.Planificado
                     index++;
                 }
 
+                Device.BeginInvokeOnMainThread(() =>
+                {
                 this.GridNSeriesFiltrado = new ObservableCollection<AsignarOF_nSerieModel>(_gridNSeriesOriginal.Where(f =>
                      {
                          if(SinEmpezarSeleccionado && f.idEstado == 3)
@@ -647,6 +649,7 @@ namespace FendaFen.Portable.ViewModels.Planificado
                      }));
 
                 IsBusy = false;
+                });
             }
             catch (Exception)
             {
@@ -775,11 +778,11 @@ namespace FendaFen.Portable.ViewModels.Planificado
                         return false;
                     }
 
-                    return f.numeroSerie.ToLower().Contains(Entry_Buscar.ToLower())
-                       || f.numeroSerieCliente.ToLower().Contains(Entry_Buscar.ToLower())
-                       || f.colada.ToLower().Contains(Entry_Buscar.ToLower())
-                       || f.lote.ToLower().Contains(Entry_Buscar.ToLower())
-                       || string.IsNullOrEmpty(Entry_Buscar.ToLower());
+                    return string.IsNullOrEmpty(Entry_Buscar)
+                       || (f.numeroSerie ?? "").ToLower().Contains(Entry_Buscar.ToLower())
+                       || (f.numeroSerieCliente ?? "").ToLower().Contains(Entry_Buscar.ToLower())
+                       || (f.colada ?? "").ToLower().Contains(Entry_Buscar.ToLower())
+                       || (f.lote ?? "").ToLower().Contains(Entry_Buscar.ToLower());
                 }
             ));
             IsBusy = false;
@@ -805,6 +808,7 @@ namespace FendaFen.Portable.ViewModels.Planificado
         public void CancelarDatosOperacion()
         {
             this.PopUpDatosOperacion_Visible = false;
+            this.asignarNSerieDirectamente = false;
             this.Entry_Colada_PopUp = "";
             this.Entry_Lote_PopUp = "";
             this.Entry_NSerie_PopUp = "";
@@ -910,7 +914,7 @@ namespace FendaFen.Portable.ViewModels.Planificado
                 {
                     item.nombre = item.lote;
                 }
-                if(GridDatosOperacionFiltrado.Where(f => f.nombre.Equals(item.nombre) && !string.IsNullOrEmpty(f.nombre)).Count() == 0)
+                if(GridDatosOperacionFiltrado.Where(f => string.Equals(f.nombre, item.nombre) && !string.IsNullOrEmpty(f.nombre)).Count() == 0)
                 {
                     item.index = index; 
                     GridDatosOperacionFiltrado.Add(item);
@@ -940,8 +944,15 @@ namespace FendaFen.Portable.ViewModels.Planificado
                 }
                 if (asignarDirectamente == true)
                 {
-                    await AsignarOF_ejecutar(item);
-                    Back();
+                    try
+                    {
+                        await AsignarOF_ejecutar(item);
+                        Back();
+                    }
+                    catch (Exception mEx)
+                    {
+                        await Application.Current.MainPage.DisplayAlert(LangFile.Aviso, mEx.Message, LangFile.Aceptar);
+                    }
                 }
                 else
                 {
@@ -1067,7 +1078,8 @@ namespace FendaFen.Portable.ViewModels.Planificado
                         MessagingCenter.Send(this, "volviendoAtras");
                     }
                     Application.Current.MainPage.Navigation.PopModalAsync();
-                    bool mostrar = Convert.ToBoolean(Application.Current.Properties["mostrarResumenTerminarOperacion"]);
+                    bool mostrar = Application.Current.Properties.ContainsKey("mostrarResumenTerminarOperacion") &&
+                        Convert.ToBoolean(Application.Current.Properties["mostrarResumenTerminarOperacion"]);
                     if (mostrar)
                     {
                         Application.Current.MainPage.Navigation.PopModalAsync();
@@ -1077,7 +1089,9 @@ namespace FendaFen.Portable.ViewModels.Planificado
 
             catch (Exception mEx)
             {
+                IsBusy = false;
                 Console.WriteLine(mEx.ToString());
+                throw;
             }
         }
     }
