@@ -358,6 +358,10 @@ namespace FendaFen.Portable
                     {
                         case 1: // case no FIFO
                             listaConsumibles = new ObservableCollection<itemHerramienta>(listaConsumibles.OrderBy(x => x.idHistorico));
+                            if (listaConsumibles.Count == 0)
+                            {
+                                break;
+                            }
                             if (botonAzul)
                             {
                                 GuardarHerramientaSeleccionada(listaConsumibles[0]);
