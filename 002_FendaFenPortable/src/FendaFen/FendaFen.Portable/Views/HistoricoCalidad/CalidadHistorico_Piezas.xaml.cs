@@ -135,7 +135,7 @@ namespace FendaFen.Portable
             if (sender == null)
                 return;
 
-            if (!string.IsNullOrEmpty(e.NewTextValue))
+            if (!string.IsNullOrEmpty(e.NewTextValue) || !string.IsNullOrEmpty(e.OldTextValue))
             {
                 MessagingCenter.Send(this, "FilterGridEntryMaquinas_change", e.NewTextValue);
             }
@@ -147,7 +147,7 @@ namespace FendaFen.Portable
             if (sender == null)
                 return;
 
-            if (!string.IsNullOrEmpty(e.NewTextValue))
+            if (!string.IsNullOrEmpty(e.NewTextValue) || !string.IsNullOrEmpty(e.OldTextValue))
             {
                 MessagingCenter.Send(this, "FilterGridEntryPiezas_change", e.NewTextValue);
             }
