@@ -35,7 +35,7 @@ namespace FendaFen.Portable
 				try
 				{
 					byte[] array = System.Convert.FromBase64String(pdf);
-					pdfViewer.Source = array;
+					Device.BeginInvokeOnMainThread(() => pdfViewer.Source = array);
 				}
 				catch (Exception e)
 				{
