@@ -101,7 +101,6 @@ namespace FendaFen.Portable
                 else
                 {
                     CogerListasYAsignarlistas();
-                    LimpiarListas();
                     await auxLoading.FadeTo(0, 10);
                     return true;
                 }
@@ -191,7 +190,6 @@ namespace FendaFen.Portable
             dataGridDocumentos.Commands.Clear();
             dataGridDocumentos.GroupingItems.Clear();
             CargarBotones();
-            groupingDocument.GroupingItems.Clear();
             groupingDocument.SelectedGroupingItem = groupingDocument.GroupingItems.FirstOrDefault(gi => gi.ValuePath == "TituloListado");
             dataGridDocumentos.Commands.FirstOrDefault(hi => hi.Id == CommandIds.Group).IsEnabled = true;
 
@@ -223,9 +221,12 @@ namespace FendaFen.Portable
             }
             dataGridDocumentos.Columns.Add(column);
 
-            dataGridDocumentos.Commands.FirstOrDefault(hi => hi.Id == CommandIds.ShowColumnChooser).IsEnabled = false;
-            dataGridDocumentos.Commands.FirstOrDefault(hi => hi.Id == CommandIds.ShowFilterEditor).IsEnabled = false;
-            dataGridDocumentos.Commands.FirstOrDefault(hi => hi.Id == CommandIds.GroupByColumn).IsEnabled = false;
+            var columnChooser = dataGridDocumentos.Commands.FirstOrDefault(hi => hi.Id == CommandIds.ShowColumnChooser);
+            if (columnChooser != null) columnChooser.IsEnabled = false;
+            var filterEditor = dataGridDocumentos.Commands.FirstOrDefault(hi => hi.Id == CommandIds.ShowFilterEditor);
+            if (filterEditor != null) filterEditor.IsEnabled = false;
+            var groupByColumn = dataGridDocumentos.Commands.FirstOrDefault(hi => hi.Id == CommandIds.GroupByColumn);
+            if (groupByColumn != null) groupByColumn.IsEnabled = false;
         }
 
         private void CogerListasYAsignarlistas()
@@ -313,7 +314,6 @@ namespace FendaFen.Portable
         void PortalButtonTabs_ButtonTapped(object sender, ButtonTappedEventArgs e)
         {
             CogerListasYAsignarlistas();
-            LimpiarListas();
             SetColumns();
         }
     }
