@@ -135,14 +135,14 @@ namespace FendaFen.Portable
         public async void IrGestorDocumentalVisor(GestionDocumentalItem selectedItem)
         {
             vm.IsBusy = true;
-            if (selectedItem.esLink)
-            {
-                await Launcher.OpenAsync(new Uri(selectedItem.fichero));
-                vm.IsBusy = false;
-                return;
-            }
             try
             {
+                if (selectedItem.esLink)
+                {
+                    await Launcher.OpenAsync(new Uri(selectedItem.fichero));
+                    vm.IsBusy = false;
+                    return;
+                }
                 Node carp = await obtenerNodo(selectedItem.fichero);
                 if (selectedItem.isDir)
                 {
