@@ -69,6 +69,8 @@ namespace FendaFen.Portable
         {
             AlmacenLabel.Text = Idiomas.LangFile.Posicion + ": ";
             object puntero = gridAlmacenes.SelectedItem;
+            if (puntero == null)
+                return;
             PosicionCodigoModal modelo = (PosicionCodigoModal)puntero;
             AlmacenLabel.Text += modelo.str_almacen + " - " + modelo.str_ubicacion;
         }
@@ -76,6 +78,8 @@ namespace FendaFen.Portable
         private void OnClickSeleccionarRowModalAlmacen(object o, EventArgs e)
         {
             object puntero = gridPosiciones.SelectedItem;
+            if (puntero == null)
+                return;
             PosicionCodigoModal modelo = (PosicionCodigoModal)puntero;
 
             //Informar el tabView con la posicion seleccioanda
