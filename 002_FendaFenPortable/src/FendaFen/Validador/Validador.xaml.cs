@@ -421,7 +421,7 @@ namespace FendaFen.Portable
                     comboNseries.SelectedItem = null;
                     cargarNserie(firstSelectedItem.idHPi, firstSelectedItem.nuevoNserie);
                 }
-                else
+                else if (comboPiezas.SelectedItem != null)
                 {
                     //Volvemos a cargar el listado de programas de la pieza seleccionado (si tiene)
                     MyComboPieza selectedPieza = (MyComboPieza)comboPiezas.SelectedItem;
