@@ -27,6 +27,10 @@ namespace FendaFen.Portable.ViewModels.Calidad
                 foreach (ValorHistoricoCalidad elemento in agrupado.ToList()[0])
                 {
                     var elegido = listaValores.ToList<ValorCalidad>().Find(p => p.idOFs_Operaciones_Valor == elemento.idOFs_Operaciones_Valor && p.idHistoricoOperaciones == elemento.idHistorico_operaciones);
+                    if (elegido == null)
+                    {
+                        continue;
+                    }
                     if (elegido != null)
                     {
                         if (elegido.utillaje > 0 && listaUtillajes.Count > 0)
@@ -109,7 +113,7 @@ namespace FendaFen.Portable.ViewModels.Calidad
                                         }
                                         else
                                         {
-                                            result = Double.Parse(primerValor.Substring(1));
+                                            result = Double.Parse(primerValor.Replace(',', '.'), CultureInfo.InvariantCulture);
                                         }
                                     }
                                     else
@@ -253,7 +257,7 @@ namespace FendaFen.Portable.ViewModels.Calidad
                     if (i == 0)
                     {
                         var primerValor = listaNumeros[i];
-                        int cota1 = int.Parse(primerValor[0].ToString());
+                        int cota1 = int.Parse(new string(primerValor.TakeWhile(char.IsDigit).ToArray()));
                         try
                         {
                             if (dictValoresFuncion.ContainsKey(cota1))
@@ -283,8 +287,8 @@ namespace FendaFen.Portable.ViewModels.Calidad
                     else
                     {
                         var operadorCota = listaNumeros[i];
-                        char operador = listaNumeros[i - 1][1];
-                        var cota1 = int.Parse(operadorCota[0].ToString());
+                        char operador = listaNumeros[i - 1][listaNumeros[i - 1].Length - 1];
+                        var cota1 = int.Parse(new string(operadorCota.TakeWhile(char.IsDigit).ToArray()));
                         try
                         {
                             if (dictValoresFuncion.ContainsKey(cota1))
