@@ -1076,10 +1076,11 @@ namespace FendaFen.Portable.ViewModels
 
                 if (terminarPieza && !terminarOperacion)
                 {
-                    bool terminado = updateLista.data[0].parado;
-                    maquinaActual.piezasTerminadas = updateLista.data[0].piezasTerminadas;
-                    maquinaActual.piezasAchatarradas = updateLista.data[0].piezasAchatarradas;
-                    maquinaActual.piezasApartadas = updateLista.data[0].piezasApartadas;
+                    bool hayDatos = updateLista.data.Count > 0;
+                    bool terminado = hayDatos && updateLista.data[0].parado;
+                    maquinaActual.piezasTerminadas = hayDatos ? updateLista.data[0].piezasTerminadas : 0;
+                    maquinaActual.piezasAchatarradas = hayDatos ? updateLista.data[0].piezasAchatarradas : 0;
+                    maquinaActual.piezasApartadas = hayDatos ? updateLista.data[0].piezasApartadas : 0;
 
                     navegacion.navegarAsignarOF_nSerie_colada_lote(maquinaActual, Convert.ToInt32(maquinaActual.idOperacion), maquinaActual.solicitar_Colada, maquinaActual.solicitar_Lote, maquinaActual.solicitar_N_Serie, true, terminado, !terminado, updateLista, false, false);
                 }
@@ -1233,7 +1234,7 @@ namespace FendaFen.Portable.ViewModels
 
             if (mostrarResumenTerminarOperacion)
             {
-                navegacion.navegarTerminarOperacionAsignacionMultiple(maquinaActual, terminarOperacion, terminarPieza, OperacionesActivas, OperacionesPendientes, permitirContinuar, cerrarTurnoDirectamente, cerrarTurnoDirectamente, true, InfAsignacionMultiple, InfAsignacionMultiplePendiente);
+                navegacion.navegarTerminarOperacionAsignacionMultiple(maquinaActual, terminarOperacion, terminarPieza, OperacionesActivas, OperacionesPendientes, permitirContinuar, cerrarTurnoDirectamente, cerrarTurno, true, InfAsignacionMultiple, InfAsignacionMultiplePendiente);
             }
             else
             {
