@@ -203,7 +203,7 @@ namespace FendaFen.Portable
             label_TiempoDeCiclo.Text = "03:49";
             label_nPiezas.Text = "66/230";
 
-            if (hornosResult.ejecuciones.Count > 0)
+            if (hornosResult != null && hornosResult.ejecuciones.Count > 0)
             {
                 HornoEjecuciones ej = hornosResult.ejecuciones[0];
                 InyectoraCampo campo;
