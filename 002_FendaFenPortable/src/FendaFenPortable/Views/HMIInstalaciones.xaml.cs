@@ -3,6 +3,7 @@ using System.Collections.ObjectModel;
 using System.Net.Http;
 using System.Threading.Tasks;
 using System.Linq;
+using System.Globalization;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 
@@ -21,6 +22,8 @@ namespace FendaFen.Portable
         ObservableCollection<CampoInstalacion> campos = new ObservableCollection<CampoInstalacion>();
         InstalacionesModel.Instalacion instalacion;
         InstalacionesModel.InstalacionesDataList instalacionesResult;
+        int generacionTimer;
+        bool timerDetenido;
         
 
         public HMIInstalaciones(InstalacionesModel.Instalacion inst)
@@ -34,12 +37,37 @@ namespace FendaFen.Portable
             CamposListView.ItemsSource = campos;
             AsyncContext.Run(() => CargarCampos());
             DibujarCampos();
+            IniciarTimer();
+        }
+
+        private void IniciarTimer()
+        {
+            int generacion = ++generacionTimer;
             Device.StartTimer(TimeSpan.FromSeconds(5), () =>
             {
-                Task.Run(() => CargarCampos());
+                if (generacion != generacionTimer)
+                    return false;
+                CargarCampos();
                 DibujarCampos();
                 return true;
-            });           
+            });
+        }
+
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+            if (timerDetenido)
+            {
+                timerDetenido = false;
+                IniciarTimer();
+            }
+        }
+
+        protected override void OnDisappearing()
+        {
+            base.OnDisappearing();
+            timerDetenido = true;
+            generacionTimer++;
         }
 
         public async void CargarCampos()
@@ -96,7 +124,7 @@ namespace FendaFen.Portable
 
             foreach (InstalacionesModel.Instalacion ins in instalacionesResult.data)
             {
-                ObservableCollection<double> doubleValues = new ObservableCollection<double>(ins.valoresHistoricos.Split(new char[]{','}).Select(double.Parse).Reverse().ToList());
+                ObservableCollection<double> doubleValues = new ObservableCollection<double>(ins.valoresHistoricos.Split(new char[]{','}).Select(s => double.Parse(s, CultureInfo.InvariantCulture)).Reverse().ToList());
                 ins.valorStr = Math.Round(ins.valor, 1).ToString() + " " + ins.unidad;
         
                 var cInst = campos.Where(i => i.idReferencia == ins.idReferencia).FirstOrDefault();
