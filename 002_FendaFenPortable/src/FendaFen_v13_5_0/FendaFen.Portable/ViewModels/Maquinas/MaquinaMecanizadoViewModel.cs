@@ -271,6 +271,7 @@ namespace FendaFen.Portable.ViewModels.Maquinas
 			}
 			catch (Exception)
 			{ 
+				IsBusy = false;
 			}
 		}
 
@@ -967,8 +968,8 @@ namespace FendaFen.Portable.ViewModels.Maquinas
 					this.parametroActual = param;
 					return;
 				}
-				insertarParametro(param);
 			}
+			insertarParametro(param);
 		}
 
 		private async void insertarParametro(HMIParametrosClass param)
@@ -1101,7 +1102,7 @@ namespace FendaFen.Portable.ViewModels.Maquinas
             }
             if (maquinaActual.tiempoEstimadoSegundos * piezasRestantes != 0)
             {
-                PorcentajeDesviacionFinPrevisto = (finPrevisto / (maquinaActual.tiempoEstimadoSegundos * piezasRestantes)) * 100;
+                PorcentajeDesviacionFinPrevisto = (int)((double)finPrevisto / (maquinaActual.tiempoEstimadoSegundos * piezasRestantes) * 100);
                 if (PorcentajeDesviacionFinPrevisto > 100)
                 {
                     PorcentajeDesviacionFinPrevisto = 100;
