@@ -85,7 +85,7 @@ namespace FendaFen.Portable {
             obj.IsEnabled = false;
             var mantenimientoSeleccionado = (itemMantenimiento)obj.BindingContext;
             if (obj.IsToggled) {
-                AsyncContext.Run(() => realizarMantenimiento(mantenimientoSeleccionado, obj, false));
+                realizarMantenimiento(mantenimientoSeleccionado, obj, false);
             }
         }
 
