@@ -351,11 +351,13 @@ namespace FendaFen.Portable.ViewModels.HistoricoCalidad
             MessagingCenter.Subscribe<CalidadHistorico_Piezas, dataMaquinaModalHistoricoCalidad>(this, "selectRowMaquina", (sender, arg) =>
             {
                 dataMaquinaModalHistoricoCalidad modelo = arg;
+                foreach (var m in dataGridMaquinasGlobal) { m.seleccionado = false; }
                 GridMaquinasModal.First(x => x.id == modelo.id).seleccionado = true;
             });
             MessagingCenter.Subscribe<CalidadHistorico_Piezas, dataNuevaPieza>(this, "selectRowPieza", (sender, arg) =>
             {
                 dataNuevaPieza modelo = arg;
+                foreach (var p in dataGridPiezasGlobal) { p.seleccionado = false; }
                 GridPiezasModal.First(x => x.pieza == modelo.pieza).seleccionado = true;
             });
             MessagingCenter.Subscribe<CalidadHistorico_Piezas, string>(this, "FilterGridEntryMaquinas_change", (sender, arg) =>
@@ -400,6 +402,11 @@ namespace FendaFen.Portable.ViewModels.HistoricoCalidad
         {
             IsBusy = true;
             string observacion = await Application.Current.MainPage.DisplayPromptAsync(LangFile.observacionResponsable, "", LangFile.Aceptar, LangFile.Cancelar, null, 100, null, this.ObservacionResponsable);
+            if (observacion == null)
+            {
+                IsBusy = false;
+                return;
+            }
             List<GridInicialHistoricoModel> listaPadres = ListaHistoricoPadre.Where(x => x.seleccionado).ToList();
             ObservableCollection<ModelValidacionPiezas> listToInsert = new ObservableCollection<ModelValidacionPiezas>();
             foreach (var item in listaPadres)
@@ -464,7 +471,7 @@ namespace FendaFen.Portable.ViewModels.HistoricoCalidad
                     {
                         if (!string.IsNullOrEmpty(valor.medicionResponsable))
                         {
-                            if (double.Parse(valor.medicionResponsable, CultureInfo.InvariantCulture) >= valor.toleranciaMin && double.Parse(valor.medicionResponsable, CultureInfo.InvariantCulture) <= valor.toleranciaMax)
+                            if (double.Parse(valor.medicionResponsable.Replace(',', '.'), CultureInfo.InvariantCulture) >= valor.toleranciaMin && double.Parse(valor.medicionResponsable.Replace(',', '.'), CultureInfo.InvariantCulture) <= valor.toleranciaMax)
                             {
                                 valor.valorFueraLimites = false;
                             }
@@ -488,6 +495,9 @@ namespace FendaFen.Portable.ViewModels.HistoricoCalidad
                     else
                     {
                         await Application.Current.MainPage.DisplayAlert(LangFile.Error, LangFile.ErrorValoresCalidad, LangFile.Aceptar);
+                        IsBusy = false;
+                        HabilitarBotones = true;
+                        return;
                     }
                 }
                 valor.myMediaFile = null;
@@ -547,7 +557,7 @@ namespace FendaFen.Portable.ViewModels.HistoricoCalidad
                     {
                         if (!string.IsNullOrEmpty(valor.medicionResponsable))
                         {
-                            if (double.Parse(valor.medicionResponsable, CultureInfo.InvariantCulture) >= valor.toleranciaMin && double.Parse(valor.medicionResponsable, CultureInfo.InvariantCulture) <= valor.toleranciaMax)
+                            if (double.Parse(valor.medicionResponsable.Replace(',', '.'), CultureInfo.InvariantCulture) >= valor.toleranciaMin && double.Parse(valor.medicionResponsable.Replace(',', '.'), CultureInfo.InvariantCulture) <= valor.toleranciaMax)
                             {
                                 valor.valorFueraLimites = false;
                             }
@@ -1463,7 +1473,7 @@ namespace FendaFen.Portable.ViewModels.HistoricoCalidad
         }
         void gridPiezas_Cancelar_Clicked()
         {
-            if (MostrarGridMaquinas)
+            if (MostrarGridMaquinas || listaAgrupadaMaquinas.Count() <= 1)
             { PopUpElegirPiezas = false; }
             else
             {
