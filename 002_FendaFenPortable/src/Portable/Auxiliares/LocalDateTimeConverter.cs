@@ -35,7 +35,7 @@ namespace FendaFen.Portable.Auxiliares {
                     if (data.Hour < 12) {
                         data = data.AddHours(12);
                     }
-                    return TimeZoneInfo.ConvertTimeFromUtc(data, TimeZoneInfo.FindSystemTimeZoneById("GMT Standard Time"));
+                    return TimeZoneInfo.ConvertTimeFromUtc(data, ObtenerZonaHoraria());
                 } else if (currentDateTime.Contains("a. m.")) {
                     //Eliminamos el "a.m."
                     currentDateTime = currentDateTime.Substring(0, currentDateTime.Length - 6);
@@ -50,7 +50,7 @@ namespace FendaFen.Portable.Auxiliares {
                     if (data.Hour == 12) {
                         data = data.AddHours(-12);
                     }
-                    return TimeZoneInfo.ConvertTimeFromUtc(data, TimeZoneInfo.FindSystemTimeZoneById("GMT Standard Time"));
+                    return TimeZoneInfo.ConvertTimeFromUtc(data, ObtenerZonaHoraria());
                 }
 
                 //Pasamos las 4 horas a solo 3
@@ -58,11 +58,19 @@ namespace FendaFen.Portable.Auxiliares {
                     currentDateTime = currentDateTime.Split(' ')[0] + " 0" + currentDateTime.Split(' ')[1];
                 }
                 var date = DateTime.ParseExact(currentDateTime.ToString(), "MM/dd/yyyy HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
-                return TimeZoneInfo.ConvertTimeFromUtc(date, TimeZoneInfo.FindSystemTimeZoneById("GMT Standard Time"));
+                return TimeZoneInfo.ConvertTimeFromUtc(date, ObtenerZonaHoraria());
 
             } catch (Exception e) {
                 Console.WriteLine(e.Message);
                 return null;
+            }
+        }
+
+        private static TimeZoneInfo ObtenerZonaHoraria() {
+            try {
+                return TimeZoneInfo.FindSystemTimeZoneById("GMT Standard Time");
+            } catch (TimeZoneNotFoundException) {
+                return TimeZoneInfo.FindSystemTimeZoneById("Europe/London");
             }
         }
 
