@@ -69,6 +69,7 @@ namespace FendaFen.Portable
                         MessagingCenter.Send(this, "volviendoAtras");
                     }
 
+                    MessagingCenter.Unsubscribe<Perdidas, int>(this, "cargarPerdidas");
                     Application.Current.MainPage.Navigation.PopModalAsync();
 
                     if (tieneOperacionesAbiertas && (bool)Application.Current.Properties["cerrarSesion_pararOperacion"])
@@ -116,6 +117,7 @@ namespace FendaFen.Portable
 
         public void Back(object sender = null, EventArgs args = null)
         {
+            MessagingCenter.Unsubscribe<Perdidas, int>(this, "cargarPerdidas");
             if (Device.RuntimePlatform == Device.iOS)
             {
                 MessagingCenter.Send(this, "volviendoAtras");
