@@ -1971,6 +1971,10 @@ namespace FendaFen.Portable.ViewModels.Maquina
 
 		public void subscribe2MessagingCenters()
 		{
+			MessagingCenter.Unsubscribe<AsignarPerdidas, ItemObservacionesTipo>(this, "perdidaPiezaAchatarrada");
+			MessagingCenter.Unsubscribe<DistribucionPreparacionViewModel>(this, "preparacion");
+			MessagingCenter.Unsubscribe<DistribucionPreparacionViewModel>(this, "terminarPreparacion");
+			MessagingCenter.Unsubscribe<Perdidas, bool>(this, "actualizarPerdidasSinAsignar");
 			MessagingCenter.Subscribe<MaquinaOffline>(this, "cargarDatosMaquinasOffline", (sender) =>
 			{
 				cargarDatosMaquinaOffline();
@@ -2219,7 +2223,7 @@ namespace FendaFen.Portable.ViewModels.Maquina
 						temMas = 1;
 					}
 				}
-				double tiempoaHechás2 = TimeSpan.Parse(maquinaActual.tiempoEstimado, CultureInfo.InvariantCulture).TotalSeconds;
+				double tiempoaHechás2 = maquinaActual.tiempoEstimado != null ? TimeSpan.Parse(maquinaActual.tiempoEstimado, CultureInfo.InvariantCulture).TotalSeconds : 0;
 				if (maquinaActual.usa_Lotes)
 				{
 					tiempoaHechás2 = tiempoaHechás2 * maquinaActual.cantidad;
@@ -2417,7 +2421,8 @@ namespace FendaFen.Portable.ViewModels.Maquina
 			}
 			catch (Exception ex)
 			{
-
+				Console.WriteLine(ex.ToString());
+				cargandoBonos = false;
 			}
 
 		}
@@ -2722,9 +2727,9 @@ namespace FendaFen.Portable.ViewModels.Maquina
 
 						LabelTestimado = maquinaActual.tiempoEstimado ?? "-";
 						LabelTpredicho = maquinaActual.tiempoPredictivo ?? "-";
-						LabelOF = (maquinaActual._OF.Length > 20 ? maquinaActual._OF.Substring(0, 20) : maquinaActual._OF) ?? "-";
-						LabelCliente = (maquinaActual.Cliente.Length > 20 ? maquinaActual.Cliente.Substring(0, 20) : maquinaActual.Cliente) ?? "-";
-						LabelPieza = (maquinaActual.Pieza.Length > 20 ? maquinaActual.Pieza.Substring(0, 20) : maquinaActual.Pieza) ?? "-";
+						LabelOF = (maquinaActual._OF?.Length > 20 ? maquinaActual._OF.Substring(0, 20) : maquinaActual._OF) ?? "-";
+						LabelCliente = (maquinaActual.Cliente?.Length > 20 ? maquinaActual.Cliente.Substring(0, 20) : maquinaActual.Cliente) ?? "-";
+						LabelPieza = (maquinaActual.Pieza?.Length > 20 ? maquinaActual.Pieza.Substring(0, 20) : maquinaActual.Pieza) ?? "-";
 
 						if (Convert.ToInt32(Application.Current.Properties["idHome_informacionPieza_DAT"]) == 2)
 						{
@@ -3178,7 +3183,8 @@ namespace FendaFen.Portable.ViewModels.Maquina
 			}
 			catch (Exception ex)
 			{
-
+				Console.WriteLine(ex.ToString());
+				cargandoMantenimientos = false;
 			}
 		}
 
@@ -3187,9 +3193,9 @@ namespace FendaFen.Portable.ViewModels.Maquina
 			Popup_conteoOpen = false;
 			hayPopUpAbierto = false;
 			IsBusy = true;
-			int ntry_PiezasTerminadas = 0;
-			int ntry_PiezasAchatarradas = 0;
-			int ntry_PiezasApartadas = 0;
+			int ntry_PiezasTerminadas = Ntry_PiezasTerminadas;
+			int ntry_PiezasAchatarradas = Ntry_PiezasAchatarradas;
+			int ntry_PiezasApartadas = Ntry_PiezasApartadas;
 			int idOperacionActual = maquinaActual.idOperacion;
 			var idOperacionSiguiente = maquinaActual.existeSiguiente;
 			string colada = maquinaActual.coladaHP;
