@@ -44,6 +44,7 @@ namespace FendaFen.Portable.ViewModels.Maquinas
         bool hayPopUpAbierto;
         bool primeraVez;
         bool tieneHistoricoProcesos;
+        bool timerRecargaActivo;
 
         //Añadir imagen operacion
         MediaFile myMediaFile;
@@ -1626,7 +1627,7 @@ namespace FendaFen.Portable.ViewModels.Maquinas
             int tiempoEnRestantes = 0;
             if (instalacionActual.tiempoEstimado * piezasRestantes != 0)
             {
-                tiempoEnRestantes = (int)(tiempoPrevisto / (instalacionActual.tiempoEstimado * piezasRestantes));
+                tiempoEnRestantes = (int)(tiempoPrevisto - (instalacionActual.tiempoEstimado * piezasRestantes));
             }
 
             if (tiempoEnRestantes > 0)
@@ -1639,7 +1640,7 @@ namespace FendaFen.Portable.ViewModels.Maquinas
             }
             if (instalacionActual.tiempoEstimado * piezasRestantes != 0)
             {
-                PorcentajeDesviacionFinPrevisto = (tiempoPrevisto / (instalacionActual.tiempoEstimado * piezasRestantes)) * 100;
+                PorcentajeDesviacionFinPrevisto = (int)((long)tiempoPrevisto * 100 / (instalacionActual.tiempoEstimado * piezasRestantes));
                 if (PorcentajeDesviacionFinPrevisto > 100)
                 {
                     PorcentajeDesviacionFinPrevisto = 100;
@@ -2034,18 +2035,26 @@ namespace FendaFen.Portable.ViewModels.Maquinas
                     listaParadasNoJustificadas = await maquinasMenuService.Get_paradasNoJustificadas(idInstalacion);
                 }
                 CantidadBonos = listaParadasNoJustificadas.data.Count;
-                Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
+                if (!timerRecargaActivo)
                 {
-                    Xamarin.Forms.Device.StartTimer(TimeSpan.FromSeconds(60), () =>
+                    timerRecargaActivo = true;
+                    Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
                     {
-                        bool primerPlano = navegacion.getPrimerPlano();
-                        if (primerPlano)
+                        Xamarin.Forms.Device.StartTimer(TimeSpan.FromSeconds(60), () =>
                         {
-                            cargarDatos();
-                        }
-                        return primerPlano;
+                            bool primerPlano = navegacion.getPrimerPlano();
+                            if (primerPlano)
+                            {
+                                cargarDatos();
+                            }
+                            else
+                            {
+                                timerRecargaActivo = false;
+                            }
+                            return primerPlano;
+                        });
                     });
-                });
+                }
                 IsBusy = false;
             }
             catch (Exception)
@@ -2364,9 +2373,9 @@ namespace FendaFen.Portable.ViewModels.Maquinas
             Popup_conteoOpen = false;
             hayPopUpAbierto = false;
             IsBusy = true;
-            int tryPiezasTerminadas = 0;
-            int tryPiezasAchatarradas = 0;
-            int tryPiezasApartadas = 0;
+            int tryPiezasTerminadas = Ntry_PiezasTerminadas;
+            int tryPiezasAchatarradas = Ntry_PiezasAchatarradas;
+            int tryPiezasApartadas = Ntry_PiezasApartadas;
 
             int idOperacionActual = instalacionActual.idOperacion;
             int idOperacionSiguiente = instalacionActual.existeSiguiente;
@@ -2587,7 +2596,8 @@ namespace FendaFen.Portable.ViewModels.Maquinas
             string[] valSpeicha = valoresHistoricos.Split(',');
             string[] fecSplit = fechas.Split(',');
 
-            for (int x = 0; x < ultimosN; x++)
+            int total = Math.Min(ultimosN, Math.Min(valSpeicha.Length, fecSplit.Length));
+            for (int x = 0; x < total; x++)
             {
                 valoresR.Add(valSpeicha[x]);
                 fechasR.Add(fecSplit[x]);
