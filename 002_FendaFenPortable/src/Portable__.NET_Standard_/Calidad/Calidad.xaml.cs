@@ -45,7 +45,7 @@ namespace FendaFen.Portable
                 grid.ColumnDefinitions.Add(Columna(7));
                 grid.ColumnDefinitions.Add(Columna(7));
                 grid.ColumnDefinitions.Add(Columna(7));
-                grid.ColumnDefinitions.Add(ColumnaEnlazada(new Binding("BindingContext.UtillajeVisible_Tab3", source: principal)));
+                grid.ColumnDefinitions.Add(ColumnaEnlazada(new Binding("BindingContext.UtillajeVisible_Tab3", converter: convertirColumnas, source: principal)));
                 grid.ColumnDefinitions.Add(ColumnaEnlazada(new Binding("BindingContext.NSerieUtillajeVisible_Tab3", converter: convertirColumnas, source: principal)));
                 grid.ColumnDefinitions.Add(ColumnaEnlazada(new Binding("BindingContext.CantPiezasRevisarVisible", converter: convertirColumnas, source: principal)));
                 grid.ColumnDefinitions.Add(ColumnaEnlazada(new Binding("BindingContext.ImportanciaCaracteristicaVisible", converter: convertirColumnas, source: principal)));
