@@ -160,6 +160,10 @@ namespace FendaFen.Portable
                     }
                     Application.Current.MainPage.Navigation.PopModalAsync();
                 }
+                else
+                {
+                    await DisplayAlert(Idiomas.LangFile.Error, Idiomas.LangFile.AlgunError, Idiomas.LangFile.Aceptar);
+                }
 
             }
             catch (HttpRequestException)
@@ -181,7 +185,7 @@ namespace FendaFen.Portable
         #region Overrides
         protected override void OnAppearing()
         {
-            Task.Run(() => GetCantidadesByIdHo());
+            _ = GetCantidadesByIdHo();
         }
         protected override void OnDisappearing() { }
         #endregion
