@@ -100,7 +100,7 @@ namespace FendaFen.Portable.Services.MaquinasService
                 {
                     if (GlobalObject.GestionUsuarios.RefreshAccess())
                     {
-                        return getOF(idMaquina).Result;
+                        return await getOF(idMaquina);
                     }
                 }
                 else
@@ -180,7 +180,7 @@ namespace FendaFen.Portable.Services.MaquinasService
                 {
                     if (GlobalObject.GestionUsuarios.RefreshAccess())
                     {
-                        return await asignarEstado(id, tipoProceso, textoDescripcion, fechaFin, fechaIni, idOperacion, idPlanificado, idHistoricoProcesos, nombrePrograma, offline, idMantenimiento, fechaMantenimiento, idMantienimientoTipoPerdida, false);
+                        return await asignarEstado(id, tipoProceso, textoDescripcion, fechaFin, fechaIni, idOperacion, idPlanificado, idHistoricoProcesos, nombrePrograma, offline, idMantenimiento, fechaMantenimiento, idMantienimientoTipoPerdida, pararPreparacion);
                     }
                 }
                 else
