@@ -221,6 +221,7 @@ namespace FendaFen.Portable
 					{
 						DisplayAlert("Error", LangFile.ErrorRespuesta, LangFile.Aceptar);
 					});
+					return;
 				}
 				if (Xamarin.Forms.Application.Current.Properties["TipoInicioSesion"].ToString() == "1")
 				{
