@@ -62,7 +62,7 @@ namespace FendaFen.Portable.ViewModels.Calidad
 					if (listaHistoricoValores.Count > 0)
 					{
 						#region Tomamos las validadas ordenadas por frecuencia
-						var listaValidadas = listaHistoricoValores.ToList().FindAll(x => x.validada).OrderBy(x => x.frecuencia).GroupBy(x => x.frecuencia).ToList();
+						var listaValidadas = listaHistoricoValores.ToList().FindAll(x => x.validada).OrderBy(x => int.Parse(x.frecuencia)).GroupBy(x => x.frecuencia).ToList();
 						#endregion
 
 						#region Buscamos el futuro valor de comienzo
@@ -323,7 +323,7 @@ namespace FendaFen.Portable.ViewModels.Calidad
 							}
 							listaHistoricoValores = new ObservableCollection<ValorHistoricoCalidad>(listaValoresHistoricoGenerados);
 						}
-						else if (listaHistoricoValores.Count > 1 && listaHistoricoValores.Count != listaValoresHistoricoGenerados.Count)
+						else if (listaHistoricoValores.Count > 0 && listaHistoricoValores.Count != listaValoresHistoricoGenerados.Count)
 						{
 							#region Generamos un array con las nuevas a añadir
 							var nuevasInsert = new List<ValorHistoricoCalidad>();
@@ -397,7 +397,7 @@ namespace FendaFen.Portable.ViewModels.Calidad
 								#region Obtenemos los registros que no se han podido generar 
 								int frecuenciaUltimasValidadas = int.Parse(valoresEnBasedatos[0].frecuencia);
 
-								var vc = listaHistoricoValores.ToList().FindAll(x => x.validada == true && x.frecuencia != frecuenciaUltimasValidadas.ToString()).OrderByDescending(x => x.frecuencia).GroupBy(x => x.frecuencia).ToList();
+								var vc = listaHistoricoValores.ToList().FindAll(x => x.validada == true && x.frecuencia != frecuenciaUltimasValidadas.ToString()).OrderByDescending(x => int.Parse(x.frecuencia)).GroupBy(x => x.frecuencia).ToList();
 
 
 
