@@ -227,6 +227,7 @@ namespace FendaFen.Portable.ViewModels.Maquinas
                 if (maquinas == null)
                 {
                     IsBusy = false;
+                    IsReloading = false;
                     MaquiansActivasS = "Error!";
                     return;
                 }
@@ -630,7 +631,7 @@ namespace FendaFen.Portable.ViewModels.Maquinas
                         }
                     }
 
-                    double tiempoTotalMaquina = TimeSpan.Parse(Items[i].tiempoEstimado, CultureInfo.InvariantCulture).TotalSeconds;
+                    double tiempoTotalMaquina = Items[i].tiempoEstimado != null ? TimeSpan.Parse(Items[i].tiempoEstimado, CultureInfo.InvariantCulture).TotalSeconds : 0;
 
                     if (Items[i].usa_Lotes)
                     {
@@ -904,6 +905,7 @@ namespace FendaFen.Portable.ViewModels.Maquinas
             }
             catch (Exception e)
             {
+                cargandoPerdidas = false;
                 return;
             }
             
