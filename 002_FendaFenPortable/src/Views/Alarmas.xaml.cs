@@ -302,7 +302,7 @@ namespace FendaFen.Portable
             else //no tiene Perdidas
             {
                 String url = GlobalObject.UserData.mainPath + "Perdidas/finalizarAsignacion";
-                var final = new StringContent(JsonConvert.SerializeObject(new idMaquinaClass(maquinaActual.idProceso.ToString())));
+                var final = new StringContent(JsonConvert.SerializeObject(new idMaquinaClass(maq.idProceso.ToString())));
                 final.Headers.ContentType = new MediaTypeHeaderValue("application/json");
                 var response = await GlobalObject.BypassPostAsync(url, final);
                 if (response.IsSuccessStatusCode)
