@@ -28,6 +28,7 @@ namespace FendaFen.Portable
         
         public MantenimientosAsignar ()
 		{
+            InitializeComponent();
             ConstructorPage();
             
             
@@ -115,7 +116,7 @@ namespace FendaFen.Portable
             {
 
                 int i = 0;
-                foreach (var manto in this.BindingContext as ObservableCollection<Mantenimiento>)
+                foreach (var manto in DataManager.DataCollection.mantenimientos)
                 {
                     if (manto == mantenimientoAsignado)
                     {
@@ -136,8 +137,8 @@ namespace FendaFen.Portable
         private void ExpandirDescripcion(object sender, Telerik.XamarinForms.DataControls.ListView.ListViewItemTapEventArgs e)
         {
             int index = e.ItemIndex;
-            ObservableCollection<Mantenimiento> manto = this.BindingContext as ObservableCollection<Mantenimiento>;
-            var item = manto[index];
+            IEnumerable<Mantenimiento> manto = listaMantenimientos.ItemsSource.Cast<Mantenimiento>();
+            var item = manto.ElementAt(index);
             item.descripcionTecnicaExpanded = !item.descripcionTecnicaExpanded;
         }
 
@@ -218,7 +219,7 @@ namespace FendaFen.Portable
 
             Mantenimiento manto = (Mantenimiento)((Switch)sender).BindingContext;
 
-            if (!manto.favorito)
+            if (!((ToggledEventArgs)e).Value)
             {
                 eliminarFavorito(manto.terminalId);
             }
