@@ -343,6 +343,9 @@ namespace FendaFen.Portable
             // INICIO COMPROBACION DE QUE EL CONSUMIBLE O SU NUMERO DE SERIE YA ESTAN EN EL HISTORICO
             if ((((itemHerramienta)(comboConsumibles.SelectedItem)).tieneNserie) && (listaHerramientasHistorico.ToList().FindAll(x => x.id == ((itemHerramienta)(comboConsumibles.SelectedItem)).id).Any(x => numSeries.Contains(x.nSerie))))
             {
+                PopUpCarga.IsVisible = false;
+                PopUpCargaStack.IsVisible = false;
+
                 await DisplayAlert("",LangFile.existeElementoAlta,"",LangFile.Aceptar);
                 return;
             }
@@ -386,10 +389,16 @@ namespace FendaFen.Portable
             }
             catch (TaskCanceledException)
             {
+                PopUpCarga.IsVisible = false;
+                PopUpCargaStack.IsVisible = false;
+
                 await Xamarin.Forms.Application.Current.MainPage.DisplayAlert(LangFile.Error, LangFile.TiempoEsperaAgotado, "", LangFile.Aceptar);
             }
             catch (Exception)
             {
+                PopUpCarga.IsVisible = false;
+                PopUpCargaStack.IsVisible = false;
+
                 await DisplayAlert("", LangFile.ErrorGuardar, "", LangFile.Aceptar);
             }
         }
@@ -422,6 +431,9 @@ namespace FendaFen.Portable
             {
                 if (comprobarNSeries())
                 {
+                    PopUpCarga.IsVisible = false;
+                    PopUpCargaStack.IsVisible = false;
+
                     await DisplayAlert("", LangFile.RellenarTodosNSeries, "", LangFile.Aceptar);
                     return;
                 }
