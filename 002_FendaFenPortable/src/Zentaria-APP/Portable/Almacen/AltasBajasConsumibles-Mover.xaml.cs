@@ -72,6 +72,8 @@ namespace FendaFen.Portable
                                 }
                             }
 
+                            Btn_Aceptar.IsEnabled = true;
+
                             if (posicionSeleccionada != -1)
                             {
                                 if (comboAlmacenes.SelectedItem != null)
