@@ -31,7 +31,11 @@ namespace FendaFen.Portable
         {
             InitializeComponent();
 
-            Task.Run(() => DescargarListado());
+            Task.Run(() => DescargarListado()).ContinueWith(t =>
+            {
+                var error = t.Exception;
+                Device.BeginInvokeOnMainThread(async () => await App.Current.MainPage.DisplayAlert("Aviso", "Ha habido un error. Inténtelo de nuevo.", "Cerrar"));
+            }, TaskContinuationOptions.OnlyOnFaulted);
         }
 
         public async Task DescargarListado()
@@ -63,11 +67,11 @@ namespace FendaFen.Portable
             {
                 if (postServicio.StatusCode == HttpStatusCode.InternalServerError)
                 {
-                    await App.Current.MainPage.DisplayAlert("Aviso", "Ha habido un error inesperado.", "Cerrar");
+                    Device.BeginInvokeOnMainThread(async () => await App.Current.MainPage.DisplayAlert("Aviso", "Ha habido un error inesperado.", "Cerrar"));
                 }
                 else
                 {
-                    await App.Current.MainPage.DisplayAlert("Aviso", "Ha habido un error. Inténtelo de nuevo.", "Cerrar");
+                    Device.BeginInvokeOnMainThread(async () => await App.Current.MainPage.DisplayAlert("Aviso", "Ha habido un error. Inténtelo de nuevo.", "Cerrar"));
                 }          
             }
         }
