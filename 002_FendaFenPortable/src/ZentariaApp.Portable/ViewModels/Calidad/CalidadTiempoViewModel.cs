@@ -18,6 +18,8 @@ namespace FendaFen.Portable.ViewModels.Calidad
         private void valueCompletedCheck(modeloEnvioDatosValores modelo, ObservableCollection<ValorCalidad> listaAEditar)
         {
             IsBusy = true;
+            try
+            {
             ValorCalidad calidad = listaAEditar.ToList().Find(x => x.idOFs_Operaciones_Valor == modelo.idValor);
             calidad.idOperario = GlobalObject.UserData.Id;
             try
@@ -101,7 +103,7 @@ namespace FendaFen.Portable.ViewModels.Calidad
                                 }
                                 else
                                 {
-                                    medicionDeCadaFuncion = double.Parse(numero1.Substring(1));
+                                    medicionDeCadaFuncion = double.Parse(char.IsDigit(numero1[0]) ? numero1 : numero1.Substring(1));
                                 }
                             }
                             else//Si no es el primero entonces hay que comprobar que valor lleva porque cada uno es diferente
@@ -341,7 +343,7 @@ namespace FendaFen.Portable.ViewModels.Calidad
                                 }
                                 else
                                 {
-                                    medicionDeCadaFuncion = double.Parse(numero1.Substring(1));
+                                    medicionDeCadaFuncion = double.Parse(char.IsDigit(numero1[0]) ? numero1 : numero1.Substring(1));
                                 }
                                 System.Console.WriteLine("[valueFocusOutCheck]: Primer valor => " + medicionDeCadaFuncion.ToString());
                             }
@@ -485,8 +487,11 @@ namespace FendaFen.Portable.ViewModels.Calidad
                     }
                 }
             }
-
-            IsBusy = false;
+            }
+            finally
+            {
+                IsBusy = false;
+            }
         }          
     }
 }
