@@ -71,6 +71,7 @@ namespace FendaFen.Portable.ViewModels.Calidad
             foreach (ValorHistoricoCalidad agrupado in listacopiaAgrupados)
             {
                 var elegido = listaValores.ToList().Find(p => (p.idOFs_Operaciones_Valor == agrupado.idOFs_Operaciones_Valor) && p.idHistoricoOperaciones == agrupado.idHistorico_operaciones);
+                if (elegido == null) continue;
                 if (elegido != null && elegido.utillaje > 0 && listaUtillajes.Count > 0)
                 {
                     elegido.serieUtillaje = listaUtillajes.Find(x => x.idConsumible == elegido.utillaje).numSerieLista;
@@ -143,7 +144,7 @@ namespace FendaFen.Portable.ViewModels.Calidad
                                     else
                                     {
                                         //Si no es Cota usar el propio número
-                                        total = double.Parse(ow.Substring(1));
+                                        total = double.Parse(ow.Replace(",", "."), CultureInfo.InvariantCulture);
                                     }
                                 }
                                 else
@@ -246,7 +247,7 @@ namespace FendaFen.Portable.ViewModels.Calidad
                     SegundoTabTitulo = LangFile.Pieza + " " + agrupado.frecuencia + "/" + elegido.cantidad;
                     if (elegido.tipoFrecuencia == 2) SegundoTabTitulo = LangFile.medicion + " " + agrupado.frecuencia;
                 }
-                else if (agrupado.frecuencia == key[2] && !PermitirValidarTodasCalidad)
+                else if (!PermitirValidarTodasCalidad && agrupado.frecuencia == key[2])
                 {
                     listaTab3Aux.Add(obj);
                     TercerTabVisible = true;
