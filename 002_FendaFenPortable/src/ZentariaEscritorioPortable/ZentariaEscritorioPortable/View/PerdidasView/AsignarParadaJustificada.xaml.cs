@@ -86,9 +86,9 @@ namespace FendaFen.Portable
                 return;
 			}
 
-            perdida = (ItemObservacionesTipo) e.AddedItems.ToArray()[0];
+            perdida = (ItemObservacionesTipo) e.AddedItems.FirstOrDefault();
 
-            if (perdida.tieneSubtipos)
+            if (perdida != null && perdida.tieneSubtipos)
             {
                 MessagingCenter.Send(this, "perdidaSeleccionada", Convert.ToInt32(perdida.id));
                 return;
