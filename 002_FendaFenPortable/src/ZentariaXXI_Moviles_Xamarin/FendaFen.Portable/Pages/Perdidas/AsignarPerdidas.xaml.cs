@@ -373,7 +373,7 @@ namespace FendaFen.Portable
                 var uri_app = GlobalObject.UserData.mainPath + "Perdidas/guardarObservaciones";
 
                 var contenido = new StringContent(JsonConvert.SerializeObject(new ObservacionRequestClass(idMaquina.ToString(), itemsID,
-                    observacion.idTipoPerdida, observacion.titulo, observacion.id, this.maquinaActual.idHistoricoOperaciones,
+                    observacion.idTipoPerdida, observacion.descripcion, observacion.id, this.maquinaActual.idHistoricoOperaciones,
                     this.idOperacionCausante, tieneOF, operacion, idProcesos_Tipo)));
 
                 contenido.Headers.ContentType = new
@@ -453,6 +453,8 @@ namespace FendaFen.Portable
                 }
                 PopUpCarga.IsOpen = false;
             } catch (Exception e) {
+                PopUpCarga.IsOpen = false;
+                await Application.Current.MainPage.DisplayAlert(LangFile.Error, LangFile.AlgunError, "", LangFile.Aceptar);
             }
         }
     }
