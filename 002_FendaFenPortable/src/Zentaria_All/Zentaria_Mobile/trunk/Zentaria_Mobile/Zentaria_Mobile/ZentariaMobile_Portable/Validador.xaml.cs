@@ -105,7 +105,7 @@ namespace FendaFen.Portable
                 var items = JsonConvert.DeserializeObject<System.Collections.ObjectModel.ObservableCollection<MyCombo>>(Webservices.getTempJson(await response.Content.ReadAsStringAsync()));
                 comboPerdidasList = new MyComboList(items);
 
-                comboPerdidas.BindingContext = comboPerdidasList;
+                Device.BeginInvokeOnMainThread(() => { comboPerdidas.BindingContext = comboPerdidasList; });
             }
         }
 
@@ -119,7 +119,7 @@ namespace FendaFen.Portable
                 var items = JsonConvert.DeserializeObject<System.Collections.ObjectModel.ObservableCollection<MyComboProyecto>>(Webservices.getTempJson(await response.Content.ReadAsStringAsync()));
                 comboProyectosList = new MyComboProyectoList(items);
 
-                comboProyectos.BindingContext = comboProyectosList;
+                Device.BeginInvokeOnMainThread(() => { comboProyectos.BindingContext = comboProyectosList; });
             }
         }
 
@@ -133,7 +133,7 @@ namespace FendaFen.Portable
                 var items = JsonConvert.DeserializeObject<System.Collections.ObjectModel.ObservableCollection<MyComboPieza>>(Webservices.getTempJson(await response.Content.ReadAsStringAsync()));
                 comboPiezasList = new MyComboPiezaList(items);
 
-                comboPiezas.BindingContext = comboPiezasList;
+                Device.BeginInvokeOnMainThread(() => { comboPiezas.BindingContext = comboPiezasList; });
             }
         }
 
@@ -147,7 +147,7 @@ namespace FendaFen.Portable
                 var items = JsonConvert.DeserializeObject<System.Collections.ObjectModel.ObservableCollection<MyComboParte>>(Webservices.getTempJson(await response.Content.ReadAsStringAsync()));
                 comboPartesList = new MyComboParteList(items);
 
-                comboPartes.BindingContext = comboPartesList;
+                Device.BeginInvokeOnMainThread(() => { comboPartes.BindingContext = comboPartesList; });
             }
         }
 
@@ -161,7 +161,7 @@ namespace FendaFen.Portable
                 var items = JsonConvert.DeserializeObject<System.Collections.ObjectModel.ObservableCollection<MyComboPrograma>>(Webservices.getTempJson(await response.Content.ReadAsStringAsync()));
                 comboProgramasList = new MyComboProgramaList(items);
 
-                comboProgramas.BindingContext = comboProgramasList;
+                Device.BeginInvokeOnMainThread(() => { comboProgramas.BindingContext = comboProgramasList; });
             }
         }
 
@@ -175,7 +175,7 @@ namespace FendaFen.Portable
                 var items = JsonConvert.DeserializeObject<System.Collections.ObjectModel.ObservableCollection<MyComboNseries>>(Webservices.getTempJson(await response.Content.ReadAsStringAsync()));
                 comboNseriesList = new MyComboNseriesList(items);
 
-                comboNseries.BindingContext = comboNseriesList;
+                Device.BeginInvokeOnMainThread(() => { comboNseries.BindingContext = comboNseriesList; });
             }
         }
 
@@ -189,7 +189,7 @@ namespace FendaFen.Portable
                 var items = JsonConvert.DeserializeObject<System.Collections.ObjectModel.ObservableCollection<MyComboOperario>>(Webservices.getTempJson(await response.Content.ReadAsStringAsync()));
                 comboOperarioList = new MyComboOperarioList(items);
 
-                comboOperario.BindingContext = comboOperarioList;
+                Device.BeginInvokeOnMainThread(() => { comboOperario.BindingContext = comboOperarioList; });
             }
         }
         #endregion GET COMBO
@@ -217,7 +217,7 @@ namespace FendaFen.Portable
                     listaValidadorFiltrada.data[i].seleccionado = false;
                 }
 
-                gridValidador.ItemsSource = listaValidadorFiltrada.data;
+                Device.BeginInvokeOnMainThread(() => { gridValidador.ItemsSource = listaValidadorFiltrada.data; });
 
                 Device.BeginInvokeOnMainThread(() =>
                 {
@@ -237,6 +237,13 @@ namespace FendaFen.Portable
                         PopUpCarga.IsOpen = false;
                     });
                 }
+            }
+            else
+            {
+                Device.BeginInvokeOnMainThread(() =>
+                {
+                    PopUpCarga.IsOpen = false;
+                });
             }
 
         }
