@@ -234,6 +234,10 @@ namespace FendaFen.Portable
 
 		private void OnEditar(object sender, EventArgs e)
 		{
+			if (MaquinaslistView.SelectedItem == null)
+			{
+				return;
+			}
 			var atributo2 = ((FendaFen.Portable.Models.MaquinaModel.MaquinaModel.MaquinaData)MaquinaslistView.SelectedItem).Nombre;
 			Xamarin.Forms.Application.Current.MainPage = new EditarMaquina(atributo2);
 
