@@ -39,7 +39,8 @@ namespace FendaFen.Portable
 
                 var utillajeColumn = new ColumnDefinition();
                 utillajeColumn.SetBinding(ColumnDefinition.WidthProperty,
-                    new Binding("BindingContext.UtillajeVisible_Tab2", source: mainReference));
+                    new Binding("BindingContext.UtillajeVisible_Tab2",
+                        converter: (IValueConverter)FindResource("convertirGridLengthColumnas"), source: mainReference));
                 grid.ColumnDefinitions.Add(utillajeColumn);
 
                 var nSerieColumn = new ColumnDefinition();
