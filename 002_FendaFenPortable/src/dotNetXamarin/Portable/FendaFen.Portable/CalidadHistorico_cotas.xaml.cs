@@ -174,7 +174,7 @@ namespace FendaFen.Portable
                             new RowDefinition{ Height = new GridLength(1, GridUnitType.Star) }
                         },
                         Margin = new Thickness(0, 0, 0, 0),
-                        BackgroundColor = new Color(232, 71, 77, 255)
+                        BackgroundColor = Xamarin.Forms.Color.FromRgba(232, 71, 77, 255)
                     };
 
                     Label text = new Label
