@@ -99,7 +99,7 @@ namespace FendaFen.Portable.ViewModels.Calidad
                                 else
                                 {
                                     //NUMEROS
-                                    medicion = double.Parse(numero1.Substring(1));
+                                    medicion = double.Parse(char.IsDigit(numero1[0]) ? numero1 : numero1.Substring(1));
                                 }
                             }
                             else
@@ -349,7 +349,7 @@ namespace FendaFen.Portable.ViewModels.Calidad
                                 else
                                 {
                                     //NUMEROS
-                                    medicion = double.Parse(numero1.Substring(1));
+                                    medicion = double.Parse(char.IsDigit(numero1[0]) ? numero1 : numero1.Substring(1));
                                 }
                                 Console.WriteLine("[valueFocusOutCheck]: Primer valor => " + medicion);
                             }
