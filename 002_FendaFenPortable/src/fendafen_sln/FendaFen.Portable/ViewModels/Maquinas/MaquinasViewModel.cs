@@ -423,7 +423,7 @@ namespace FendaFen.Portable.ViewModels.Maquinas
                     vi.nombreHerramienta = maquinas.data[i].nombreHerramienta;
                     vi.nombrePrograma = maquinas.data[i].nombrePrograma;
                     vi.numSerie = maquinas.data[i].numSerie;
-                    if (maquinas.data[i].Operacion.Length > 32)
+                    if (maquinas.data[i].Operacion?.Length > 32)
                     {
                         vi.Operacion = maquinas.data[i].Operacion.Substring(0, 32) + "...";
                     }
@@ -435,7 +435,7 @@ namespace FendaFen.Portable.ViewModels.Maquinas
                     vi.Operario = maquinas.data[i].Operario;
                     vi.ordenModelo = maquinas.data[i].ordenModelo;
                     vi.Parte = maquinas.data[i].Parte;
-                    if (maquinas.data[i].Pieza.Length > 32)
+                    if (maquinas.data[i].Pieza?.Length > 32)
                     {
                         vi.Pieza = maquinas.data[i].Pieza.Substring(0, 32) + "...";
                     }
@@ -529,8 +529,8 @@ namespace FendaFen.Portable.ViewModels.Maquinas
                     {
                         vi.tiempoEstimado = formatoHHmmSS(maquinas.data[i].tiempoEstimadoSegundos);
                         vi.tiempoPredictivo = formatoHHmmSS(maquinas.data[i].tiempoPredictivoSegundos);
-                        vi.tiempoEstimadoPieza = formatoHHmmSS(maquinas.data[i].tiempoEstimadoSegundos / maquinas.data[i].cantidad);
-                        vi.tiempoPredictivoPieza = formatoHHmmSS(maquinas.data[i].tiempoPredictivoSegundos / maquinas.data[i].cantidad);
+                        vi.tiempoEstimadoPieza = formatoHHmmSS(maquinas.data[i].tiempoEstimadoSegundos / vi.cantidad);
+                        vi.tiempoPredictivoPieza = formatoHHmmSS(maquinas.data[i].tiempoPredictivoSegundos / vi.cantidad);
 
                         vi = cargarGraficosTiemposLote(vi);
                         vi = cargarGraficosTiemposPieza(vi);
@@ -637,7 +637,7 @@ namespace FendaFen.Portable.ViewModels.Maquinas
 
             if (maquinaActual.hechas > 0)
             {
-                if ((maquinaActual.horaFinUltimaPieza != "-1") || (maquinaActual.horaFinUltimaPieza != null))
+                if ((maquinaActual.horaFinUltimaPieza != "-1") && (maquinaActual.horaFinUltimaPieza != null))
                 {
                     tiempoCicloSegundos = (int)(maquinaActual.tiempoLoteSegundos / maquinaActual.hechas);
                     maquinaActual.tiempoCiclo = formatoHHmmSS(tiempoCicloSegundos);
@@ -711,7 +711,7 @@ namespace FendaFen.Portable.ViewModels.Maquinas
         {
             string tiempoConsumido = "";
             double tiempoConsumidoSegundos = Math.Abs((fechaOrig - ahora).TotalSeconds) + tiempo;
-            int horas = ((int)Math.Floor(tiempoConsumidoSegundos / 3600)) % 24;
+            int horas = ((int)Math.Floor(tiempoConsumidoSegundos / 3600));
             double esto = (tiempoConsumidoSegundos - (horas * 3600));
             int minutos = ((int)Math.Floor(esto / 60)) % 60;
             int segundos = (int)(Math.Floor(esto - (minutos * 60))) % 60;
