@@ -259,7 +259,7 @@ namespace FendaFen.Portable
 
                     listaEjecutados = JsonConvert.DeserializeObject<listadAsignOperacionesNew>(resultado);
 
-                    listaEjecutadosItemsSource.Clear();
+                    await Device.InvokeOnMainThreadAsync(() => listaEjecutadosItemsSource.Clear());
 
                     for (int i = 0; i < listaEjecutados.data.Count; i++)
                     {
@@ -365,7 +365,7 @@ namespace FendaFen.Portable
                         }
 
                     }
-                    filtrarPerdidas(SoloParadas, SoloEjecuciones); 
+                    await Device.InvokeOnMainThreadAsync(() => filtrarPerdidas(SoloParadas, SoloEjecuciones)); 
                     
                     if(anteriormenteEnBonos == true && Convert.ToBoolean(Application.Current.Properties["perdidasJustificadas_redirigirHMI"]) == true && fromTurnos == false && cerrarSesion == false && fromCerrarSesion == false)
                     {
@@ -376,7 +376,7 @@ namespace FendaFen.Portable
                             if(Device.RuntimePlatform == Device.iOS)
                                 MessagingCenter.Send(this,"volviendoAtras");
                             
-                            Application.Current.MainPage.Navigation.PopModalAsync();
+                            await Device.InvokeOnMainThreadAsync(() => Application.Current.MainPage.Navigation.PopModalAsync());
                         }
                     }
                     else
