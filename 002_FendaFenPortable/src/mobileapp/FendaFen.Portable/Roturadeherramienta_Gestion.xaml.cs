@@ -411,7 +411,7 @@ namespace FendaFen.Portable
                 await Task.Delay(10);
                 if (escuchador.Equals(false))
                 {
-                    Device.BeginInvokeOnMainThread(async () =>
+                    await Device.InvokeOnMainThreadAsync(async () =>
                     {
                         #region Llamadas
                         App.peticionAPI.GuardarDatoRest(new DatosRest());
@@ -563,7 +563,7 @@ namespace FendaFen.Portable
                 DatosConsumibleStockCentro datoRetorno;
                 while (!consumibleAñadido)
                 {
-                    Device.BeginInvokeOnMainThread(async () =>
+                    await Device.InvokeOnMainThreadAsync(async () =>
                     {
                         #region Llamadas
                         App.peticionAPI.GuardarDatoRest(new DatosRest());
@@ -574,6 +574,7 @@ namespace FendaFen.Portable
                         App.peticionAPI.GuardarStokcNegativoIncial(datosRest);
                         while (App.peticionAPI.RespuestaTerminadaBooleanoPaZ() == false)
                         {
+                            await Task.Delay(10);
                         }
                         List<DatosConsumibleStockCentro> consumiblesSoloStockNegativos = App.peticionAPI.ConsumibilesStockNegativoIncial(_posicion_Almacen.Text);
                         bool escribir = false;
