@@ -678,8 +678,8 @@ namespace FendaFen.Portable.ViewModels.Calidad
                 }
                 else if (valor.tipoValorNumerico && !string.IsNullOrEmpty(valor.Medicion))
                 {
-                    if (double.Parse(valor.Medicion, CultureInfo.InvariantCulture) >= valor.toleranciaMin
-                        && double.Parse(valor.Medicion, CultureInfo.InvariantCulture) <= valor.toleranciaMax)
+                    if (double.Parse(valor.Medicion.Replace(',', '.'), CultureInfo.InvariantCulture) >= valor.toleranciaMin
+                        && double.Parse(valor.Medicion.Replace(',', '.'), CultureInfo.InvariantCulture) <= valor.toleranciaMax)
                     {
                         valor.valorFueraLimites = false;
                     }

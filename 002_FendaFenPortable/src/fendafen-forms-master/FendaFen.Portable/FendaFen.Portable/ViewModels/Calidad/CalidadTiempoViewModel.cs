@@ -51,7 +51,7 @@ namespace FendaFen.Portable.ViewModels.Calidad
                 {
                     if (valor.Medicion != null && valor.Medicion != "" && valor.Medicion != string.Empty)
                     {
-                        if (double.Parse(valor.Medicion, CultureInfo.InvariantCulture) >= valor.toleranciaMin && double.Parse(valor.Medicion, CultureInfo.InvariantCulture) <= valor.toleranciaMax)
+                        if (double.Parse(valor.Medicion.Replace(',', '.'), CultureInfo.InvariantCulture) >= valor.toleranciaMin && double.Parse(valor.Medicion.Replace(',', '.'), CultureInfo.InvariantCulture) <= valor.toleranciaMax)
                         {
                             valor.valorFueraLimites = false;
 
