@@ -726,7 +726,7 @@ namespace FendaFen.Portable.ViewModels.Calidad
                     {
                         if (calidad.tipoValorNumerico && !string.IsNullOrEmpty(calidad.Medicion))
                         {
-                            if (double.Parse(calidad.Medicion, NumberFormatInfo.InvariantInfo) >= calidad.toleranciaMin && double.Parse(calidad.Medicion, NumberFormatInfo.InvariantInfo) <= calidad.toleranciaMax)
+                            if (double.Parse(calidad.Medicion.Replace(',', '.'), NumberFormatInfo.InvariantInfo) >= calidad.toleranciaMin && double.Parse(calidad.Medicion.Replace(',', '.'), NumberFormatInfo.InvariantInfo) <= calidad.toleranciaMax)
                             {
                                 calidad.valorFueraLimites = false;
                             }
@@ -788,7 +788,7 @@ namespace FendaFen.Portable.ViewModels.Calidad
                     {
                         if (calidad.tipoValorNumerico && !string.IsNullOrEmpty(calidad.Medicion))
                         {
-                            if (double.Parse(calidad.Medicion, NumberFormatInfo.InvariantInfo) >= calidad.toleranciaMin && double.Parse(calidad.Medicion, NumberFormatInfo.InvariantInfo) <= calidad.toleranciaMax)
+                            if (double.Parse(calidad.Medicion.Replace(',', '.'), NumberFormatInfo.InvariantInfo) >= calidad.toleranciaMin && double.Parse(calidad.Medicion.Replace(',', '.'), NumberFormatInfo.InvariantInfo) <= calidad.toleranciaMax)
                             {
                                 calidad.valorFueraLimites = false;
                             }
@@ -850,7 +850,7 @@ namespace FendaFen.Portable.ViewModels.Calidad
                     {
                         if (calidad.tipoValorNumerico && !string.IsNullOrEmpty(calidad.Medicion))
                         {
-                            if (double.Parse(calidad.Medicion, NumberFormatInfo.InvariantInfo) >= calidad.toleranciaMin && double.Parse(calidad.Medicion, NumberFormatInfo.InvariantInfo) <= calidad.toleranciaMax)
+                            if (double.Parse(calidad.Medicion.Replace(',', '.'), NumberFormatInfo.InvariantInfo) >= calidad.toleranciaMin && double.Parse(calidad.Medicion.Replace(',', '.'), NumberFormatInfo.InvariantInfo) <= calidad.toleranciaMax)
                             {
                                 calidad.valorFueraLimites = false;
                             }

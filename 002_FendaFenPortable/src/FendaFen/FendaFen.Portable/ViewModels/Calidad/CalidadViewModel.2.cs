@@ -49,8 +49,8 @@ namespace FendaFen.Portable.ViewModels.Calidad
                 {
                     if (!string.IsNullOrEmpty(valor.Medicion))
                     {
-                        if (!(double.Parse(valor.Medicion, CultureInfo.InvariantCulture) >= (double)valor.toleranciaMin) ||
-                            !(double.Parse(valor.Medicion, CultureInfo.InvariantCulture) <= (double)valor.toleranciaMax))
+                        if (!(double.Parse(valor.Medicion.Replace(',', '.'), CultureInfo.InvariantCulture) >= (double)valor.toleranciaMin) ||
+                            !(double.Parse(valor.Medicion.Replace(',', '.'), CultureInfo.InvariantCulture) <= (double)valor.toleranciaMax))
                         {
                             valor.valorFueraLimites = true;
                         }
@@ -223,8 +223,8 @@ namespace FendaFen.Portable.ViewModels.Calidad
                     {
                         if (!string.IsNullOrEmpty(valor.Medicion))
                         {
-                            if (!(double.Parse(valor.Medicion, CultureInfo.InvariantCulture) >= (double)valor.toleranciaMin) ||
-                            !(double.Parse(valor.Medicion, CultureInfo.InvariantCulture) <= (double)valor.toleranciaMax))
+                            if (!(double.Parse(valor.Medicion.Replace(',', '.'), CultureInfo.InvariantCulture) >= (double)valor.toleranciaMin) ||
+                            !(double.Parse(valor.Medicion.Replace(',', '.'), CultureInfo.InvariantCulture) <= (double)valor.toleranciaMax))
                             {
                                 valor.valorFueraLimites = true;
                                 hayValoresFuera = true;
