@@ -276,7 +276,7 @@ namespace FendaFen.Portable.ViewModels.Calidad
                 {
                     IEnumerable<IGrouping<string, ValorHistoricoCalidad>> result =
                         listaHistoricoValores
-                        .OrderBy(x => x.frecuencia)
+                        .OrderBy(x => int.Parse(x.frecuencia))
                         .ToList()
                         .FindAll(x => x.validada)
                         .GroupBy(x => x.frecuencia);
