@@ -284,7 +284,7 @@ namespace FendaFen.Portable.ViewModels.Calidad
                             }
                             else
                             {
-                                if (listaHistoricoValores.Count > 1 && listaHistoricoValores.Count != listaHistoricoCalidadAuxilia.Count)
+                                if (listaHistoricoValores.Count > 0 && listaHistoricoValores.Count != listaHistoricoCalidadAuxilia.Count)
                                 {
                                     List<ValorHistoricoCalidad> listaAux = new List<ValorHistoricoCalidad>();
 

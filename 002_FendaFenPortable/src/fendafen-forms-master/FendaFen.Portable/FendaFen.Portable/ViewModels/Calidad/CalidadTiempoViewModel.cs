@@ -108,7 +108,7 @@ namespace FendaFen.Portable.ViewModels.Calidad
                 {
 
                     //ordenamos por la frecuencia de las medidas
-                    var groups = listaHistoricoValores.ToList().FindAll(x => x.validada == true).OrderBy(x => x.frecuencia).GroupBy(x => x.frecuencia);
+                    var groups = listaHistoricoValores.ToList().FindAll(x => x.validada == true).OrderBy(x => int.Parse(x.frecuencia)).GroupBy(x => x.frecuencia);
 
                     int numeroOK = 0;
 
