@@ -32,6 +32,8 @@ namespace FendaFen.Portable.ViewModels.Calidad
         void valueFocusOutCheck(modeloEnvioDatosValores modelo, ObservableCollection<ValorCalidad> listaAEditar)
         {
             IsBusy = true;
+            try
+            {
             ValorCalidad calidad = listaAEditar.ToList().Find(x => x.idOFs_Operaciones_Valor == modelo.idValor);
 
             if (calidad.tipoValorTexto)
@@ -536,7 +538,11 @@ namespace FendaFen.Portable.ViewModels.Calidad
                     }
                 }
             }
-            IsBusy = false;
+            }
+            finally
+            {
+                IsBusy = false;
+            }
         }
 
         async void handle_image_click(ValorCalidad elemento)

@@ -17,6 +17,8 @@ namespace FendaFen.Portable.ViewModels.Calidad
         private void valueCompletedCheck(modeloEnvioDatosValores modelo, ObservableCollection<ValorCalidad> listaAEditar)
         {
             IsBusy = true;
+            try
+            {
             ValorCalidad calidad = listaAEditar.ToList().Find(x => x.idOFs_Operaciones_Valor == modelo.idValor);
             calidad.idOperario = GlobalObject.UserData.Id;
             try
@@ -499,8 +501,11 @@ namespace FendaFen.Portable.ViewModels.Calidad
                     }
                 }
             }
-
-            IsBusy = false;
+            }
+            finally
+            {
+                IsBusy = false;
+            }
         }
     }
 }

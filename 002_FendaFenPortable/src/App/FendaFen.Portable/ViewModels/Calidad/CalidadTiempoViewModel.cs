@@ -22,6 +22,8 @@ namespace FendaFen.Portable.ViewModels.Calidad
         void valueFocusOutCheck(modeloEnvioDatosValores modelo, ObservableCollection<ValorCalidad> listaAEditar)
         {
             IsBusy = true;
+            try
+            {
             ValorCalidad calidad = listaAEditar.ToList().Find(x => x.idOFs_Operaciones_Valor == modelo.idValor);
             if (calidad.tipoValorTexto)
             {
@@ -107,7 +109,7 @@ namespace FendaFen.Portable.ViewModels.Calidad
                                 }
                                 else
                                 {
-                                    total = double.Parse(numero1.Substring(1));
+                                    total = double.Parse(char.IsDigit(numero1[0]) ? numero1 : numero1.Substring(1));
                                 }
                             }
                             else
@@ -341,7 +343,7 @@ namespace FendaFen.Portable.ViewModels.Calidad
                                 }
                                 else
                                 {
-                                    total = double.Parse(numero1.Substring(1));
+                                    total = double.Parse(char.IsDigit(numero1[0]) ? numero1 : numero1.Substring(1));
                                 }
                                 Console.WriteLine("[valueFocusOutCheck]: Primer valor => " + total.ToString());
                             }
@@ -484,8 +486,11 @@ namespace FendaFen.Portable.ViewModels.Calidad
                 }
                 IsBusy = false;
             }
-
-            IsBusy = false;
+            }
+            finally
+            {
+                IsBusy = false;
+            }
         }
 
         async void handle_image_click(ValorCalidad elemento)
