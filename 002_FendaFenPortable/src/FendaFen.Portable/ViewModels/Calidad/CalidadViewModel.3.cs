@@ -135,7 +135,7 @@ namespace FendaFen.Portable.ViewModels.Calidad
                                 }
                                 else
                                 {
-                                    medicionFuncion = double.Parse(numero1.Substring(1));
+                                    medicionFuncion = double.Parse(char.IsDigit(numero1[0]) ? numero1 : numero1.Substring(1));
                                 }
                             }
                             else
@@ -387,7 +387,7 @@ namespace FendaFen.Portable.ViewModels.Calidad
                                 }
                                 else
                                 {
-                                    medicionFuncion = double.Parse(numero1.Substring(1));
+                                    medicionFuncion = double.Parse(char.IsDigit(numero1[0]) ? numero1 : numero1.Substring(1));
                                 }
 
                                 Console.WriteLine("[valueFocusOutCheck]: Primer valor => " + medicionFuncion.ToString());
