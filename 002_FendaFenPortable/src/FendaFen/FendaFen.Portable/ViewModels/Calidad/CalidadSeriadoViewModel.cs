@@ -2309,6 +2309,12 @@ namespace FendaFen.Portable.ViewModels.Calidad
                         if (cartelObservaciones == 1 || cartelObservaciones == 4 || (cartelObservaciones == 3 && hayValoresCriticos == true))
                         {
                             observacion = await Xamarin.Forms.Application.Current.MainPage.DisplayPromptAsync(LangFile.Observacion, "", LangFile.Aceptar, LangFile.Cancelar);
+                            if (string.IsNullOrWhiteSpace(observacion))
+                            {
+                                IsBusy = false;
+                                BotonesEnable = true;
+                                return;
+                            }
                         }
                         foreach (var valor in listaValoresAEnviar)
                         {
