@@ -444,6 +444,12 @@ namespace FendaFen.Portable.ViewModels.HistoricoCalidad
             IsBusy = true;
             HabilitarBotones = false;
             string observacion = await Application.Current.MainPage.DisplayPromptAsync(LangFile.observacionResponsable, "", LangFile.Aceptar, LangFile.Cancelar, null, 100, null, this.ObservacionResponsable);
+            if (observacion == null)
+            {
+                IsBusy = false;
+                HabilitarBotones = true;
+                return;
+            }
             foreach (GridTerceroHistoricoModel valor in ListaHistoricoCotas)
             {
                 valor.observacionResponsable = observacion;
@@ -530,6 +536,12 @@ namespace FendaFen.Portable.ViewModels.HistoricoCalidad
             IsBusy = true;
             HabilitarBotones = false;
             string observacion = await Application.Current.MainPage.DisplayPromptAsync(LangFile.observacionResponsable, "", LangFile.Aceptar, LangFile.Cancelar, null, 100, null, this.ObservacionResponsable);
+            if (observacion == null)
+            {
+                IsBusy = false;
+                HabilitarBotones = true;
+                return;
+            }
             foreach (GridTerceroHistoricoModel valor in ListaHistoricoCotas)
             {
                 valor.observacionResponsable = observacion;
@@ -581,6 +593,9 @@ namespace FendaFen.Portable.ViewModels.HistoricoCalidad
                     else
                     {
                         await Application.Current.MainPage.DisplayAlert(LangFile.Error, LangFile.ErrorValoresCalidad, LangFile.Aceptar);
+                        IsBusy = false;
+                        HabilitarBotones = true;
+                        return;
                     }
                 }
                 valor.myMediaFile = null;
