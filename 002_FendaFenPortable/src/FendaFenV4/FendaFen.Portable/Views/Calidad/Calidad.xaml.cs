@@ -40,7 +40,7 @@ namespace FendaFen.Portable
                 grid.ColumnDefinitions.Add(StarColumn(7));
                 grid.ColumnDefinitions.Add(StarColumn(7));
                 grid.ColumnDefinitions.Add(StarColumn(7));
-                grid.ColumnDefinitions.Add(BoundColumn(new Binding("BindingContext.UtillajeVisible_Tab1", source: mainPage)));
+                grid.ColumnDefinitions.Add(BoundColumn(new Binding("BindingContext.UtillajeVisible_Tab1", converter: columnConverter, source: mainPage)));
                 grid.ColumnDefinitions.Add(BoundColumn(new Binding("BindingContext.NSerieUtillajeVisible_Tab1", converter: columnConverter, source: mainPage)));
                 grid.ColumnDefinitions.Add(BoundColumn(new Binding("BindingContext.CantPiezasRevisarVisible", converter: columnConverter, source: mainPage)));
                 grid.ColumnDefinitions.Add(BoundColumn(new Binding("BindingContext.ImportanciaCaracteristicaVisible", converter: columnConverter, source: mainPage)));
