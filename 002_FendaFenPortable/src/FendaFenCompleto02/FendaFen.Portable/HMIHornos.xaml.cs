@@ -123,7 +123,7 @@ namespace FendaFen.Portable
                 porcentajeTotal = 100 - Convert.ToDouble((tejecucion * 100) / testimado);
             }
 
-            if (porcentajeTotal < 0)
+            if (porcentajeTotal < 0 || double.IsNaN(porcentajeTotal))
             {
                 porcentajeTotal = 0;
             }

@@ -200,7 +200,7 @@ namespace FendaFen.Portable
 			double resta_res = TimeSpan.Parse(resultado, CultureInfo.InvariantCulture).TotalSeconds;
 			if (maquinaActual.cantidad == 1 && suma_TesT != 0)
 				porc = 100 - Convert.ToDouble(resta_res * 100 / suma_TesT);
-			if (porc < 0) porc = 0;
+			if (porc < 0 || double.IsNaN(porc)) porc = 0;
 			if (porc > 100 || !maquinaActual.hasOperacion)
 			{
 				maquinaActual.porcentaje = "99";
