@@ -41,6 +41,7 @@ public partial class HMI : ContentPage
 				maquinaActual.nombrePrograma = ejecucion.nombreprograma;
 				maquinaActual.textoPrograma = ejecucion.textoPrograma;
 
+				maquinaActual.ejecucionChartVisible = maquinaActual.paradaChartVisible = maquinaActual.preparacionChartVisible = maquinaActual.mantenimientoChartVisible = maquinaActual.alarmaChartVisible = maquinaActual.apagadoChartVisible = false;
 				switch (maquinaActual.idProcesos_Tipo)
 				{
 					case 1:

@@ -32,6 +32,7 @@ namespace FendaFen.Portable
                 maquinaActual.numSerie = hornosResult.ejecuciones[0].nCavidades;
                 maquinaActual.Operario = hornosResult.ejecuciones[0].operario;
 
+                maquinaActual.ejecucionChartVisible = maquinaActual.paradaChartVisible = maquinaActual.preparacionChartVisible = maquinaActual.mantenimientoChartVisible = maquinaActual.alarmaChartVisible = maquinaActual.apagadoChartVisible = false;
                 switch (maquinaActual.idProcesos_Tipo)
                 {
                     case 1: // TIPO EJECUCION

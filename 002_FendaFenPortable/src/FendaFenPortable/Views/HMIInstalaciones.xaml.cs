@@ -97,7 +97,7 @@ namespace FendaFen.Portable
             catch (HttpRequestException ex)
             {
                 _ = ex;
-                await Xamarin.Forms.Application.Current.MainPage.DisplayAlert(LangFile.Error, LangFile.SinConexion, "", LangFile.Aceptar);
+                Device.BeginInvokeOnMainThread(() => Xamarin.Forms.Application.Current.MainPage.DisplayAlert(LangFile.Error, LangFile.SinConexion, "", LangFile.Aceptar));
                 //Algo falla en la conexión     
             }
 
@@ -105,7 +105,7 @@ namespace FendaFen.Portable
             {
                 _ = ex;
                 //Se ha superado el timeout
-                await Xamarin.Forms.Application.Current.MainPage.DisplayAlert(LangFile.Error, LangFile.TiempoEsperaAgotado, "", LangFile.Aceptar);
+                Device.BeginInvokeOnMainThread(() => Xamarin.Forms.Application.Current.MainPage.DisplayAlert(LangFile.Error, LangFile.TiempoEsperaAgotado, "", LangFile.Aceptar));
             }                    
 
             catch (Exception ex)
@@ -113,7 +113,7 @@ namespace FendaFen.Portable
                 //otra cosa falla
                 _ = ex;
 
-                await Xamarin.Forms.Application.Current.MainPage.DisplayAlert(LangFile.Error, LangFile.AlgunError, "", LangFile.Aceptar);
+                Device.BeginInvokeOnMainThread(() => Xamarin.Forms.Application.Current.MainPage.DisplayAlert(LangFile.Error, LangFile.AlgunError, "", LangFile.Aceptar));
             }
         }
         

@@ -217,14 +217,17 @@ namespace FendaFen.Portable
             if (alertaErrorVisible)
                 return;
             alertaErrorVisible = true;
-            try
+            Device.BeginInvokeOnMainThread(async () =>
             {
-                await Xamarin.Forms.Application.Current.MainPage.DisplayAlert(LangFile.Error, mensaje, LangFile.Aceptar);
-            }
-            finally
-            {
-                alertaErrorVisible = false;
-            }
+                try
+                {
+                    await Xamarin.Forms.Application.Current.MainPage.DisplayAlert(LangFile.Error, mensaje, LangFile.Aceptar);
+                }
+                finally
+                {
+                    alertaErrorVisible = false;
+                }
+            });
         }
 
         public async Task DibujarCampos()

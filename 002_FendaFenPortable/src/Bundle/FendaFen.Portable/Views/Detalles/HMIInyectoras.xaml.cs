@@ -38,6 +38,7 @@ namespace FendaFen.Portable
             maquinaActual.Operario = inyectorasResult.ejecuciones[0].operario;
 
 
+            maquinaActual.ejecucionChartVisible = maquinaActual.paradaChartVisible = maquinaActual.preparacionChartVisible = maquinaActual.mantenimientoChartVisible = maquinaActual.alarmaChartVisible = maquinaActual.apagadoChartVisible = false;
             switch (maquinaActual.idProcesos_Tipo)
             {
                 case 1:
