@@ -30,7 +30,7 @@ namespace FendaFen.Portable
 			DibujarCampos();
 			Device.StartTimer(TimeSpan.FromSeconds(5), () =>
 			{
-				Task.Run(() => CargarCampos());
+				CargarCampos();
 				DibujarCampos();
 				var navigationStack = GlobalObject.Navigation.ModalStack;
 				return navigationStack.Count > 0 && navigationStack[navigationStack.Count - 1] == this;

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.ObjectModel;
+using System.Linq;
 using System.Net.Http;
 using System.Threading.Tasks;
 using FendaFen.Portable.Auxiliares;
@@ -31,10 +32,14 @@ namespace FendaFen.Portable
             DibujarCampos();
             Device.StartTimer(TimeSpan.FromSeconds(5), () =>
             {
-                Task.Run(() => CargarCampos());
-                DibujarCampos();
                 var navigationStack = GlobalObject.Navigation.ModalStack;
-                return navigationStack.Count > 0 && navigationStack[navigationStack.Count - 1] == this;
+                if (navigationStack.Count > 0 && navigationStack[navigationStack.Count - 1] == this)
+                {
+                    CargarCampos();
+                    DibujarCampos();
+                    return true;
+                }
+                return navigationStack.Contains(this);
             });
         }
 
