@@ -59,6 +59,7 @@ namespace FendaFen.Portable.ViewModels.Maquinas
 
         itemMantenimiento mantenimientoSeleccionado;
         int tiempoLote;
+        int generacionTimers;
 
 
         private string observacionPrevia = "";
@@ -1684,9 +1685,10 @@ namespace FendaFen.Portable.ViewModels.Maquinas
 
                 cargarPrimeraVezCalidad();
 
+                int generacion = ++generacionTimers;
                 Device.StartTimer(new TimeSpan(0, 0, 10), () =>
                 {
-                    if (!navegacion.getPrimerPlano())
+                    if (!navegacion.getPrimerPlano() || generacion != generacionTimers)
                     {
                         return false;
                     }
@@ -1699,7 +1701,7 @@ namespace FendaFen.Portable.ViewModels.Maquinas
 
                 Device.StartTimer(new TimeSpan(0, 2, 0), () =>
                 {
-                    if (!navegacion.getPrimerPlano())
+                    if (!navegacion.getPrimerPlano() || generacion != generacionTimers)
                     {
                         return false;
                     }
@@ -1712,7 +1714,7 @@ namespace FendaFen.Portable.ViewModels.Maquinas
 
                 Device.StartTimer(new TimeSpan(0, 0, 10), () =>
                 {
-                    if (!navegacion.getPrimerPlano())
+                    if (!navegacion.getPrimerPlano() || generacion != generacionTimers)
                     {
                         return false;
                     }
@@ -1729,7 +1731,7 @@ namespace FendaFen.Portable.ViewModels.Maquinas
                     {
                         return false;
                     }
-                    if (!navegacion.getPrimerPlano())
+                    if (!navegacion.getPrimerPlano() || generacion != generacionTimers)
                     {
                         return false;
                     }
@@ -1746,7 +1748,7 @@ namespace FendaFen.Portable.ViewModels.Maquinas
                     {
                         return false;
                     }
-                    if (!navegacion.getPrimerPlano())
+                    if (!navegacion.getPrimerPlano() || generacion != generacionTimers)
                     {
                         return false;
                     }
