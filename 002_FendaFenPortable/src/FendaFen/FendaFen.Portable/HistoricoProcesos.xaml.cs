@@ -356,7 +356,7 @@ namespace FendaFen.Portable
                                     {
                                         if (GlobalObject.GestionUsuarios.RefreshAccess())
                                         {
-                                            AsyncContext.Run(() => FinalizarOperacion(maq));
+                                            FinalizarOperacion(maq);
                                         }
                                     }
                                 }
@@ -398,7 +398,7 @@ namespace FendaFen.Portable
                             {
                                 if (GlobalObject.GestionUsuarios.RefreshAccess())
                                 {
-                                    AsyncContext.Run(() => FinalizarOperacion(maq));
+                                    FinalizarOperacion(maq);
                                 }
                             }
                         }
