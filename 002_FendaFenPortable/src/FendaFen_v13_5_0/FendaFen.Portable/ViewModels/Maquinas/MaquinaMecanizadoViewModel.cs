@@ -177,6 +177,10 @@ namespace FendaFen.Portable.ViewModels.Maquinas
 		{
 			try
 			{
+				cancellation?.Cancel();
+				cancellation = new CancellationTokenSource();
+				var token = cancellation.Token;
+				unsuscribeFromMessaginCenters();
 				subscribe2MessagingCenters();
 				maquinasParametros = await maquinasMenuService.getMaquinasParametrosByMaquina(maquinaActual.id);
 				ItemsParametros = new ObservableCollection<HMIParametrosClass>();
@@ -242,6 +246,10 @@ namespace FendaFen.Portable.ViewModels.Maquinas
 					Xamarin.Forms.Device.StartTimer(TimeSpan.FromSeconds(5), () =>
 					{
 						var primerPlano = navegacion.getPrimerPlano();
+						if (token.IsCancellationRequested)
+						{
+							return false;
+						}
 						if (primerPlano == false)
 						{
 							return false;
@@ -253,6 +261,10 @@ namespace FendaFen.Portable.ViewModels.Maquinas
 					Xamarin.Forms.Device.StartTimer(TimeSpan.FromSeconds(30), () =>
 					{
 						var primerPlano = navegacion.getPrimerPlano();
+						if (token.IsCancellationRequested)
+						{
+							return false;
+						}
 						if (primeraVez == true)
 						{
 							return false;
