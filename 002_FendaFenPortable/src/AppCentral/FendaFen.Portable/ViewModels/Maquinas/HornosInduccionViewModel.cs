@@ -2432,11 +2432,8 @@ namespace FendaFen.Portable.ViewModels.Maquinas
 
                     return;
                 }
-                else
-                {
-                    insertarParametro(param);
-                }
             }
+            insertarParametro(param);
 
 
         }
