@@ -1707,7 +1707,7 @@ namespace FendaFen.Portable.ViewModels.Maquinas
         private string hanPasadoTiempo(DateTime fechaOrig, DateTime ahora, int tiempo)
         {
             double daTiempo = Math.Abs((fechaOrig - ahora).TotalSeconds) + tiempo;
-            int horas = (int)(Math.Floor(daTiempo / 3600) % 24);
+            int horas = (int)(Math.Floor(daTiempo / 3600));
             double resto = (daTiempo - horas * 3600);
             int minutos = (int)(Math.Floor(resto / 60) % 60);
             int segundos = (int)(Math.Floor(resto - minutos * 60) % 60);

@@ -2917,7 +2917,7 @@ namespace FendaFen.Portable.ViewModels.Maquinas
         {
             var ts = (fechaOrig - ahora);
             var realSeconds = Math.Abs(ts.TotalSeconds) + tiempo;
-            var hours = (int)Math.Floor(realSeconds / 3600) % 24;
+            var hours = (int)Math.Floor(realSeconds / 3600);
             var restoSeconds = realSeconds - (hours * 3600);
             var minuts = (int)Math.Floor(restoSeconds / 60) % 60;
             var restoMinutes = restoSeconds - (minuts * 60);

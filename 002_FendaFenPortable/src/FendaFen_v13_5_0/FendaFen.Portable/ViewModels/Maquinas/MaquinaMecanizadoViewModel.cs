@@ -1174,7 +1174,7 @@ namespace FendaFen.Portable.ViewModels.Maquinas
         private string hanPasadoTiempo(DateTime fechaOrig, DateTime ahora, int tiempo)
         {
             double tiempoTotalMenosDias = Math.Abs((fechaOrig - ahora).TotalSeconds) + tiempo;
-            int hoursRoundDown = (int)Math.Floor(tiempoTotalMenosDias / 3600) % 24;
+            int hoursRoundDown = (int)Math.Floor(tiempoTotalMenosDias / 3600);
             double tiempoTotalMenosDiasMenosHH = tiempoTotalMenosDias - hoursRoundDown * 3600;
             int minutesRoundDown = (int)Math.Floor(tiempoTotalMenosDiasMenosHH / 60) % 60;
             double f = (tiempoTotalMenosDiasMenosHH - minutesRoundDown * 60);
