@@ -338,7 +338,6 @@ namespace FendaFen.Portable
                     }
                 }
 
-                primerPlano = false;
                 finalizandoOperacion = false;
             }
             catch (HttpRequestException e)
