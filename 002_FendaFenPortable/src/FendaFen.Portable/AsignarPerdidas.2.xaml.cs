@@ -309,7 +309,7 @@ namespace FendaFen.Portable
 							{
 								JSonArray = JsonConvert.DeserializeObject(resultOperacion).ToString();
 								TraducirJSONSetEjecucion();
-								gridTipoPerdidas.ItemsSource = JSonArray;
+								gridTipoPerdidas.ItemsSource = OperacionPendiente;
 							}
 						}
 						catch (Exception)
