@@ -142,6 +142,7 @@ namespace FendaFen.Portable
                     else
                     {
                         PopUpCarga.IsOpen = false;
+                        await DisplayAlert("", con2.StatusCode.ToString(), LangFile.Aceptar);
                     }
                 }
                 else

@@ -269,6 +269,7 @@ namespace FendaFen.Portable
                     } else
                     {
                         PopUpCarga.IsOpen = false;
+                        await DisplayAlert("", responseConsumible.StatusCode.ToString(), LangFile.Aceptar);
                     }
 
                 } else

@@ -245,6 +245,7 @@ namespace FendaFen.Portable
                         } else
                         {
                             PopUpCarga.IsOpen = false;
+                            await DisplayAlert("", responseMessage.StatusCode.ToString(), LangFile.Aceptar);
                         }
                     }
                     else
