@@ -508,9 +508,9 @@ namespace FendaFen.Portable.Models.Consumibles
             {
 
                 string result = "";
-                var horas = Math.Floor((decimal)tUsado / (decimal)(3600));
-                var minutos = Math.Floor(((decimal)tUsado - (horas * 3600)) / (decimal)60);
-                var segundos = ((decimal)tUsado - (horas * 3600) - (minutos * 60));
+                var horas = Math.Floor(Math.Abs((decimal)tUsado) / (decimal)(3600));
+                var minutos = Math.Floor((Math.Abs((decimal)tUsado) - (horas * 3600)) / (decimal)60);
+                var segundos = (Math.Abs((decimal)tUsado) - (horas * 3600) - (minutos * 60));
 
                 string verdaderohoras = "";
                 string verdaderominutos = "";
@@ -557,9 +557,9 @@ namespace FendaFen.Portable.Models.Consumibles
 
 
                 string result2 = "";
-                var horas2 = Math.Floor((decimal)vidaUtil / (decimal)(3600));
-                var minutos2 = Math.Floor(((decimal)vidaUtil - (horas2 * 3600)) / (decimal)60);
-                var segundos2 = ((decimal)vidaUtil - (horas2 * 3600) - (minutos2 * 60));
+                var horas2 = Math.Floor(Math.Abs((decimal)vidaUtil) / (decimal)(3600));
+                var minutos2 = Math.Floor((Math.Abs((decimal)vidaUtil) - (horas2 * 3600)) / (decimal)60);
+                var segundos2 = (Math.Abs((decimal)vidaUtil) - (horas2 * 3600) - (minutos2 * 60));
 
                 string verdaderohoras2 = "";
                 string verdaderominutos2 = "";
