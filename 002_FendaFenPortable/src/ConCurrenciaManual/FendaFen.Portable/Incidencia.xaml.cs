@@ -267,7 +267,7 @@ namespace FendaFen.Portable
 
                     ListaOfsPiezasOperacionesPartesRutas Data = JsonConvert.DeserializeObject<ListaOfsPiezasOperacionesPartesRutas>(s);
                         listaOfsPiezasOperacionesPartesRutas = Data.data;
-                        FiltrarCombosOperaciones();
+                        Device.BeginInvokeOnMainThread(() => FiltrarCombosOperaciones());
                     
                 }
             }
