@@ -72,7 +72,7 @@ namespace FendaFen.Portable
             itemMantenimiento mantenimientoSeleccionado = (itemMantenimiento)mantenimiento.BindingContext;
             if (mantenimiento.IsToggled)
             {
-                AsyncContext.Run(() => realizarMantenimiento(mantenimientoSeleccionado, false));
+                realizarMantenimiento(mantenimientoSeleccionado, false);
             }
         }
         /// <summary>
