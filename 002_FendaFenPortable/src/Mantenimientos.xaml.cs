@@ -326,7 +326,7 @@ namespace FendaFen.Portable {
                 }
             } else {
                 var url = GlobalObject.UserData.mainPath + "Perdidas/finalizarAsignacion";
-                var json = JsonConvert.SerializeObject(new FendaFen.Portable.Auxiliares.idMaquinaClass(maquinaActual.idProceso.ToString()));
+                var json = JsonConvert.SerializeObject(new FendaFen.Portable.Auxiliares.idMaquinaClass(maq.idProceso.ToString()));
                 var content = new StringContent(json);
                 content.Headers.ContentType = new System.Net.Http.Headers.MediaTypeHeaderValue("application/json");
 

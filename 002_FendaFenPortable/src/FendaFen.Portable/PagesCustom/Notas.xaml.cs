@@ -275,7 +275,7 @@ namespace FendaFen.Portable
                 else
                 {
                     var apiEndPoint = GlobalObject.UserData.mainPath + "Perdidas/finalizarAsignacion";
-                    var request = new StringContent(JsonConvert.SerializeObject(new idMaquinaClass(maquinaActual.idProceso.ToString())));
+                    var request = new StringContent(JsonConvert.SerializeObject(new idMaquinaClass(maq.idProceso.ToString())));
                     request.Headers.ContentType = new System.Net.Http.Headers.MediaTypeHeaderValue("application/json");
                     var response1 = await GlobalObject.BypassPostAsync(apiEndPoint, request);
 

@@ -318,7 +318,7 @@ namespace FendaFen.Portable
                     {
                         var url = GlobalObject.UserData.mainPath + "Perdidas/finalizarAsignacion";
 
-                        var content = new StringContent(JsonConvert.SerializeObject(new idMaquinaClass(maquinaActual.idProceso.ToString())));
+                        var content = new StringContent(JsonConvert.SerializeObject(new idMaquinaClass(maq.idProceso.ToString())));
                         content.Headers.ContentType = new MediaTypeHeaderValue("application/json");
 
                         var response2 = await GlobalObject.BypassPostAsync(url, content);

@@ -382,7 +382,7 @@ namespace FendaFen.Portable
 
                         string url = GlobalObject.UserData.mainPath + "Perdidas/finalizarAsignacion";
 
-                        idMaquinaClass requestClass = new idMaquinaClass((maquinaActual.idProceso.ToString()));
+                        idMaquinaClass requestClass = new idMaquinaClass((maq.idProceso.ToString()));
 
 
                         var content = new StringContent(JsonConvert.SerializeObject(requestClass));

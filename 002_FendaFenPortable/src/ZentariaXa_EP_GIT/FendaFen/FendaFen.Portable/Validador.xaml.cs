@@ -537,7 +537,7 @@ namespace FendaFen.Portable
 			else
 			{
 				string loginUrl = GlobalObject.UserData.mainPath + "Perdidas/finalizarAsignacion";
-				HttpContent x = new StringContent(JsonConvert.SerializeObject(new idMaquinaClass(maquinaActual.idProceso.ToString())));
+				HttpContent x = new StringContent(JsonConvert.SerializeObject(new idMaquinaClass(maq.idProceso.ToString())));
 				x.Headers.ContentType = new MediaTypeHeaderValue("application/json");
 				HttpResponseMessage Sesion_sessionResponse = await GlobalObject.BypassPostAsync(loginUrl, x);
 				if (Sesion_sessionResponse.IsSuccessStatusCode)

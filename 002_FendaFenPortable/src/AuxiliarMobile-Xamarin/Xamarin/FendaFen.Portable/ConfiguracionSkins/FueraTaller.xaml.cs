@@ -434,7 +434,7 @@ namespace FendaFen.Portable
                 else
                 {
                     string dt = GlobalObject.UserData.mainPath + "Perdidas/finalizarAsignacion";
-                    var content = new StringContent(JsonConvert.SerializeObject(new idMaquinaClass(maquinaActual.idProceso.ToString())));
+                    var content = new StringContent(JsonConvert.SerializeObject(new idMaquinaClass(maq.idProceso.ToString())));
                     content.Headers.ContentType = new MediaTypeHeaderValue("application/json");
 
 
