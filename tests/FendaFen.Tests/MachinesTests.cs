@@ -140,6 +140,21 @@ namespace FendaFen.Tests
         }
 
         [Fact]
+        public void Going_to_the_next_operation_ends_the_running_one_with_the_pieces_counted_in_its_popup()
+        {
+            using var app = new AppSession();
+            OpenLathe(app);
+
+            app.Do("tap " + LangFile.SiguienteOp);
+            app.ScreenWhen(s => s.Contains("Ntry_PiezasApartadas"));
+            app.Do("set Ntry_PiezasTerminadas 5", "set Ntry_PiezasAchatarradas 1", "set Ntry_PiezasApartadas 2", "tap " + LangFile.Guardar);
+
+            app.ScreenWhen(s => Run(app, 1)["fin"] != null);
+            Assert.Equal((17, 2, 2), ((int)Run(app, 1)["hechas"], (int)Run(app, 1)["achatarradas"], (int)Run(app, 1)["apartadas"]));
+            Assert.True((bool)Run(app, 1)["terminado"]);
+        }
+
+        [Fact]
         public void Preparation_is_set_on_the_machine_and_ended_into_a_stop()
         {
             using var app = new AppSession();
@@ -227,6 +242,29 @@ namespace FendaFen.Tests
             app.Do("pick MaquinaslistView 7");
 
             Assert.StartsWith("== MaquinaOffline\n", app.ScreenWhen(s => s.StartsWith("== MaquinaOffline\n")));
+        }
+
+        [Fact]
+        public void The_offline_station_goes_to_the_next_operation_with_the_pieces_counted_in_its_popup()
+        {
+            using var app = new AppSession(p =>
+            {
+                Entry(p, "operaciones", 5)["solicitar_N_Serie"] = false;
+                p["operaciones"].AsArray().Add(new JsonObject { ["id"] = 9, ["idOF"] = 3, ["secuencia"] = "30", ["nombre"] = "Embalaje", ["idMaquina"] = 7, ["cantidad"] = 20, ["tiempoEstimado"] = 60, ["tiempoPreparacion"] = 0, ["idOperacion_Tipo"] = 1, ["terminada"] = false });
+            });
+            app.LogIn();
+            app.StartShift(1);
+            app.Do("pick MaquinaslistView 7");
+            app.ScreenWhen(s => s.StartsWith("== MaquinaOffline\n") && s.Contains("\"Montaje de brida\""));
+
+            app.Do("tap " + LangFile.SiguienteOp);
+            string screen = app.ScreenWhen(s => s.Contains("\"" + LangFile.Apartadas + "\""));
+            // The popup's boxes have no name: each is the entry under its label.
+            string Box(string label) { var lines = screen.Split('\n'); return lines[System.Array.FindIndex(lines, l => l.EndsWith("\"" + label + "\"")) + 1].Trim().Split(' ')[0]; }
+            app.Do($"set {Box(LangFile.Terminadas)} 4", $"set {Box(LangFile.Achatarradas)} 1", $"set {Box(LangFile.Apartadas)} 2", "tap " + LangFile.Guardar);
+
+            app.ScreenWhen(s => Run(app, 5)["fin"] != null);
+            Assert.Equal((4, 1, 2), ((int)Run(app, 5)["hechas"], (int)Run(app, 5)["achatarradas"], (int)Run(app, 5)["apartadas"]));
         }
 
         [Fact]
