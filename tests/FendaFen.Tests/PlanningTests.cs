@@ -90,6 +90,8 @@ namespace FendaFen.Tests
             string screen = app.ScreenWhen(s => s.StartsWith("== Planificado_consumibles") && s.Contains("2. "));
             Assert.Contains("1. FP-50 | Fresa de planear D50 | Fresa | Cabezal Torno CNC 01 | 1 | 0/0 | 03:30:00/10:00:00 | 03:58:00 | FP50-001", screen);
             Assert.Contains("2. BR-08 | Broca HSS D8 | Broca | Cabezal Torno CNC 01 | 2 |", screen);
+            // its time left is negative: the minus sign before its hours, minutes and seconds
+            Assert.Contains("| 01:00:00/02:00:00 | -01:32:00 | BR08-001", screen);
             app.Do("pick gridConsumibles 2 \uE906");
             screen = app.ScreenWhen(s => s.StartsWith("== AltasBajasConsumibles") && s.Contains("3. "));
             Assert.Contains("BusquedaEntry            Entry                  \"Broca HSS D8\"", screen);
@@ -465,6 +467,47 @@ namespace FendaFen.Tests
             app.Do("tap LeerPegatina");
             app.ScreenWhen(s => s.StartsWith("== Maquina") && s.Contains("10 - Mandrinado"));
             Assert.Equal(6, (int)app.Plant.Read(p => p.OperacionActual(1))["idOperacion"]);
+        }
+
+        [Fact]
+        public void Cancelling_the_heat_of_a_piece_chosen_and_adding_a_new_serial_number_keeps_the_piece()
+        {
+            using var app = Torno();
+            app.Do("tap Asignar operaciones");
+            app.ScreenWhen(s => s.Contains("Mandrinado"));
+            app.Do("tap Buscar", "set BusquedaAvanzadaEntry brida", "tap chck_SoloMaqCompatibles", "tap Buscar_Popup_Btn");
+            app.ScreenWhen(s => s.Contains("Temple por induccion"));
+            app.Do("pick gridOF 1");
+            app.ScreenWhen(s => s.Contains("2. BR-004"));
+            // BR-004 has no heat yet: choosing it asks for one; the operator cancels and adds a new piece instead.
+            app.Do("pick gridNSeries 2");
+            string screen = app.ScreenWhen(s => s.Contains("Btn_AceptarDatosOperacion"));
+            string cancelar = System.Text.RegularExpressions.Regex.Matches(screen, @"(#\d+)\s+Button\s+""Cancelar""").Last().Groups[1].Value;
+            app.Do("tap " + cancelar, "tap Nuevo", "set Entry_NSerie_PopUp BR-005", "set Entry_Colada_PopUp C-5530", "tap Btn_AceptarDatosOperacion");
+            screen = app.ScreenWhen(s => s.Contains("BR-005"));
+            Assert.Contains("2. BR-004 |  | BR-004", screen);
+            Assert.Contains("3. BR-005 | C-5530 | BR-005", screen);
+            Assert.Contains(app.Plant.Read(p => p["numerosSerie"]).AsArray(), n => (string)n["numeroSerie"] == "BR-004");
+        }
+
+        [Fact]
+        public void A_stop_that_the_network_lost_can_be_made_again()
+        {
+            // The station runs the final check of OF-24004 instead (30 pieces, none made, no serial numbers).
+            using var app = Puesto(p => { var run = p.Por("historicoOperaciones", 5); run["idOperacion"] = 7; run["nSerie"] = ""; });
+            app.Do("tap Terminar operación");
+            app.ScreenWhen(s => s.Contains("lbl_PiezasRestantes") && s.Contains("\"30\""));
+            // The stop made with the network off does not reach the plant; once it is back, the operator stops again.
+            app.Do("set ntry_PiezasTerminadas 4", "network off", "tap Parar", "answer Aceptar");
+            app.ScreenWhen(s => app.Alert?.Message == LangFile.comenzarOtraOperacion);
+            app.Do("answer Cancelar", "network on", "tap Parar");
+            app.ScreenWhen(s => app.Alert != null);
+            app.Do("answer Aceptar");
+            app.ScreenWhen(s => app.Alert?.Message == LangFile.comenzarOtraOperacion);
+            app.Do("answer Cancelar");
+            app.ScreenWhen(s => s.StartsWith("== MaquinaOffline"));
+
+            Assert.Equal((4, true), ((int)Run(app, 5)["hechas"], (bool)Run(app, 5)["parado"]));
         }
     }
 }
