@@ -46,6 +46,16 @@ namespace FendaFen.Tests
 
         static void Configurar(AppSession app, string clave, JsonNode valor) => app.Plant.Write(p => p["configuracion"][clave] = valor);
 
+        // The audit of the lathe's operation, which ran on it alone, offers its pieces; the views it shows have no name.
+        static string OpenAudit(AppSession app)
+        {
+            OpenHistory(app);
+            app.Do("tap " + LangFile.Auditoria);
+            return app.ScreenWhen(s => s.Contains("50. 50 | 1 | 1 | Pieza 50"));
+        }
+
+        static string Numero(string screen, string vista) => System.Text.RegularExpressions.Regex.Matches(screen, @"(#\d+) +" + vista).Last().Groups[1].Value;
+
         [Fact]
         public void The_operator_measures_the_next_piece_with_a_picture_and_validates_it()
         {
@@ -134,6 +144,47 @@ namespace FendaFen.Tests
             Assert.Contains("3. 3/50 | 7,8,9 | 3 | 1 | Pieza 3/50 | False | False | False | Ana Garcia | 1/1 | 2/2 | 3/3", app.ScreenWhen(s => s.Contains("Retocada a medida")));
             var diametro = Pieza(app, 1, "3").Single(v => (int)v["idOFs_Operaciones_Valor"] == 1);
             Assert.Equal(("25.03", 1, 2), ((string)diametro["medicionResponsable"], (int)diametro["validadaResponsable"], (int)diametro["idOperarioResponsable"]));
+        }
+
+        // Cancelling the observation the validation asks for leaves the piece as it was.
+        [Fact]
+        public void The_supervisor_cancels_the_validation_of_a_piece_at_its_observation()
+        {
+            using var app = new AppSession();
+            OpenHistory(app);
+            app.Do("pick #3 3");
+            app.ScreenWhen(s => s.Contains("Diametro exterior") && s.Contains("botonValidar"));
+            app.Do("type RadList_ValoresPieza1 1 25.03", "tap botonValidar", "answer " + LangFile.Cancelar);
+            app.ScreenWhen(s => s.Contains("botonValidar"));
+            Assert.Null(app.Alert);
+            var diametro = Pieza(app, 1, "3").Single(v => (int)v["idOFs_Operaciones_Valor"] == 1);
+            Assert.Equal((null, "Diametro alto, pieza retocada"), ((string)diametro["medicionResponsable"], (string)diametro["observacionResponsable"]));
+        }
+
+        // The filter narrows the pieces and, cleared, shows them all again; the piece audited is the one picked last.
+        [Fact]
+        public void The_supervisor_audits_the_piece_picked_last_after_clearing_the_pieces_filter()
+        {
+            using var app = new AppSession();
+            string screen = OpenAudit(app), piezas = Numero(screen, "RadDataGrid");
+            app.Do($"set {Numero(screen, "Entry")} 5");
+            Assert.DoesNotContain("Pieza 49", app.ScreenWhen(s => !s.Contains("Pieza 49")));
+            app.Do($"set {Numero(screen, "Entry")}");
+            Assert.Contains("49. 49 | 1 | 1 | Pieza 49", app.ScreenWhen(s => s.Contains("Pieza 49")));
+
+            app.Do($"pick {piezas} 2", $"pick {piezas} 3", "tap " + Numero(screen, "RadButton +\"" + LangFile.Aceptar + "\""));
+            app.ScreenWhen(s => s.StartsWith("== CalidadHistorico_cotas"));
+            Assert.Equal(new[] { "3" }, Pieza(app, 1, null).Where(v => (bool?)v["auditoria"] == true).Select(v => (string)v["frecuencia"]).Distinct());
+        }
+
+        [Fact]
+        public void Cancelling_the_audit_of_an_operation_run_on_one_machine_closes_it()
+        {
+            using var app = new AppSession();
+            string screen = OpenAudit(app);
+            app.Do("tap " + Numero(screen, "RadButton +\"" + LangFile.Cancelar + "\""));
+            string aceptar = "\"" + LangFile.Aceptar + "\"";
+            Assert.DoesNotContain(aceptar, app.ScreenWhen(s => !s.Contains(aceptar)));
         }
 
         [Fact]
@@ -236,6 +287,29 @@ namespace FendaFen.Tests
             var diametros = app.Plant.Read(p => Calidad.Array(Calidad.Registros(p).Where(v => (int)v["idHistorico_operaciones"] == 1 && (int)v["idOFs_Operaciones_Valor"] == 1))).AsArray();
             Assert.Equal(14, diametros.Count);
             Assert.All(diametros.Skip(5), v => Assert.Equal(("25.01", true), ((string)v["valor"], (bool)v["validada"])));
+        }
+
+        // Two pieces left to measure when the plant validates every waiting piece with the first one: the first one shows.
+        [Fact]
+        public void When_the_plant_allows_it_and_two_pieces_are_left_the_first_one_shows()
+        {
+            using var app = new AppSession();
+            Configurar(app, "permitirValidarTodasCalidad", true);
+            app.Plant.Write(p => p["operaciones"][0]["cantidad"] = 15);
+            OpenQuality(app, 1);
+            Assert.Contains("1. Diametro exterior | 25 | 24.95 | 25.05", app.ScreenWhen(s => s.Contains("\"Pieza 10/15\"")));
+        }
+
+        // A run with a single value recorded still gets its next pieces to measure.
+        [Fact]
+        public void A_run_with_a_single_value_recorded_gets_its_next_pieces_to_measure()
+        {
+            using var app = new AppSession();
+            app.Plant.Write(p => Calidad.Lista(p).OfType<JsonObject>().Where(v => (int)v["id"] != 1).ToList().ForEach(v => Calidad.Lista(p).Remove(v)));
+            OpenQuality(app, 1);
+            string screen = app.ScreenWhen(s => s.Contains("\"Pieza 1/50\""));
+            Assert.Contains("1. Longitud total | 120 | 119.8 | 120.2", screen);
+            Assert.Contains("\"Pieza 2/50\"", screen);
         }
 
         [Theory]
