@@ -38,6 +38,26 @@ namespace FendaFen.Tests
         }
 
         [Fact]
+        public void The_machine_HMI_still_follows_the_controller_after_the_user_comes_back_from_a_page_of_its_menu()
+        {
+            using var app = OnMachinesScreen();
+            Xamarin.Forms.Device.TimerSpeed = 100;
+            try
+            {
+                app.OpenMachine(1);
+                app.ScreenWhen(s => s.Contains("\"1800\""));
+
+                app.Do("tap Manuales_Menu_button");
+                app.ScreenWhen(s => s.StartsWith("== Manuales") && s.Contains("3. Documentacion del fabricante"));
+                app.Do("back");
+                app.ScreenWhen(s => s.StartsWith("== HMI"));
+                app.Plant.Write(p => p["ejesMaquinas"][0]["rpm"] = 2650);
+                Assert.Contains("LabelrpmValue            Label                  \"2650\"", app.ScreenWhen(s => s.Contains("\"2650\"")));
+            }
+            finally { Xamarin.Forms.Device.TimerSpeed = 1; }
+        }
+
+        [Fact]
         public void The_printer_HMI_opens_from_the_machine_page_and_the_extruder_HMI_from_the_machines_screen()
         {
             using var app = OnMachinesScreen(shifts: 5);
@@ -151,6 +171,15 @@ namespace FendaFen.Tests
             screen = app.ScreenWhen(s => s.Contains("Temperatura agua"));
             Assert.StartsWith("== InstalacionesSinProceso", screen);
             Assert.Contains("2. Temperatura agua | 62.5", screen);
+        }
+
+        [Fact]
+        public void The_installations_panels_show_their_modules_when_a_chart_has_fewer_than_ten_readings()
+        {
+            using var app = OnMachinesScreen("luis", "luis123");
+            app.Plant.Write(p => p["modulosInstalacion"][0]["lecturas"].AsArray().RemoveAt(9));
+            app.OpenMachine(6);
+            Assert.Contains("2. Presion circuito | 4.2", app.ScreenWhen(s => s.Contains("Presion circuito")));
         }
 
         [Fact]
