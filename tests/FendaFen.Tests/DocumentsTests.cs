@@ -4,6 +4,7 @@ using System.Linq;
 using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
 using System.Threading;
+using System.Threading.Tasks;
 using FendaFen.Portable.Idiomas;
 using FendaFen.Server;
 
@@ -80,6 +81,24 @@ namespace FendaFen.Tests
         }
 
         [Fact]
+        public void A_document_link_that_cannot_be_opened_says_so()
+        {
+            using var app = new AppSession(p => p["documentos"].AsArray().Add(new JsonObject { ["id"] = 5, ["idOperacion"] = 1,
+                ["nombre"] = "Catalogo del proveedor", ["fichero"] = "www.proveedor.example/catalogo", ["fecha"] = Plant.Date(DateTime.Now), ["isDir"] = false, ["esLink"] = true }));
+            app.LogIn();
+            app.StartShift(1);
+            app.OpenMachine(1);
+            app.ScreenWhen(s => s.Contains("Talleres Norte"));
+            app.Do("tap Gestor documental");
+            app.ScreenWhen(s => s.Contains("3.  | Catalogo del proveedor"));
+            app.Do("pick gridGestorDocumental 3");
+            for (int i = 0; i < 50 && app.Alert == null; i++) Thread.Sleep(100);
+            Assert.Equal("ERROR", app.Alert?.Title);
+            app.Do("answer OK");
+            Assert.DoesNotContain("PopUpCargaStack", app.ScreenWhen(s => !s.Contains("PopUpCargaStack")));
+        }
+
+        [Fact]
         public void The_document_filter_keeps_what_the_user_types_and_a_double_tap_opens_the_document()
         {
             using var app = Lathe();
@@ -126,6 +145,24 @@ namespace FendaFen.Tests
             Assert.Single(app.Plant.Read(p => p["historicoMantenimientos"]).AsArray(), h => (int)h["idMantenimiento"] == 2);
             app.Do("pick MantenimeintoslistView 1 Image");
             Assert.Equal(Archivo("mantenimientos/Engrase de guias.pdf"), Opened(app, "Engrase de guias.pdf"));
+        }
+
+        [Fact]
+        public void Without_network_a_maintenance_done_from_the_list_says_so_and_the_app_goes_on()
+        {
+            using var app = Lathe();
+            SideMenu(app, "Mantenimientos", "3. Revisar bornas");
+            app.Do("network off");
+            try
+            {
+                var toggled = Task.Run(() => app.Do("pick MantenimeintoslistView 2 Switch"));
+                Assert.True(toggled.Wait(TimeSpan.FromSeconds(10)), "the app does not answer");
+                Assert.Equal(LangFile.ErrorRespuesta, app.Alert?.Message);
+            }
+            finally { Xamarin.Essentials.Connectivity.Switched = null; }
+            app.Do("answer " + LangFile.Aceptar);
+            Assert.Null(app.Alert);
+            Assert.Empty(app.Plant.Read(p => p["historicoMantenimientos"]).AsArray().Where(h => (int)h["idMantenimiento"] == 2));
         }
 
         [Fact]
