@@ -75,8 +75,10 @@ namespace FendaFen.Tests
             Assert.Equal(LangFile.DebeSeleccionar, app.Alert?.Message);
             app.Do("answer Aceptar", "set comboConsumibles Broca HSS D8", "set comboAlmacenes Almacen central", "tap Aceptar");
             Assert.Equal(LangFile.RellenarTodosNSeries, app.Alert?.Message);
+            Assert.DoesNotContain("PopUpCargaStack", app.Platform.Screen());
             app.Do("answer Aceptar", "type gridNseries 1 BR08-002", "tap Aceptar");
             Assert.Equal(LangFile.existeElementoAlta, app.Alert?.Message);
+            Assert.DoesNotContain("PopUpCargaStack", app.Platform.Screen());
 
             app.Do("answer Aceptar", "type gridNseries 1 BR08-010", "tap Aceptar");
             string screen = Principal(app, s => s.Contains("BR08-010"));
