@@ -41,6 +41,7 @@ public partial class HMI : ContentPage
 				maquinaActual.nombrePrograma = ejecucion.nombreprograma;
 				maquinaActual.textoPrograma = ejecucion.textoPrograma;
 
+				maquinaActual.ejecucionChartVisible = maquinaActual.paradaChartVisible = maquinaActual.preparacionChartVisible = maquinaActual.mantenimientoChartVisible = maquinaActual.alarmaChartVisible = maquinaActual.apagadoChartVisible = false;
 				switch (maquinaActual.idProcesos_Tipo)
 				{
 					case 1:
@@ -137,7 +138,7 @@ public partial class HMI : ContentPage
 		{
 			progreso = 100d - Convert.ToDouble(tiempoConsumido * 100d / segundosEstimados);
 		}
-		if (progreso < 0d)
+		if (progreso < 0d || double.IsNaN(progreso))
 		{
 			progreso = 0d;
 		}
@@ -290,7 +291,7 @@ public partial class HMI : ContentPage
 			EjeslistView.ItemsSource = ejesListViewItemSource;
 		}
 
-		if (maquinaActualValores.ejecuciones.Count > 0 && maquinaActualValores.tiempoReal.Count > 0)
+		if (maquinaActualValores != null && maquinaActualValores.ejecuciones.Count > 0 && maquinaActualValores.tiempoReal.Count > 0)
 		{
 			int potenciaMaxima1 = maquinaActualValores.ejecuciones[0].potenMax;
 			int potenciometro1 = maquinaActualValores.tiempoReal[0].potenciometro;

@@ -42,7 +42,7 @@ namespace FendaFen.Portable
             listaHProcesosItemsSource = new ObservableCollection<ItemProceso>();
             gridPerdidas.ItemsSource = listaHProcesosItemsSource;
             this.maquinaActual = maquinaActual;
-            AsyncContext.Run(() => CargarHProcesos(hoy));
+            CargarHProcesos(hoy);
 
             var HamburgetBtnTap = new TapGestureRecognizer();
             HamburgetBtnTap.Tapped += HamburgetBtnPressed;
@@ -299,7 +299,7 @@ namespace FendaFen.Portable
                             {
                                 if (GlobalObject.GestionUsuarios.RefreshAccess())
                                 {
-                                    AsyncContext.Run(() => FinalizarOperacion(maq));
+                                    FinalizarOperacion(maq);
                                 }
                             }
                         }
@@ -356,7 +356,7 @@ namespace FendaFen.Portable
                                     {
                                         if (GlobalObject.GestionUsuarios.RefreshAccess())
                                         {
-                                            AsyncContext.Run(() => FinalizarOperacion(maq));
+                                            FinalizarOperacion(maq);
                                         }
                                     }
                                 }
@@ -382,7 +382,7 @@ namespace FendaFen.Portable
 
                         string url = GlobalObject.UserData.mainPath + "Perdidas/finalizarAsignacion";
 
-                        idMaquinaClass requestClass = new idMaquinaClass((maquinaActual.idProceso.ToString()));
+                        idMaquinaClass requestClass = new idMaquinaClass((maq.idProceso.ToString()));
 
 
                         var content = new StringContent(JsonConvert.SerializeObject(requestClass));
@@ -398,7 +398,7 @@ namespace FendaFen.Portable
                             {
                                 if (GlobalObject.GestionUsuarios.RefreshAccess())
                                 {
-                                    AsyncContext.Run(() => FinalizarOperacion(maq));
+                                    FinalizarOperacion(maq);
                                 }
                             }
                         }

@@ -32,6 +32,7 @@ namespace FendaFen.Portable
                 maquinaActual.numSerie = hornosResult.ejecuciones[0].nCavidades;
                 maquinaActual.Operario = hornosResult.ejecuciones[0].operario;
 
+                maquinaActual.ejecucionChartVisible = maquinaActual.paradaChartVisible = maquinaActual.preparacionChartVisible = maquinaActual.mantenimientoChartVisible = maquinaActual.alarmaChartVisible = maquinaActual.apagadoChartVisible = false;
                 switch (maquinaActual.idProcesos_Tipo)
                 {
                     case 1: // TIPO EJECUCION
@@ -123,7 +124,7 @@ namespace FendaFen.Portable
                 porcentajeTotal = 100 - Convert.ToDouble((tejecucion * 100) / testimado);
             }
 
-            if (porcentajeTotal < 0)
+            if (porcentajeTotal < 0 || double.IsNaN(porcentajeTotal))
             {
                 porcentajeTotal = 0;
             }
@@ -203,7 +204,7 @@ namespace FendaFen.Portable
             label_TiempoDeCiclo.Text = "03:49";
             label_nPiezas.Text = "66/230";
 
-            if (hornosResult.ejecuciones.Count > 0)
+            if (hornosResult != null && hornosResult.ejecuciones.Count > 0)
             {
                 HornoEjecuciones ej = hornosResult.ejecuciones[0];
                 InyectoraCampo campo;

@@ -32,6 +32,8 @@ namespace FendaFen.Portable.ViewModels.Calidad
         void valueFocusOutCheck(modeloEnvioDatosValores modelo, ObservableCollection<ValorCalidad> listaAEditar)
         {
             IsBusy = true;
+            try
+            {
             ValorCalidad calidad = listaAEditar.ToList().Find(x => x.idOFs_Operaciones_Valor == modelo.idValor);
 
             if (calidad.tipoValorTexto)
@@ -133,7 +135,7 @@ namespace FendaFen.Portable.ViewModels.Calidad
                                 }
                                 else
                                 {
-                                    medicionFuncion = double.Parse(numero1.Substring(1));
+                                    medicionFuncion = double.Parse(char.IsDigit(numero1[0]) ? numero1 : numero1.Substring(1));
                                 }
                             }
                             else
@@ -385,7 +387,7 @@ namespace FendaFen.Portable.ViewModels.Calidad
                                 }
                                 else
                                 {
-                                    medicionFuncion = double.Parse(numero1.Substring(1));
+                                    medicionFuncion = double.Parse(char.IsDigit(numero1[0]) ? numero1 : numero1.Substring(1));
                                 }
 
                                 Console.WriteLine("[valueFocusOutCheck]: Primer valor => " + medicionFuncion.ToString());
@@ -536,7 +538,11 @@ namespace FendaFen.Portable.ViewModels.Calidad
                     }
                 }
             }
-            IsBusy = false;
+            }
+            finally
+            {
+                IsBusy = false;
+            }
         }
 
         async void handle_image_click(ValorCalidad elemento)
@@ -664,7 +670,7 @@ namespace FendaFen.Portable.ViewModels.Calidad
                     {
                         if (calidad.tipoValorNumerico && !string.IsNullOrEmpty(calidad.Medicion))
                         {
-                            if (double.Parse(calidad.Medicion, NumberFormatInfo.InvariantInfo) >= calidad.toleranciaMin && double.Parse(calidad.Medicion, NumberFormatInfo.InvariantInfo) <= calidad.toleranciaMax)
+                            if (double.Parse(calidad.Medicion.Replace(',', '.'), NumberFormatInfo.InvariantInfo) >= calidad.toleranciaMin && double.Parse(calidad.Medicion.Replace(',', '.'), NumberFormatInfo.InvariantInfo) <= calidad.toleranciaMax)
                             {
                                 calidad.valorFueraLimites = false;
                             }
@@ -726,7 +732,7 @@ namespace FendaFen.Portable.ViewModels.Calidad
                     {
                         if (calidad.tipoValorNumerico && !string.IsNullOrEmpty(calidad.Medicion))
                         {
-                            if (double.Parse(calidad.Medicion, NumberFormatInfo.InvariantInfo) >= calidad.toleranciaMin && double.Parse(calidad.Medicion, NumberFormatInfo.InvariantInfo) <= calidad.toleranciaMax)
+                            if (double.Parse(calidad.Medicion.Replace(',', '.'), NumberFormatInfo.InvariantInfo) >= calidad.toleranciaMin && double.Parse(calidad.Medicion.Replace(',', '.'), NumberFormatInfo.InvariantInfo) <= calidad.toleranciaMax)
                             {
                                 calidad.valorFueraLimites = false;
                             }
@@ -788,7 +794,7 @@ namespace FendaFen.Portable.ViewModels.Calidad
                     {
                         if (calidad.tipoValorNumerico && !string.IsNullOrEmpty(calidad.Medicion))
                         {
-                            if (double.Parse(calidad.Medicion, NumberFormatInfo.InvariantInfo) >= calidad.toleranciaMin && double.Parse(calidad.Medicion, NumberFormatInfo.InvariantInfo) <= calidad.toleranciaMax)
+                            if (double.Parse(calidad.Medicion.Replace(',', '.'), NumberFormatInfo.InvariantInfo) >= calidad.toleranciaMin && double.Parse(calidad.Medicion.Replace(',', '.'), NumberFormatInfo.InvariantInfo) <= calidad.toleranciaMax)
                             {
                                 calidad.valorFueraLimites = false;
                             }
@@ -850,7 +856,7 @@ namespace FendaFen.Portable.ViewModels.Calidad
                     {
                         if (calidad.tipoValorNumerico && !string.IsNullOrEmpty(calidad.Medicion))
                         {
-                            if (double.Parse(calidad.Medicion, NumberFormatInfo.InvariantInfo) >= calidad.toleranciaMin && double.Parse(calidad.Medicion, NumberFormatInfo.InvariantInfo) <= calidad.toleranciaMax)
+                            if (double.Parse(calidad.Medicion.Replace(',', '.'), NumberFormatInfo.InvariantInfo) >= calidad.toleranciaMin && double.Parse(calidad.Medicion.Replace(',', '.'), NumberFormatInfo.InvariantInfo) <= calidad.toleranciaMax)
                             {
                                 calidad.valorFueraLimites = false;
                             }

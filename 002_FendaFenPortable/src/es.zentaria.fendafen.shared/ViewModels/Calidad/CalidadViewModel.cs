@@ -17,6 +17,8 @@ namespace FendaFen.Portable.ViewModels.Calidad
         private void valueCompletedCheck(modeloEnvioDatosValores modelo, ObservableCollection<ValorCalidad> listaAEditar)
         {
             IsBusy = true;
+            try
+            {
             ValorCalidad calidad = listaAEditar.ToList().Find(x => x.idOFs_Operaciones_Valor == modelo.idValor);
             calidad.idOperario = GlobalObject.UserData.Id;
             try
@@ -99,7 +101,7 @@ namespace FendaFen.Portable.ViewModels.Calidad
                                 else
                                 {
                                     //NUMEROS
-                                    medicion = double.Parse(numero1.Substring(1));
+                                    medicion = double.Parse(char.IsDigit(numero1[0]) ? numero1 : numero1.Substring(1));
                                 }
                             }
                             else
@@ -349,7 +351,7 @@ namespace FendaFen.Portable.ViewModels.Calidad
                                 else
                                 {
                                     //NUMEROS
-                                    medicion = double.Parse(numero1.Substring(1));
+                                    medicion = double.Parse(char.IsDigit(numero1[0]) ? numero1 : numero1.Substring(1));
                                 }
                                 Console.WriteLine("[valueFocusOutCheck]: Primer valor => " + medicion);
                             }
@@ -499,8 +501,11 @@ namespace FendaFen.Portable.ViewModels.Calidad
                     }
                 }
             }
-
-            IsBusy = false;
+            }
+            finally
+            {
+                IsBusy = false;
+            }
         }
     }
 }

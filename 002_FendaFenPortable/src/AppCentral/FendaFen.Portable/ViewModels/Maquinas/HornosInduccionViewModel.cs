@@ -59,6 +59,7 @@ namespace FendaFen.Portable.ViewModels.Maquinas
 
         itemMantenimiento mantenimientoSeleccionado;
         int tiempoLote;
+        int generacionTimers;
 
 
         private string observacionPrevia = "";
@@ -1385,7 +1386,7 @@ namespace FendaFen.Portable.ViewModels.Maquinas
                 {
                     obs = LangFile.NoHayObservaciones;
                 }
-                if (hornoActual.observaciones.Equals("-"))
+                if ("-".Equals(hornoActual.observaciones))
                 {
                     obs = LangFile.NoHayObservaciones;
                 }
@@ -1684,9 +1685,10 @@ namespace FendaFen.Portable.ViewModels.Maquinas
 
                 cargarPrimeraVezCalidad();
 
+                int generacion = ++generacionTimers;
                 Device.StartTimer(new TimeSpan(0, 0, 10), () =>
                 {
-                    if (!navegacion.getPrimerPlano())
+                    if (!navegacion.getPrimerPlano() || generacion != generacionTimers)
                     {
                         return false;
                     }
@@ -1699,7 +1701,7 @@ namespace FendaFen.Portable.ViewModels.Maquinas
 
                 Device.StartTimer(new TimeSpan(0, 2, 0), () =>
                 {
-                    if (!navegacion.getPrimerPlano())
+                    if (!navegacion.getPrimerPlano() || generacion != generacionTimers)
                     {
                         return false;
                     }
@@ -1712,7 +1714,7 @@ namespace FendaFen.Portable.ViewModels.Maquinas
 
                 Device.StartTimer(new TimeSpan(0, 0, 10), () =>
                 {
-                    if (!navegacion.getPrimerPlano())
+                    if (!navegacion.getPrimerPlano() || generacion != generacionTimers)
                     {
                         return false;
                     }
@@ -1729,7 +1731,7 @@ namespace FendaFen.Portable.ViewModels.Maquinas
                     {
                         return false;
                     }
-                    if (!navegacion.getPrimerPlano())
+                    if (!navegacion.getPrimerPlano() || generacion != generacionTimers)
                     {
                         return false;
                     }
@@ -1746,7 +1748,7 @@ namespace FendaFen.Portable.ViewModels.Maquinas
                     {
                         return false;
                     }
-                    if (!navegacion.getPrimerPlano())
+                    if (!navegacion.getPrimerPlano() || generacion != generacionTimers)
                     {
                         return false;
                     }
@@ -2201,7 +2203,7 @@ namespace FendaFen.Portable.ViewModels.Maquinas
             int finPrevisto = -1;
             if (hornoActual.piezas_hora != 0)
             {
-                finPrevisto = (int)((hornoActual.cantidad - hornoActual.cuantasHechas) / hornoActual.piezas_hora);
+                finPrevisto = (int)((hornoActual.cantidad - hornoActual.cuantasHechas) * 3600 / hornoActual.piezas_hora);
             }
             if (finPrevisto != -1)
             {
@@ -2228,7 +2230,7 @@ namespace FendaFen.Portable.ViewModels.Maquinas
 
             if (PiezasHoraEstimado != 0)
             {
-                PorcentajeDesviacionFinPrevisto = (int)(PiezasHora / PiezasHoraEstimado);
+                PorcentajeDesviacionFinPrevisto = (int)(PiezasHora * 100 / PiezasHoraEstimado);
                 if (PorcentajeDesviacionFinPrevisto > 100)
                 {
                     PorcentajeDesviacionFinPrevisto = 100;
@@ -2430,11 +2432,8 @@ namespace FendaFen.Portable.ViewModels.Maquinas
 
                     return;
                 }
-                else
-                {
-                    insertarParametro(param);
-                }
             }
+            insertarParametro(param);
 
 
         }

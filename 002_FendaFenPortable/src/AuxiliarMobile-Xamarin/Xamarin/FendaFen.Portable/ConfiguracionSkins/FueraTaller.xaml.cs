@@ -35,7 +35,7 @@ namespace FendaFen.Portable
             GlobalObject.FueraTaller = this;
 
             this.maquinaActual = maquinaActual;
-            AsyncContext.Run(() => cargarOfsFueraTaller());
+            cargarOfsFueraTaller();
             var hambTap = new TapGestureRecognizer();
             hambTap.Tapped += HamburgetBtnPressed;
             ImageHolder.GestureRecognizers.Add(hambTap);
@@ -434,7 +434,7 @@ namespace FendaFen.Portable
                 else
                 {
                     string dt = GlobalObject.UserData.mainPath + "Perdidas/finalizarAsignacion";
-                    var content = new StringContent(JsonConvert.SerializeObject(new idMaquinaClass(maquinaActual.idProceso.ToString())));
+                    var content = new StringContent(JsonConvert.SerializeObject(new idMaquinaClass(maq.idProceso.ToString())));
                     content.Headers.ContentType = new MediaTypeHeaderValue("application/json");
 
 

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.ObjectModel;
+using System.Linq;
 using System.Net.Http;
 using System.Threading.Tasks;
 using FendaFen.Portable.Auxiliares;
@@ -16,6 +17,7 @@ namespace FendaFen.Portable
         Models.MaquinaModel.MaquinaModel.MaquinaData maquinaActual;
         InyectoraDataList inyectorasResult;
         ObservableCollection<InyectoraCampo> campos = new ObservableCollection<InyectoraCampo>();
+        volatile bool alertaMostrada;
 
         public HMIInyectoras(Models.MaquinaModel.MaquinaModel.MaquinaData iny)
         {
@@ -30,10 +32,14 @@ namespace FendaFen.Portable
             DibujarCampos();
             Device.StartTimer(TimeSpan.FromSeconds(5), () =>
             {
-                Task.Run(() => CargarCampos());
-                DibujarCampos();
                 var navigationStack = GlobalObject.Navigation.ModalStack;
-                return navigationStack.Count > 0 && navigationStack[navigationStack.Count - 1] == this;
+                if (navigationStack.Count > 0 && navigationStack[navigationStack.Count - 1] == this)
+                {
+                    CargarCampos();
+                    DibujarCampos();
+                    return true;
+                }
+                return navigationStack.Contains(this);
             });
         }
 
@@ -47,20 +53,37 @@ namespace FendaFen.Portable
                 {
                     var json = Webservices.getTempJson(await response.Content.ReadAsStringAsync()).Replace("null", "-1");
                     inyectorasResult = JsonConvert.DeserializeObject<InyectoraDataList>(json);
+                    alertaMostrada = false;
                 }
             }
             catch (HttpRequestException)
             {
-                await Application.Current.MainPage.DisplayAlert(LangFile.Error, LangFile.SinConexion, "", LangFile.Aceptar);
+                MostrarAlerta(LangFile.SinConexion);
             }
             catch (TaskCanceledException)
             {
-                await Application.Current.MainPage.DisplayAlert(LangFile.Error, LangFile.TiempoEsperaAgotado, "", LangFile.Aceptar);
+                MostrarAlerta(LangFile.TiempoEsperaAgotado);
             }
             catch (Exception)
             {
-                await Application.Current.MainPage.DisplayAlert(LangFile.Error, LangFile.AlgunError, "", LangFile.Aceptar);
+                MostrarAlerta(LangFile.AlgunError);
             }
+        }
+
+        private void MostrarAlerta(string mensaje)
+        {
+            if (alertaMostrada) return;
+            alertaMostrada = true;
+            Device.BeginInvokeOnMainThread(async () =>
+            {
+                try
+                {
+                    await Application.Current.MainPage.DisplayAlert(LangFile.Error, mensaje, "", LangFile.Aceptar);
+                }
+                catch (Exception)
+                {
+                }
+            });
         }
     }
 }

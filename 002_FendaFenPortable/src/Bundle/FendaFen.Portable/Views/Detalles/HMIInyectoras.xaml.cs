@@ -38,6 +38,7 @@ namespace FendaFen.Portable
             maquinaActual.Operario = inyectorasResult.ejecuciones[0].operario;
 
 
+            maquinaActual.ejecucionChartVisible = maquinaActual.paradaChartVisible = maquinaActual.preparacionChartVisible = maquinaActual.mantenimientoChartVisible = maquinaActual.alarmaChartVisible = maquinaActual.apagadoChartVisible = false;
             switch (maquinaActual.idProcesos_Tipo)
             {
                 case 1:
@@ -130,7 +131,7 @@ namespace FendaFen.Portable
             porcentajeHeight = 100 - (Convert.ToDouble(tiempoEjecucion * 100 / tiempoEstimado));
         }
 
-        if (porcentajeHeight < 0)
+        if (porcentajeHeight < 0 || double.IsNaN(porcentajeHeight))
         {
             porcentajeHeight = 0;
         }

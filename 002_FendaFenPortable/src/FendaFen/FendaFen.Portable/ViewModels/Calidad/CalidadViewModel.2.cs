@@ -49,8 +49,8 @@ namespace FendaFen.Portable.ViewModels.Calidad
                 {
                     if (!string.IsNullOrEmpty(valor.Medicion))
                     {
-                        if (!(double.Parse(valor.Medicion, CultureInfo.InvariantCulture) >= (double)valor.toleranciaMin) ||
-                            !(double.Parse(valor.Medicion, CultureInfo.InvariantCulture) <= (double)valor.toleranciaMax))
+                        if (!(double.Parse(valor.Medicion.Replace(',', '.'), CultureInfo.InvariantCulture) >= (double)valor.toleranciaMin) ||
+                            !(double.Parse(valor.Medicion.Replace(',', '.'), CultureInfo.InvariantCulture) <= (double)valor.toleranciaMax))
                         {
                             valor.valorFueraLimites = true;
                         }
@@ -99,6 +99,8 @@ namespace FendaFen.Portable.ViewModels.Calidad
 
             if (await _calidadService.SetValoresCalidad(listaValoresAEnviar, false) > 0)
             {
+                IsBusy = false;
+                BotonesEnable = true;
                 await Application.Current.MainPage.DisplayAlert("", LangFile.ValoresCalidadGuardados, "", LangFile.Aceptar);
             }
             else
@@ -221,8 +223,8 @@ namespace FendaFen.Portable.ViewModels.Calidad
                     {
                         if (!string.IsNullOrEmpty(valor.Medicion))
                         {
-                            if (!(double.Parse(valor.Medicion, CultureInfo.InvariantCulture) >= (double)valor.toleranciaMin) ||
-                            !(double.Parse(valor.Medicion, CultureInfo.InvariantCulture) <= (double)valor.toleranciaMax))
+                            if (!(double.Parse(valor.Medicion.Replace(',', '.'), CultureInfo.InvariantCulture) >= (double)valor.toleranciaMin) ||
+                            !(double.Parse(valor.Medicion.Replace(',', '.'), CultureInfo.InvariantCulture) <= (double)valor.toleranciaMax))
                             {
                                 valor.valorFueraLimites = true;
                                 hayValoresFuera = true;
@@ -274,7 +276,7 @@ namespace FendaFen.Portable.ViewModels.Calidad
                 {
                     IEnumerable<IGrouping<string, ValorHistoricoCalidad>> result =
                         listaHistoricoValores
-                        .OrderBy(x => x.frecuencia)
+                        .OrderBy(x => int.Parse(x.frecuencia))
                         .ToList()
                         .FindAll(x => x.validada)
                         .GroupBy(x => x.frecuencia);
@@ -307,6 +309,12 @@ namespace FendaFen.Portable.ViewModels.Calidad
                         if (cartelObservaciones == 1 || cartelObservaciones == 4 || ((cartelObservaciones == 3) && hayValoresCriticos))
                         {
                             observacion = await Application.Current.MainPage.DisplayPromptAsync(LangFile.Observacion, "", LangFile.Aceptar, LangFile.Cancelar);
+                            if (string.IsNullOrWhiteSpace(observacion))
+                            {
+                                IsBusy = false;
+                                BotonesEnable = true;
+                                return;
+                            }
                         }
 
                         foreach (ValorCalidad valor in listaValoresAEnviar)

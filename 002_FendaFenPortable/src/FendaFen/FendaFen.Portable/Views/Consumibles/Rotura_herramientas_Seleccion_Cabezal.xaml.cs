@@ -245,6 +245,7 @@ namespace FendaFen.Portable
                         } else
                         {
                             PopUpCarga.IsOpen = false;
+                            await DisplayAlert("", responseMessage.StatusCode.ToString(), LangFile.Aceptar);
                         }
                     }
                     else
@@ -358,6 +359,10 @@ namespace FendaFen.Portable
                     {
                         case 1: // case no FIFO
                             listaConsumibles = new ObservableCollection<itemHerramienta>(listaConsumibles.OrderBy(x => x.idHistorico));
+                            if (listaConsumibles.Count == 0)
+                            {
+                                break;
+                            }
                             if (botonAzul)
                             {
                                 GuardarHerramientaSeleccionada(listaConsumibles[0]);

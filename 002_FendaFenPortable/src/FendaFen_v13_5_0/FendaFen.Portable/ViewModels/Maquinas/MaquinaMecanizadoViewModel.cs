@@ -177,6 +177,10 @@ namespace FendaFen.Portable.ViewModels.Maquinas
 		{
 			try
 			{
+				cancellation?.Cancel();
+				cancellation = new CancellationTokenSource();
+				var token = cancellation.Token;
+				unsuscribeFromMessaginCenters();
 				subscribe2MessagingCenters();
 				maquinasParametros = await maquinasMenuService.getMaquinasParametrosByMaquina(maquinaActual.id);
 				ItemsParametros = new ObservableCollection<HMIParametrosClass>();
@@ -242,6 +246,10 @@ namespace FendaFen.Portable.ViewModels.Maquinas
 					Xamarin.Forms.Device.StartTimer(TimeSpan.FromSeconds(5), () =>
 					{
 						var primerPlano = navegacion.getPrimerPlano();
+						if (token.IsCancellationRequested)
+						{
+							return false;
+						}
 						if (primerPlano == false)
 						{
 							return false;
@@ -253,6 +261,10 @@ namespace FendaFen.Portable.ViewModels.Maquinas
 					Xamarin.Forms.Device.StartTimer(TimeSpan.FromSeconds(30), () =>
 					{
 						var primerPlano = navegacion.getPrimerPlano();
+						if (token.IsCancellationRequested)
+						{
+							return false;
+						}
 						if (primeraVez == true)
 						{
 							return false;
@@ -271,6 +283,7 @@ namespace FendaFen.Portable.ViewModels.Maquinas
 			}
 			catch (Exception)
 			{ 
+				IsBusy = false;
 			}
 		}
 
@@ -967,8 +980,8 @@ namespace FendaFen.Portable.ViewModels.Maquinas
 					this.parametroActual = param;
 					return;
 				}
-				insertarParametro(param);
 			}
+			insertarParametro(param);
 		}
 
 		private async void insertarParametro(HMIParametrosClass param)
@@ -1101,7 +1114,7 @@ namespace FendaFen.Portable.ViewModels.Maquinas
             }
             if (maquinaActual.tiempoEstimadoSegundos * piezasRestantes != 0)
             {
-                PorcentajeDesviacionFinPrevisto = (finPrevisto / (maquinaActual.tiempoEstimadoSegundos * piezasRestantes)) * 100;
+                PorcentajeDesviacionFinPrevisto = (int)((double)finPrevisto / (maquinaActual.tiempoEstimadoSegundos * piezasRestantes) * 100);
                 if (PorcentajeDesviacionFinPrevisto > 100)
                 {
                     PorcentajeDesviacionFinPrevisto = 100;
@@ -1161,7 +1174,7 @@ namespace FendaFen.Portable.ViewModels.Maquinas
         private string hanPasadoTiempo(DateTime fechaOrig, DateTime ahora, int tiempo)
         {
             double tiempoTotalMenosDias = Math.Abs((fechaOrig - ahora).TotalSeconds) + tiempo;
-            int hoursRoundDown = (int)Math.Floor(tiempoTotalMenosDias / 3600) % 24;
+            int hoursRoundDown = (int)Math.Floor(tiempoTotalMenosDias / 3600);
             double tiempoTotalMenosDiasMenosHH = tiempoTotalMenosDias - hoursRoundDown * 3600;
             int minutesRoundDown = (int)Math.Floor(tiempoTotalMenosDiasMenosHH / 60) % 60;
             double f = (tiempoTotalMenosDiasMenosHH - minutesRoundDown * 60);

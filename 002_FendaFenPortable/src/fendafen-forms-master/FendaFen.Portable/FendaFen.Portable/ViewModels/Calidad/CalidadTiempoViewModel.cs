@@ -51,7 +51,7 @@ namespace FendaFen.Portable.ViewModels.Calidad
                 {
                     if (valor.Medicion != null && valor.Medicion != "" && valor.Medicion != string.Empty)
                     {
-                        if (double.Parse(valor.Medicion, CultureInfo.InvariantCulture) >= valor.toleranciaMin && double.Parse(valor.Medicion, CultureInfo.InvariantCulture) <= valor.toleranciaMax)
+                        if (double.Parse(valor.Medicion.Replace(',', '.'), CultureInfo.InvariantCulture) >= valor.toleranciaMin && double.Parse(valor.Medicion.Replace(',', '.'), CultureInfo.InvariantCulture) <= valor.toleranciaMax)
                         {
                             valor.valorFueraLimites = false;
 
@@ -108,7 +108,7 @@ namespace FendaFen.Portable.ViewModels.Calidad
                 {
 
                     //ordenamos por la frecuencia de las medidas
-                    var groups = listaHistoricoValores.ToList().FindAll(x => x.validada == true).OrderBy(x => x.frecuencia).GroupBy(x => x.frecuencia);
+                    var groups = listaHistoricoValores.ToList().FindAll(x => x.validada == true).OrderBy(x => int.Parse(x.frecuencia)).GroupBy(x => x.frecuencia);
 
                     int numeroOK = 0;
 
@@ -156,6 +156,12 @@ namespace FendaFen.Portable.ViewModels.Calidad
                         if (cartelObservaciones == 1 || cartelObservaciones == 4 || (cartelObservaciones == 3 && hayValoresCriticos))
                         {
                             observacion = await Application.Current.MainPage.DisplayPromptAsync(LangFile.Observacion, "", LangFile.Aceptar, LangFile.Cancelar);
+                            if (string.IsNullOrWhiteSpace(observacion))
+                            {
+                                IsBusy = false;
+                                BotonesEnable = true;
+                                return;
+                            }
                         }
 
                         foreach (ValorCalidad valor in listaValoresAEnviar)
