@@ -119,7 +119,7 @@ namespace FendaFen.Portable
                     Span = 3,
                     VerticalItemSpacing = 5
                 },
-                ItemTemplate = new DataTemplate(new wf { root = this }.LoadDataTemplate)
+                ItemTemplate = new DataTemplate(new PlantillaTurnoMaquina { root = this }.LoadDataTemplate)
             };
             MaquinaslogueableslistView.SetBinding(ItemsView.ItemsSourceProperty, "TurnosMaquina");
             ContenidoGrid.Children.Add(MaquinaslogueableslistView);

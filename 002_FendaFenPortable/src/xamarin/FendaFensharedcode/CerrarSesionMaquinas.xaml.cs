@@ -143,7 +143,7 @@ namespace FendaFen.Portable
                     Span = 1,
                     VerticalItemSpacing = 7
                 },
-                ItemTemplate = new DataTemplate(new gt { root = this }.LoadDataTemplate)
+                ItemTemplate = new DataTemplate(new PlantillaMaquinaCerrarSesion { root = this }.LoadDataTemplate)
             };
             MaquinaslistView.SetBinding(ItemsView.ItemsSourceProperty, new Binding("MaquinasGrid"));
             bloqueMaquinas.Children.Add(MaquinaslistView);

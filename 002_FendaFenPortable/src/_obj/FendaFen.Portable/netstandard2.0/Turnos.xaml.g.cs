@@ -7,7 +7,7 @@ using Xamarin.Forms.Internals;
 namespace FendaFen.Portable {
 
     public partial class Turnos : ContentPage {
-        private sealed partial class wf {
+        private sealed partial class PlantillaTurnoMaquina {
             internal Turnos root;
 
             internal object LoadDataTemplate() {

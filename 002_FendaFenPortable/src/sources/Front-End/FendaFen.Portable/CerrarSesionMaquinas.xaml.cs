@@ -8,7 +8,7 @@ namespace FendaFen.Portable
 {
   public partial class CerrarSesionMaquinas : ContentPage
   {
-    private sealed partial class gt
+    private sealed partial class PlantillaMaquinaCerrarSesion
     {
       internal CerrarSesionMaquinas root;
 
