@@ -14,7 +14,7 @@ namespace FendaFen.Portable
 
     public partial class pruebaTimer : global::Xamarin.Forms.ContentPage
     {
-        private sealed partial class rg
+        private sealed partial class PlantillaValoresPieza1
         {
             private static global::System.Object FindStaticResource(global::System.Object[] parents, string key)
             {
@@ -39,12 +39,12 @@ namespace FendaFen.Portable
                 throw new global::System.Collections.Generic.KeyNotFoundException("StaticResource not found for key " + key);
             }
 
-            internal sealed class rh
+            internal sealed class PlantillaSerie
             {
                 internal global::System.Object[] parentValues;
                 internal global::FendaFen.Portable.pruebaTimer root;
                 
-                public rh()
+                public PlantillaSerie()
                 {
                 }
                 
@@ -74,12 +74,12 @@ namespace FendaFen.Portable
                 }
             }
             
-            internal sealed class ri
+            internal sealed class PlantillaSerieSeleccionada
             {
                 internal global::System.Object[] parentValues;
                 internal global::FendaFen.Portable.pruebaTimer root;
                 
-                public ri()
+                public PlantillaSerieSeleccionada()
                 {
                 }
                 
