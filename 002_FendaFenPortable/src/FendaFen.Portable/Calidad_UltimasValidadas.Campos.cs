@@ -5,7 +5,7 @@ using Xamarin.Forms;
 
 namespace FendaFen.Portable
 {
-    // Vistas con nombre que crea InitializeComponent, y la plantilla de las filas de valores (la de gi)
+    // Vistas con nombre que crea InitializeComponent, y la plantilla de las filas de valores (la de PlantillaValoresPieza1)
     public partial class Calidad_UltimasValidadas : ContentPage
     {
         private RadSideDrawer Drawer;
@@ -27,10 +27,10 @@ namespace FendaFen.Portable
 
         private object CrearPlantillaValoresPieza1()
         {
-            return new gi { root = this, parentValues = new object[] { RadList_ValoresPieza1, this } }.LoadDataTemplate();
+            return new PlantillaValoresPieza1 { root = this, parentValues = new object[] { RadList_ValoresPieza1, this } }.LoadDataTemplate();
         }
 
-        private sealed partial class gi
+        private sealed partial class PlantillaValoresPieza1
         {
             internal object[] parentValues;
             internal Calidad_UltimasValidadas root;

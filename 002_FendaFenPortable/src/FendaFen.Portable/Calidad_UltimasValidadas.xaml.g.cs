@@ -11,7 +11,7 @@ namespace FendaFen.Portable
 {
     public partial class Calidad_UltimasValidadas : ContentPage
     {
-        private sealed partial class gi
+        private sealed partial class PlantillaValoresPieza1
         {
             private static readonly Color InactiveColor = Color.FromHex("#33000000");
 
@@ -104,14 +104,14 @@ namespace FendaFen.Portable
                 comboSerie.SetValue(RadComboBox.DropDownBackgroundColorProperty, Color.FromHex("#1B2531"));
 
                 var itemTemplate = new DataTemplate();
-                var itemTemplateLoader = new gj();
+                var itemTemplateLoader = new PlantillaSerie();
                 itemTemplateLoader.parentValues = WithParents(itemTemplate, comboSerie, grid, border, cell);
                 itemTemplateLoader.root = root;
                 ((IDataTemplate)itemTemplate).LoadTemplate = itemTemplateLoader.LoadDataTemplate;
                 comboSerie.SetValue(RadComboBox.ItemTemplateProperty, itemTemplate);
 
                 var selectedItemTemplate = new DataTemplate();
-                var selectedItemTemplateLoader = new gk();
+                var selectedItemTemplateLoader = new PlantillaSerieSeleccionada();
                 selectedItemTemplateLoader.parentValues = WithParents(selectedItemTemplate, comboSerie, grid, border, cell);
                 selectedItemTemplateLoader.root = root;
                 ((IDataTemplate)selectedItemTemplate).LoadTemplate = selectedItemTemplateLoader.LoadDataTemplate;

@@ -4,7 +4,7 @@ using Xamarin.Forms;
 
 namespace FendaFen.Portable {
     public partial class Calidad_UltimasValidadas : ContentPage {
-        private sealed partial class gi {
+        private sealed partial class PlantillaValoresPieza1 {
             private static Style BuscarEstilo(object[] parentValues, string key) {
                 if (parentValues != null) {
                     foreach (object parent in parentValues) {
@@ -16,10 +16,10 @@ namespace FendaFen.Portable {
                 return (Style)Application.Current.Resources[key];
             }
 
-            internal sealed class gj {
+            internal sealed class PlantillaSerie {
                 internal object[] parentValues;
                 internal Calidad_UltimasValidadas root;
-                public gj() {
+                public PlantillaSerie() {
                 }
 
                 internal object LoadDataTemplate() {
@@ -39,10 +39,10 @@ namespace FendaFen.Portable {
                 }
             }
 
-            internal sealed class gk {
+            internal sealed class PlantillaSerieSeleccionada {
                 internal object[] parentValues;
                 internal Calidad_UltimasValidadas root;
-                public gk() {
+                public PlantillaSerieSeleccionada() {
                 }
 
                 internal object LoadDataTemplate() {
