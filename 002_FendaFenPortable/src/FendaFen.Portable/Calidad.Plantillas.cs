@@ -26,7 +26,7 @@ namespace FendaFen.Portable
             internal Calidad root;
         }
 
-        private sealed partial class fb
+        private sealed partial class PlantillaValoresPieza4
         {
             internal object[] parentValues;
             internal Calidad root;
@@ -60,7 +60,7 @@ namespace FendaFen.Portable
             internal object LoadDataTemplate() => root.PlantillaSerieSeleccionada.CreateContent();
         }
 
-        private sealed class fc
+        private sealed class PlantillaSerieValoresPieza4
         {
             internal object[] parentValues;
             internal Calidad root;
@@ -68,7 +68,7 @@ namespace FendaFen.Portable
             internal object LoadDataTemplate() => root.PlantillaSerie.CreateContent();
         }
 
-        private sealed class fd
+        private sealed class PlantillaSerieSeleccionadaValoresPieza4
         {
             internal object[] parentValues;
             internal Calidad root;

@@ -13,7 +13,7 @@ namespace FendaFen.Portable
 {
     public partial class Calidad : ContentPage
     {
-        private sealed partial class fb
+        private sealed partial class PlantillaValoresPieza4
         {
             internal object LoadDataTemplate()
             {
@@ -119,12 +119,12 @@ namespace FendaFen.Portable
                 serialComboBox.Style = (Style)ResolveStaticResource("valores-listado_key_combo");
                 serialComboBox.VerticalOptions = LayoutOptions.Center;
 
-                var itemLoader = new fc { root = root };
+                var itemLoader = new PlantillaSerieValoresPieza4 { root = root };
                 var itemTemplate = new DataTemplate(itemLoader.LoadDataTemplate);
                 itemLoader.parentValues = new object[] { itemTemplate, serialComboBox, grid, border, cell }.Concat(parentValues).ToArray();
                 serialComboBox.ItemTemplate = itemTemplate;
 
-                var selectedItemLoader = new fd { root = root };
+                var selectedItemLoader = new PlantillaSerieSeleccionadaValoresPieza4 { root = root };
                 var selectedItemTemplate = new DataTemplate(selectedItemLoader.LoadDataTemplate);
                 selectedItemLoader.parentValues = new object[] { selectedItemTemplate, serialComboBox, grid, border, cell }.Concat(parentValues).ToArray();
                 serialComboBox.SelectedItemTemplate = selectedItemTemplate;
