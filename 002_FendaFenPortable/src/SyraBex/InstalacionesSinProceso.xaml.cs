@@ -16,7 +16,7 @@ namespace FendaFen.Portable
         public InstalacionesSinProceso(MaquinaModel.MaquinaData datosMaquina)
         {
             InitializeComponent();
-            parentLayout.ItemTemplate = new DataTemplate(new lw { root = this, parentValues = new object[] { this } }.LoadDataTemplate);
+            parentLayout.ItemTemplate = new DataTemplate(new PlantillaModulo { root = this, parentValues = new object[] { this } }.LoadDataTemplate);
             listaParametros.ItemTemplate = CrearPlantillaParametro();
             vm = new InstalacionesViewModel(datosMaquina.id, false);
 

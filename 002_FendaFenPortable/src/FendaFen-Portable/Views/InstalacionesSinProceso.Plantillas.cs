@@ -5,14 +5,14 @@ namespace FendaFen.Portable
 {
     public partial class InstalacionesSinProceso : ContentPage
     {
-        private sealed partial class lw
+        private sealed partial class PlantillaModulo
         {
             internal object[] parentValues;
             internal InstalacionesSinProceso root;
         }
 
         // Valores del eje del termómetro: la plantilla de altura ligada.
-        private sealed class lx
+        private sealed class PlantillaValorEjeTermometro
         {
             internal object[] parentValues;
             internal InstalacionesSinProceso root;
@@ -24,7 +24,7 @@ namespace FendaFen.Portable
         }
 
         // Valores del eje de la barra.
-        private sealed class ly
+        private sealed class PlantillaValorEjeBarra
         {
             internal object[] parentValues;
             internal InstalacionesSinProceso root;

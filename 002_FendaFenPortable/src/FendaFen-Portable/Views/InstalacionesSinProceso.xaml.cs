@@ -10,7 +10,7 @@ namespace FendaFen.Portable
 {
     public partial class InstalacionesSinProceso : ContentPage
     {
-        private sealed partial class lw
+        private sealed partial class PlantillaModulo
         {
             private static readonly Color ColorTurquesa = Color.FromHex("#00D6BE");
             private static readonly Color ColorFondoBarra = Color.FromHex("#252732");
@@ -225,7 +225,7 @@ namespace FendaFen.Portable
                 Grid.SetColumn(listaEje, 1);
                 listaEje.SetBinding(ItemsView.ItemsSourceProperty, new Binding("datosEjeTemperatura"));
                 var plantillaEje = new DataTemplate();
-                var cargadorEje = new lx();
+                var cargadorEje = new PlantillaValorEjeTermometro();
                 cargadorEje.parentValues = Anteponer(plantillaEje, listaEje, termometro, principal, marco);
                 cargadorEje.root = root;
                 ((IDataTemplate)plantillaEje).LoadTemplate = cargadorEje.LoadDataTemplate;
@@ -452,7 +452,7 @@ namespace FendaFen.Portable
                 Grid.SetRow(listaEjeBarra, 1);
                 listaEjeBarra.SetBinding(ItemsView.ItemsSourceProperty, new Binding("datosEjeTemperatura"));
                 var plantillaEjeBarra = new DataTemplate();
-                var cargadorEjeBarra = new ly();
+                var cargadorEjeBarra = new PlantillaValorEjeBarra();
                 cargadorEjeBarra.parentValues = Anteponer(plantillaEjeBarra, listaEjeBarra, filaBarra, barra, principal, marco);
                 cargadorEjeBarra.root = root;
                 ((IDataTemplate)plantillaEjeBarra).LoadTemplate = cargadorEjeBarra.LoadDataTemplate;
