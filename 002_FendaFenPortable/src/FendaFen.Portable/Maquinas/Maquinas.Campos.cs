@@ -26,7 +26,7 @@ namespace FendaFen.Portable
         private StackLayout PopUpCargaStack;
 
         // Plantilla de la lista de maquinas.
-        private sealed class ob
+        private sealed class PlantillaListaMaquinas
         {
             internal object[] parentValues;
             internal Maquinas root;

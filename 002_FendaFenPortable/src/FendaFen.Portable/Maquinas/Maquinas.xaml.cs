@@ -144,7 +144,7 @@ namespace FendaFen.Portable
             };
             MaquinaslistView.SetBinding(ItemsView.ItemsSourceProperty, "Items");
             MaquinaslistView.Scrolled += OnCollectionViewScrolled;
-            var cargadorPlantilla = new ob();
+            var cargadorPlantilla = new PlantillaListaMaquinas();
             var plantilla = new DataTemplate(cargadorPlantilla.LoadDataTemplate);
             cargadorPlantilla.parentValues = new object[] { plantilla, MaquinaslistView, contenedorLista, principal, Drawer, container, this };
             cargadorPlantilla.root = this;
