@@ -5,7 +5,7 @@ namespace FendaFen.Portable
 {
 	public partial class MaquinasOffline : ContentPage
 	{
-		private sealed partial class om
+		private sealed partial class PlantillaParametro
 		{
 			internal object LoadDataTemplate()
 			{

@@ -39,7 +39,7 @@ namespace FendaFen.Portable
         public MaquinasOffline(MaquinaModel.MaquinaData datosMaquina)
         {
             InitializeComponent();
-            listaParametros.ItemTemplate = new DataTemplate(new om { root = this }.LoadDataTemplate);
+            listaParametros.ItemTemplate = new DataTemplate(new PlantillaParametro { root = this }.LoadDataTemplate);
             vm = new MaquinaOfflineViewModel(datosMaquina);
             BindingContext = vm;
             int reference = (int)(Application.Current.MainPage.Height*0.9);
