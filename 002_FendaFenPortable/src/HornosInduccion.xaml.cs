@@ -18,7 +18,7 @@ namespace FendaFen.Portable
                 //Inicializa los componentes.
 
                 InitializeComponent();
-                listaParametros.ItemTemplate = new DataTemplate(new kq { root = this }.LoadDataTemplate);
+                listaParametros.ItemTemplate = new DataTemplate(new PlantillaParametro { root = this }.LoadDataTemplate);
                 NombreOperario.Text = Models.GlobalObject.UserData.Nombre + " " + Models.GlobalObject.UserData.Apellido1;
 
                 pieChart_hornosInduccion.InnerRadiusFactor = 0.96;

@@ -12,7 +12,7 @@ namespace FendaFen.Portable
     public partial class HornosInduccion : global::Xamarin.Forms.ContentPage
     {
         
-        private sealed partial class kq {
+        private sealed partial class PlantillaParametro {
             internal object LoadDataTemplate() {
                 ListViewTemplateCell celda = new ListViewTemplateCell();
 
