@@ -7,7 +7,7 @@ namespace FendaFen.Portable
 {
     public partial class HMI : ContentPage
     {
-        private sealed partial class kd
+        private sealed partial class PlantillaEje
         {
             internal object LoadDataTemplate()
             {

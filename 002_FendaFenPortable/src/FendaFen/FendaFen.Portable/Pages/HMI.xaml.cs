@@ -44,7 +44,7 @@ namespace FendaFen.Portable
         {
 
             this.InitializeComponent();
-            EjeslistView.ItemTemplate = new DataTemplate(new kd().LoadDataTemplate);
+            EjeslistView.ItemTemplate = new DataTemplate(new PlantillaEje().LoadDataTemplate);
 
             maquinaActual = maq;
 
