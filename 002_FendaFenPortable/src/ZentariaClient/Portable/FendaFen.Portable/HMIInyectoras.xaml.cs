@@ -6,7 +6,7 @@ using Telerik.XamarinForms.DataVisualization.Gauges;
 using FendaFen.Portable.Idiomas;
 namespace FendaFen.Portable {
 	public partial class HMIInyectoras : ContentPage {
-		private sealed partial class kp {
+		private sealed partial class PlantillaCampo {
 			internal object LoadDataTemplate () {
 				var cell = new ListViewTemplateCell ();
 				var captionColor = new Color (0.5137255191802979, 0.5137255191802979, 0.545098066329956, 1);

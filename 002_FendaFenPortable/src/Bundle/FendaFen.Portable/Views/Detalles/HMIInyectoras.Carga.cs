@@ -24,7 +24,7 @@ namespace FendaFen.Portable
             InitializeComponent();
             maquinaActual = iny;
             NombreOperario.Text = GlobalObject.UserData.Nombre + " " + GlobalObject.UserData.Apellido1;
-            CamposListView.ItemTemplate = new DataTemplate(new kp().LoadDataTemplate);
+            CamposListView.ItemTemplate = new DataTemplate(new PlantillaCampo().LoadDataTemplate);
             CamposListView.ItemsSource = campos;
             ImageHolder.GestureRecognizers.Add(new TapGestureRecognizer { Command = new Command(() => HamburgetBtnPressed()) });
 
