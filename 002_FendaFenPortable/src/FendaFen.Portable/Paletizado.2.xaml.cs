@@ -12,7 +12,7 @@ namespace FendaFen.Portable
 	public partial class Paletizado : ContentPage
 	{
 		//plantilla de cada fila con los botones de editar y eliminar
-		private sealed partial class pq
+		private sealed partial class PlantillaAccion
 		{
 			internal object LoadDataTemplate()
 			{

@@ -190,7 +190,7 @@ namespace FendaFen.Portable {
 				HeaderStyle = Recurso<DataGridColumnHeaderStyle>("Cabecera-datagrid"),
 				CellDecorationStyleSelector = selectorEstilos,
 				HeaderText = "%",
-				CellContentTemplate = new DataTemplate(() => new pp { parentValues = new object[] { this }, root = this }.LoadDataTemplate())
+				CellContentTemplate = new DataTemplate(() => new PlantillaPorcentaje { parentValues = new object[] { this }, root = this }.LoadDataTemplate())
 			};
 			gridPaletizado.Columns.Add(columna_porcentaje);
 
@@ -199,7 +199,7 @@ namespace FendaFen.Portable {
 				CellDecorationStyleSelector = selectorEstilos,
 				HeaderText = LangFile.Accion,
 				Width = 50,
-				CellContentTemplate = new DataTemplate(() => new pq { parentValues = new object[] { this }, root = this }.LoadDataTemplate())
+				CellContentTemplate = new DataTemplate(() => new PlantillaAccion { parentValues = new object[] { this }, root = this }.LoadDataTemplate())
 			};
 			gridPaletizado.Columns.Add(columna_accion);
 

@@ -9,7 +9,7 @@ namespace FendaFen.Portable
     /// </summary>
 	public partial class Paletizado : ContentPage
 	{
-        private sealed partial class pp
+        private sealed partial class PlantillaPorcentaje
         {
             internal object[] parentValues;
             internal Paletizado root;
@@ -54,12 +54,12 @@ namespace FendaFen.Portable
             }
         }
 
-        private sealed partial class pq
+        private sealed partial class PlantillaAccion
         {
             internal object[] parentValues;
             internal Paletizado root;
 
-            public pq()
+            public PlantillaAccion()
             {
             }
         }
