@@ -17,7 +17,7 @@ namespace FendaFen.Portable
     public partial class Perdidas : global::Xamarin.Forms.ContentPage
     {
         
-        private sealed partial class qi
+        private sealed partial class PlantillaLote
         {
             
             internal object LoadDataTemplate()
@@ -45,14 +45,14 @@ namespace FendaFen.Portable
             }
         }
 
-        private sealed class qj
+        private sealed class PlantillaNSerie
         {
             
             internal object[] parentValues;
             
             internal global::FendaFen.Portable.Perdidas root;
             
-            public qj()
+            public PlantillaNSerie()
             {
             }
             
@@ -81,14 +81,14 @@ namespace FendaFen.Portable
             }
         }
         
-        private sealed class qk
+        private sealed class PlantillaNombrePrograma
         {
             
             internal object[] parentValues;
             
             internal global::FendaFen.Portable.Perdidas root;
             
-            public qk()
+            public PlantillaNombrePrograma()
             {
             }
             
