@@ -14,10 +14,10 @@ namespace FendaFen.Portable
 
       internal object LoadDataTemplate()
       {
-        var parentView = new Grid() {
+        var contenedor = new Grid() {
           Margin = new Thickness(15,0,15,0)
         };
-        var parentView1 = new Frame() {
+        var marco = new Frame() {
           HorizontalOptions = LayoutOptions.FillAndExpand,
           BackgroundColor = Color.FromRgb(37, 40, 51),
           CornerRadius = 5,
@@ -25,22 +25,22 @@ namespace FendaFen.Portable
           HasShadow = false,
           Padding = new Thickness(5)
         };
-        var parentView2 = new Grid() {
+        var filas = new Grid() {
           RowDefinitions = {
             new RowDefinition() { Height = GridLength.Auto },
             new RowDefinition() { Height = GridLength.Auto }
           }
         };
-        var parentView3 = new Label() {
+        var etiquetaNombre = new Label() {
           TextColor = Color.White,
           FontSize = 20,
           Margin = new Thickness(15)
         };
-        Grid.SetRow(parentView3, 0);
-        parentView3.SetBinding(Label.TextProperty, "nombreMaquina");
-        parentView2.Children.Add(parentView3);
+        Grid.SetRow(etiquetaNombre, 0);
+        etiquetaNombre.SetBinding(Label.TextProperty, "nombreMaquina");
+        filas.Children.Add(etiquetaNombre);
 
-        var parentView4 = new Grid() {
+        var columnas = new Grid() {
           ColumnSpacing = 15,
           ColumnDefinitions = {
             new ColumnDefinition() { Width = new GridLength(2, GridUnitType.Star) },
@@ -49,57 +49,57 @@ namespace FendaFen.Portable
             new ColumnDefinition() { Width = new GridLength(3, GridUnitType.Star) }
           }
         };
-        Grid.SetRow(parentView4, 1);
+        Grid.SetRow(columnas, 1);
 
-        var parentView5 = new Image() {
+        var imagenMaquina = new Image() {
           Aspect = Aspect.AspectFit,
           HeightRequest = 100
         };
-        Grid.SetColumn(parentView5, 0);
-        parentView5.SetBinding(Image.SourceProperty, new Binding("imgMaquina", converter: FindConverter("base64ToImageSourceConverter")));
-        parentView4.Children.Add(parentView5);
+        Grid.SetColumn(imagenMaquina, 0);
+        imagenMaquina.SetBinding(Image.SourceProperty, new Binding("imgMaquina", converter: FindConverter("base64ToImageSourceConverter")));
+        columnas.Children.Add(imagenMaquina);
 
         // Operacion
-        var parentView6 = new Frame() {
+        var marcoOperacion = new Frame() {
           BackgroundColor = Color.FromRgb(59, 62, 74),
           CornerRadius = 10,
           Padding = new Thickness(0),
           Margin = new Thickness(5)
         };
-        Grid.SetColumn(parentView6, 1);
-        parentView6.SetBinding(VisualElement.IsEnabledProperty, "operacionAbierta");
+        Grid.SetColumn(marcoOperacion, 1);
+        marcoOperacion.SetBinding(VisualElement.IsEnabledProperty, "operacionAbierta");
         var tapOperacion = new TapGestureRecognizer() { NumberOfTapsRequired = 1 };
         tapOperacion.SetBinding(TapGestureRecognizer.CommandParameterProperty, ".");
         tapOperacion.Tapped += root.ClickOperacion;
-        parentView6.GestureRecognizers.Add(tapOperacion);
+        marcoOperacion.GestureRecognizers.Add(tapOperacion);
 
-        var parentView7 = new Grid() {
+        var gridOperacion = new Grid() {
           RowSpacing = 5,
           RowDefinitions = {
             new RowDefinition() { Height = new GridLength(1, GridUnitType.Star) },
             new RowDefinition() { Height = new GridLength(1, GridUnitType.Star) }
           }
         };
-        var parentView8 = new Label() {
+        var tituloOperacion = new Label() {
           Text = LangFile.Operacion,
           TextColor = Color.FromRgb(189, 189, 189),
           VerticalTextAlignment = TextAlignment.End,
           Margin = new Thickness(20,0,0,0),
           FontSize = 15
         };
-        Grid.SetRow(parentView8, 0);
-        parentView7.Children.Add(parentView8);
-        var parentView9 = new Label() {
+        Grid.SetRow(tituloOperacion, 0);
+        gridOperacion.Children.Add(tituloOperacion);
+        var valorOperacion = new Label() {
           TextColor = Color.White,
           VerticalTextAlignment = TextAlignment.Start,
           Margin = new Thickness(20,0,0,0),
           FontSize = 15
         };
-        Grid.SetRow(parentView9, 1);
-        parentView9.SetBinding(Label.TextProperty, "nombreCompletoOperacion");
-        parentView7.Children.Add(parentView9);
+        Grid.SetRow(valorOperacion, 1);
+        valorOperacion.SetBinding(Label.TextProperty, "nombreCompletoOperacion");
+        gridOperacion.Children.Add(valorOperacion);
         {
-          var parentView10 = new Path() {
+          var franjaOperacionAbierta = new Path() {
             Aspect = Stretch.Fill,
             Data = (Geometry)new PathGeometryConverter().ConvertFromInvariantString("M853.851,623H773.566l29.787-50h50.5a5.32,5.32,0,0,1,5.319,5.319v39.362A5.32,5.32,0,0,1,853.851,623Z"),
             HorizontalOptions = LayoutOptions.End,
@@ -113,36 +113,36 @@ namespace FendaFen.Portable
               }
             }
           };
-          Grid.SetRowSpan(parentView10, 2);
-          parentView10.SetBinding(VisualElement.IsVisibleProperty, "operacionAbierta");
-          parentView7.Children.Add(parentView10);
+          Grid.SetRowSpan(franjaOperacionAbierta, 2);
+          franjaOperacionAbierta.SetBinding(VisualElement.IsVisibleProperty, "operacionAbierta");
+          gridOperacion.Children.Add(franjaOperacionAbierta);
         }
         {
-          var parentView11 = new Path() {
+          var pausaIzquierdaOperacion = new Path() {
             Margin = new Thickness(0,0,35,0),
             Data = (Geometry)new PathGeometryConverter().ConvertFromInvariantString("M9.95238 4C11.5829 4 12.9048 5.32182 12.9048 6.95238V23.1905C12.9048 24.821 11.5829 26.1429 9.95238 26.1429V26.1429C8.32183 26.1429 7 24.821 7 23.1905V6.95238C7 5.32183 8.32183 4 9.95238 4V4Z"),
             HorizontalOptions = LayoutOptions.End,
             VerticalOptions = LayoutOptions.CenterAndExpand,
             Fill = new SolidColorBrush(Color.White)
           };
-          Grid.SetRowSpan(parentView11, 2);
-          parentView11.SetBinding(VisualElement.IsVisibleProperty, "operacionAbierta");
-          parentView7.Children.Add(parentView11);
+          Grid.SetRowSpan(pausaIzquierdaOperacion, 2);
+          pausaIzquierdaOperacion.SetBinding(VisualElement.IsVisibleProperty, "operacionAbierta");
+          gridOperacion.Children.Add(pausaIzquierdaOperacion);
         }
         {
-          var parentView12 = new Path() {
+          var pausaDerechaOperacion = new Path() {
             Margin = new Thickness(0,0,25,0),
             Data = (Geometry)new PathGeometryConverter().ConvertFromInvariantString("M18.8096 6.95238C18.8096 5.32183 20.1314 4 21.762 4V4C23.3925 4 24.7143 5.32182 24.7143 6.95238V23.1905C24.7143 24.821 23.3925 26.1429 21.762 26.1429V26.1429C20.1314 26.1429 18.8096 24.821 18.8096 23.1905V6.95238Z"),
             HorizontalOptions = LayoutOptions.End,
             VerticalOptions = LayoutOptions.CenterAndExpand,
             Fill = new SolidColorBrush(Color.White)
           };
-          Grid.SetRowSpan(parentView12, 2);
-          parentView12.SetBinding(VisualElement.IsVisibleProperty, "operacionAbierta");
-          parentView7.Children.Add(parentView12);
+          Grid.SetRowSpan(pausaDerechaOperacion, 2);
+          pausaDerechaOperacion.SetBinding(VisualElement.IsVisibleProperty, "operacionAbierta");
+          gridOperacion.Children.Add(pausaDerechaOperacion);
         }
         {
-          var parentView13 = new Path() {
+          var franjaOperacionCerrada = new Path() {
             Aspect = Stretch.Fill,
             Data = (Geometry)new PathGeometryConverter().ConvertFromInvariantString("M853.851,623H773.566l29.787-50h50.5a5.32,5.32,0,0,1,5.319,5.319v39.362A5.32,5.32,0,0,1,853.851,623Z"),
             HorizontalOptions = LayoutOptions.End,
@@ -156,19 +156,19 @@ namespace FendaFen.Portable
               }
             }
           };
-          Grid.SetRowSpan(parentView13, 2);
-          parentView13.SetBinding(VisualElement.IsVisibleProperty, new Binding("operacionAbierta", converter: FindConverter("InverseBoolConverter")));
-          parentView7.Children.Add(parentView13);
+          Grid.SetRowSpan(franjaOperacionCerrada, 2);
+          franjaOperacionCerrada.SetBinding(VisualElement.IsVisibleProperty, new Binding("operacionAbierta", converter: FindConverter("InverseBoolConverter")));
+          gridOperacion.Children.Add(franjaOperacionCerrada);
         }
         {
-          var parentView14 = new StackLayout() {
+          var bloqueIconoOperacion = new StackLayout() {
             HorizontalOptions = LayoutOptions.EndAndExpand,
             VerticalOptions = LayoutOptions.FillAndExpand,
             WidthRequest = 80
           };
-          Grid.SetRowSpan(parentView14, 2);
-          parentView14.SetBinding(VisualElement.IsVisibleProperty, new Binding("operacionAbierta", converter: FindConverter("InverseBoolConverter")));
-          var parentView15 = new Label() {
+          Grid.SetRowSpan(bloqueIconoOperacion, 2);
+          bloqueIconoOperacion.SetBinding(VisualElement.IsVisibleProperty, new Binding("operacionAbierta", converter: FindConverter("InverseBoolConverter")));
+          var iconoOperacion = new Label() {
             Margin = new Thickness(0,0,25,0),
             FontFamily = "FontIcono",
             FontSize = 25,
@@ -177,53 +177,53 @@ namespace FendaFen.Portable
             VerticalOptions = LayoutOptions.CenterAndExpand,
             VerticalTextAlignment = TextAlignment.Center
           };
-          parentView14.Children.Add(parentView15);
-          parentView7.Children.Add(parentView14);
+          bloqueIconoOperacion.Children.Add(iconoOperacion);
+          gridOperacion.Children.Add(bloqueIconoOperacion);
         }
-        parentView6.Content = parentView7;
-        parentView4.Children.Add(parentView6);
+        marcoOperacion.Content = gridOperacion;
+        columnas.Children.Add(marcoOperacion);
 
         // Bonos
-        var parentView21 = new Frame() {
+        var marcoBonos = new Frame() {
           BackgroundColor = Color.FromRgb(59, 62, 74),
           CornerRadius = 10,
           Padding = new Thickness(0),
           Margin = new Thickness(5)
         };
-        Grid.SetColumn(parentView21, 2);
-        parentView21.SetBinding(VisualElement.IsEnabledProperty, "bonosSinJustificar");
+        Grid.SetColumn(marcoBonos, 2);
+        marcoBonos.SetBinding(VisualElement.IsEnabledProperty, "bonosSinJustificar");
         var tapBonos = new TapGestureRecognizer() { NumberOfTapsRequired = 1 };
         tapBonos.SetBinding(TapGestureRecognizer.CommandParameterProperty, ".");
         tapBonos.Tapped += root.ClickBonos;
-        parentView21.GestureRecognizers.Add(tapBonos);
+        marcoBonos.GestureRecognizers.Add(tapBonos);
 
-        var parentView22 = new Grid() {
+        var gridBonos = new Grid() {
           RowSpacing = 5,
           RowDefinitions = {
             new RowDefinition() { Height = new GridLength(1, GridUnitType.Star) },
             new RowDefinition() { Height = new GridLength(1, GridUnitType.Star) }
           }
         };
-        var parentView23 = new Label() {
+        var tituloBonos = new Label() {
           Text = LangFile.Bonos,
           TextColor = Color.FromRgb(189, 189, 189),
           VerticalTextAlignment = TextAlignment.End,
           Margin = new Thickness(20,0,0,0),
           FontSize = 15
         };
-        Grid.SetRow(parentView23, 0);
-        parentView22.Children.Add(parentView23);
-        var parentView24 = new Label() {
+        Grid.SetRow(tituloBonos, 0);
+        gridBonos.Children.Add(tituloBonos);
+        var valorBonos = new Label() {
           TextColor = Color.White,
           VerticalTextAlignment = TextAlignment.Start,
           Margin = new Thickness(20,0,0,0),
           FontSize = 15
         };
-        Grid.SetRow(parentView24, 1);
-        parentView24.SetBinding(Label.TextProperty, "tiempoSinJustificar");
-        parentView22.Children.Add(parentView24);
+        Grid.SetRow(valorBonos, 1);
+        valorBonos.SetBinding(Label.TextProperty, "tiempoSinJustificar");
+        gridBonos.Children.Add(valorBonos);
         {
-          var parentView25 = new Path() {
+          var franjaBonosSinJustificar = new Path() {
             Aspect = Stretch.Fill,
             Data = (Geometry)new PathGeometryConverter().ConvertFromInvariantString("M853.851,623H773.566l29.787-50h50.5a5.32,5.32,0,0,1,5.319,5.319v39.362A5.32,5.32,0,0,1,853.851,623Z"),
             HorizontalOptions = LayoutOptions.End,
@@ -237,24 +237,24 @@ namespace FendaFen.Portable
               }
             }
           };
-          Grid.SetRowSpan(parentView25, 2);
-          parentView25.SetBinding(VisualElement.IsVisibleProperty, "bonosSinJustificar");
-          parentView22.Children.Add(parentView25);
+          Grid.SetRowSpan(franjaBonosSinJustificar, 2);
+          franjaBonosSinJustificar.SetBinding(VisualElement.IsVisibleProperty, "bonosSinJustificar");
+          gridBonos.Children.Add(franjaBonosSinJustificar);
         }
         {
-          var parentView28 = new Path() {
+          var iconoJustificarBonos = new Path() {
             Data = (Geometry)new PathGeometryConverter().ConvertFromInvariantString("M20.1614 22.9313H17.5687L18.4473 22.0527H20.1614V22.9313ZM10 19.737V18.8584H6.28516V19.737H10ZM10.9584 16.5416L11.8369 15.6631H6.28516V16.5416H10.9584ZM14.8705 12.6295L15.749 11.751H6.28516V12.6295H14.8705ZM18.1449 9.35513L19.0234 8.47656H6.28516V9.35513H18.1449ZM4.89787 6.87856H20.6214L21.5 6H4.48975C4.16325 6 4 6.15974 4 6.47922V24.9291C4 25.2485 4.24487 25.4083 4.48975 25.4083H21.9575C22.2023 25.4083 22.4472 25.2485 22.4472 25.0089V18.0528L21.4677 19.0323V24.5297H4.89787V6.87856ZM10 22.9313V22.0527H6.28516V22.9313H10ZM19.7256 9.38763L11 18.1007V23H15.914L24.6797 14.2341L24.673 14.2274L27.482 11.3739C27.6457 11.2213 27.7762 11.0368 27.8653 10.8317C27.9544 10.6267 28.0002 10.4056 28 10.1821C28.0033 9.72351 27.827 9.28171 27.5085 8.95067L25.0781 6.50097C24.7502 6.17991 24.3091 6 23.8496 6C23.3901 6 22.9488 6.17991 22.6211 6.50097L19.7256 9.38763ZM20.9642 10.6026L12.7266 18.7892V21.2653H15.1836L23.4413 13.0323L20.9642 10.6026Z"),
             HorizontalOptions = LayoutOptions.End,
             Margin = new Thickness(0,0,25,0),
             VerticalOptions = LayoutOptions.CenterAndExpand,
             Fill = new SolidColorBrush(Color.White)
           };
-          Grid.SetRowSpan(parentView28, 2);
-          parentView28.SetBinding(VisualElement.IsVisibleProperty, "bonosSinJustificar");
-          parentView22.Children.Add(parentView28);
+          Grid.SetRowSpan(iconoJustificarBonos, 2);
+          iconoJustificarBonos.SetBinding(VisualElement.IsVisibleProperty, "bonosSinJustificar");
+          gridBonos.Children.Add(iconoJustificarBonos);
         }
         {
-          var parentView30 = new Path() {
+          var franjaBonosJustificados = new Path() {
             Aspect = Stretch.Fill,
             Data = (Geometry)new PathGeometryConverter().ConvertFromInvariantString("M853.851,623H773.566l29.787-50h50.5a5.32,5.32,0,0,1,5.319,5.319v39.362A5.32,5.32,0,0,1,853.851,623Z"),
             HorizontalOptions = LayoutOptions.End,
@@ -268,19 +268,19 @@ namespace FendaFen.Portable
               }
             }
           };
-          Grid.SetRowSpan(parentView30, 2);
-          parentView30.SetBinding(VisualElement.IsVisibleProperty, new Binding("bonosSinJustificar", converter: FindConverter("InverseBoolConverter")));
-          parentView22.Children.Add(parentView30);
+          Grid.SetRowSpan(franjaBonosJustificados, 2);
+          franjaBonosJustificados.SetBinding(VisualElement.IsVisibleProperty, new Binding("bonosSinJustificar", converter: FindConverter("InverseBoolConverter")));
+          gridBonos.Children.Add(franjaBonosJustificados);
         }
         {
-          var parentView32 = new StackLayout() {
+          var bloqueIconoBonos = new StackLayout() {
             HorizontalOptions = LayoutOptions.EndAndExpand,
             VerticalOptions = LayoutOptions.FillAndExpand,
             WidthRequest = 80
           };
-          Grid.SetRowSpan(parentView32, 2);
-          parentView32.SetBinding(VisualElement.IsVisibleProperty, new Binding("bonosSinJustificar", converter: FindConverter("InverseBoolConverter")));
-          var parentView33 = new Label() {
+          Grid.SetRowSpan(bloqueIconoBonos, 2);
+          bloqueIconoBonos.SetBinding(VisualElement.IsVisibleProperty, new Binding("bonosSinJustificar", converter: FindConverter("InverseBoolConverter")));
+          var iconoBonos = new Label() {
             Margin = new Thickness(0,0,25,0),
             FontFamily = "FontIcono",
             FontSize = 25,
@@ -289,53 +289,53 @@ namespace FendaFen.Portable
             VerticalOptions = LayoutOptions.CenterAndExpand,
             VerticalTextAlignment = TextAlignment.Center
           };
-          parentView32.Children.Add(parentView33);
-          parentView22.Children.Add(parentView32);
+          bloqueIconoBonos.Children.Add(iconoBonos);
+          gridBonos.Children.Add(bloqueIconoBonos);
         }
-        parentView21.Content = parentView22;
-        parentView4.Children.Add(parentView21);
+        marcoBonos.Content = gridBonos;
+        columnas.Children.Add(marcoBonos);
 
         // Turno
-        var parentView34 = new Frame() {
+        var marcoTurno = new Frame() {
           BackgroundColor = Color.FromRgb(59, 62, 74),
           CornerRadius = 10,
           Padding = new Thickness(0),
           Margin = new Thickness(5)
         };
-        Grid.SetColumn(parentView34, 3);
-        parentView34.SetBinding(VisualElement.IsEnabledProperty, "turnoAbierto");
+        Grid.SetColumn(marcoTurno, 3);
+        marcoTurno.SetBinding(VisualElement.IsEnabledProperty, "turnoAbierto");
         var tapTurnos = new TapGestureRecognizer() { NumberOfTapsRequired = 1 };
         tapTurnos.SetBinding(TapGestureRecognizer.CommandParameterProperty, ".");
         tapTurnos.Tapped += root.ClickTurnos;
-        parentView34.GestureRecognizers.Add(tapTurnos);
+        marcoTurno.GestureRecognizers.Add(tapTurnos);
 
-        var parentView35 = new Grid() {
+        var gridTurno = new Grid() {
           RowSpacing = 5,
           RowDefinitions = {
             new RowDefinition() { Height = new GridLength(1, GridUnitType.Star) },
             new RowDefinition() { Height = new GridLength(1, GridUnitType.Star) }
           }
         };
-        var parentView36 = new Label() {
+        var tituloTurno = new Label() {
           Text = LangFile.Turno,
           TextColor = Color.FromRgb(189, 189, 189),
           VerticalTextAlignment = TextAlignment.End,
           Margin = new Thickness(20,0,0,0),
           FontSize = 15
         };
-        Grid.SetRow(parentView36, 0);
-        parentView35.Children.Add(parentView36);
-        var parentView37 = new Label() {
+        Grid.SetRow(tituloTurno, 0);
+        gridTurno.Children.Add(tituloTurno);
+        var valorTurno = new Label() {
           TextColor = Color.White,
           VerticalTextAlignment = TextAlignment.Start,
           Margin = new Thickness(20,0,0,0),
           FontSize = 15
         };
-        Grid.SetRow(parentView37, 1);
-        parentView37.SetBinding(Label.TextProperty, "tiempoFichado");
-        parentView35.Children.Add(parentView37);
+        Grid.SetRow(valorTurno, 1);
+        valorTurno.SetBinding(Label.TextProperty, "tiempoFichado");
+        gridTurno.Children.Add(valorTurno);
         {
-          var parentView38 = new Path() {
+          var franjaTurnoAbierto = new Path() {
             Aspect = Stretch.Fill,
             Data = (Geometry)new PathGeometryConverter().ConvertFromInvariantString("M853.851,623H773.566l29.787-50h50.5a5.32,5.32,0,0,1,5.319,5.319v39.362A5.32,5.32,0,0,1,853.851,623Z"),
             HorizontalOptions = LayoutOptions.End,
@@ -349,36 +349,36 @@ namespace FendaFen.Portable
               }
             }
           };
-          Grid.SetRowSpan(parentView38, 2);
-          parentView38.SetBinding(VisualElement.IsVisibleProperty, "turnoAbierto");
-          parentView35.Children.Add(parentView38);
+          Grid.SetRowSpan(franjaTurnoAbierto, 2);
+          franjaTurnoAbierto.SetBinding(VisualElement.IsVisibleProperty, "turnoAbierto");
+          gridTurno.Children.Add(franjaTurnoAbierto);
         }
         {
-          var parentView41 = new Path() {
+          var pausaIzquierdaTurno = new Path() {
             Margin = new Thickness(0,0,35,0),
             Data = (Geometry)new PathGeometryConverter().ConvertFromInvariantString("M9.95238 4C11.5829 4 12.9048 5.32182 12.9048 6.95238V23.1905C12.9048 24.821 11.5829 26.1429 9.95238 26.1429V26.1429C8.32183 26.1429 7 24.821 7 23.1905V6.95238C7 5.32183 8.32183 4 9.95238 4V4Z"),
             HorizontalOptions = LayoutOptions.End,
             VerticalOptions = LayoutOptions.CenterAndExpand,
             Fill = new SolidColorBrush(Color.White)
           };
-          Grid.SetRowSpan(parentView41, 2);
-          parentView41.SetBinding(VisualElement.IsVisibleProperty, "turnoAbierto");
-          parentView35.Children.Add(parentView41);
+          Grid.SetRowSpan(pausaIzquierdaTurno, 2);
+          pausaIzquierdaTurno.SetBinding(VisualElement.IsVisibleProperty, "turnoAbierto");
+          gridTurno.Children.Add(pausaIzquierdaTurno);
         }
         {
-          var parentView42 = new Path() {
+          var pausaDerechaTurno = new Path() {
             Margin = new Thickness(0,0,25,0),
             Data = (Geometry)new PathGeometryConverter().ConvertFromInvariantString("M18.8096 6.95238C18.8096 5.32183 20.1314 4 21.762 4V4C23.3925 4 24.7143 5.32182 24.7143 6.95238V23.1905C24.7143 24.821 23.3925 26.1429 21.762 26.1429V26.1429C20.1314 26.1429 18.8096 24.821 18.8096 23.1905V6.95238Z"),
             HorizontalOptions = LayoutOptions.End,
             VerticalOptions = LayoutOptions.CenterAndExpand,
             Fill = new SolidColorBrush(Color.White)
           };
-          Grid.SetRowSpan(parentView42, 2);
-          parentView42.SetBinding(VisualElement.IsVisibleProperty, "turnoAbierto");
-          parentView35.Children.Add(parentView42);
+          Grid.SetRowSpan(pausaDerechaTurno, 2);
+          pausaDerechaTurno.SetBinding(VisualElement.IsVisibleProperty, "turnoAbierto");
+          gridTurno.Children.Add(pausaDerechaTurno);
         }
         {
-          var parentView43 = new Path() {
+          var franjaTurnoCerrado = new Path() {
             Aspect = Stretch.Fill,
             Data = (Geometry)new PathGeometryConverter().ConvertFromInvariantString("M853.851,623H773.566l29.787-50h50.5a5.32,5.32,0,0,1,5.319,5.319v39.362A5.32,5.32,0,0,1,853.851,623Z"),
             HorizontalOptions = LayoutOptions.End,
@@ -392,19 +392,19 @@ namespace FendaFen.Portable
               }
             }
           };
-          Grid.SetRowSpan(parentView43, 2);
-          parentView43.SetBinding(VisualElement.IsVisibleProperty, new Binding("turnoAbierto", converter: FindConverter("InverseBoolConverter")));
-          parentView35.Children.Add(parentView43);
+          Grid.SetRowSpan(franjaTurnoCerrado, 2);
+          franjaTurnoCerrado.SetBinding(VisualElement.IsVisibleProperty, new Binding("turnoAbierto", converter: FindConverter("InverseBoolConverter")));
+          gridTurno.Children.Add(franjaTurnoCerrado);
         }
         {
-          var parentView45 = new StackLayout() {
+          var bloqueIconoTurno = new StackLayout() {
             HorizontalOptions = LayoutOptions.EndAndExpand,
             VerticalOptions = LayoutOptions.FillAndExpand,
             WidthRequest = 80
           };
-          Grid.SetRowSpan(parentView45, 2);
-          parentView45.SetBinding(VisualElement.IsVisibleProperty, new Binding("turnoAbierto", converter: FindConverter("InverseBoolConverter")));
-          var parentView46 = new Label() {
+          Grid.SetRowSpan(bloqueIconoTurno, 2);
+          bloqueIconoTurno.SetBinding(VisualElement.IsVisibleProperty, new Binding("turnoAbierto", converter: FindConverter("InverseBoolConverter")));
+          var iconoTurno = new Label() {
             Margin = new Thickness(0,0,25,0),
             FontFamily = "FontIcono",
             FontSize = 25,
@@ -413,16 +413,16 @@ namespace FendaFen.Portable
             VerticalOptions = LayoutOptions.CenterAndExpand,
             VerticalTextAlignment = TextAlignment.Center
           };
-          parentView45.Children.Add(parentView46);
-          parentView35.Children.Add(parentView45);
+          bloqueIconoTurno.Children.Add(iconoTurno);
+          gridTurno.Children.Add(bloqueIconoTurno);
         }
-        parentView34.Content = parentView35;
-        parentView4.Children.Add(parentView34);
+        marcoTurno.Content = gridTurno;
+        columnas.Children.Add(marcoTurno);
 
-        parentView2.Children.Add(parentView4);
-        parentView1.Content = parentView2;
-        parentView.Children.Add(parentView1);
-        return parentView;
+        filas.Children.Add(columnas);
+        marco.Content = filas;
+        contenedor.Children.Add(marco);
+        return contenedor;
       }
 
       private IValueConverter FindConverter(string key)
