@@ -13,7 +13,7 @@ namespace FendaFen.Server
     {
         public static void Map(WebApplication app, Plant plant)
         {
-            // A3 HMI and installations: the pieces made, scrapped and set apart that were assigned to the processes sent
+            // HMI and installations: the pieces made, scrapped and set apart that were assigned to the processes sent
             // (idsHP "3,4"), each with its process's span.
             app.MapPost("/Bonos/getCantidadesByIdHo", (JsonObject body) => Json(plant.Read(p =>
             {
@@ -29,7 +29,7 @@ namespace FendaFen.Server
                     return (JsonNode)cantidad;
                 }).ToArray());
             })));
-            // A5 losses and stops
+            // Losses and stops
             // The processes of the machines asked (idsMaquina "1,2"; "-1" every machine) since the date sent, and those
             // still to justify.
             app.MapPost("/Bonos/Get_bonos_agrupados_general", (JsonObject body) => Json(plant.Read(p =>

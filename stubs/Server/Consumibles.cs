@@ -117,7 +117,7 @@ namespace FendaFen.Server
                         : new JsonObject { ["posicion"] = pos, ["nivel"] = 1, ["huecoVacio"] = true, ["idComsumiblePadre"] = (int)c["id"] }).ToArray());
                 return padre;
             })));
-            // A4 planning and operations
+            // Planning and operations
             // The tools a planned operation needs on the machine, where they are and the life they have left.
             app.MapPost("/Consumibles/get_consumibles_planificador", (JsonObject body) => Json(plant.Read(p => p.Por("operaciones", (int)body["idOperacion"]) is JsonObject operacion
                 ? new JsonArray(p.Herramientas(operacion, (int)body["idMaquina"]).Select(h => (JsonNode)h).ToArray()) : new JsonArray())));

@@ -57,7 +57,7 @@ namespace FendaFen.Server
                 return Results.Ok();
             });
 
-            // A8 notes: a note that the operator marks as read at the shift's start is no longer open.
+            // Notes: a note that the operator marks as read at the shift's start is no longer open.
             app.MapPost("/FichajesApp/marcarNotaComoLeida", (JsonObject nota) =>
             {
                 plant.Write(p =>

@@ -40,7 +40,7 @@ namespace FendaFen.Server
                 }
                 return contadores;
             })));
-            // A2 machines: the times of the operation running on the machine (the machine page's percentage and times).
+            // Machines: the times of the operation running on the machine (the machine page's percentage and times).
             app.MapPost("/HistoricoMaquinasDatos/cargar_tiempos", (JsonObject body) => Json(plant.Read(p => XamarinMaquinasHome.Tiempos(p, int.Parse((string)body["idMaquina"])))));
         }
 

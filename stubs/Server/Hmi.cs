@@ -11,23 +11,18 @@ namespace FendaFen.Server
     {
         public static void Map(WebApplication app, Plant plant)
         {
-            // A1 start, session and settings
-            // A2 machines
-            // A3 HMI and installations
+            // HMI and installations
             app.MapPost("/Hmi/Get_DatosTiempoReal_ejes_det", (JsonObject body) => Json(plant.Read(p => CentroMecanizado.Ejes(p, (int)body["IdMaquina"]))));
             app.MapGet("/Hmi/CargaTiempoRealImpresora_byId_Xam/{id:int}", (int id) => Json(plant.Read(p => new JsonObject { ["data"] = new JsonArray(CentroMecanizado.Ejecucion(p, id)) })));
             app.MapGet("/Hmi/CargaTiempoRealInyectora_byId_Xam/{id:int}", (int id) => Json(plant.Read(p => new JsonObject { ["ejecuciones"] = new JsonArray(CentroMecanizado.Ejecucion(p, id)) })));
             app.MapGet("/Hmi/CargaTiempoRealHorno_byId_Xam/{id:int}", (int id) => Json(plant.Read(p => new JsonObject { ["ejecuciones"] = new JsonArray(CentroMecanizado.Ejecucion(p, id)) })));
-            // A4 planning and operations
-            // A5 losses and stops
-            // A6 quality
+            // Quality
             app.MapPost("/Hmi/cargarPiezasSinValidarXamarin", (JsonObject r) => Json(plant.Read(p => Calidad.PiezasSinValidar(p, r))));
             app.MapPost("/Hmi/cargarPiezasSinValidarResumenXamarin", (JsonObject r) => Json(plant.Read(p => Calidad.PiezasSinValidarResumen(p, r))));
             app.MapPost("/Hmi/validarCalidad", (JsonObject r) => Calidad.Escribir(plant, p => Calidad.ValidarPiezas(p, r)));
             app.MapPost("/Hmi/validarCalidadResumen", (JsonObject r) => Calidad.Escribir(plant, p => Calidad.ValidarPiezas(p, r)));
             app.MapPost("/Hmi/validarCalidadResumenSinLinea", (JsonObject r) => Calidad.Escribir(plant, p => Calidad.ValidarPiezas(p, r)));
-            // A7 consumables and tools
-            // A8 documents, manuals, maintenance, notes, incidents, alarms, programs
+            // Documents, manuals, maintenance, notes, incidents, alarms, programs
             // The machine's notes that are open or permanent, with the name of who wrote them.
             app.MapPost("/Hmi/Get_NotasActualesMaquinaXamarin", (JsonObject body) => Json(plant.Read(p => new JsonObject
             {

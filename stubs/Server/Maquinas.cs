@@ -12,8 +12,7 @@ namespace FendaFen.Server
     {
         public static void Map(WebApplication app, Plant plant)
         {
-            // A1 start, session and settings
-            // A2 machines
+            // Machines
             // The machine page's data: the machine as the machines screen reads it, and the values of its axes.
             app.MapPost("/Maquinas/GetDatosMaquinasXamarin_ById", (JsonObject body) => DatosById(plant, body));
             app.MapPost("/Maquinas/GetDatosEjesMaquina", (JsonObject body) => Ejes(plant, body));
@@ -21,12 +20,7 @@ namespace FendaFen.Server
             app.MapPost("/Maquinas/AsignarEstadoAnterior", (JsonObject body) => CambiarEstado(plant, body, p => (int?)p.ProcesoAnterior((int)body["idMaquina"])?["idProcesos_Tipo"] ?? 2));
             app.MapPost("/Maquinas/TerminarEstado", (JsonObject body) => CambiarEstado(plant, body, p => 2));
             app.MapPost("/Maquinas/AchatarrarPieza", (JsonObject body) => Achatarrar(plant, body));
-            // A3 HMI and installations
-            // A4 planning and operations
-            // A5 losses and stops
-            // A6 quality
-            // A7 consumables and tools
-            // A8 documents, manuals, maintenance, notes, incidents, alarms, programs
+            // Documents, manuals, maintenance, notes, incidents, alarms, programs
             // The machine's manuals (those inside a folder say which in "carpeta"), the manuals of one folder, and one
             // manual with its file.
             app.MapGet("/Maquinas/manuales/{id:int}", (int id) => Json(plant.Read(p => Manuales(p, m => (int)m["idMaquina"] == id))));
@@ -38,7 +32,7 @@ namespace FendaFen.Server
                 Json(plant.Read(p => new JsonObject { ["data"] = XamarinAlarmas.Alarmas(p, a => (int)a["idMaquina"] == id) })));
         }
 
-        // A2 machines: the machine (as the machines screen reads it) and the values of its axes.
+        // Machines: the machine (as the machines screen reads it) and the values of its axes.
         public static IResult DatosById(Plant plant, JsonObject body) => Json(plant.Read(p =>
             p.Maquina(int.Parse((string)body["idMaquina"])) == null ? null : new JsonObject { ["data"] = new JsonArray(p.DatosMaquina(int.Parse((string)body["idMaquina"]))) }));
 
@@ -47,7 +41,7 @@ namespace FendaFen.Server
             ["data"] = new JsonArray(p.List("ejesMaquinas").Where(e => (int)e["idMaquina"] == int.Parse((string)body["idMaquina"])).Select(e => e.DeepClone()).ToArray())
         }));
 
-        // A2 machines: the machine's state changes (a maintenance begun: 4, A8). The open process ends at fechaIni and one of the kind asked for opens
+        // Machines: the machine's state changes (a maintenance begun: 4). The open process ends at fechaIni and one of the kind asked for opens
         // (-1, or ending a state: a stop, which waits to be justified), on the operation that runs on the machine.
         // Refused (409) when the process that the app ends is not the open one any more, or the machine is already
         // in that state.
@@ -81,7 +75,7 @@ namespace FendaFen.Server
             return answer;
         }
 
-        // A2 machines: a piece of the operation that runs is scrapped (its run's count of scrapped pieces grows).
+        // Machines: a piece of the operation that runs is scrapped (its run's count of scrapped pieces grows).
         public static IResult Achatarrar(Plant plant, JsonObject body)
         {
             bool hecho = false;

@@ -75,8 +75,7 @@ namespace FendaFen.Server
 
         public static void Map(WebApplication app, Plant plant)
         {
-            // A1 start, session and settings
-            // A2 machines: the machine's processes of a day (d/M/yyyy) (marking one repeated: A5's path below).
+            // Machines: the machine's processes of a day (d/M/yyyy) (marking one repeated: the losses' path below).
             app.MapPost("/Perdidas/getHistoricoProcesos", (JsonObject body) => Json(plant.Read(p =>
             {
                 var dia = System.DateTime.ParseExact((string)body["fechaCal"], "d/M/yyyy", System.Globalization.CultureInfo.InvariantCulture);
@@ -97,8 +96,7 @@ namespace FendaFen.Server
                     };
                 }).ToArray()) };
             })));
-            // A3 HMI and installations
-            // A4 planning and operations
+            // Planning and operations
             // The work orders' operations for the machine: those planned on it (and those it can also make, ensennarCompatibles),
             // or every one of the plant (only those it can make: soloMaqCompatibles), by the text searched; finished ones if asked.
             app.MapPost("/Perdidas/cargarOFsAsignarOperacionesCorto", (JsonObject body) => Json(plant.Read(p => Planificadas(p, body, true))));
@@ -131,7 +129,7 @@ namespace FendaFen.Server
                 });
                 return Json(new JsonObject { ["data"] = numOperario });
             });
-            // A5 losses and stops
+            // Losses and stops
             // The loss types under a group (0: every parent) and under a parent (-1: every type); the request names
             // the one it hangs from "idMaquina".
             app.MapPost("/Perdidas/Get_GruposTiposObservacionesPorMaquina", (JsonObject body) => Json(plant.Read(p => Bonos.TiposDeMaquina(p, 0, (int)body["idMaquina"]))));
@@ -180,11 +178,9 @@ namespace FendaFen.Server
                 });
                 return Json(JsonValue.Create(hecho));
             });
-            // A6 quality
+            // Quality
             app.MapPost("/Perdidas/GetCombo", () => Json(plant.Read(p => Calidad.Array(p.List("diccionarioPerdidas").SelectMany(g => g["perdidas"].AsArray().OfType<JsonObject>())
                 .Select(x => new JsonObject { ["value"] = (int)x["id"], ["text"] = x["nombre"]?.DeepClone() })))));
-            // A7 consumables and tools
-            // A8 documents, manuals, maintenance, notes, incidents, alarms, programs
         }
     }
 }

@@ -12,7 +12,7 @@ namespace FendaFen.Server
     {
         public static void Map(WebApplication app, Plant plant)
         {
-            // A1 start, session and settings
+            // Start, session and settings
             app.MapGet("/XamarinApp/getConfiguraciones", () => Json(plant.Read(p => new JsonObject { ["data"] = new JsonArray(p["configuracion"].DeepClone()) })));
             app.MapGet("/XamarinApp/getPermisos", (HttpRequest request) =>
                 Signed(plant, request, user => new JsonArray(new JsonObject { ["permisoCalidad"] = user["permisoCalidad"]?.DeepClone() })));
@@ -75,15 +75,14 @@ namespace FendaFen.Server
             // Exit (the operations chosen leave the workshop now) and entry (they come back now).
             app.MapPost("/XamarinApp/DarSalidaTaller", (JsonObject body) => FueraTaller(plant, body, "fechaSalida"));
             app.MapPost("/XamarinApp/DarEntradaTaller", (JsonObject body) => FueraTaller(plant, body, "fechaEntrada"));
-            // A2 machines
-            // A2 machines: the pictures of an operation's run. A picture comes as the file "path::run::user::machine".
+            // Machines: the pictures of an operation's run. A picture comes as the file "path::run::user::machine".
             app.MapPost("/XamarinApp/Add_imagen_operacion", (HttpRequest request) => AddImagen(plant, request));
             app.MapGet("/XamarinApp/Get_TodasImagenesOperacion/{idHistoricoOperaciones:int}", (int idHistoricoOperaciones) => Json(plant.Read(p =>
                 new JsonArray(p.List("imagenesOperacion").Where(i => (int)i["idHistoricoOperaciones"] == idHistoricoOperaciones)
                     .Select(i => (JsonNode)new JsonObject { ["id"] = i["id"]?.DeepClone(), ["fotoOperario"] = i["fotoOperario"]?.DeepClone() }).ToArray()))));
             app.MapGet("/XamarinApp/Get_ImagenesOperacion/{idHistoricoOperaciones:int}", (int idHistoricoOperaciones) => Imagen(plant, idHistoricoOperaciones));
             app.MapGet("/XamarinApp/Eliminar_ImagenesOperacion/{id:int}", (int id) => EliminarImagenes(plant, i => (int)i["id"] == id));
-            // A2 machines: the machines of this device (the active ones show on the machines screen); all until it saves some.
+            // Machines: the machines of this device (the active ones show on the machines screen); all until it saves some.
             app.MapGet("/XamarinApp/estadoMaquinas/{dispositivo}", (string dispositivo) => Json(plant.Read(p => new JsonArray(p.List("maquinas").Select(m =>
                 (JsonNode)new JsonObject { ["idMaquina"] = m["id"]?.DeepClone(), ["nombreMaquina"] = m["nombre"]?.DeepClone(), ["activa"] = p.Activa(dispositivo, (int)m["id"]) }).ToArray()))));
             app.MapPost("/XamarinApp/guardarConfiguracionMaquinas", (JsonObject body) =>
@@ -91,7 +90,7 @@ namespace FendaFen.Server
                 plant.Write(p => ((JsonObject)(p["dispositivos"] ??= new JsonObject()))[(string)body["idDispositivo"]] = (string)body["maquinasActivas"]);
                 return Json(true);
             });
-            // A2 machines: the processes open on an offline station (those with an operation), the work order of one,
+            // Machines: the processes open on an offline station (those with an operation), the work order of one,
             // and ending one (the operation's run on the station ends with it).
             app.MapPost("/XamarinApp/Get_procesosAsignadosMaquina", (JsonObject body) => Json(plant.Read(p => new JsonObject
             {
@@ -110,8 +109,7 @@ namespace FendaFen.Server
                     ["nombrePieza"] = of["pieza"]?.DeepClone(), ["nombreParte"] = of["parte"]?.DeepClone(), ["cliente"] = of["cliente"]?.DeepClone(), ["tiempoEstimado"] = operacion["tiempoEstimado"]?.DeepClone(),
                 }) };
             })));
-            // A3 HMI and installations
-            // A4 planning and operations
+            // Planning and operations
             // The heats and lots of the pieces (serial numbers) of the operation's part: all, those it finished, and those it has
             // not (on a machine: only those the operation before has finished).
             app.MapGet("/XamarinApp/get_lote_colada/{idOperacion:int}", (int idOperacion) => Json(plant.Read(p => p.LotesColadas(idOperacion, n => true))));
@@ -145,7 +143,7 @@ namespace FendaFen.Server
             });
             // The offline station's run (named, or the one of the process named: idHistoricoProcesos) ends with its pieces.
             app.MapPost("/XamarinApp/finalizarAsignacionOffline", (JsonObject body) => Perdidas.Imputar(plant, body, true));
-            // A5 losses and stops
+            // Losses and stops
             // A stop entered by hand, justified with its loss: its id, or -1 when it does not end after it starts.
             app.MapPost("/XamarinApp/asignar_parada_justificada", (JsonObject body) =>
             {
@@ -165,7 +163,7 @@ namespace FendaFen.Server
                     });
                 return Json(JsonValue.Create(id));
             });
-            // A6 quality
+            // Quality
             app.MapPost("/XamarinApp/Get_ValoresCalidad", (JsonObject r) => Json(plant.Read(p => new JsonObject { ["data"] = Calidad.Array(p.List("calidadCaracteristicas")
                 .Where(c => (int)c["idOperacion"] == (int)r["idOperacion"]).Select(c =>
                 {
@@ -190,8 +188,7 @@ namespace FendaFen.Server
             app.MapPost("/XamarinApp/SetValoresAuditoriaHistorico", (JsonObject r) => Calidad.Escribir(plant, p => Calidad.Auditoria(p, r)));
             app.MapPost("/XamarinApp/uploadImages", (HttpRequest request) => Calidad.Subir(plant, request));
             app.MapGet("/XamarinApp/Get_ImagenesHistoricoValoresCalidad/{imagen}", (string imagen) => Calidad.Imagen(plant, imagen));
-            // A7 consumables and tools
-            // A8 documents, manuals, maintenance, notes, incidents, alarms, programs
+            // Documents, manuals, maintenance, notes, incidents, alarms, programs
             app.MapPost("/XamarinApp/Get_MantenimientosRecientes_Xamarin", (JsonObject body) => Documentos.Recientes(plant, body, 3600));
             app.MapPost("/XamarinApp/RealizarMantenimiento", (JsonObject body, HttpRequest request) => Mantenimiento(plant, body, request, (bool)body["asignarAMaquina"]));
             app.MapPost("/XamarinApp/FinalizarMantenimiento", (JsonObject body, HttpRequest request) => Mantenimiento(plant, body, request, false));
@@ -256,7 +253,7 @@ namespace FendaFen.Server
             };
         }
 
-        // A2 machines: a picture of an operation's run is kept (its id is the answer).
+        // Machines: a picture of an operation's run is kept (its id is the answer).
         public static IResult AddImagen(Plant plant, HttpRequest request)
         {
             var file = request.Form.Files.FirstOrDefault();

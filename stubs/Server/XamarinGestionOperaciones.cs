@@ -20,9 +20,7 @@ namespace FendaFen.Server
 
         public static void Map(WebApplication app, Plant plant)
         {
-            // A1 start, session and settings
-            // A2 machines
-            // A2 machines: the scrapped piece is recorded with its loss and observation.
+            // Machines: the scrapped piece is recorded with its loss and observation.
             app.MapPost("/XamarinGestionOperaciones/Achatarrar_BaseNueva", (JsonObject body) =>
             {
                 plant.Write(p =>
@@ -37,8 +35,7 @@ namespace FendaFen.Server
                 });
                 return Results.Ok(1);
             });
-            // A3 HMI and installations
-            // A4 planning and operations
+            // Planning and operations
             // The operations open on the machines asked for (ids separated by commas) that the operator runs.
             app.MapPost("/XamarinGestionOperaciones/TieneOperacionesAbiertas", (JsonObject body) => Json(plant.Read(p =>
             {
@@ -155,10 +152,6 @@ namespace FendaFen.Server
                 plant.Write(p => { foreach (var h in p.Lista("historicoProcesos").Where(h => (int)h["idMaquina"] == idMaquina)) h.Remove("continuar"); });
                 return Json(new JsonObject { ["data"] = idMaquina });
             });
-            // A5 losses and stops
-            // A6 quality
-            // A7 consumables and tools
-            // A8 documents, manuals, maintenance, notes, incidents, alarms, programs
         }
     }
 }

@@ -19,7 +19,7 @@ namespace FendaFen.Server
             app.MapGet("/XamarinMaquinasHome/getTiemposMaquinasById/{idMaquina:int}", (int idMaquina) => Json(plant.Read(p => Tiempos(p, idMaquina))));
         }
 
-        // A2 machines: a machine shows on this device's machines screen while it is active on it (MaquinasActivas).
+        // Machines: a machine shows on this device's machines screen while it is active on it (MaquinasActivas).
         static JsonObject Activa(JsonObject datos, JsonObject p, string dispositivo)
         {
             datos["activa"] = p.Activa(dispositivo, (int)datos["id"]);

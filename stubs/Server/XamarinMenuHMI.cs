@@ -12,9 +12,9 @@ namespace FendaFen.Server
     {
         public static void Map(WebApplication app, Plant plant)
         {
-            // A1 start, session and settings
+            // Start, session and settings
             app.MapGet("/XamarinMenuHMI/Get_Actualizaciones/{platform}", (string platform) => Json(plant.Read(p => p["versiones"]?[platform])));
-            // A2 machines: the machine menu's forms of the offline stations and machining centres.
+            // Machines: the machine menu's forms of the offline stations and machining centres.
             app.MapPost("/XamarinMenuHMI/AsignarEstado", (JsonObject body) => Maquinas.CambiarEstado(plant, body, null));
             app.MapPost("/XamarinMenuHMI/TerminarEstado", (JsonObject body) => Maquinas.CambiarEstado(plant, body, p => 2));
             app.MapPost("/XamarinMenuHMI/AchatarrarPieza", (JsonObject body) => Maquinas.Achatarrar(plant, body));
@@ -22,7 +22,7 @@ namespace FendaFen.Server
             app.MapGet("/XamarinMenuHMI/Get_ImagenesOperacion/{idHistoricoOperaciones:int}", (int idHistoricoOperaciones) => XamarinApp.Imagen(plant, idHistoricoOperaciones));
             app.MapGet("/XamarinMenuHMI/Eliminar_ImagenesOperacion/{idHistoricoOperaciones:int}", (int idHistoricoOperaciones) =>
                 XamarinApp.EliminarImagenes(plant, i => (int)i["idHistoricoOperaciones"] == idHistoricoOperaciones));
-            // A3 HMI and installations: the parameters that the operators enter on a machine, and a new value of one.
+            // HMI and installations: the parameters that the operators enter on a machine, and a new value of one.
             app.MapPost("/XamarinMenuHMI/Get_maquinas_parametrosMaquinaById", (JsonObject body) => Json(plant.Read(p =>
                 new JsonArray(p.List("parametrosMaquina").Where(m => (int)m["idMaquina"] == int.Parse((string)body["idMaquina"])).Select(m => m.DeepClone()).ToArray()))));
             app.MapPost("/XamarinMenuHMI/insert_HMIparametros", (JsonObject body) =>
@@ -40,15 +40,12 @@ namespace FendaFen.Server
                 });
                 return Json(guardados);
             });
-            // A4 planning and operations
+            // Planning and operations
             app.MapPost("/XamarinMenuHMI/asignar_OF_a_operacion", (System.Text.Json.Nodes.JsonObject body) => Perdidas.Asignar(plant, body));
             // The next operation from a machine's menu: its run ends with its pieces, and the plant's operations to start.
             app.MapPost("/XamarinMenuHMI/finalizarAsignacion", (JsonObject body) => Perdidas.Imputar(plant, body, true));
             app.MapPost("/XamarinMenuHMI/cargarOFsAsignarOperacionesTodas", (JsonObject body) => Json(plant.Read(p => Perdidas.Planificadas(p, body, false))));
-            // A5 losses and stops
-            // A6 quality
-            // A7 consumables and tools
-            // A8 documents, manuals, maintenance, notes, incidents, alarms, programs
+            // Documents, manuals, maintenance, notes, incidents, alarms, programs
             app.MapPost("/XamarinMenuHMI/Get_MantenimientosRecientes_Xamarin", (JsonObject body) => Documentos.Recientes(plant, body));
         }
     }

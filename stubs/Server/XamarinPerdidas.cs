@@ -12,9 +12,7 @@ namespace FendaFen.Server
     {
         public static void Map(WebApplication app, Plant plant)
         {
-            // A1 start, session and settings
-            // A2 machines
-            // A3 HMI and installations: the quantities of the processes as the user left them (new ones go to the first
+            // HMI and installations: the quantities of the processes as the user left them (new ones go to the first
             // process sent), and the run's pieces made and scrapped change by as much.
             app.MapPost("/XamarinPerdidas/Update_HMI_CantidadesPiezasAsignadas", (JsonObject body) =>
             {
@@ -41,8 +39,7 @@ namespace FendaFen.Server
                 });
                 return Results.Ok();
             });
-            // A4 planning and operations
-            // A5 losses and stops
+            // Losses and stops
             // The machine's loss types: groups, their parents and the types.
             string[] niveles = { "Get_GruposTiposObservacionesPorMaquina", "Get_GruposPadresTiposObservacionesPorMaquina", "Get_TiposObservacionesPorMaquina_v2" };
             for (int nivel = 0; nivel < niveles.Length; nivel++)
@@ -80,9 +77,6 @@ namespace FendaFen.Server
                 });
                 return hecho ? Results.Ok() : Results.NotFound();
             });
-            // A6 quality
-            // A7 consumables and tools
-            // A8 documents, manuals, maintenance, notes, incidents, alarms, programs
         }
     }
 }

@@ -7,7 +7,7 @@ using FendaFen.Server;
 
 namespace FendaFen.Tests
 {
-    // Consumables and tools (A7): the machine's consumables page (booking in, out and moving) and its spindle head
+    // Consumables and tools: the machine's consumables page (booking in, out and moving) and its spindle head
     // (tool breakage, the tools' inserts), reached from the lathe's page (machine 1, whose spindle head is warehouse 3).
     public class ConsumiblesTests
     {
