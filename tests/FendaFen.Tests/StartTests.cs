@@ -9,7 +9,7 @@ using Microsoft.AspNetCore.Builder;
 namespace FendaFen.Tests
 {
     // Start, session and settings: shifts, servers and users, modes and settings, out of workshop, closing sessions.
-    public class A1Tests
+    public class StartTests
     {
         static JsonObject[] List(AppSession app, string name) => app.Plant.Read(p => p[name]).AsArray().OfType<JsonObject>().ToArray();
 
