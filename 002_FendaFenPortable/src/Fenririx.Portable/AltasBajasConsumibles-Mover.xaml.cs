@@ -95,7 +95,7 @@ namespace FendaFen.Portable
 
                         foreach (int id in ids_consumiblesArray)
                         {
-                            ids_total_bajaHijos_array = await get_ids_hijos_activos((int)id);
+                            ids_total_bajaHijos_array = await get_ids_hijos_activos(id);
                             foreach (itemAuxiliar idaux in ids_total_bajaHijos_array)
                             {
                                 idsAuxi.Add(idaux.id);
@@ -235,7 +235,7 @@ namespace FendaFen.Portable
 
                         foreach (int id in ids_consumiblesArray)
                         {
-                            ids_total_bajaHijos_array = await get_ids_hijos_activos((int)id);
+                            ids_total_bajaHijos_array = await get_ids_hijos_activos(id);
                             foreach (itemAuxiliar idaux in ids_total_bajaHijos_array)
                             {
                                 idsAuxi.Add(idaux.id);

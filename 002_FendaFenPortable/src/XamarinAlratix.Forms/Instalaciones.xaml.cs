@@ -57,7 +57,7 @@ namespace FendaFen.Portable
         {
             try
             {
-                MessagingCenter.Send(this, "alturaValorEjeTemperatura", (parentLayout as CollectionView).Height);
+                MessagingCenter.Send(this, "alturaValorEjeTemperatura", parentLayout.Height);
             }
             catch
             {

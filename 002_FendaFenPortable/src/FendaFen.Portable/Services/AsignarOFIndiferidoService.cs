@@ -32,7 +32,7 @@ namespace FendaFen.Portable.Services
             {
                 return resumenPiezas;
             }
-            int hechas = (int)resultadoPiezas.data[0].hechos;
+            int hechas = resultadoPiezas.data[0].hechos;
             int cantidad = resultadoPiezas.data[0].cantidad;
             int restantes = cantidad - hechas;
             resumenPiezas.Add(hechas);

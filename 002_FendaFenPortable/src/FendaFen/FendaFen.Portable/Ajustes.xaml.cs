@@ -149,7 +149,7 @@ namespace FendaFen.Portable
         //DEVELOP METHODS
         public void OnClickModoDebugg(object sender, EventArgs args)
         {
-            bool b = (bool)this.toggleActivateDebugg.IsToggled;
+            bool b = this.toggleActivateDebugg.IsToggled;
             Xamarin.Forms.Application.Current.Properties["modoDebugg"] = b;
 
             if ((bool)Xamarin.Forms.Application.Current.Properties["modoDebugg"])

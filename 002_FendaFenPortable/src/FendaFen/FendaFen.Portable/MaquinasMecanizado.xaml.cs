@@ -105,12 +105,12 @@ namespace FendaFen.Portable
                 if (item != null && decimal.TryParse(item.valor, out myDec))
                 {
                     item.isValido = true;
-                    MessagingCenter.Send(this, "activarGuardar", (HMIParametrosClass)item);
+                    MessagingCenter.Send(this, "activarGuardar", item);
                 }
                 else if (item != null)
                 {
                     item.isValido = false;
-                    MessagingCenter.Send(this, "activarGuardar", (HMIParametrosClass)item);
+                    MessagingCenter.Send(this, "activarGuardar", item);
                 }
             }
         }

@@ -169,7 +169,7 @@ namespace FendaFen.Portable
                 return;
             }
 
-            int num = int.Parse((button as Button).CommandParameter as string);
+            int num = int.Parse(button.CommandParameter as string);
             modeloEnvioDatosBotonesSiNo datosBoton = new modeloEnvioDatosBotonesSiNo(labelIdOperacion.Text, 0, num);
             try
             {
@@ -198,7 +198,7 @@ namespace FendaFen.Portable
                 return;
             }
 
-            int num = int.Parse((button as Button).CommandParameter as string);
+            int num = int.Parse(button.CommandParameter as string);
             modeloEnvioDatosBotonesSiNo datosBoton = new modeloEnvioDatosBotonesSiNo(labelIdOperacion.Text, 1, num);
             try
             {

@@ -142,7 +142,7 @@ namespace FendaFen.Portable.ViewModels.Calidad
                         //Aqui recogemos los valores que alteran a una función y sus astericos se declaran segun sea funcion o valor normal
                         if (cotaElegida.funcion.Length > 0)
                         {
-                            if (cotaElegida.funcion[0] == (char)'=')  //es función
+                            if (cotaElegida.funcion[0] == '=')  //es función
                             {
                                 try
                                 {
@@ -177,7 +177,7 @@ namespace FendaFen.Portable.ViewModels.Calidad
                                             string elegido = segmentosFuncion[i];
 
                                             //#
-                                            if (elegido[0] == (char)'#')
+                                            if (elegido[0] == '#')
                                             {
                                                 string separacion1stgo = elegido.ToString().Substring(1);
                                                 int cota1ABuscar = int.Parse(separacion1stgo.ToString());

@@ -423,12 +423,12 @@ namespace FendaFen.Portable.ViewModels.Calidad
             
             if (configuracion != null)
             {
-                if (configuracion.primerasPiezasNum != null) { numPrimerasPiezasOk = (int)configuracion.primerasPiezasNum; }
-                if (configuracion.IdControlarCotasNoCriticas != null) { idPiezaNoOkNoCriticas = (int)configuracion.IdControlarCotasNoCriticas; }
-                if (configuracion.IdControlarCotasCriticas != null) { idPiezaNoOkCriticas = (int)configuracion.IdControlarCotasCriticas; }
-                if (configuracion.IdObservacionPiezas != null) { idObservaciones = (int)configuracion.IdObservacionPiezas; }
-                if (configuracion.resetearFrecuencia != null) { resetearFrecuencias = (Boolean)configuracion.resetearFrecuencia; }
-                if (configuracion.inputarSoloDecimales != null) { inputarSoloDecimales = (Boolean)configuracion.inputarSoloDecimales; }
+                if (configuracion.primerasPiezasNum != null) { numPrimerasPiezasOk = configuracion.primerasPiezasNum; }
+                if (configuracion.IdControlarCotasNoCriticas != null) { idPiezaNoOkNoCriticas = configuracion.IdControlarCotasNoCriticas; }
+                if (configuracion.IdControlarCotasCriticas != null) { idPiezaNoOkCriticas = configuracion.IdControlarCotasCriticas; }
+                if (configuracion.IdObservacionPiezas != null) { idObservaciones = configuracion.IdObservacionPiezas; }
+                if (configuracion.resetearFrecuencia != null) { resetearFrecuencias = configuracion.resetearFrecuencia; }
+                if (configuracion.inputarSoloDecimales != null) { inputarSoloDecimales = configuracion.inputarSoloDecimales; }
 
                 if (Application.Current.Properties.ContainsKey("Permitir_valorCalidadFueraLimites")) { Permitir_valorCalidadFueraLimites = (Boolean)Application.Current.Properties["Permitir_valorCalidadFueraLimites"]; }
                 else { Permitir_valorCalidadFueraLimites = false; }

@@ -29,8 +29,7 @@ namespace FendaFen.Portable.ViewModels.Calidad
                 MessagingCenter.Subscribe<FendaFen.Portable.Calidad,
                     modeloEnvioDatosCombosUtillaje>(this, "actualizarCombo", (sender, arg) =>
                     {
-                        var datosCombos = arg as modeloEnvioDatosCombosUtillaje;
-                        actualizarCombos(datosCombos);
+                        actualizarCombos(arg);
                     }
                 );
                 MessagingCenter.Unsubscribe<FendaFen.Portable.Calidad,
@@ -38,7 +37,7 @@ namespace FendaFen.Portable.ViewModels.Calidad
                 MessagingCenter.Subscribe<FendaFen.Portable.Calidad,
                     modeloEnvioDatosBotonesSiNo>(this, "actualizarSiNo", (sender, arg) =>
                     {
-                        var datosSiNo = arg as modeloEnvioDatosBotonesSiNo;
+                        var datosSiNo = arg;
                         switch (datosSiNo.idBoton)
                         {
                             case 0:
@@ -59,7 +58,7 @@ namespace FendaFen.Portable.ViewModels.Calidad
                 MessagingCenter.Subscribe<FendaFen.Portable.Calidad,
                     modeloEnvioDatosValores>(this, "checkValueComplete", (sender, arg) =>
                     {
-                        var datosValores = arg as modeloEnvioDatosValores;
+                        var datosValores = arg;
                         switch (datosValores.idLista)
                         {
                             case 1:
@@ -89,7 +88,7 @@ namespace FendaFen.Portable.ViewModels.Calidad
                 MessagingCenter.Subscribe<FendaFen.Portable.Calidad,
                     modeloEnvioDatosValores>(this, "checkFocusOut", (sender, arg) =>
                     {
-                        var datosValores = arg as modeloEnvioDatosValores;
+                        var datosValores = arg;
                         switch (datosValores.idLista)
                         {
                             case 1:
@@ -122,8 +121,7 @@ namespace FendaFen.Portable.ViewModels.Calidad
                 MessagingCenter.Subscribe<Calidad_UltimasValidadas,
                     modeloEnvioDatosCombosUtillaje>(this, "actualizarCombo", (sender, arg) =>
                     {
-                        var datosCombos = arg as modeloEnvioDatosCombosUtillaje;
-                        actualizarCombos(datosCombos);
+                        actualizarCombos(arg);
                     }
                 );
 
@@ -132,7 +130,7 @@ namespace FendaFen.Portable.ViewModels.Calidad
                 MessagingCenter.Subscribe<Calidad_UltimasValidadas,
                     modeloEnvioDatosBotonesSiNo>(this, "actualizarSiNo", (sender, arg) =>
                     {
-                        var datosSiNo = arg as modeloEnvioDatosBotonesSiNo;
+                        var datosSiNo = arg;
                         switch (datosSiNo.idBoton)
                         {
                             case 0:
@@ -153,8 +151,7 @@ namespace FendaFen.Portable.ViewModels.Calidad
                 MessagingCenter.Subscribe<Calidad_UltimasValidadas,
                     modeloEnvioDatosValores>(this, "checkValueComplete", (sender, arg) =>
                     {
-                        var datosValores = arg as modeloEnvioDatosValores;
-                        valueCompletedCheck(datosValores, ListaVistaUltimasValidadas);
+                        valueCompletedCheck(arg, ListaVistaUltimasValidadas);
                     }
                 );
                 MessagingCenter.Unsubscribe<Calidad_UltimasValidadas,
@@ -162,8 +159,7 @@ namespace FendaFen.Portable.ViewModels.Calidad
                 MessagingCenter.Subscribe<Calidad_UltimasValidadas,
                     modeloEnvioDatosValores>(this, "checkFocusOut", (sender, arg) =>
                     {
-                        var datosValores = arg as modeloEnvioDatosValores;
-                        valueFocusOutCheck(datosValores, ListaVistaUltimasValidadas);
+                        valueFocusOutCheck(arg, ListaVistaUltimasValidadas);
                     }
                 );
                 MessagingCenter.Unsubscribe<Calidad_UltimasValidadas>(this, "guardarDatos");
@@ -188,7 +184,7 @@ namespace FendaFen.Portable.ViewModels.Calidad
                 }
                 else
                 {
-                    numPrimerasPiezasOk = (int)confCalidadOperacion.primerasPiezasNum;
+                    numPrimerasPiezasOk = confCalidadOperacion.primerasPiezasNum;
                 }
                 if (confCalidadOperacion.IdControlarCotasNoCriticas == null)
                 {
@@ -196,7 +192,7 @@ namespace FendaFen.Portable.ViewModels.Calidad
                 }
                 else
                 {
-                    idPiezaNoOkNoCriticas = (int)confCalidadOperacion.IdControlarCotasNoCriticas;
+                    idPiezaNoOkNoCriticas = confCalidadOperacion.IdControlarCotasNoCriticas;
                 }
                 if (confCalidadOperacion.IdControlarCotasCriticas == null)
                 {
@@ -204,7 +200,7 @@ namespace FendaFen.Portable.ViewModels.Calidad
                 }
                 else
                 {
-                    idPiezaNoOkCriticas = (int)confCalidadOperacion.IdControlarCotasCriticas;
+                    idPiezaNoOkCriticas = confCalidadOperacion.IdControlarCotasCriticas;
                 }
                 if (confCalidadOperacion.IdObservacionPiezas == null)
                 {
@@ -212,7 +208,7 @@ namespace FendaFen.Portable.ViewModels.Calidad
                 }
                 else
                 {
-                    idObservaciones = (int)confCalidadOperacion.IdObservacionPiezas;
+                    idObservaciones = confCalidadOperacion.IdObservacionPiezas;
                 }
                 if (confCalidadOperacion.resetearFrecuencia == null)
                 {
@@ -220,7 +216,7 @@ namespace FendaFen.Portable.ViewModels.Calidad
                 }
                 else
                 {
-                    resetearFrecuencias = (Boolean)confCalidadOperacion.resetearFrecuencia;
+                    resetearFrecuencias = confCalidadOperacion.resetearFrecuencia;
                 }
                 if (confCalidadOperacion.inputarSoloDecimales == null)
                 {
@@ -228,7 +224,7 @@ namespace FendaFen.Portable.ViewModels.Calidad
                 }
                 else
                 {
-                    inputarSoloDecimales = (Boolean)confCalidadOperacion.inputarSoloDecimales;
+                    inputarSoloDecimales = confCalidadOperacion.inputarSoloDecimales;
                 }
                 if (Application.Current.Properties.ContainsKey("Permitir_valorCalidadFueraLimites"))
                 {

@@ -84,7 +84,7 @@ namespace FendaFen.Portable
                 _perdidasService = new PerdidasService();
                 _maquinaService = new MaquinaService();
                 InitializeComponent();
-                GlobalObject.Turnos = (Turnos)this;
+                GlobalObject.Turnos = this;
                 //Cambiar interfaz lectura/escritura
                 if (!Application.Current.Properties.ContainsKey("Interface"))
                 {

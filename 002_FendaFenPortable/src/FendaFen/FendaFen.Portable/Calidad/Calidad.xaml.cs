@@ -153,7 +153,7 @@ namespace FendaFen.Portable
             RadButton btn = sender as RadButton;
             Label lblInsp = ((btn.Parent.Parent as Grid).Children[4] as Label);
             if (lblInsp.Text == null) return;
-            int pos = Int32.Parse((btn as Button).CommandParameter as string);
+            int pos = Int32.Parse(btn.CommandParameter as string);
             modeloEnvioDatosBotonesSiNo modelo = new modeloEnvioDatosBotonesSiNo(lblInsp.Text, 0, pos);
 
             try
@@ -170,7 +170,7 @@ namespace FendaFen.Portable
             RadButton btn = sender as RadButton;
             Label lblInsp = ((btn.Parent.Parent as Grid).Children[4] as Label);
             if (lblInsp.Text == null) return;
-            int pos = Int32.Parse((btn as Button).CommandParameter as string);
+            int pos = Int32.Parse(btn.CommandParameter as string);
             modeloEnvioDatosBotonesSiNo modelo = new modeloEnvioDatosBotonesSiNo(lblInsp.Text, 1, pos);
 
             try

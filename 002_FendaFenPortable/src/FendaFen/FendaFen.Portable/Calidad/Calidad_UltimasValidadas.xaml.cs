@@ -39,7 +39,7 @@ namespace FendaFen.Portable
         {
             if (sender == null) return;
             var sen = sender as Telerik.XamarinForms.Input.RadComboBox;
-            var rad = (((Xamarin.Forms.Element)sen).Parent as Grid).Children[4] as Label;
+            var rad = (sen.Parent as Grid).Children[4] as Label;
             if (rad.Text == null) return;
             var parametroValor = new modeloEnvioDatosCombosUtillaje(rad.Text, sen.SelectedIndex, 5);  // id = 5  ESTO ES UN PARCHE
             try // siempre nos va a dar error al suscribirse con un modelenviodatoscombo y solo funciona con (sger, int)
@@ -58,7 +58,7 @@ namespace FendaFen.Portable
             var sen = sender as Telerik.XamarinForms.Input.RadButton;
             var rad = (sen.Parent.Parent as Grid).Children[4] as Label;
             if (rad.Text == null) return;
-            int id = Int32.Parse(((Button)sen).CommandParameter as string);
+            int id = Int32.Parse(sen.CommandParameter as string);
             var parametroValor = new modeloEnvioDatosBotonesSiNo(rad.Text, 0, id);
             try
             {
@@ -76,7 +76,7 @@ namespace FendaFen.Portable
             var sen = sender as Telerik.XamarinForms.Input.RadButton;
             var rad = (sen.Parent.Parent as Grid).Children[4] as Label;
             if (rad.Text == null) return;
-            int id = Int32.Parse(((Button)sen).CommandParameter as string);
+            int id = Int32.Parse(sen.CommandParameter as string);
             var parametroValor = new modeloEnvioDatosBotonesSiNo(rad.Text, 1, id);
             try
             {

@@ -72,7 +72,7 @@ namespace FendaFen.Portable  {
                     Value = "0"
                 };
                 c.Setters.Add(new Setter { Property = Xamarin.Forms.VisualElement.IsVisibleProperty, Value = new Xamarin.Forms.VisualElement.VisibilityConverter().ConvertFromInvariantString("false") });
-                ((Telerik.XamarinForms.Input.RadEntry)p_entryMasedit).Triggers.Add(c);
+                p_entryMasedit.Triggers.Add(c);
 
                 grid.Children.Add(p_entryMasedit);
                 return grid;

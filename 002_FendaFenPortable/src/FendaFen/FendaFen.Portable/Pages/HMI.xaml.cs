@@ -121,7 +121,7 @@ namespace FendaFen.Portable
 
                     jsonMaquina = jsonMaquina.Replace("null", "-1");
 
-                    maquinaActualValores = (HmiData)JsonConvert.DeserializeObject<HmiData>(jsonMaquina);
+                    maquinaActualValores = JsonConvert.DeserializeObject<HmiData>(jsonMaquina);
                 }
 
                 var URL_DatosTiempoRealEjes = GlobalObject.UserData.mainPath + "Hmi/Get_DatosTiempoReal_ejes_det";
@@ -140,7 +140,7 @@ namespace FendaFen.Portable
 
                     jsonEjes = jsonEjes.Replace("null", "-1");
 
-                    datosEjesTiempoReal = (ObservableCollection<DatosTiempoRealEjesItem>)JsonConvert.DeserializeObject<ObservableCollection<DatosTiempoRealEjesItem>>(jsonEjes);
+                    datosEjesTiempoReal = JsonConvert.DeserializeObject<ObservableCollection<DatosTiempoRealEjesItem>>(jsonEjes);
                 }
 
                 ObservableCollection<HistoricoContador> historicoContadores = await _operacionesService.Get_Info_Contador(maquinaActual.id.ToString(), maquinaActual.idOperacion.ToString());
@@ -232,22 +232,22 @@ namespace FendaFen.Portable
 
         public async Task DibujarCampos()
         {
-            ((ChartSeries)DonutChartEje).ItemsSource = maquinaActual.circuloEjecucionData;
-            ((ChartSeries)DonutChartPar).ItemsSource = maquinaActual.circuloEjecucionData;
-            ((ChartSeries)DonutChartPre).ItemsSource = maquinaActual.circuloEjecucionData;
-            ((ChartSeries)DonutChartMan).ItemsSource = maquinaActual.circuloEjecucionData;
-            ((ChartSeries)DonutChartAlar).ItemsSource = maquinaActual.circuloEjecucionData;
-            ((ChartSeries)DonutChartApa).ItemsSource = maquinaActual.circuloEjecucionData;
+            DonutChartEje.ItemsSource = maquinaActual.circuloEjecucionData;
+            DonutChartPar.ItemsSource = maquinaActual.circuloEjecucionData;
+            DonutChartPre.ItemsSource = maquinaActual.circuloEjecucionData;
+            DonutChartMan.ItemsSource = maquinaActual.circuloEjecucionData;
+            DonutChartAlar.ItemsSource = maquinaActual.circuloEjecucionData;
+            DonutChartApa.ItemsSource = maquinaActual.circuloEjecucionData;
         }
         
         public void refrescarGraficoEstado(FendaFen.Portable.Models.MaquinaModel.MaquinaModel.MaquinaData maquinaActual)
         {
-            ((ChartSeries)DonutChartEje).ItemsSource = maquinaActual.circuloEjecucionData;
-            ((ChartSeries)DonutChartPar).ItemsSource = maquinaActual.circuloEjecucionData;
-            ((ChartSeries)DonutChartPre).ItemsSource = maquinaActual.circuloEjecucionData;
-            ((ChartSeries)DonutChartMan).ItemsSource = maquinaActual.circuloEjecucionData;
-            ((ChartSeries)DonutChartAlar).ItemsSource = maquinaActual.circuloEjecucionData;
-            ((ChartSeries)DonutChartApa).ItemsSource = maquinaActual.circuloEjecucionData;
+            DonutChartEje.ItemsSource = maquinaActual.circuloEjecucionData;
+            DonutChartPar.ItemsSource = maquinaActual.circuloEjecucionData;
+            DonutChartPre.ItemsSource = maquinaActual.circuloEjecucionData;
+            DonutChartMan.ItemsSource = maquinaActual.circuloEjecucionData;
+            DonutChartAlar.ItemsSource = maquinaActual.circuloEjecucionData;
+            DonutChartApa.ItemsSource = maquinaActual.circuloEjecucionData;
             EjeFrame.IsVisible = maquinaActual.ejecucionChartVisible;
             ParFrame.IsVisible = maquinaActual.paradaChartVisible;
             PreFrame.IsVisible = maquinaActual.preparacionChartVisible;

@@ -3120,7 +3120,7 @@ namespace FendaFen.Portable.ViewModels.Maquina
 				{
 					switch (mantenimientoaHacer.idTipoFechaTiempo)
 					{
-						case 1 when ((DateTime)DateTime.Now > (DateTime?)mantenimientoaHacer.fechaProximo):
+						case 1 when (DateTime.Now > mantenimientoaHacer.fechaProximo):
 							mantenimientoPorHacer = true;
 							salir = true;
 							break;
@@ -3128,7 +3128,7 @@ namespace FendaFen.Portable.ViewModels.Maquina
 							mantenimientoPorHacer = true;
 							salir = true;
 							break;
-						case 3 when ((DateTime)DateTime.Now > (DateTime?)mantenimientoaHacer.fechaProximo) || mantenimientoaHacer.tiempoRestante < 0:
+						case 3 when (DateTime.Now > mantenimientoaHacer.fechaProximo) || mantenimientoaHacer.tiempoRestante < 0:
 							mantenimientoPorHacer = true;
 							salir = true;
 							break;

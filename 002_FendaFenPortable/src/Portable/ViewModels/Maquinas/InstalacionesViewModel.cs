@@ -1627,7 +1627,7 @@ namespace FendaFen.Portable.ViewModels.Maquinas
             int tiempoEnRestantes = 0;
             if (instalacionActual.tiempoEstimado * piezasRestantes != 0)
             {
-                tiempoEnRestantes = (int)(tiempoPrevisto - (instalacionActual.tiempoEstimado * piezasRestantes));
+                tiempoEnRestantes = tiempoPrevisto - (instalacionActual.tiempoEstimado * piezasRestantes);
             }
 
             if (tiempoEnRestantes > 0)

@@ -2734,7 +2734,7 @@ namespace FendaFen.Portable.ViewModels.Maquinas
                                             DateTime.Parse(maquinaActual.horaServidor)).TotalSeconds) +
                              maquinaActual.tiempoAcumuladoOperacion;
             var dato = hanPasadoTiempo(DateTime.Parse(maquinaActual.inicioPrograma),
-                DateTime.Parse(maquinaActual.horaServidor), (int)maquinaActual.tiempoAcumuladoOperacion);
+                DateTime.Parse(maquinaActual.horaServidor), maquinaActual.tiempoAcumuladoOperacion);
             ActualLoteSegundos = tiempoReal;
             ActualLote = dato;
             calcularDesviacion(tiempoReal);

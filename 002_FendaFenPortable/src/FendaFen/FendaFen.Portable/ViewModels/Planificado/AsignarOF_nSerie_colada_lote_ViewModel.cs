@@ -550,19 +550,16 @@ namespace FendaFen.Portable.ViewModels.Planificado
         {
             MessagingCenter.Subscribe<AsignarOF_nSerie_colada_lote, AsignarOF_nSerieModel>(this, "selectRow", (sender, arg) =>
             {
-                AsignarOF_nSerieModel item = arg as AsignarOF_nSerieModel;
-                this.seleccionar_SubPopUp(item);
+                this.seleccionar_SubPopUp(arg);
             });
             MessagingCenter.Subscribe<AsignarOF_nSerie_colada_lote, AsignarOF_nSerieModel>(this, "Seleccionar_Linea", (sender, arg) =>
             {
-                AsignarOF_nSerieModel item = arg as AsignarOF_nSerieModel;
-                Seleccionar_Linea(item);
+                Seleccionar_Linea(arg);
 
             });
             MessagingCenter.Subscribe<AsignarOF_nSerie_colada_lote, AsignarOF_nSerieModel>(this, "Deseleccionar_Linea", (sender, arg) =>
             {
-                AsignarOF_nSerieModel item = arg as AsignarOF_nSerieModel;
-                Deseleccionar_Linea(item);
+                Deseleccionar_Linea(arg);
 
             });
             MessagingCenter.Subscribe<AsignarOF_nSerie_colada_lote>(this, "dispose", (sender) =>

@@ -149,7 +149,7 @@ namespace FendaFen.Portable
             if (lbl.Text is null)
                 return;
 
-            int numDato = int.Parse((button as Button).CommandParameter as string);
+            int numDato = int.Parse(button.CommandParameter as string);
 
             modeloEnvioDatosBotonesSiNo dataToSend = new modeloEnvioDatosBotonesSiNo(lbl.Text, 0, numDato);
             try
@@ -170,7 +170,7 @@ namespace FendaFen.Portable
             if (lbl.Text is null)
                 return;
 
-            int numDato = int.Parse((button as Button).CommandParameter as string);
+            int numDato = int.Parse(button.CommandParameter as string);
 
             modeloEnvioDatosBotonesSiNo dataToSend = new modeloEnvioDatosBotonesSiNo(lbl.Text, 1, numDato);
             try
