@@ -16,24 +16,24 @@ namespace FendaFen.Portable
         private void __InitComponentRuntime()
         {
             Extensions.LoadFromXaml(this, typeof(Roturadeherramienta));
-            EstilosTabs = NameScopeExtensions.FindByName<ControlTemplate>((Xamarin.Forms.Element)this, "EstilosTabs");
-            test_Menu_button = NameScopeExtensions.FindByName<global::Telerik.XamarinForms.Input.RadButton>((Xamarin.Forms.Element)this, "test_Menu_button");
-            lbl_tituloVentana = NameScopeExtensions.FindByName<Label>((Xamarin.Forms.Element)this, "lbl_tituloVentana");
-            Operario = NameScopeExtensions.FindByName<StackLayout>((Xamarin.Forms.Element)this, "Operario");
-            NombreOperario = NameScopeExtensions.FindByName<Label>((Xamarin.Forms.Element)this, "NombreOperario");
-            tabView = NameScopeExtensions.FindByName<global::Telerik.XamarinForms.Primitives.RadTabView>((Xamarin.Forms.Element)this, "tabView");
-            PopUpSeleccionarAlmacen = NameScopeExtensions.FindByName<global::Telerik.XamarinForms.Primitives.RadPopup>((Xamarin.Forms.Element)this, "PopUpSeleccionarAlmacen");
-            bloqueAlmacenElegir = NameScopeExtensions.FindByName<Grid>((Xamarin.Forms.Element)this, "bloqueAlmacenElegir");
-            gridAlmacenes = NameScopeExtensions.FindByName<global::Telerik.XamarinForms.DataGrid.RadDataGrid>((Xamarin.Forms.Element)this, "gridAlmacenes");
-            Btn_Aceptar_Modal = NameScopeExtensions.FindByName<global::Telerik.XamarinForms.Input.RadButton>((Xamarin.Forms.Element)this, "Btn_Aceptar_Modal");
-            Btn_Cancelar_Modal = NameScopeExtensions.FindByName<global::Telerik.XamarinForms.Input.RadButton>((Xamarin.Forms.Element)this, "Btn_Cancelar_Modal");
-            bloqueAlmacenPosiciones = NameScopeExtensions.FindByName<Grid>((Xamarin.Forms.Element)this, "bloqueAlmacenPosiciones");
-            AlmacenLabel = NameScopeExtensions.FindByName<Label>((Xamarin.Forms.Element)this, "AlmacenLabel");
-            gridPosiciones = NameScopeExtensions.FindByName<global::Telerik.XamarinForms.DataGrid.RadDataGrid>((Xamarin.Forms.Element)this, "gridPosiciones");
-            Btn_Aceptar_Modal2 = NameScopeExtensions.FindByName<global::Telerik.XamarinForms.Input.RadButton>((Xamarin.Forms.Element)this, "Btn_Aceptar_Modal2");
-            Btn_Cancelar_Modal2 = NameScopeExtensions.FindByName<global::Telerik.XamarinForms.Input.RadButton>((Xamarin.Forms.Element)this, "Btn_Cancelar_Modal2");
-            PopUpCargaStack = NameScopeExtensions.FindByName<StackLayout>((Xamarin.Forms.Element)this, "PopUpCargaStack");
-            PopUpCarga = NameScopeExtensions.FindByName<global::Telerik.XamarinForms.Primitives.RadPopup>((Xamarin.Forms.Element)this, "PopUpCarga");
+            EstilosTabs = NameScopeExtensions.FindByName<ControlTemplate>(this, "EstilosTabs");
+            test_Menu_button = NameScopeExtensions.FindByName<global::Telerik.XamarinForms.Input.RadButton>(this, "test_Menu_button");
+            lbl_tituloVentana = NameScopeExtensions.FindByName<Label>(this, "lbl_tituloVentana");
+            Operario = NameScopeExtensions.FindByName<StackLayout>(this, "Operario");
+            NombreOperario = NameScopeExtensions.FindByName<Label>(this, "NombreOperario");
+            tabView = NameScopeExtensions.FindByName<global::Telerik.XamarinForms.Primitives.RadTabView>(this, "tabView");
+            PopUpSeleccionarAlmacen = NameScopeExtensions.FindByName<global::Telerik.XamarinForms.Primitives.RadPopup>(this, "PopUpSeleccionarAlmacen");
+            bloqueAlmacenElegir = NameScopeExtensions.FindByName<Grid>(this, "bloqueAlmacenElegir");
+            gridAlmacenes = NameScopeExtensions.FindByName<global::Telerik.XamarinForms.DataGrid.RadDataGrid>(this, "gridAlmacenes");
+            Btn_Aceptar_Modal = NameScopeExtensions.FindByName<global::Telerik.XamarinForms.Input.RadButton>(this, "Btn_Aceptar_Modal");
+            Btn_Cancelar_Modal = NameScopeExtensions.FindByName<global::Telerik.XamarinForms.Input.RadButton>(this, "Btn_Cancelar_Modal");
+            bloqueAlmacenPosiciones = NameScopeExtensions.FindByName<Grid>(this, "bloqueAlmacenPosiciones");
+            AlmacenLabel = NameScopeExtensions.FindByName<Label>(this, "AlmacenLabel");
+            gridPosiciones = NameScopeExtensions.FindByName<global::Telerik.XamarinForms.DataGrid.RadDataGrid>(this, "gridPosiciones");
+            Btn_Aceptar_Modal2 = NameScopeExtensions.FindByName<global::Telerik.XamarinForms.Input.RadButton>(this, "Btn_Aceptar_Modal2");
+            Btn_Cancelar_Modal2 = NameScopeExtensions.FindByName<global::Telerik.XamarinForms.Input.RadButton>(this, "Btn_Cancelar_Modal2");
+            PopUpCargaStack = NameScopeExtensions.FindByName<StackLayout>(this, "PopUpCargaStack");
+            PopUpCarga = NameScopeExtensions.FindByName<global::Telerik.XamarinForms.Primitives.RadPopup>(this, "PopUpCarga");
         }
 
         private static ControlTemplate CrearPlantillaEstilosTabs()
