@@ -143,7 +143,7 @@ namespace Xamarin.Forms.Build
                 for (var t = type; t != null && !isEvent; t = t.BaseType) isEvent = t.GetMembers(h.Event).OfType<IEventSymbol>().Any();
                 if (!isEvent) continue;
                 bool found = false;
-                for (var t = (INamedTypeSymbol)cls; t != null && !found; t = t.BaseType) found = t.GetMembers(h.Method).OfType<IMethodSymbol>().Any();
+                for (var t = cls; t != null && !found; t = t.BaseType) found = t.GetMembers(h.Method).OfType<IMethodSymbol>().Any();
                 if (found) continue;
                 var position = new LinePosition(h.Line - 1, h.Column - 1);
                 spc.ReportDiagnostic(Diagnostic.Create(new DiagnosticDescriptor("XFG003", "Handler not found",
