@@ -363,8 +363,7 @@ namespace FendaFen.Portable.Services
             if (response.IsSuccessStatusCode)
             {
                 //leer todo el contenido y convertirlo a un json string
-                string responseBody = await response.Content.ReadAsStringAsync();
-                return responseBody;
+                return await response.Content.ReadAsStringAsync();
             }
             else
                 return "";

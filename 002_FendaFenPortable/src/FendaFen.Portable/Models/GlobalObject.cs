@@ -354,8 +354,7 @@ namespace FendaFen.Portable.Models
             }
             else
             {
-                var mensajeRespuesta = new HttpResponseMessage(HttpStatusCode.Continue);
-                return mensajeRespuesta;
+                return new HttpResponseMessage(HttpStatusCode.Continue);
             }
         }
         public static async Task<HttpResponseMessage> BypassSendAsync(HttpRequestMessage request)
@@ -368,14 +367,12 @@ namespace FendaFen.Portable.Models
                 }
                 else
                 {
-                    var mensajeRespuesta = new HttpResponseMessage(HttpStatusCode.Continue);
-                    return mensajeRespuesta;
+                    return new HttpResponseMessage(HttpStatusCode.Continue);
                 }
             }
             catch (Exception e)
             { 
-                var mensajeRespuesta = new HttpResponseMessage(HttpStatusCode.Continue);
-                return mensajeRespuesta;
+                return new HttpResponseMessage(HttpStatusCode.Continue);
             }
         }
         public static async Task<HttpResponseMessage> BypassPostAsync(string requestUri, HttpContent content)
@@ -388,14 +385,12 @@ namespace FendaFen.Portable.Models
                 }
                 else
                 {
-                    var mensajeRespuesta = new HttpResponseMessage(HttpStatusCode.Continue);
-                    return mensajeRespuesta;
+                    return new HttpResponseMessage(HttpStatusCode.Continue);
                 }
             }
             catch (Exception e)
             {  
-                var mensajeRespuesta = new HttpResponseMessage(HttpStatusCode.Continue);
-                return mensajeRespuesta;
+                return new HttpResponseMessage(HttpStatusCode.Continue);
             }
         }
 

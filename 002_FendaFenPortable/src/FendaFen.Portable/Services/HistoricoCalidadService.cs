@@ -411,8 +411,7 @@ namespace FendaFen.Portable.Services
 
             if (response.IsSuccessStatusCode)
             {
-                var responseString = await response.Content.ReadAsStringAsync();
-                return responseString;
+                return await response.Content.ReadAsStringAsync();
             }
             return "";
 

@@ -131,8 +131,7 @@ namespace FendaFen.Portable.Auxiliares
             }
             catch(Exception ex)
             {
-                DateTime dateAuxiliar = new DateTime();
-                return dateAuxiliar;
+                return new DateTime();
             }
         }
     }

@@ -25,8 +25,7 @@ namespace FendaFen.Portable.Auxiliares {
                 var response = await GlobalObject.BypassSendAsync(request);
                 if (response.IsSuccessStatusCode) {
 
-                    var content = await response.Content.ReadAsStringAsync();
-                    return content;
+                    return await response.Content.ReadAsStringAsync();
                 } 
             } catch (HttpRequestException e) {
                 var temp = e;

@@ -322,8 +322,7 @@ namespace FendaFen.Portable.Services.MaquinasService
                 var response = await GlobalObject.BypassPostAsync(url_save_HMIparametros, httpContent);
                 if (response.IsSuccessStatusCode)
                 {
-                    int esta = JsonConvert.DeserializeObject<int>(Webservices.getTempJson(await response.Content.ReadAsStringAsync()));
-                    return esta;
+                    return JsonConvert.DeserializeObject<int>(Webservices.getTempJson(await response.Content.ReadAsStringAsync()));
                 }
                 return -1;
             }

@@ -298,8 +298,7 @@ namespace FendaFen.Portable
 
                 if (response.IsSuccessStatusCode)
                 {
-                    int resp = JsonConvert.DeserializeObject<int>(Webservices.getTempJson(await response.Content.ReadAsStringAsync()));
-                    return resp;
+                    return JsonConvert.DeserializeObject<int>(Webservices.getTempJson(await response.Content.ReadAsStringAsync()));
                 }
                 else
                 {

@@ -255,8 +255,7 @@ namespace FendaFen.Portable.Services
                 {
                     if (GlobalObject.GestionUsuarios.RefreshAccess())
                     {
-                        bool result = await FinalizarOperacion_Ejecutar(terminadas, achatarradas, apartadas, maq);
-                        return result;
+                        return await FinalizarOperacion_Ejecutar(terminadas, achatarradas, apartadas, maq);
                     }
                 }
             }
@@ -293,8 +292,7 @@ namespace FendaFen.Portable.Services
                 catch (Exception erre)
                 {
                     _ = erre; // Evitar error de variable sin utilizar
-                    listadOF list = new listadOF();
-                    return list;
+                    return new listadOF();
                 }
 
             }
@@ -683,8 +681,7 @@ namespace FendaFen.Portable.Services
             {
                 var everything = await response.Content.ReadAsStringAsync();
                 var temp = Auxiliares.Webservices.getTempJson(everything);
-                int respuesta = JsonConvert.DeserializeObject<int>(temp);
-                return respuesta;
+                return JsonConvert.DeserializeObject<int>(temp);
             }
             return -1;
         }

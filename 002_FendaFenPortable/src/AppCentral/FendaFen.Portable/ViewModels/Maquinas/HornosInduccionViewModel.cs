@@ -2107,8 +2107,7 @@ namespace FendaFen.Portable.ViewModels.Maquinas
         private double hanPasadoDias(DateTime fechaOrig, DateTime ahora, int tiempo)
         {
             double hanPasado = (Math.Abs((ahora - fechaOrig).TotalSeconds) + tiempo);
-            double dias = Math.Floor(hanPasado / (60 * 60 * 24));
-            return dias;
+            return Math.Floor(hanPasado / (60 * 60 * 24));
         }
 
         private String hanPasadoTiempo(DateTime fechaOrig, DateTime ahora, int tiempo)
