@@ -211,7 +211,7 @@ namespace FendaFen.Portable {
                 var page = new Maquina(maquinaActual);
                 NavigationPage.SetHasNavigationBar(page, false);
                 Navigation.PushModalAsync(page);
-            }else if(interfaz.Equals("Write")&& GlobalObject.ListaFichajes.activo(maquinaActual) && GlobalObject.UserData.permisosMaquinasL[pos]==2){
+            }else if(interfaz.Equals("Write")&& GlobalObject.ListaFichajes.activo(maquinaActual) && GlobalObject.UserData.permisosMaquinasL[pos]==(int)TipoPermisoOperario.RealizadorYCodigos){
                 var page = new Maquina(maquinaActual);
                 NavigationPage.SetHasNavigationBar(page, false);
                 Navigation.PushModalAsync(page);

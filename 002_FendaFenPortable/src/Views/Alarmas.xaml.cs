@@ -119,7 +119,7 @@ namespace FendaFen.Portable
                 NavigationPage.SetHasNavigationBar(maquinaPage, false);
                 Navigation.PushModalAsync(maquinaPage);
             }
-            else if (estado.Equals("Write") && GlobalObject.ListaFichajes.activo(maquinaActual) && GlobalObject.UserData.permisosMaquinasL[i] == 2)
+            else if (estado.Equals("Write") && GlobalObject.ListaFichajes.activo(maquinaActual) && GlobalObject.UserData.permisosMaquinasL[i] == (int)TipoPermisoOperario.RealizadorYCodigos)
             {
                 var maquinaPage = new Maquina(maquinaActual);
                 NavigationPage.SetHasNavigationBar(maquinaPage, false);

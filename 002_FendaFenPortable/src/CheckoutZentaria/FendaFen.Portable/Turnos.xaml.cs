@@ -114,7 +114,7 @@ namespace FendaFen.Portable
             bool esResponsable = GlobalObject.UserData.Usuarios_TiposId.Equals("0") || GlobalObject.UserData.Usuarios_TiposId.Equals("1");
             int indexMaquina = GlobalObject.UserData.idMaquinasL.IndexOf(maq.id);
             string levelinterfaz = Application.Current.Properties["Interface"].ToString();
-            bool turnoIniciado = levelinterfaz.Equals("Write") && GlobalObject.ListaFichajes.activo(maq) && GlobalObject.UserData.permisosMaquinasL[indexMaquina] == 2;
+            bool turnoIniciado = levelinterfaz.Equals("Write") && GlobalObject.ListaFichajes.activo(maq) && GlobalObject.UserData.permisosMaquinasL[indexMaquina] == (int)TipoPermisoOperario.RealizadorYCodigos;
 
             //Tiempo mas de 8h entrar en modo hmi del usuario
             if (!esResponsable)

@@ -116,7 +116,7 @@ namespace FendaFen.Portable
                 NavigationPage.SetHasNavigationBar(maquinaPage, false);
                 Navigation.PushModalAsync(maquinaPage);
             }
-            else if (interfaz.Equals("Write") && GlobalObject.ListaFichajes.activo(maquinaActual) && GlobalObject.UserData.permisosMaquinasL[posId] == 2)
+            else if (interfaz.Equals("Write") && GlobalObject.ListaFichajes.activo(maquinaActual) && GlobalObject.UserData.permisosMaquinasL[posId] == (int)TipoPermisoOperario.RealizadorYCodigos)
             {
                 var maquinaPage = new Maquina(maquinaActual);
                 NavigationPage.SetHasNavigationBar(maquinaPage, false);

@@ -145,7 +145,7 @@ namespace FendaFen.Portable
             }
             else if (type.Equals("Write") &&
                 GlobalObject.ListaFichajes.activo(maquina) &&
-                GlobalObject.UserData.permisosMaquinasL[index] == 2)
+                GlobalObject.UserData.permisosMaquinasL[index] == (int)TipoPermisoOperario.RealizadorYCodigos)
             {
                 var page = new Maquina(maquina);
                 NavigationPage.SetHasNavigationBar(page, false);

@@ -164,7 +164,7 @@ namespace FendaFen.Portable
                 NavigationPage.SetHasNavigationBar(m, false);
                 Navigation.PushModalAsync(m);
             }
-            else if(type.Equals("Write") && GlobalObject.ListaFichajes.activo(maq) && GlobalObject.UserData.permisosMaquinasL[indexInArray] == 2)
+            else if(type.Equals("Write") && GlobalObject.ListaFichajes.activo(maq) && GlobalObject.UserData.permisosMaquinasL[indexInArray] == (int)TipoPermisoOperario.RealizadorYCodigos)
             {
                     Maquina m = new Maquina(maq);
                     NavigationPage.SetHasNavigationBar(m, false);

@@ -110,7 +110,7 @@ namespace FendaFen.Portable
             int indice = GlobalObject.UserData.idMaquinasL.IndexOf(maq.id);
             bool interface_Write = Application.Current.Properties["Interface"].ToString().Equals("Write")
                                 && GlobalObject.ListaFichajes.activo(maq)
-                                && GlobalObject.UserData.permisosMaquinasL[indice] == 2;
+                                && GlobalObject.UserData.permisosMaquinasL[indice] == (int)TipoPermisoOperario.RealizadorYCodigos;
 
             if (!userTipo && !interface_Write)
             {

@@ -145,9 +145,9 @@ namespace FendaFen.Portable
             string interfaz = Application.Current.Properties["Interface"].ToString();
             var turnoIniciado = interfaz.Equals("Write")
                    && Models.GlobalObject.ListaFichajes.activo(maq)
-                   && Models.GlobalObject.UserData.permisosMaquinasL[posMaquina] == 2;
+                   && Models.GlobalObject.UserData.permisosMaquinasL[posMaquina] == (int)TipoPermisoOperario.RealizadorYCodigos;
             // If operario is innactive for over 8 hours
-            if (!supervisor && maq.tipo_maquina != 5)
+            if (!supervisor && maq.tipo_maquina != (int)Models.MaquinasModel.MaquinasModel.MachineType.InductionOvens)
             {
                 int horas = await _turnosService.getHorasUltimoFichaje(maq.id, Models.GlobalObject.UserData.numOperario);
 

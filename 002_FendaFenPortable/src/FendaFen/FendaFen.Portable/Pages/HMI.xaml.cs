@@ -303,7 +303,7 @@ namespace FendaFen.Portable
             else
             {
 
-                if (Permiso.Equals("Write") && GlobalObject.ListaFichajes.activo(maq) && GlobalObject.UserData.permisosMaquinasL[i] == 2)
+                if (Permiso.Equals("Write") && GlobalObject.ListaFichajes.activo(maq) && GlobalObject.UserData.permisosMaquinasL[i] == (int)TipoPermisoOperario.RealizadorYCodigos)
                 {
                             var report = new Maquina(maq);
                             NavigationPage.SetHasNavigationBar(report, false);

@@ -4149,31 +4149,31 @@ namespace FendaFen.Portable.ViewModels.Maquina
 				return;
 			}
 			onDisappearing();
-			if (maquinaActual.tipo_maquina == 1)
+			if (maquinaActual.tipo_maquina == (int)MaquinasModel.MaquinasModel.MachineType.NormalMachine)
 			{
 				HMI HMI = new HMI(maquinaActual);
 				NavigationPage.SetHasNavigationBar(HMI, false);
 				await Application.Current.MainPage.Navigation.PushModalAsync(HMI);
 			}
-			if (maquinaActual.tipo_maquina == 2)
+			if (maquinaActual.tipo_maquina == (int)MaquinasModel.MaquinasModel.MachineType.ExtrusionMachines)
 			{
 				HMIExtrusoras HMI = new HMIExtrusoras(maquinaActual);
 				NavigationPage.SetHasNavigationBar(HMI, false);
 				await Application.Current.MainPage.Navigation.PushModalAsync(HMI);
 			}
-			if (maquinaActual.tipo_maquina == 3)
+			if (maquinaActual.tipo_maquina == (int)MaquinasModel.MaquinasModel.MachineType.PrintingMachines)
 			{
 				HMIImpresoras HMI = new HMIImpresoras(maquinaActual);
 				NavigationPage.SetHasNavigationBar(HMI, false);
 				await Application.Current.MainPage.Navigation.PushModalAsync(HMI);
 			}
-			if (maquinaActual.tipo_maquina == 4)
+			if (maquinaActual.tipo_maquina == (int)MaquinasModel.MaquinasModel.MachineType.InjectionMachines)
 			{
 				HMIInyectoras HMI = new HMIInyectoras(maquinaActual);
 				NavigationPage.SetHasNavigationBar(HMI, false);
 				await Application.Current.MainPage.Navigation.PushModalAsync(HMI);
 			}
-			if (maquinaActual.tipo_maquina == 5)
+			if (maquinaActual.tipo_maquina == (int)MaquinasModel.MaquinasModel.MachineType.InductionOvens)
 			{
 				HMIHornos HMI = new HMIHornos(maquinaActual);
 				NavigationPage.SetHasNavigationBar(HMI, false);

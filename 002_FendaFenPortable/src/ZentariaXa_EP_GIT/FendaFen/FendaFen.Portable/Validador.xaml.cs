@@ -410,7 +410,7 @@ namespace FendaFen.Portable
 				NavigationPage.SetHasNavigationBar(page, false);
 				Navigation.PushModalAsync(page);
 			}
-			else if (userInterface.Equals("Write") && GlobalObject.ListaFichajes.activo(data) && GlobalObject.UserData.permisosMaquinasL[maquinaIndex] == 2)
+			else if (userInterface.Equals("Write") && GlobalObject.ListaFichajes.activo(data) && GlobalObject.UserData.permisosMaquinasL[maquinaIndex] == (int)TipoPermisoOperario.RealizadorYCodigos)
 			{
 				Maquina page = new Maquina(data);
 				NavigationPage.SetHasNavigationBar(page, false);

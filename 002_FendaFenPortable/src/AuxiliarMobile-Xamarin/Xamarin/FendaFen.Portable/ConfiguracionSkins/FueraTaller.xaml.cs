@@ -268,7 +268,7 @@ namespace FendaFen.Portable
                 NavigationPage.SetHasNavigationBar(maquinaPage, false);
                 Navigation.PushModalAsync(maquinaPage);
             }
-            else if (interfazAct.Equals("Write") && GlobalObject.ListaFichajes.activo(maquina) && GlobalObject.UserData.permisosMaquinasL[idx] == 2)
+            else if (interfazAct.Equals("Write") && GlobalObject.ListaFichajes.activo(maquina) && GlobalObject.UserData.permisosMaquinasL[idx] == (int)TipoPermisoOperario.RealizadorYCodigos)
             {
                 Maquina maquinaPage = new Maquina(maquina);
                 NavigationPage.SetHasNavigationBar(maquinaPage, false);

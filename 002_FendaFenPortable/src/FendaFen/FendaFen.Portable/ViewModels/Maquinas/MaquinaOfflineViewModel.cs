@@ -3401,35 +3401,35 @@ namespace FendaFen.Portable.ViewModels.Maquinas
                 return;
             }
 
-            if (maquinaActual.tipo_maquina == 1)
+            if (maquinaActual.tipo_maquina == (int)MaquinasModel.MachineType.NormalMachine)
             {
                 var examplepage = new HMI(maquinaActual);
                 NavigationPage.SetHasNavigationBar(examplepage, false);
                 await Application.Current.MainPage.Navigation.PushModalAsync(examplepage);
             }
 
-            if (maquinaActual.tipo_maquina == 2)
+            if (maquinaActual.tipo_maquina == (int)MaquinasModel.MachineType.ExtrusionMachines)
             {
                 var examplepage = new HMIExtrusoras(maquinaActual);
                 NavigationPage.SetHasNavigationBar(examplepage, false);
                 await Application.Current.MainPage.Navigation.PushModalAsync(examplepage);
             }
 
-            if (maquinaActual.tipo_maquina == 3)
+            if (maquinaActual.tipo_maquina == (int)MaquinasModel.MachineType.PrintingMachines)
             {
                 var examplepage = new HMIImpresoras(maquinaActual);
                 NavigationPage.SetHasNavigationBar(examplepage, false);
                 await Application.Current.MainPage.Navigation.PushModalAsync(examplepage);
             }
 
-            if (maquinaActual.tipo_maquina == 4)
+            if (maquinaActual.tipo_maquina == (int)MaquinasModel.MachineType.InjectionMachines)
             {
                 var examplepage = new HMIInyectoras(maquinaActual);
                 NavigationPage.SetHasNavigationBar(examplepage, false);
                 await Application.Current.MainPage.Navigation.PushModalAsync(examplepage);
             }
 
-            if (maquinaActual.tipo_maquina == 5)
+            if (maquinaActual.tipo_maquina == (int)MaquinasModel.MachineType.InductionOvens)
             {
                 var examplepage = new HMIHornos(maquinaActual);
                 NavigationPage.SetHasNavigationBar(examplepage, false);

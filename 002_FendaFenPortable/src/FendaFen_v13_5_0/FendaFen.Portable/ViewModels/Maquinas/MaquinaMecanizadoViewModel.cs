@@ -1630,31 +1630,31 @@ namespace FendaFen.Portable.ViewModels.Maquinas
             {
                 return;
             }
-            if (maquinaActual.tipo_maquina == 1)
+            if (maquinaActual.tipo_maquina == (int)MachineType.NormalMachine)
             {
                 HMI pagina = new HMI(maquinaActual);
                 NavigationPage.SetHasNavigationBar(pagina, false);
                 await Application.Current.MainPage.Navigation.PushModalAsync(pagina);
             }
-            if (maquinaActual.tipo_maquina == 2)
+            if (maquinaActual.tipo_maquina == (int)MachineType.ExtrusionMachines)
             {
                 HMIExtrusoras pagina = new HMIExtrusoras(maquinaActual);
                 NavigationPage.SetHasNavigationBar(pagina, false);
                 await Application.Current.MainPage.Navigation.PushModalAsync(pagina);
             }
-            if (maquinaActual.tipo_maquina == 3)
+            if (maquinaActual.tipo_maquina == (int)MachineType.PrintingMachines)
             {
                 HMIImpresoras pagina = new HMIImpresoras(maquinaActual);
                 NavigationPage.SetHasNavigationBar(pagina, false);
                 await Application.Current.MainPage.Navigation.PushModalAsync(pagina);
             }
-            if (maquinaActual.tipo_maquina == 4)
+            if (maquinaActual.tipo_maquina == (int)MachineType.InjectionMachines)
             {
                 HMIInyectoras pagina = new HMIInyectoras(maquinaActual);
                 NavigationPage.SetHasNavigationBar(pagina, false);
                 await Application.Current.MainPage.Navigation.PushModalAsync(pagina);
             }
-            if (maquinaActual.tipo_maquina == 5)
+            if (maquinaActual.tipo_maquina == (int)MachineType.InductionOvens)
             {
                 HMIHornos pagina = new HMIHornos(maquinaActual);
                 NavigationPage.SetHasNavigationBar(pagina, false);
