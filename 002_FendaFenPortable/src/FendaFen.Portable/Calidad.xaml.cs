@@ -1,337 +1,301 @@
-using FendaFen.Portable.Auxiliares;
-using FendaFen.Portable.Idiomas;
-using FendaFen.Portable.ViewModels.Calidad;
 using System;
-using System.Collections.Generic;
-using Telerik.XamarinForms.DataControls.ListView;
+using System.Globalization;
+using System.Linq;
 using Telerik.XamarinForms.Input;
-using Telerik.XamarinForms.Primitives;
 using Xamarin.Forms;
-using Xamarin.Forms.Internals;
 using Xamarin.Forms.Xaml;
+using FendaFen.Portable.Models.Calidad;
+using FendaFen.Portable.Idiomas;
 
 namespace FendaFen.Portable
 {
+    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class Calidad : ContentPage
     {
-        private ListViewTemplateCell CrearCeldaValoresPieza1()
+        private Models.DatosMaquina maquinaActual;
+        ViewModels.Calidad.CalidadViewModel vm;
+
+        public Calidad(Models.DatosMaquina maq)
         {
-            var celda = new ListViewTemplateCell();
+            InitializeComponent();
 
-            var borde = new RadBorder
+            int alto = Int32.Parse((Application.Current.MainPage.Height * 0.9).ToString().Replace(',', '.').Split('.')[0], CultureInfo.InvariantCulture);
+            int ancho = Int32.Parse((Application.Current.MainPage.Width * 0.85).ToString().Replace(',', '.').Split('.')[0], CultureInfo.InvariantCulture);
+            PopUpGrid_Grid.HeightRequest = alto;
+            PopUpGrid_Grid.WidthRequest = ancho;
+
+            NombreOperario.Text = Models.GlobalObject.UserData.Nombre + " " +
+                                  Models.GlobalObject.UserData.Apellido1;
+            maquinaActual = maq;
+            vm = new ViewModels.Calidad.CalidadViewModel(maq, 1, -1);
+            BindingContext = vm;
+
+            MessagingCenter.Unsubscribe<ViewModels.Calidad.CalidadViewModel, bool[]>(this, "actualizarTabSeleccionado");
+
+            MessagingCenter.Subscribe<ViewModels.Calidad.CalidadViewModel, bool[]>(this, "actualizarTabSeleccionado",
+                (sender, arg) =>
+                {
+                    try
+                    {
+
+                        bool[] tabEnabled = arg;
+
+                        for(int i=0; i < tabView.Items.Count;i++)
+                        {
+
+                            if(tabEnabled[i])
+                            {
+                                tabView.Items[i].IsEnabled = true;
+                                tabView.Items[i].IsVisible = true;
+                            }
+                            else
+                            {
+                                tabView.Items[i].IsVisible = false;
+                                tabView.Items[i].IsEnabled = false;
+                                tabView.Items[i].IsSelected = false;
+                            }
+
+                        }
+
+                        tabView.SelectedItem = tabView.Items.First(x => x.IsEnabled);
+                        tabView.Items.First(x => x.IsEnabled).IsSelected = true;
+
+                    }
+                    catch (Exception e) { Console.WriteLine(e.ToString()); }
+
+                });
+
+        }
+        protected override void OnDisappearing()
+        {
+            MessagingCenter.Unsubscribe<Calidad, int>(this, "actualizarCombo");
+            MessagingCenter.Unsubscribe<Calidad, int>(this, "actualizarSiNo");
+            MessagingCenter.Unsubscribe<Calidad, int>(this, "checkValueComplete");
+            MessagingCenter.Unsubscribe<Calidad, int>(this, "checkFocusOut");
+        }
+
+
+        private void Btn_Cancelar_Clicked(object sender, EventArgs e)
+        {
+            Back(sender,e);
+        }
+
+        public void Back(object sender, EventArgs args)
+        {
+            if (Device.RuntimePlatform == Device.iOS) { MessagingCenter.Send<Calidad>(this, "volviendoAtras"); }
+            Application.Current.MainPage.Navigation.PopModalAsync();
+        }
+
+        public void combobox_Change1(object sender, ComboBoxSelectionChangedEventArgs e)
+        {
+            if (sender == null) return;
+            RadComboBox box = sender as RadComboBox;
+            Label lblInsp = ((box.Parent as Grid).Children[4] as Label); //recuperamos id pregunta pasada como parámetro
+            if (lblInsp.Text == null) return;
+            modeloEnvioDatosCombosUtillaje modelo = new modeloEnvioDatosCombosUtillaje(lblInsp.Text, box.SelectedIndex, 1);
+
+            try
             {
-                Margin = new Thickness(5, 0, 5, 5),
-                BackgroundColor = Color.FromHex("#232C3D"),
-                BorderThickness = new Thickness(0),
-                CornerRadius = new Thickness(10)
-            };
+                MessagingCenter.Send<Calidad, modeloEnvioDatosCombosUtillaje>(this, "actualizarCombo",modelo);
+            }
+            catch (Exception ex) { Console.WriteLine(ex.Message); }
+        }
 
-            var grid = new Grid { StyleClass = new List<string> { "valores-listado-cont" } };
+        public void combobox_Change2(object sender, ComboBoxSelectionChangedEventArgs e)
+        {
+            if (sender == null) return;
+            RadComboBox box = sender as RadComboBox;
+            Label lblInsp = ((box.Parent as Grid).Children[4] as Label); //recuperamos id pregunta pasada como parámetro
+            if (lblInsp.Text == null) return;
+            modeloEnvioDatosCombosUtillaje modelo = new modeloEnvioDatosCombosUtillaje(lblInsp.Text, box.SelectedIndex, 2);
 
-            var convertidorColumnas = (IValueConverter)ObtenerRecurso("convertirGridLengthColumnas");
-
-            ColumnDefinition Columna(double estrellas)
+            try
             {
-                return new ColumnDefinition { Width = new GridLength(estrellas, GridUnitType.Star) };
+                MessagingCenter.Send<Calidad, modeloEnvioDatosCombosUtillaje>(this, "actualizarCombo",modelo);
+            }
+            catch (Exception ex) { Console.WriteLine(ex.Message); }
+        }
+
+        public void combobox_Change3(object sender, ComboBoxSelectionChangedEventArgs e)
+        {
+            if (sender == null) return;
+            RadComboBox box = sender as RadComboBox;
+            Label lblInsp = ((box.Parent as Grid).Children[4] as Label); //recuperamos id pregunta pasada como parámetro
+            if (lblInsp.Text == null) return;
+            modeloEnvioDatosCombosUtillaje modelo = new modeloEnvioDatosCombosUtillaje(lblInsp.Text, box.SelectedIndex, 3);
+
+            try
+            {
+                MessagingCenter.Send<Calidad, modeloEnvioDatosCombosUtillaje>(this, "actualizarCombo",modelo);
+            }
+            catch (Exception ex) { Console.WriteLine(ex.Message); }
+        }
+
+        public void combobox_Change4(object sender, ComboBoxSelectionChangedEventArgs e)
+        {
+            if (sender == null) return;
+            RadComboBox box = sender as RadComboBox;
+            Label lblInsp = ((box.Parent as Grid).Children[4] as Label); //recuperamos id pregunta pasada como parámetro
+            if (lblInsp.Text == null) return;
+            modeloEnvioDatosCombosUtillaje modelo = new modeloEnvioDatosCombosUtillaje(lblInsp.Text, box.SelectedIndex, 4);
+
+            try
+            {
+                MessagingCenter.Send<Calidad, modeloEnvioDatosCombosUtillaje>(this, "actualizarCombo",modelo);
+            }
+            catch (Exception ex) { Console.WriteLine(ex.Message); }
+        }
+
+        private void Btn_Si_Clicked(object sender, EventArgs e)
+        {
+            if (sender == null) return;
+
+            RadButton btn = sender as RadButton;
+            Label lblInsp = ((btn.Parent.Parent as Grid).Children[4] as Label);
+            if (lblInsp.Text == null) return;
+            int pos = Int32.Parse(btn.CommandParameter as string);
+            modeloEnvioDatosBotonesSiNo modelo = new modeloEnvioDatosBotonesSiNo(lblInsp.Text, 0, pos);
+
+            try
+            {
+                MessagingCenter.Send<Calidad, modeloEnvioDatosBotonesSiNo>(this, "actualizarSiNo",modelo);
+            }
+            catch (Exception ex) { Console.WriteLine(ex.Message); }
+        }
+
+        private void Btn_No_Clicked(object sender, EventArgs e)
+        {
+            if (sender == null) return;
+
+            RadButton btn = sender as RadButton;
+            Label lblInsp = ((btn.Parent.Parent as Grid).Children[4] as Label);
+            if (lblInsp.Text == null) return;
+            int pos = Int32.Parse(btn.CommandParameter as string);
+            modeloEnvioDatosBotonesSiNo modelo = new modeloEnvioDatosBotonesSiNo(lblInsp.Text, 1, pos);
+
+            try
+            {
+                MessagingCenter.Send<Calidad, modeloEnvioDatosBotonesSiNo>(this, "actualizarSiNo",modelo);
+            }
+            catch (Exception ex) { Console.WriteLine(ex.Message); }
+        }
+
+        public void ValueChangeCheck(object sender, TextChangedEventArgs e)
+        {
+            if (sender == null) return;
+            var value = sender as RadEntry;
+            try
+            {
+                value.Text = value.Text.Replace(',', '.');
+
+                if (!String.IsNullOrEmpty(value.Text))
+                                FocusOutCheck(sender, null);
+            }
+            catch (Exception )
+            {
+                value.Text = "";
+            }
+        }
+
+        public void ValueCompleteCheck(object sender, EventArgs e)
+        {
+            if (sender == null) return;
+            var value = sender as RadEntry;
+
+            Grid gr = value.Parent as Grid;
+            Label lblInspId = (gr.Children[4] as Label);
+            Label lblOrden = (gr.Children[2] as Label);
+
+
+            if (lblInspId.Text == null ) return;
+            modeloEnvioDatosValores modelo = new modeloEnvioDatosValores();
+            
+
+            switch (value.StyleClass[0])
+            {
+                case "lista1":
+                    modelo = new modeloEnvioDatosValores(lblInspId.Text, 1, value.Text, Convert.ToInt32(lblOrden.Text));
+                    break;
+                case "lista2":
+                    modelo = new modeloEnvioDatosValores(lblInspId.Text, 2, value.Text, Convert.ToInt32(lblOrden.Text));
+                    break;
+                case "lista3":
+                    modelo = new modeloEnvioDatosValores(lblInspId.Text, 3, value.Text, Convert.ToInt32(lblOrden.Text));
+                    break;
+                case "lista4":
+                    modelo = new modeloEnvioDatosValores(lblInspId.Text, 4, value.Text, Convert.ToInt32(lblOrden.Text));
+                    break;
             }
 
-            ColumnDefinition ColumnaVariable(string ruta)
+            try
             {
-                var columna = new ColumnDefinition();
-                columna.SetBinding(ColumnDefinition.WidthProperty, new Binding(ruta, converter: convertidorColumnas, source: main));
-                return columna;
+                MessagingCenter.Send<Calidad, modeloEnvioDatosValores>(this, "checkValueComplete",modelo);
+            }
+            catch (Exception ex) { Console.WriteLine(ex.Message); }
+        }
+
+        public void FocusOutCheck(object sender, FocusEventArgs e = null)
+        {
+            if (sender == null) return;
+
+            var value = sender as RadEntry;
+
+            Grid gr = value.Parent as Grid;
+            Label lblInspId = (gr.Children[4] as Label);
+            Label lblOrden = (gr.Children[2] as Label);
+
+            if (lblInspId.Text == null ) return;
+
+            modeloEnvioDatosValores modelo = new modeloEnvioDatosValores();    
+
+            switch (value.StyleClass[0])
+            {
+                case "lista1":
+                    modelo = new modeloEnvioDatosValores(lblInspId.Text, 1, value.Text, Convert.ToInt32(lblOrden.Text));
+                    break;
+                case "lista2":
+                    modelo = new modeloEnvioDatosValores(lblInspId.Text, 2, value.Text, Convert.ToInt32(lblOrden.Text));
+                    break;
+                case "lista3":
+                    modelo = new modeloEnvioDatosValores(lblInspId.Text, 3, value.Text, Convert.ToInt32(lblOrden.Text));
+                    break;
+                case "lista4":
+                    modelo = new modeloEnvioDatosValores(lblInspId.Text, 4, value.Text, Convert.ToInt32(lblOrden.Text));
+                    break;
             }
 
-            grid.ColumnDefinitions.Add(Columna(5));
-            grid.ColumnDefinitions.Add(Columna(10));
-            grid.ColumnDefinitions.Add(Columna(5));
-            grid.ColumnDefinitions.Add(Columna(7));
-            grid.ColumnDefinitions.Add(Columna(7));
-            grid.ColumnDefinitions.Add(Columna(7));
-            grid.ColumnDefinitions.Add(ColumnaVariable("BindingContext.UtillajeVisible_Tab1"));
-            grid.ColumnDefinitions.Add(ColumnaVariable("BindingContext.NSerieUtillajeVisible_Tab1"));
-            grid.ColumnDefinitions.Add(ColumnaVariable("BindingContext.CantPiezasRevisarVisible"));
-            grid.ColumnDefinitions.Add(ColumnaVariable("BindingContext.ImportanciaCaracteristicaVisible"));
-            grid.ColumnDefinitions.Add(Columna(10));
-            grid.ColumnDefinitions.Add(Columna(7));
-            grid.ColumnDefinitions.Add(Columna(7));
-            grid.ColumnDefinitions.Add(Columna(5));
-
-            var cotaNoActual = new DataTrigger(typeof(Grid)) { Binding = new Binding("EsCotaActual"), Value = "False" };
-            cotaNoActual.Setters.Add(new Setter { Property = VisualElement.OpacityProperty, Value = 0.6 });
-            cotaNoActual.Setters.Add(new Setter { Property = VisualElement.IsEnabledProperty, Value = false });
-            grid.Triggers.Add(cotaNoActual);
-
-            var fondoRojo = new Grid { BackgroundColor = Color.FromHex("#F35049") };
-            Grid.SetColumnSpan(fondoRojo, 14);
-            fondoRojo.SetBinding(VisualElement.IsVisibleProperty, new Binding("pintarRojo"));
-            grid.Children.Add(fondoRojo);
-
-            var fondoNaranja = new Grid { BackgroundColor = Color.FromHex("#EE8625") };
-            Grid.SetColumnSpan(fondoNaranja, 14);
-            fondoNaranja.SetBinding(VisualElement.IsVisibleProperty, new Binding("pintarNaranja"));
-            grid.Children.Add(fondoNaranja);
-
-            var etiquetaId = new Label { IsVisible = false };
-            Grid.SetColumn(etiquetaId, 0);
-            etiquetaId.SetBinding(Label.TextProperty, new Binding("idOFs_Operaciones_Valor"));
-            grid.Children.Add(etiquetaId);
-
-            var imagenCritico = new Image
+            try
             {
-                HorizontalOptions = LayoutOptions.Center,
-                VerticalOptions = LayoutOptions.Center,
-                Source = "exclamation.png",
-                Style = (Style)ObtenerRecurso("iconos-grid")
-            };
-            Grid.SetColumn(imagenCritico, 0);
-            imagenCritico.SetBinding(VisualElement.IsVisibleProperty, new Binding("critico"));
-            grid.Children.Add(imagenCritico);
-
-            var etiquetaValor = CrearEtiquetaValor(1, LayoutOptions.Center, "valor");
-            grid.Children.Add(etiquetaValor);
-
-            var contenedorIcono = new StackLayout
-            {
-                HorizontalOptions = LayoutOptions.Center,
-                VerticalOptions = LayoutOptions.Center
-            };
-            Grid.SetColumn(contenedorIcono, 2);
-            var imagenIcono = new Image { Style = (Style)ObtenerRecurso("iconos-grid") };
-            imagenIcono.SetBinding(Image.SourceProperty, new Binding("imagenIcono64"));
-            contenedorIcono.Children.Add(imagenIcono);
-            grid.Children.Add(contenedorIcono);
-
-            var etiquetaValorNominal = CrearEtiquetaValor(3, LayoutOptions.End, "valorNominal");
-            grid.Children.Add(etiquetaValorNominal);
-
-            var etiquetaToleranciaMin = CrearEtiquetaValor(4, LayoutOptions.End, "toleranciaMin");
-            grid.Children.Add(etiquetaToleranciaMin);
-
-            var etiquetaToleranciaMax = CrearEtiquetaValor(5, LayoutOptions.End, "toleranciaMax");
-            grid.Children.Add(etiquetaToleranciaMax);
-
-            var etiquetaUtillaje = CrearEtiquetaValor(6, LayoutOptions.Center, "utillajeNombre");
-            etiquetaUtillaje.SetBinding(VisualElement.IsVisibleProperty, new Binding("BindingContext.UtillajeVisible_Tab1", source: main));
-            grid.Children.Add(etiquetaUtillaje);
-
-            var comboSerieUtillaje = new RadComboBox
-            {
-                BackgroundColor = Color.FromHex("#22000000"),
-                DisplayMemberPath = "nSerie",
-                DropDownBackgroundColor = Color.FromHex("#1B2531"),
-                IsClearButtonVisible = false,
-                SelectionMode = ComboBoxSelectionMode.Single,
-                Style = (Style)ObtenerRecurso("valores-listado_key_combo"),
-                VerticalOptions = LayoutOptions.Center,
-                ItemTemplate = new DataTemplate(CrearPlantillaSerieUtillaje),
-                SelectedItemTemplate = new DataTemplate(CrearPlantillaSerieUtillajeSeleccionada)
-            };
-            Grid.SetColumn(comboSerieUtillaje, 7);
-            comboSerieUtillaje.SetBinding(VisualElement.IsVisibleProperty, new Binding("mostrarUtillaje"));
-            comboSerieUtillaje.SetBinding(RadComboBox.ItemsSourceProperty, new Binding("serieUtillaje"));
-            comboSerieUtillaje.SetBinding(RadComboBox.SelectedIndexProperty, new Binding("selectedIndex", BindingMode.TwoWay));
-            comboSerieUtillaje.SelectionChanged += combobox_Change1;
-            grid.Children.Add(comboSerieUtillaje);
-
-            var etiquetaCantPiezas = CrearEtiquetaValor(8, LayoutOptions.Center, "cantPiezasRevisar");
-            etiquetaCantPiezas.SetBinding(VisualElement.IsVisibleProperty, new Binding("BindingContext.CantPiezasRevisarVisible", source: main));
-            grid.Children.Add(etiquetaCantPiezas);
-
-            var etiquetaImportancia = CrearEtiquetaValor(9, LayoutOptions.Center, "importanciaCaracteristica");
-            etiquetaImportancia.SetBinding(VisualElement.IsVisibleProperty, new Binding("BindingContext.ImportanciaCaracteristicaVisible", source: main));
-            grid.Children.Add(etiquetaImportancia);
-
-            var entradaNumerica = new RadEntry
-            {
-                Margin = new Thickness(5),
-                BackgroundColor = Color.FromHex("#33000000"),
-                BorderStyle = (Telerik.XamarinForms.Input.BorderStyle)ObtenerRecurso("border-entry_key"),
-                HorizontalOptions = LayoutOptions.FillAndExpand,
-                HorizontalTextAlignment = TextAlignment.Start,
-                Keyboard = Keyboard.Numeric,
-                Style = (Style)ObtenerRecurso("valores-listado_key_entry"),
-                StyleClass = new List<string> { "lista1" },
-                TextColor = Color.White,
-                VerticalOptions = LayoutOptions.Center
-            };
-            Grid.SetColumn(entradaNumerica, 10);
-            entradaNumerica.Completed += ValueCompleteCheck;
-            entradaNumerica.SetBinding(VisualElement.IsEnabledProperty, new Binding("esFuncionEnabled"));
-            entradaNumerica.SetBinding(VisualElement.IsVisibleProperty, new Binding("tipoValorNumerico"));
-            entradaNumerica.SetBinding(RadEntry.TextProperty, new Binding("Medicion"));
-            entradaNumerica.TextChanged += ValueChangeCheck;
-            entradaNumerica.Unfocused += FocusOutCheck;
-            entradaNumerica.Triggers.Add(CrearBloqueoDesdeMaquina());
-            grid.Children.Add(entradaNumerica);
-
-            var entradaTexto = new RadEntry
-            {
-                BackgroundColor = Color.FromHex("#33000000"),
-                Margin = new Thickness(5),
-                BorderStyle = (Telerik.XamarinForms.Input.BorderStyle)ObtenerRecurso("border-entry_key"),
-                HorizontalOptions = LayoutOptions.FillAndExpand,
-                HorizontalTextAlignment = TextAlignment.Start,
-                Keyboard = Keyboard.Text,
-                Style = (Style)ObtenerRecurso("valores-listado_key_entry"),
-                StyleClass = new List<string> { "lista2" },
-                TextColor = Color.White,
-                VerticalOptions = LayoutOptions.Center
-            };
-            Grid.SetColumn(entradaTexto, 10);
-            entradaTexto.SetBinding(VisualElement.IsEnabledProperty, new Binding("esFuncionEnabled"));
-            entradaTexto.SetBinding(VisualElement.IsVisibleProperty, new Binding("tipoValorTexto"));
-            entradaTexto.SetBinding(RadEntry.TextProperty, new Binding("Medicion", BindingMode.TwoWay));
-            entradaTexto.Triggers.Add(CrearBloqueoDesdeMaquina());
-            grid.Children.Add(entradaTexto);
-
-            var gridBooleano = new Grid
-            {
-                HorizontalOptions = LayoutOptions.Center,
-                VerticalOptions = LayoutOptions.Center
-            };
-            Grid.SetColumn(gridBooleano, 10);
-            gridBooleano.SetBinding(VisualElement.IsVisibleProperty, new Binding("tipoValorBooleano"));
-            gridBooleano.RowDefinitions.Add(new RowDefinition { Height = new GridLength(58) });
-
-            var botonSi = new RadButton
-            {
-                Margin = new Thickness(5),
-                BackgroundColor = Color.FromHex("#33000000"),
-                CommandParameter = "1",
-                Text = LangFile.Si
-            };
-            Grid.SetRow(botonSi, 0);
-            Grid.SetColumn(botonSi, 0);
-            botonSi.Clicked += Btn_Si_Clicked;
-            botonSi.Triggers.Add(CrearColorCheckeado("True", Color.FromHex("#36A884")));
-            botonSi.Triggers.Add(CrearColorCheckeado("False", Color.FromHex("#33000000")));
-            gridBooleano.Children.Add(botonSi);
-
-            var botonNo = new RadButton
-            {
-                Margin = new Thickness(5),
-                BackgroundColor = Color.FromHex("#33000000"),
-                CommandParameter = "1",
-                Text = LangFile.No
-            };
-            Grid.SetRow(botonNo, 0);
-            Grid.SetColumn(botonNo, 1);
-            botonNo.Clicked += Btn_No_Clicked;
-            botonNo.Triggers.Add(CrearColorCheckeado("False", Color.FromHex("#f16a72")));
-            botonNo.Triggers.Add(CrearColorCheckeado("True", Color.FromHex("#33000000")));
-            gridBooleano.Children.Add(botonNo);
-
-            grid.Children.Add(gridBooleano);
-
-            var interruptorDecimales = new Switch
-            {
-                HorizontalOptions = LayoutOptions.Center,
-                Style = (Style)ObtenerRecurso("switch_key"),
-                VerticalOptions = LayoutOptions.Center
-            };
-            Grid.SetColumn(interruptorDecimales, 11);
-            interruptorDecimales.SetBinding(Switch.IsToggledProperty, new Binding("inputarSoloDecimales", BindingMode.TwoWay));
-            interruptorDecimales.SetBinding(VisualElement.IsVisibleProperty, new Binding("tipoValorNumerico"));
-            grid.Children.Add(interruptorDecimales);
-
-            var contenedorDocumento = new StackLayout
-            {
-                HorizontalOptions = LayoutOptions.Center,
-                VerticalOptions = LayoutOptions.Center
-            };
-            Grid.SetColumn(contenedorDocumento, 12);
-            contenedorDocumento.Children.Add(new Image
-            {
-                Source = "documentoicono.png",
-                Style = (Style)ObtenerRecurso("iconos-grid")
-            });
-            grid.Children.Add(contenedorDocumento);
-
-            var contenedorFoto = new StackLayout
-            {
-                HorizontalOptions = LayoutOptions.Center,
-                VerticalOptions = LayoutOptions.Center
-            };
-            Grid.SetColumn(contenedorFoto, 13);
-            contenedorFoto.SetBinding(VisualElement.IsVisibleProperty, new Binding("dejaImagen"));
-            var toqueFoto = new TapGestureRecognizer { NumberOfTapsRequired = 1 };
-            toqueFoto.SetBinding(TapGestureRecognizer.CommandProperty, new Binding("BindingContext.CImage_Handler", source: RadList_ValoresPieza1));
-            toqueFoto.SetBinding(TapGestureRecognizer.CommandParameterProperty, new Binding("."));
-            contenedorFoto.GestureRecognizers.Add(toqueFoto);
-
-            var imagenCamara = new Image
-            {
-                Source = "camaraicono.png",
-                Style = (Style)ObtenerRecurso("iconos-grid")
-            };
-            var conFoto = new DataTrigger(typeof(Image)) { Binding = new Binding("tieneFoto"), Value = "true" };
-            conFoto.Setters.Add(new Setter { Property = Image.SourceProperty, Value = ImageSource.FromFile("imagenicono.png") });
-            imagenCamara.Triggers.Add(conFoto);
-            contenedorFoto.Children.Add(imagenCamara);
-            grid.Children.Add(contenedorFoto);
-
-            borde.Content = grid;
-            celda.View = borde;
-
-            var nombres = new NameScope();
-            NameScope.SetNameScope(celda, nombres);
-
-            void Registrar(string nombre, Element elemento)
-            {
-                ((INameScope)nombres).RegisterName(nombre, elemento);
-                if (elemento.StyleId == null)
-                    elemento.StyleId = nombre;
+                MessagingCenter.Send<Calidad, modeloEnvioDatosValores>(this, "checkFocusOut", modelo);
             }
-
-            Registrar("id", etiquetaId);
-            Registrar("Label_Id_Value", imagenCritico);
-            Registrar("Label_Valor_Value", etiquetaValor);
-            Registrar("Label_ValorNominal_Value", etiquetaValorNominal);
-            Registrar("Label_ToleranciaMin_Value", etiquetaToleranciaMin);
-            Registrar("Label_ToleranciaMax_Value", etiquetaToleranciaMax);
-            Registrar("Label_Utillaje_Value", etiquetaUtillaje);
-            Registrar("Label_CantPiezasRevisar_Value", etiquetaCantPiezas);
-            Registrar("Label_ImportanciaCaracteristica_Value", etiquetaImportancia);
-            Registrar("Btn_Si", botonSi);
-            Registrar("Btn_No", botonNo);
-
-            return celda;
+            catch (Exception ex) { Console.WriteLine(ex.Message); }
         }
 
-        private Label CrearEtiquetaValor(int columna, LayoutOptions horizontal, string ruta)
+
+        private async void UltimasValidadas_Aceptar(object sender, EventArgs e)
         {
-            var etiqueta = new Label
-            {
-                HorizontalOptions = horizontal,
-                VerticalOptions = LayoutOptions.Center,
-                Style = (Style)ObtenerRecurso("valores-listado_key"),
-                StyleClass = new List<string> { "valores-listado" }
-            };
-            Grid.SetColumn(etiqueta, columna);
-            etiqueta.SetBinding(Label.TextProperty, new Binding(ruta));
-            return etiqueta;
+
+            if (sender == null) return;
+
+                if (gridUltimasValidadas.SelectedItem!=null)
+                {
+                PopUpUltimasValidadas.IsOpen = false;
+                ultimasValidadasInfoGrid elem = (ultimasValidadasInfoGrid)gridUltimasValidadas.SelectedItem;
+
+                Calidad_UltimasValidadas page = new Calidad_UltimasValidadas(this.maquinaActual,elem);
+                NavigationPage.SetHasNavigationBar(page, false);
+                await Application.Current.MainPage.Navigation.PushModalAsync(page);
+                }
+                else
+                {
+                 await DisplayAlert("",LangFile.SeleccionarElemento,"",LangFile.Aceptar);
+                }
+
         }
 
-        private static DataTrigger CrearBloqueoDesdeMaquina()
+        public void OnClickMostrarTodasCotasCalidad(object sender, EventArgs e)
         {
-            var desdeMaquina = new DataTrigger(typeof(RadEntry)) { Binding = new Binding("desdeMaquina"), Value = "true" };
-            desdeMaquina.Setters.Add(new Setter { Property = VisualElement.IsEnabledProperty, Value = false });
-            return desdeMaquina;
-        }
-
-        private static DataTrigger CrearColorCheckeado(string valor, Color color)
-        {
-            var checkeado = new DataTrigger(typeof(RadButton)) { Binding = new Binding("checkeado"), Value = valor };
-            checkeado.Setters.Add(new Setter { Property = VisualElement.BackgroundColorProperty, Value = color });
-            return checkeado;
-        }
-
-        private object ObtenerRecurso(string clave)
-        {
-            if (Resources != null && Resources.TryGetValue(clave, out object valor))
-                return valor;
-            return Application.Current.Resources[clave];
+            vm.CargarTodasCotasCalidad();
         }
     }
 }

@@ -1,67 +1,78 @@
+using System;
+using System.Linq;
+using FendaFen.Portable.ViewModels;
+using Telerik.XamarinForms.DataGrid;
 using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
 
 namespace FendaFen.Portable
 {
+    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class CalidadHistorico : ContentPage
     {
-        //Creación de template con checkbox para cambiar si está seleccionado o no
-        private readonly DataTemplate templateSeleccionados = new DataTemplate(() =>
+        private FendaFen.Portable.ViewModels.HistoricoCalidad.historicoCalidadViewModel vm;
+        public CalidadHistorico()
         {
-            var grid = new Grid();
-            var checkbox = new CheckBox();
+            InitializeComponent();
+            vm = new FendaFen.Portable.ViewModels.HistoricoCalidad.historicoCalidadViewModel();
+            this.BindingContext = vm;
+            NombreOperario.Text = Models.GlobalObject.UserData.Nombre + " " + Models.GlobalObject.UserData.Apellido1;
+        }
 
-            checkbox.SetBinding(CheckBox.IsCheckedProperty, "seleccionado", BindingMode.TwoWay);
-            checkbox.HorizontalOptions = LayoutOptions.Center;
-            checkbox.Color = Color.White;
-            checkbox.WidthRequest = 50;
 
-            grid.Children.Add(checkbox);
-
-            return grid;
-
-        });
-
-        //Creación de template para dos labels
-        private readonly DataTemplate templateDosLabel = new DataTemplate(() =>
+        protected override void OnAppearing()
         {
-            var grid = new Grid();
+            vm.cargarDatosListaPadre();
+        }
 
-            var label = new Label { Margin = new Thickness(0, 15, 0, 0) };
-            label.SetBinding(Label.TextProperty, "OFPrimeraParte");
-            Grid.SetRow(label, 0);
-            label.HorizontalOptions = LayoutOptions.Start;
-            label.FontSize = 20;
-            grid.Children.Add(label);
-
-            var label2 = new Label { Margin = new Thickness(0, 0, 0, 15) };
-            label2.SetBinding(Label.TextProperty, "OFSegundaParte");
-            Grid.SetRow(label2, 1);
-            label2.HorizontalOptions = LayoutOptions.Start;
-            label2.FontSize = 20;
-            grid.Children.Add(label2);
-
-            return grid;
-        });
-
-        private readonly DataTemplate templateDosLabel2 = new DataTemplate(() =>
+        protected override void OnDisappearing()
         {
-            var grid = new Grid();
+            if (PopUpCarga != null)
+                if (PopUpCarga.IsOpen)
+                    PopUpCarga.IsOpen = false;
+        }
 
-            var label = new Label { Margin = new Thickness(0, 15, 0, 0) };
-            label.SetBinding(Label.TextProperty, "PiezaPrimeraParte");
-            Grid.SetRow(label, 0);
-            label.HorizontalOptions = LayoutOptions.Start;
-            label.FontSize = 20;
-            grid.Children.Add(label);
+        void onDisappearingIOS()
+        {
+            if (Device.RuntimePlatform == Device.iOS)
+                subscribe2MessaginCenters();
+        }
 
-            var label2 = new Label { Margin = new Thickness(0, 0, 0, 15) };
-            label2.SetBinding(Label.TextProperty, "PiezaSegundaParte");
-            Grid.SetRow(label2, 1);
-            label2.HorizontalOptions = LayoutOptions.Start;
-            label2.FontSize = 20;
-            grid.Children.Add(label2);
+        void onAppearingIOS()
+        {
+            vm.cargarDatosListaPadre();
+        }
+        void subscribe2MessaginCenters()
+        {
+            MessagingCenter.Subscribe<CalidadHistorico_Piezas>(this, "volviendoAtras", (sender) =>
+            {
+                onAppearingIOS();
+            });
+            MessagingCenter.Subscribe<Maquinas>(this, "dispose", (sender) =>
+            {
+                unsubscribeFromMessaginCenters();
+            });
+        }
 
-            return grid;
-        });
+        void unsubscribeFromMessaginCenters()
+        {
+            MessagingCenter.Unsubscribe<CalidadHistorico_Piezas>(this, "volviendoAtras");
+            MessagingCenter.Unsubscribe<Maquinas>(this, "dispose");
+        }
+
+        private async void OnClickSeleccionarRow(object sender, DataGridSelectionChangedEventArgs e)
+        {
+
+            if (e.AddedItems.ToList().Count == 0)
+                return;
+
+            onDisappearingIOS();
+            MessagingCenter.Send(this, "dispose");
+            var PagConDatos = new CalidadHistorico_Piezas((Models.HistoricoCalidad.GridInicialHistoricoModel)(e.AddedItems.ToList()[0]), vm);
+            NavigationPage.SetHasNavigationBar(PagConDatos, true);
+            await Navigation.PushModalAsync(PagConDatos);
+
+
+        }
     }
 }

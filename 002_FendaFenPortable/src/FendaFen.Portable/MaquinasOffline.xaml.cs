@@ -1,147 +1,108 @@
-using Telerik.XamarinForms.Input;
+using System;
+using System.Collections.Generic;
 using Xamarin.Forms;
+using System.Threading.Tasks;
+using Telerik.XamarinForms.Primitives;
+using Telerik.XamarinForms.Common;
+using System.Net.Http;
+using static Telerik.XamarinForms.Primitives.RadSideDrawer;
+using Plugin.DeviceInfo;
+using Xamarin.Essentials;
+using FendaFen.Portable.Services;
+using FendaFen.Portable.ViewModels.Maquinas;
+using Telerik.XamarinForms.Chart;
+using FendaFen.Portable.Models.MaquinaModel;
+using static FendaFen.Portable.Models.MaquinaModel.MaquinaModel;
+using Plugin.Connectivity;
+using System.ComponentModel.Design;
+using Telerik.XamarinForms.DataGrid;
 
 namespace FendaFen.Portable
 {
-	public partial class MaquinasOffline : ContentPage
-	{
-		private sealed partial class PlantillaParametro
-		{
-			internal object LoadDataTemplate()
-			{
-				var fechaLabel = new Label
-				{
-					Text = Idiomas.LangFile.Fecha,
-					TextColor = Color.White,
-					FontSize = 15,
-					HorizontalOptions = LayoutOptions.FillAndExpand,
-					HorizontalTextAlignment = TextAlignment.Start,
-					VerticalOptions = LayoutOptions.FillAndExpand,
-					VerticalTextAlignment = TextAlignment.Center
-				};
-				Grid.SetColumn(fechaLabel, 0);
+    [Xamarin.Forms.Xaml.XamlCompilation(Xamarin.Forms.Xaml.XamlCompilationOptions.Compile)]
+    public partial class MaquinasOffline : ContentPage
+    {
+        MaquinaOfflineViewModel vm;
 
-				var fechaPicker = new RadDateTimePicker
-				{
-					BorderColor = Color.FromRgb(15, 18, 26),
-					DisplayLabelStyle = BuscarEstilo("labelDatePicker"),
-					HorizontalOptions = LayoutOptions.StartAndExpand,
-					PlaceholderLabelStyle = BuscarEstilo("labelDatePicker"),
-					SpinnerFormat = "g",
-					VerticalOptions = LayoutOptions.FillAndExpand,
-					SelectorSettings = new PickerPopupSelectorSettings
-					{
-						AcceptButtonStyle = BuscarEstilo("combo-aceptar_key"),
-						CancelButtonStyle = BuscarEstilo("combo-cancelar_key")
-					}
-				};
-				fechaPicker.SetBinding(RadPickerBase.PlaceholderProperty, "fecha");
-				Grid.SetColumn(fechaPicker, 1);
+        Dictionary<int, Color> proceso2Color = new Dictionary<int, Color>()
+        {
+            { 1, Color.FromHex("#00D6BE") },
+            { 2, Color.FromHex("#E7CB68") },
+            { 3, Color.FromHex("#096844") },
+            { 4, Color.FromHex("#99AFC6") },
+            { 5, Color.FromHex("#CF8729") },
+            { 6, Color.FromHex("#D33737") },
+            { 7, Color.FromHex("#424242") },
+            { 8, Color.FromHex("#424242") }
+        };
 
-				var nombreLabel = new Label
-				{
-					TextColor = Color.White,
-					FontSize = 15,
-					HorizontalOptions = LayoutOptions.FillAndExpand,
-					HorizontalTextAlignment = TextAlignment.Start,
-					VerticalOptions = LayoutOptions.FillAndExpand,
-					VerticalTextAlignment = TextAlignment.Center
-				};
-				nombreLabel.SetBinding(Label.TextProperty, "nombre");
-				Grid.SetColumn(nombreLabel, 2);
+        public MaquinasOffline(MaquinaModel.MaquinaData datosMaquina)
+        {
+            InitializeComponent();
+            listaParametros.ItemTemplate = new DataTemplate(new PlantillaParametro { root = this }.LoadDataTemplate);
+            vm = new MaquinaOfflineViewModel(datosMaquina);
+            BindingContext = vm;
+            int reference = (int)(Application.Current.MainPage.Height*0.9);
+            int reference2 = (int)(Application.Current.MainPage.Width*0.85);
+            loadChartColors();
 
-				var valorEntry = new Entry
-				{
-					TextColor = Color.FromRgb(128, 132, 139),
-					FontSize = 15,
-					HorizontalOptions = LayoutOptions.FillAndExpand,
-					HorizontalTextAlignment = TextAlignment.Start,
-					VerticalOptions = LayoutOptions.FillAndExpand,
-					VerticalTextAlignment = TextAlignment.Center,
-					Keyboard = Keyboard.Numeric
-				};
-				valorEntry.SetBinding(Entry.ReturnCommandParameterProperty, ".");
-				valorEntry.SetBinding(Entry.TextProperty, "valor");
-				valorEntry.TextChanged += root.activarGuardar;
-				Grid.SetColumn(valorEntry, 3);
+        }
+        private void loadChartColors()
+        {
 
-				var guardarButton = new RadButton
-				{
-					BackgroundColor = Color.FromRgb(54, 168, 132),
-					BorderThickness = new Thickness(0),
-					Text = Idiomas.LangFile.Validar,
-					TextColor = Color.White,
-					FontSize = 15,
-					HeightRequest = 20
-				};
-				guardarButton.SetBinding(Button.CommandProperty, new Binding("BindingContext.CommandValidarPolimero", source: root.FindByName<object>("listaParametros")));
-				guardarButton.SetBinding(Button.CommandParameterProperty, ".");
-				guardarButton.SetBinding(VisualElement.IsEnabledProperty, "guardarActivado");
+            colorPorcentajeLote.Palette.Entries.Clear();
+            this.colorPorcentajeLote.Palette.Entries.Add(new PaletteEntry() { FillColor = proceso2Color[this.vm.maquinaActual.idProcesos_Tipo] });
+            this.colorPorcentajeLote.Palette.Entries.Add(new PaletteEntry() { FillColor = Color.FromHex("#333333") });
+            colorPorcentajePieza.Palette.Entries.Clear();
+            this.colorPorcentajePieza.Palette.Entries.Add(new PaletteEntry() { FillColor = proceso2Color[this.vm.maquinaActual.idProcesos_Tipo] });
+            this.colorPorcentajePieza.Palette.Entries.Add(new PaletteEntry() { FillColor = Color.FromHex("#333333") });
+        }
 
-				var guardadoTrigger = new DataTrigger(typeof(RadButton))
-				{
-					Binding = new Binding("guardarActivado"),
-					Value = "false"
-				};
-				guardadoTrigger.Setters.Add(new Setter { Property = VisualElement.OpacityProperty, Value = 0.6 });
-				guardadoTrigger.Setters.Add(new Setter { Property = Button.TextProperty, Value = Idiomas.LangFile.Validado });
-				guardadoTrigger.Setters.Add(new Setter { Property = VisualElement.IsEnabledProperty, Value = false });
-				guardarButton.Triggers.Add(guardadoTrigger);
-				Grid.SetColumn(guardarButton, 4);
+        protected override void OnAppearing()
+        {
+            loaderAppearing();
+            base.OnAppearing();
+        }
 
-				var contenido = new Grid
-				{
-					Margin = new Thickness(30),
-					HorizontalOptions = LayoutOptions.FillAndExpand,
-					VerticalOptions = LayoutOptions.FillAndExpand,
-					ColumnDefinitions =
-					{
-						new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) },
-						new ColumnDefinition { Width = new GridLength(2, GridUnitType.Star) },
-						new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) },
-						new ColumnDefinition { Width = new GridLength(2, GridUnitType.Star) },
-						new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) }
-					}
-				};
-				contenido.Children.Add(fechaLabel);
-				contenido.Children.Add(fechaPicker);
-				contenido.Children.Add(nombreLabel);
-				contenido.Children.Add(valorEntry);
-				contenido.Children.Add(guardarButton);
-				Grid.SetRow(contenido, 0);
+        public async Task loaderAppearing()
+        {
+            try
+            {
+                if (vm == null)
+                    return;
+                await Task.Run(() =>
+                {
+                    vm.onAppearing();
+                });
+            }
+            catch (Exception)
+            {
 
-				var separador = new BoxView
-				{
-					HorizontalOptions = LayoutOptions.FillAndExpand,
-					VerticalOptions = LayoutOptions.End,
-					Color = Color.FromRgb(59, 67, 70)
-				};
-				Grid.SetRow(separador, 1);
+            }
+        }
 
-				var __root = new Grid
-				{
-					HorizontalOptions = LayoutOptions.FillAndExpand,
-					VerticalOptions = LayoutOptions.FillAndExpand,
-					RowDefinitions =
-					{
-						new RowDefinition { Height = new GridLength(1, GridUnitType.Star) },
-						new RowDefinition { Height = new GridLength(1) }
-					}
-				};
-				__root.Children.Add(contenido);
-				__root.Children.Add(separador);
-				return __root;
-			}
+        private void CerrarSesion_Clicked(object sender, EventArgs e)
+        {
+            Models.GlobalObject.Maquinas.CerrarSesion_Clicked(sender, e);
+        }
 
-			private Style BuscarEstilo(string clave)
-			{
-				object valor;
-				if (root.Resources != null && root.Resources.TryGetValue(clave, out valor))
-					return valor as Style;
-				if (Application.Current != null && Application.Current.Resources != null && Application.Current.Resources.TryGetValue(clave, out valor))
-					return valor as Style;
-				return null;
-			}
-		}
-	}
+        protected override void OnDisappearing()
+        {
+            this.PopUpCargaStack.IsVisible = false;
+            vm.onDisappearing();
+        }
+
+        void activarGuardar(object sender, EventArgs e)
+        {
+
+            if (sender.GetType() == typeof(Entry))
+            {
+                var entry = (Entry)sender;
+                var param = (HMIParametrosClass)entry.ReturnCommandParameter;
+                MessagingCenter.Send(this, "activarGuardar", param == null ? new HMIParametrosClass() : param);
+            }
+        }
+
+
+    }
 }

@@ -1,188 +1,418 @@
+using FendaFen.Portable.Auxiliares;
 using FendaFen.Portable.Idiomas;
 using FendaFen.Portable.Models;
 using FendaFen.Portable.Models.AsignarOFModel;
 using FendaFen.Portable.Models.PerdidasModel;
 using System;
-using System.Collections.Generic;
 using System.Linq;
-using System.Net.Http;
+using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using Plugin.LocalNotifications;
-using Plugin.LocalNotifications.Abstractions;
-using Telerik.XamarinForms.DataGrid;
 using System.Collections.ObjectModel;
-using SharpCifs.Util.Sharpen;
+using Telerik.XamarinForms.Input;
+using Newtonsoft.Json;
+using System.Net.Http;
+using System.Net.Http.Headers;
 
 namespace FendaFen.Portable
 {
+    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class Perdidas : ContentPage
     {
-        private void Comprobar_Seleccionados(object sender = null, CheckedChangedEventArgs e = null)
+        private listadAsignOperacionesNew listaEjecutados;
+        public ObservableCollection<ItemAsignOperacionesNew> listaEjecutadosItemsSource;      
+        DatosMaquina maquinaActual;
+        bool operarioPuedeCambiarOperacionAutomatica;
+        bool Validador_AsignarPerdida_b;
+        bool Validador_AsignarOF_b;
+        bool Validador_AsignarOperario_b;
+        bool Validador_Repetido_b;
+        private bool Ocultar_Parte;
+        private bool Ver_Lote;
+        private bool Ver_Colada;
+        private bool Ver_NSerie;
+        DatosMaquinaAsignarOF datosMaq;
+        public bool cargandoPerdidas;
+        public bool anteriormenteEnBonos = false;
+        public bool volviendoAtras = false;
+        public bool continuarTimers = true;
+        bool fromPerdidasSinJustificar;
+        bool fromTurnos;
+        bool cerrarSesion;
+        bool fromCerrarSesion;
+
+        public Perdidas(DatosMaquina maquinaActual,bool fromPerdidasSinJustificar = false, bool fromTurnos = false, bool cerrarSesion = false, bool fromCerrarSesion = false)
         {
-            ItemAsignOperacionesNew itemSelec = (ItemAsignOperacionesNew)(((CheckBox)sender).BindingContext);
-            
-            if (itemSelec != null && !string.IsNullOrEmpty(itemSelec.nombrePrograma) && operarioPuedeCambiarOperacionAutomatica == false)
+            InitializeComponent();
+            ///Solo visible si puestoOffline = true
+            Asignar_Operacion_Indiferido.IsVisible = maquinaActual.puestoOffline;
+            Asignar_Pararada_Justificada.IsVisible = maquinaActual.puestoOffline;
+            NombreOperario.Text = GlobalObject.UserData.Nombre + " " + GlobalObject.UserData.Apellido1;
+            GlobalObject.Perdidas = this;
+            listaEjecutadosItemsSource = new ObservableCollection<ItemAsignOperacionesNew>();
+            this.fromPerdidasSinJustificar = fromPerdidasSinJustificar;
+            this.fromTurnos = fromTurnos;
+            this.cerrarSesion = cerrarSesion;
+            this.fromCerrarSesion = fromCerrarSesion;
+            gridPerdidas.ItemsSource = listaEjecutadosItemsSource;
+            gridPerdidas.Commands.Add(new PerdidasGrid());
+
+            this.maquinaActual = maquinaActual;
+            datosMaq = new DatosMaquinaAsignarOF()
             {
-                itemSelec.seleccionado = false;
-                DisplayAlert("", LangFile.OperarioNoPuedeCambiarOperacionAutomatica, LangFile.Aceptar);
+                nombre = maquinaActual.nombre,
+                id = maquinaActual.id,
+                idProceso = maquinaActual.idProceso,
+                idProcesosTipo = maquinaActual.idProcesos_Tipo,
+                puestoOffline = maquinaActual.puestoOffline,
+                multipuesto = maquinaActual.multipuesto,
+                verLectorPegatina = maquinaActual.escaneoPegatina_hmi,
+                nSerie = maquinaActual.numeroSerieHP
+            };
+
+            lbl_tituloVentana.Text = LangFile.Bonos + " - " + maquinaActual.nombre;
+
+            if (GlobalObject.UserData.IdDb==7)
+            {
+                lbl_tituloVentana.Text = LangFile.Imputaciones + " - " + maquinaActual.nombre;
+                columnaLote.HeaderText = LangFile.Rueda;
+            }
+
+            if (Application.Current.Properties.ContainsKey("Ocultar_Parte"))
+            {
+                Ocultar_Parte = (bool)Application.Current.Properties["Ocultar_Parte"];
+            }
+            else
+            {
+                Ocultar_Parte = false;
+            }
+
+            if (Application.Current.Properties.ContainsKey("verLote"))
+            {
+                Ver_Lote = (bool)Application.Current.Properties["verLote"]; ;
+            }
+            else
+            {
+                Ver_Lote = false;
+            }
+            if (Application.Current.Properties.ContainsKey("verColada"))
+            {
+                Ver_Colada = (bool)Application.Current.Properties["verColada"]; ;
+            }
+            else
+            {
+                Ver_Colada = false;
+            }
+            if (Application.Current.Properties.ContainsKey("verNSerie"))
+            {
+                Ver_NSerie = (bool)Application.Current.Properties["verNSerie"];
+            }
+            else
+            {
+                Ver_NSerie = false;
+            }
+
+            if (Ocultar_Parte == true)
+                columnaParte_2lineas.IsVisible = false;
+
+            columnaLote.IsVisible = Ver_Lote;
+            columnaColada.IsVisible = Ver_Colada;
+            columnaNSerie.IsVisible = Ver_NSerie;
+
+            if (Application.Current.Properties.ContainsKey("MostrarParadas"))
+            {
+                ToggleMostrarParadas.Toggled -= onclickMostrarParadas;
+                ToggleMostrarParadas.IsToggled = (bool)Application.Current.Properties["MostrarParadas"];
+                ToggleMostrarParadas.Toggled += onclickMostrarParadas;
+                Application.Current.SavePropertiesAsync();
+            }
+            else
+            {
+                ToggleMostrarParadas.Toggled -= onclickMostrarParadas;
+                ToggleMostrarParadas.IsToggled = false;
+                ToggleMostrarParadas.Toggled += onclickMostrarParadas;
+
+                Application.Current.Properties.Add("MostrarParadas", false);
+                Application.Current.SavePropertiesAsync();
+            }
+
+            if (Application.Current.Properties.ContainsKey("MostrarEjecuciones"))
+            {
+                ToggleMostrarEjecuciones.Toggled -= onclickMostrarEjecuciones;
+                ToggleMostrarEjecuciones.IsToggled = (bool)Application.Current.Properties["MostrarEjecuciones"];
+                ToggleMostrarEjecuciones.Toggled += onclickMostrarEjecuciones;
+                Application.Current.SavePropertiesAsync();
+            }
+            else
+            {
+                ToggleMostrarEjecuciones.Toggled -= onclickMostrarEjecuciones;
+                ToggleMostrarEjecuciones.IsToggled = false;
+                ToggleMostrarEjecuciones.Toggled += onclickMostrarEjecuciones;
+
+                Application.Current.Properties.Add("MostrarEjecuciones", false);
+                Application.Current.SavePropertiesAsync();
             }
 
 
-            bool algunSeleccionado = false;
-            int cantidadSeleccionados = 0;
-            for (int i = 0; i <= listaEjecutadosItemsSource.Count - 1; i++)
+            if (Application.Current.Properties.ContainsKey("OperarioPuedeCambiarOperacionAutomatica"))
             {
-                if (listaEjecutadosItemsSource[i].seleccionado == true)
+                operarioPuedeCambiarOperacionAutomatica = (bool)Application.Current.Properties["OperarioPuedeCambiarOperacionAutomatica"];
+            }
+            else operarioPuedeCambiarOperacionAutomatica = false;
+
+            if (Application.Current.Properties.ContainsKey("Validador_AsignarPerdida"))
+            {
+                Validador_AsignarPerdida_b = (bool)Application.Current.Properties["Validador_AsignarPerdida"];
+            }
+            else Validador_AsignarPerdida_b = false;
+
+            if (Application.Current.Properties.ContainsKey("Validador_AsignarOF"))
+            {
+                Validador_AsignarOF_b = (bool)Application.Current.Properties["Validador_AsignarOF"];
+            }
+            else Validador_AsignarOF_b = false;
+
+            if (Application.Current.Properties.ContainsKey("Validador_AsignarOperario"))
+            {
+                Validador_AsignarOperario_b = (bool)Application.Current.Properties["Validador_AsignarOperario"];
+            }
+            else Validador_AsignarOperario_b = false;
+
+            if (Application.Current.Properties.ContainsKey("Validador_Repetido"))
+            {
+                Validador_Repetido_b = (bool)Application.Current.Properties["Validador_Repetido"];
+            }
+            else Validador_Repetido_b = false;
+
+            Validador_AsignarPerdida.IsVisible = Validador_AsignarPerdida_b;
+            Validador_AsignarOF.IsVisible = Validador_AsignarOF_b;
+            Validador_AsignarOperario.IsVisible = Validador_AsignarOperario_b;
+            Validador_Repetido.IsVisible = Validador_Repetido_b;
+        }
+
+        protected override void OnAppearing()
+        {
+                continuarTimers = true;
+                GlobalObject.estoyEnBonos = true;
+                Task.Run(() => CargarPerdidas(ToggleMostrarParadas.IsToggled, ToggleMostrarEjecuciones.IsToggled));
+
+                if ((bool)Application.Current.Properties["estaEnPantallaPerdidas"] == false)
                 {
-                    algunSeleccionado = true;
-                    cantidadSeleccionados++;
+                    Application.Current.Properties["estaEnPantallaPerdidas"] = true;
+                    Device.StartTimer(TimeSpan.FromSeconds(300), () => { 
+                        try
+                        {
+                            if (!continuarTimers)
+                            {
+                                Application.Current.Properties["estaEnPantallaPerdidas"] = false;
+                                return false;
+                            }
+                            else
+                            {
+                                if (cargandoPerdidas == false)
+                                {
+                                    Task.Run(() => CargarPerdidas(ToggleMostrarParadas.IsToggled, ToggleMostrarEjecuciones.IsToggled));
+                                }
+                                return true;
+                            }
+                        }
+                        catch (Exception)
+                        {
+                            return true;
+                        }
+                        
+                    });
+                }
+        }
+
+        public async Task<int> CargarPerdidas(bool SoloParadas, bool SoloEjecuciones)
+        {
+            cargandoPerdidas = true;
+            ToggleMostrarParadas.IsToggled = SoloParadas;
+            ToggleMostrarEjecuciones.IsToggled = SoloEjecuciones;
+            DateTime iniRealTurno = new DateTime();
+            if (Application.Current.Properties.ContainsKey("iniRealTurno"))
+            {
+                iniRealTurno = (DateTime)Application.Current.Properties["iniRealTurno"];
+            }
+
+            Device.BeginInvokeOnMainThread(()=> { PopUpCarga.IsVisible = true; PopUpCargaStack.IsVisible = true;});
+            string url1 = GlobalObject.UserData.mainPath + "Bonos/Get_bonos_agrupados_general";
+            var content1 = new StringContent(
+                JsonConvert.SerializeObject(
+                    new BonosRequestClass(
+                        GlobalObject.UserData.Id,
+                        maquinaActual.id.ToString(),
+                        iniRealTurno
+                       )));
+            content1.Headers.ContentType = new MediaTypeHeaderValue("application/json");
+            try
+            {
+                var resultadoResponse = await GlobalObject.client.PostAsync(url1, content1);
+                if (resultadoResponse.IsSuccessStatusCode)
+                {
+                    string resultado = Webservices.getTempJson(await resultadoResponse.Content.ReadAsStringAsync());
+                    resultado = resultado.Replace("\\", "");
+                    resultado = resultado.Replace("]\"", "]");
+                    resultado = resultado.Replace("\"[", "[");
+                    resultado = resultado.Replace("null", "-1");
+
+                    listaEjecutados = JsonConvert.DeserializeObject<listadAsignOperacionesNew>(resultado);
+
+                    await Device.InvokeOnMainThreadAsync(() => listaEjecutadosItemsSource.Clear());
+
+                    for (int i = 0; i < listaEjecutados.data.Count; i++)
+                    {
+                        DateTime fechaIni = Conversiones.stringToDate(listaEjecutados.data[i].fechaini);
+                        DateTime fechaFin = Conversiones.stringToDate(listaEjecutados.data[i].fechafin);
+                        listaEjecutados.data[i].fechainitxtSinHora = " " + fechaIni.ToString("dd/MM/yyyy") + " ";
+                        listaEjecutados.data[i].horainitxt = " " + fechaIni.ToString("HH:mm:ss") + " ";
+                        listaEjecutados.data[i].fechafintxtSinHora = " " + fechaFin.ToString("dd/MM/yyyy") + " ";
+                        listaEjecutados.data[i].horafintxt = " " + fechaFin.ToString("HH:mm:ss") + " ";
+
+                        if (listaEjecutados.data[i].refOF.Length > 10)
+                        {
+                            listaEjecutados.data[i].refOFPrimeraLinea = listaEjecutados.data[i].refOF.Substring(0, 10);
+                            if (listaEjecutados.data[i].refOF.Length > 20)
+                            {
+                                listaEjecutados.data[i].refOFSegundaLinea = listaEjecutados.data[i].refOF.Substring(10, 10) + "...";
+                            }
+                            else listaEjecutados.data[i].refOFSegundaLinea = listaEjecutados.data[i].refOF.Substring(10, listaEjecutados.data[i].refOF.Length - 10);
+                        }
+                        else
+                        {
+                            listaEjecutados.data[i].refOFPrimeraLinea = listaEjecutados.data[i].refOF;
+                            listaEjecutados.data[i].refOFSegundaLinea = "";
+                        }
+
+                        if (listaEjecutados.data[i].descripcion.Length > 8)
+                        {
+                            listaEjecutados.data[i].descripcionPrimeraLinea = listaEjecutados.data[i].descripcion.Substring(0, 8);
+                            if (listaEjecutados.data[i].descripcion.Length > 16)
+                            {
+
+                                listaEjecutados.data[i].descripcionSegundaLinea = listaEjecutados.data[i].descripcion.Substring(8, 8) + "...";
+
+                            }
+                            else
+                                listaEjecutados.data[i].descripcionSegundaLinea = listaEjecutados.data[i].descripcion.Substring(8, listaEjecutados.data[i].descripcion.Length - 8);
+
+                            if(PonerleGuionPalabraDosLineas(listaEjecutados.data[i].descripcionPrimeraLinea, listaEjecutados.data[i].descripcionSegundaLinea))
+                                listaEjecutados.data[i].descripcionPrimeraLinea = listaEjecutados.data[i].descripcionPrimeraLinea + "-";
+                        }
+                        else
+                        {
+                            listaEjecutados.data[i].descripcionPrimeraLinea = listaEjecutados.data[i].descripcion;
+                            listaEjecutados.data[i].descripcionSegundaLinea = "";
+                        }
+
+                        if (listaEjecutados.data[i].nombrePrograma.Length > 15)
+                        {
+                            listaEjecutados.data[i].nombreProgramaPrimeraLinea = listaEjecutados.data[i].nombrePrograma.Substring(0, 15);
+                            if (listaEjecutados.data[i].nombrePrograma.Length > 30)
+                            {
+                                listaEjecutados.data[i].nombreProgramaSegundaLinea = listaEjecutados.data[i].nombrePrograma.Substring(15, 14) + "...";
+                            }
+                            else listaEjecutados.data[i].nombreProgramaSegundaLinea = listaEjecutados.data[i].nombrePrograma.Substring(15, listaEjecutados.data[i].nombrePrograma.Length - 15);
+
+                            if (PonerleGuionPalabraDosLineas(listaEjecutados.data[i].nombreProgramaPrimeraLinea, listaEjecutados.data[i].nombreProgramaSegundaLinea))
+                                listaEjecutados.data[i].nombreProgramaPrimeraLinea = listaEjecutados.data[i].nombreProgramaPrimeraLinea + "-";
+                        }
+                        else
+                        {
+                            listaEjecutados.data[i].nombreProgramaPrimeraLinea = listaEjecutados.data[i].nombrePrograma;
+                            listaEjecutados.data[i].nombreProgramaSegundaLinea = "";
+                        }
+
+                        if (listaEjecutados.data[i].numeroPlano.Length > 15)
+                        {
+                            listaEjecutados.data[i].numeroPlanoPrimeraLinea = listaEjecutados.data[i].numeroPlano.Substring(0, 15);
+                            if (listaEjecutados.data[i].numeroPlano.Length > 30)
+                            {
+                                listaEjecutados.data[i].numeroPlanoSegundaLinea = listaEjecutados.data[i].numeroPlano.Substring(15, 14) + "...";
+                            }
+                            else listaEjecutados.data[i].numeroPlanoSegundaLinea = listaEjecutados.data[i].numeroPlano.Substring(15, listaEjecutados.data[i].numeroPlano.Length - 15);
+
+                            if (PonerleGuionPalabraDosLineas(listaEjecutados.data[i].numeroPlanoPrimeraLinea, listaEjecutados.data[i].numeroPlanoSegundaLinea))
+                                listaEjecutados.data[i].numeroPlanoPrimeraLinea = listaEjecutados.data[i].numeroPlanoPrimeraLinea + "-";
+                        }
+                        else
+                        {
+                            listaEjecutados.data[i].numeroPlanoPrimeraLinea = listaEjecutados.data[i].numeroPlano;
+                            listaEjecutados.data[i].numeroPlanoSegundaLinea = "";
+                        }
+
+                        if (Ocultar_Parte == false)
+                        {
+                            if (listaEjecutados.data[i].parte.Length > 12)
+                            {
+                                listaEjecutados.data[i].partePrimeraLinea = listaEjecutados.data[i].parte.Substring(0, 12);
+                                if (listaEjecutados.data[i].parte.Length > 24)
+                                {
+                                    listaEjecutados.data[i].parteSegundaLinea = listaEjecutados.data[i].parte.Substring(12, 11) + "...";
+                                }
+                                else listaEjecutados.data[i].parteSegundaLinea = listaEjecutados.data[i].parte.Substring(12, listaEjecutados.data[i].parte.Length - 12);
+
+                                if (PonerleGuionPalabraDosLineas(listaEjecutados.data[i].partePrimeraLinea, listaEjecutados.data[i].parteSegundaLinea))
+                                    listaEjecutados.data[i].partePrimeraLinea = listaEjecutados.data[i].partePrimeraLinea + "-";
+
+                            }
+                            else
+                            {
+                                listaEjecutados.data[i].partePrimeraLinea = listaEjecutados.data[i].parte;
+                                listaEjecutados.data[i].parteSegundaLinea = "";
+                            }
+                        }
+
+                    }
+                    await Device.InvokeOnMainThreadAsync(() => filtrarPerdidas(SoloParadas, SoloEjecuciones)); 
+                    
+                    if(anteriormenteEnBonos == true && Convert.ToBoolean(Application.Current.Properties["perdidasJustificadas_redirigirHMI"]) == true && fromTurnos == false && cerrarSesion == false && fromCerrarSesion == false)
+                    {
+                        int cuantasNoSonJustificadas = listaEjecutados.data.Where(f => f.justificar == true).Count();
+                        if(cuantasNoSonJustificadas == 0  && volviendoAtras == false)
+                        {
+                            volviendoAtras = true;
+                            if(Device.RuntimePlatform == Device.iOS)
+                                MessagingCenter.Send(this,"volviendoAtras");
+                            
+                            await Device.InvokeOnMainThreadAsync(() => Application.Current.MainPage.Navigation.PopModalAsync());
+                        }
+                    }
+                    else
+                        anteriormenteEnBonos = true;
+                    
+
+                }
+                else if (resultadoResponse.ReasonPhrase.Equals("Unauthorized"))
+                {
+                    LogModel log = new LogModel();
+                    log.pantalla = "Bonos";
+                    log.mensaje = "getProcesosObservaciones";
+                    log.token = GlobalObject.UserData.RefreshToken;
+                    log.userid = "";
+                    if (Application.Current.Properties.ContainsKey("email"))
+                    {
+                        log.userid = Application.Current.Properties["email"].ToString() + " - " + Application.Current.Properties["idDb"].ToString();
+                    }
+
+                    if (GlobalObject.GestionUsuarios.RefreshAccess())
+                    {
+                        CargarPerdidas(ToggleMostrarParadas.IsToggled, ToggleMostrarEjecuciones.IsToggled);
+                        return 0;
+                    }
                 }
             }
-
-            if (algunSeleccionado)
+            catch (Exception)
             {
-                Validador_AsignarMultiPerdida.IsEnabled = false;
-                Validador_AsignarPerdida.IsEnabled = true;
-
-                Validador_AsignarOF.IsEnabled = listaEjecutadosItemsSource.Where(f => f.seleccionado == true && f.idTipoPerdida != 1).ToList().Count() > 0 && listaEjecutadosItemsSource.Where(f => f.seleccionado == true && f.idTipoPerdida == 1).ToList().Count() == 0;
-
-                Validador_AsignarOperario.IsEnabled = true;
-                Validador_Repetido.IsEnabled = true;
-                Editar_Cantidades.IsEnabled = true;
+                Device.BeginInvokeOnMainThread(() => { PopUpCarga.IsVisible = false; PopUpCargaStack.IsVisible = false; });
+                cargandoPerdidas = false;
+                return -1;
             }
-            else
-            {
-                Validador_AsignarMultiPerdida.IsEnabled = false;
-                Validador_AsignarPerdida.IsEnabled = false;
+            Device.BeginInvokeOnMainThread(() => { PopUpCarga.IsVisible = false; PopUpCargaStack.IsVisible = false; });
 
-                Validador_AsignarOF.IsEnabled = listaEjecutadosItemsSource.Where(f => f.seleccionado == true && f.idTipoPerdida != 1).ToList().Count() > 0 && listaEjecutadosItemsSource.Where(f => f.seleccionado == true && f.idTipoPerdida == 1).ToList().Count() == 0;
-
-                Validador_AsignarOperario.IsEnabled = false;
-                Validador_Repetido.IsEnabled = false;
-                Editar_Cantidades.IsEnabled = false;
-            }
-
-            if (cantidadSeleccionados == 1)
-            {
-                Validador_AsignarMultiPerdida.IsEnabled = true;
-            }
-        }
-
-        public void Deseleccionar_Grid_Todos()
-        {
-            for (int i = 0; i <= listaEjecutadosItemsSource.Count - 1; i++)
-            {
-                listaEjecutadosItemsSource[i].seleccionado = false;
-            }
-        }
-
-        public bool PonerleGuionPalabraDosLineas(string palabra1, string palabra2)
-        {
-            if ((palabra1[palabra1.Length - 1] != ' ' && palabra1[palabra1.Length - 1] != '_' && palabra1[palabra1.Length - 1] != '-' &&
-                palabra1[palabra1.Length - 1] != '0' && palabra1[palabra1.Length - 1] != '1' && palabra1[palabra1.Length - 1] != '2' &&
-                palabra1[palabra1.Length - 1] != '3' && palabra1[palabra1.Length - 1] != '4' && palabra1[palabra1.Length - 1] != '5' &&
-                palabra1[palabra1.Length - 1] != '6' && palabra1[palabra1.Length - 1] != '7' && palabra1[palabra1.Length - 1] != '8' &&
-                palabra1[palabra1.Length - 1] != '9') && (
-                (palabra2[0] != ' ' && palabra2[0] != '_' && palabra2[0] != '-' &&
-                palabra2[0] != '0' && palabra2[0] != '1' && palabra2[0] != '2' &&
-                palabra2[0] != '3' && palabra2[0] != '4' && palabra2[0] != '5' &&
-                palabra2[0] != '6' && palabra2[0] != '7' && palabra2[0] != '8' &&
-                palabra2[0] != '9')))
-            {
-                return true;
-            }
-            return false;
-        }
-
-        private void asignarOperacionIndiferida(object sender, EventArgs e)
-        {
-            var asignarOF = new AsignarOF(datosMaq, null, "", true, null, false, false, null, false, false);
-            Application.Current.MainPage.Navigation.PushModalAsync(asignarOF, false);
-        }
-
-        private void asignarParadaJustificada(object sender, EventArgs e)
-        {
-            this.PopUpCarga.IsVisible = true;
-            this.PopUpCargaStack.IsVisible = true;
-
-            listaEjecutados.data = (ObservableCollection<ItemAsignOperacionesNew>)gridPerdidas.ItemsSource;
-            var asignarParadaJustificada = new AsignarParadaJustificada(maquinaActual.id, maquinaActual.idOperacion, maquinaActual.idHistoricoOperaciones);
-            NavigationPage.SetHasNavigationBar(asignarParadaJustificada, false);
-            Application.Current.MainPage.Navigation.PushModalAsync(asignarParadaJustificada, false);
-
-            this.PopUpCarga.IsVisible = false;
-            this.PopUpCargaStack.IsVisible = false;
-        }
-
-        protected override void OnDisappearing()
-        {
-            this.PopUpCarga.IsVisible = false;
-            this.PopUpCargaStack.IsVisible = false;
-
-            GlobalObject.estoyEnBonos = false;
-            continuarTimers = false;
-        }
-
-        public void EditarCantidades(object sender, EventArgs e)
-        {
-            this.PopUpCarga.IsVisible = true;
-            this.PopUpCargaStack.IsVisible = true;
-
-            var seleccionados = listaEjecutados.data.Where(ejecutado => ejecutado.seleccionado).ToList();
-            List<string> idsHistoricos = new List<string>();
-
-            foreach (var item in seleccionados)
-            {
-                idsHistoricos.Add(item.id.ReplaceAll(";", ","));
-            }
-
-            string listaIdsHistoricos = String.Join(",", idsHistoricos);
-
-            var editarCantidadesHMI = new EditarHMICantidades(maquinaActual, listaIdsHistoricos, DateTime.Parse(seleccionados[0].fechaini), DateTime.Parse(seleccionados[0].fechafin));
-            NavigationPage.SetHasNavigationBar(editarCantidadesHMI, false);
-            Application.Current.MainPage.Navigation.PushModalAsync(editarCantidadesHMI, false);
-
-            this.PopUpCarga.IsVisible = false;
-            this.PopUpCargaStack.IsVisible = false;
-        }
-
-        private void Seleccionar_Todos(object sender, CheckedChangedEventArgs e)
-        {
-            bool valorSeleccionado = ((CheckBox)sender).IsChecked;
-            for (int i = 0; i <= listaEjecutadosItemsSource.Count - 1; i++)
-            {
-                listaEjecutadosItemsSource[i].seleccionado = valorSeleccionado;
-            }
-
-            if (valorSeleccionado)
-            {
-                Validador_AsignarMultiPerdida.IsEnabled = false;
-                Validador_AsignarPerdida.IsEnabled = true;
-
-                Validador_AsignarOF.IsEnabled = listaEjecutadosItemsSource.Where(f => f.seleccionado == true && f.idTipoPerdida != 1).ToList().Count() > 0 && listaEjecutadosItemsSource.Where(f => f.seleccionado == true && f.idTipoPerdida == 1).ToList().Count() == 0;
-
-                Validador_AsignarOperario.IsEnabled = true;
-                Validador_Repetido.IsEnabled = true;
-                Editar_Cantidades.IsEnabled = true;
-            }
-            else
-            {
-                Validador_AsignarMultiPerdida.IsEnabled = false;
-                Validador_AsignarPerdida.IsEnabled = false;
-
-                Validador_AsignarOF.IsEnabled = listaEjecutadosItemsSource.Where(f => f.seleccionado == true && f.idTipoPerdida != 1).ToList().Count() > 0 && listaEjecutadosItemsSource.Where(f => f.seleccionado == true && f.idTipoPerdida == 1).ToList().Count() == 0;
-
-                Validador_AsignarOperario.IsEnabled = false;
-                Validador_Repetido.IsEnabled = false;
-                Editar_Cantidades.IsEnabled = false;
-            }
-
-
-            if (listaEjecutadosItemsSource.Where(f => f.seleccionado == true).Count() == 1)
-            {
-                Validador_AsignarMultiPerdida.IsEnabled = true;
-            }
+            cargandoPerdidas = false;
+            return 0;
         }
     }
 }
