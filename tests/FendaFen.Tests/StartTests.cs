@@ -52,6 +52,8 @@ namespace FendaFen.Tests
         public void The_user_who_logged_in_is_logged_in_again_when_the_app_starts_next()
         {
             using (var first = new AppSession()) first.LogIn();
+            // The password is kept in the device's secure storage, not among the app's properties.
+            Assert.DoesNotContain("ana123", System.IO.File.ReadAllText(Xamarin.Forms.Application.PropertiesPath));
             using var app = new AppSession(stored: true);
 
             string screen = app.ScreenWhen(s => s.StartsWith("== Turnos") && s.Contains("1. "));
@@ -189,6 +191,7 @@ namespace FendaFen.Tests
             app.Do("pick OperarioslistView 2 Marta Lopez Gil", "set ntry_Pass marta123", "tap Aceptar");
             screen = app.ScreenWhen(s => s.StartsWith("== Turnos") && s.Contains("1. ") && !s.Contains(LangFile.TerminarTurno));
             Assert.Equal("Torno CNC 01 | Turno ocupado por Ana Garcia", Row(screen, 1));
+            Assert.DoesNotContain("marta123", System.IO.File.ReadAllText(Xamarin.Forms.Application.PropertiesPath));
         }
 
         [Fact]

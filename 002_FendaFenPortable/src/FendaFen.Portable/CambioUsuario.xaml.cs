@@ -161,7 +161,7 @@ namespace FendaFen.Portable
 
                     GlobalObject.client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", userData.JwtToken);
                     Xamarin.Forms.Application.Current.Properties["email"] = userName;
-                    Xamarin.Forms.Application.Current.Properties["password"] = password;
+                    await SecureStorage.SetAsync("password", password);
                     Xamarin.Forms.Application.Current.Properties["idDb"] = UserId;
 
                     Xamarin.Forms.Application.Current.SavePropertiesAsync();

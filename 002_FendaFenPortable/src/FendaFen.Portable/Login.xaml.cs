@@ -211,9 +211,9 @@ namespace FendaFen.Portable
                         GlobalObject.client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", uDat.JwtToken);
 
                         Application.Current.Properties["email"] = userName;
-                        Application.Current.Properties["password"] = password;
+                        await SecureStorage.SetAsync("password", password);
                         Application.Current.Properties["FirstEmail"] = userName;
-                        Application.Current.Properties["FirstPassword"] = password;
+                        await SecureStorage.SetAsync("FirstPassword", password);
                         Application.Current.Properties["idDb"] = UserId;
 
                         if (Application.Current.Properties.ContainsKey("MaquinasConfiguradas"))
@@ -259,7 +259,7 @@ namespace FendaFen.Portable
 
                 string url = GlobalObject.UserData.mainPath + "usuarios/authenticate";
                 string usu = Application.Current.Properties["email"].ToString();
-                string pass = Application.Current.Properties["password"].ToString();
+                string pass = await SecureStorage.GetAsync("password");
                 Int32 Id = Convert.ToInt32(Application.Current.Properties["idDb"]);
 
                 lbl_Username.Text = usu.ToString();

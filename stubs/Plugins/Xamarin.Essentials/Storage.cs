@@ -1,7 +1,7 @@
-// Stand-in for Xamarin.Essentials: Preferences, FilePicker and Permissions.
+// Stand-in for Xamarin.Essentials: Preferences, SecureStorage, FilePicker and Permissions.
 // Host-facing: FilePicker.Files is the queue of local file paths that the user "picks": PickAsync takes the next one
 // (none queued: the user cancelled, null). Preferences persist in preferences.txt in the app's data folder
-// (<LocalApplicationData>/FendaFen). This head grants the permissions the app asks for.
+// (<LocalApplicationData>/FendaFen), the secure storage in securestorage.txt beside it. This head grants the permissions the app asks for.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -17,20 +17,42 @@ namespace Xamarin.Essentials
 
         static string FilePath => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "FendaFen", "preferences.txt");
 
-        // One "key=value" line per preference, both escaped.
-        public static void Set(string key, string value)
+        public static void Set(string key, string value) => Write(FilePath, key, value);
+
+        // One "key=value" line per value, both escaped.
+        internal static Dictionary<string, string> Read(string path)
+        {
+            var values = new Dictionary<string, string>();
+            if (File.Exists(path))
+                foreach (var line in File.ReadAllLines(path).Where(l => l.Contains('=')))
+                    values[Uri.UnescapeDataString(line.Substring(0, line.IndexOf('=')))] = Uri.UnescapeDataString(line.Substring(line.IndexOf('=') + 1));
+            return values;
+        }
+
+        internal static void Write(string path, string key, string value)
         {
             lock (sync)
             {
-                var values = new Dictionary<string, string>();
-                if (File.Exists(FilePath))
-                    foreach (var line in File.ReadAllLines(FilePath).Where(l => l.Contains('=')))
-                        values[Uri.UnescapeDataString(line.Substring(0, line.IndexOf('=')))] = Uri.UnescapeDataString(line.Substring(line.IndexOf('=') + 1));
+                var values = Read(path);
                 values[key] = value ?? "";
-                Directory.CreateDirectory(Path.GetDirectoryName(FilePath));
-                File.WriteAllLines(FilePath, values.Select(p => Uri.EscapeDataString(p.Key) + "=" + Uri.EscapeDataString(p.Value)));
+                Directory.CreateDirectory(Path.GetDirectoryName(path));
+                File.WriteAllLines(path, values.Select(p => Uri.EscapeDataString(p.Key) + "=" + Uri.EscapeDataString(p.Value)));
             }
         }
+    }
+
+    // The device's key store: here a file of its own in the app's data folder, apart from its preferences and properties.
+    public static class SecureStorage
+    {
+        static string FilePath => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "FendaFen", "securestorage.txt");
+
+        public static Task SetAsync(string key, string value)
+        {
+            Preferences.Write(FilePath, key, value);
+            return Task.CompletedTask;
+        }
+
+        public static Task<string> GetAsync(string key) => Task.FromResult(Preferences.Read(FilePath).TryGetValue(key, out var value) ? value : null);
     }
 
     public class FileResult

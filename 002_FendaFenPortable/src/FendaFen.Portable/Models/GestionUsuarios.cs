@@ -60,7 +60,7 @@ namespace FendaFen.Portable.Models
             {
                 var uri = GlobalObject.UserData.mainPath + "usuarios/authenticate";
                 var email = Application.Current.Properties["email"].ToString();
-                var password = Application.Current.Properties["password"].ToString();
+                var password = await Xamarin.Essentials.SecureStorage.GetAsync("password");
                 int dbId = Convert.ToInt32(Application.Current.Properties["idDb"]);
 
                 var authenticateUser = new AuthenticateUser(email, password, dbId);
