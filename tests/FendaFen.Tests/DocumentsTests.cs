@@ -229,7 +229,14 @@ namespace FendaFen.Tests
             app.ScreenWhen(s => s.Contains("1.  | OF-24001 | Eje de transmision | Eje | Torneado exterior"));
             app.Do("pick gridPiezas 1 CheckBox", "tap btn_SeleccionarPieza_Aceptar", "tap chck_Geminis", "set Combo_GrupoIncidencia Calidad",
                 "set Combo_TipoIncidencia Pieza fuera de cota", "tap chck_AfectaProduccion", "tap chck_Observaciones", "set edt_Observaciones1 Diametro fuera de tolerancia",
-                "tap " + LangFile.Guardar);
+                "network off", "tap " + LangFile.Guardar);
+            // Not saved: the user is told and the form is free to be saved again.
+            try { app.ScreenWhen(s => app.Alert != null); }
+            finally { app.Do("network on"); }
+            Assert.Equal(LangFile.ErrorGuardar, app.Alert?.Message);
+            app.Do("answer " + LangFile.Aceptar);
+            Assert.DoesNotContain("ActivityIndicator", app.Platform.Screen());
+            app.Do("tap " + LangFile.Guardar);
             app.ScreenWhen(s => s.StartsWith("== Incidencias"));
             app.Do("tap ToggleAbierto", "wait 1", "tap ToggleAbierto");
             string screen = app.ScreenWhen(s => s.Contains("2. Maquina"));

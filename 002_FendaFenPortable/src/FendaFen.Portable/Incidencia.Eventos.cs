@@ -233,6 +233,10 @@ namespace FendaFen.Portable
 
                 popup_SeleccionarPieza.IsOpen = true;
             }
+            else
+            {
+                PopUpCarga.IsOpen = false;
+            }
         }
 
         private void chck_Buhler_IsCheckedChanged(object sender, Telerik.XamarinForms.Primitives.CheckBox.IsCheckedChangedEventArgs e)
@@ -370,6 +374,11 @@ namespace FendaFen.Portable
                         }));
                         Back(sender, e);
                     }
+                    else
+                    {
+                        PopUpCarga.IsOpen = false;
+                        await Application.Current.MainPage.DisplayAlert(LangFile.Error, LangFile.ErrorGuardar, "", LangFile.Aceptar);
+                    }
                 }
                 else
                 {
@@ -396,21 +405,29 @@ namespace FendaFen.Portable
                         Back(sender, e);
 
                     }
+                    else
+                    {
+                        PopUpCarga.IsOpen = false;
+                        await Application.Current.MainPage.DisplayAlert(LangFile.Error, LangFile.ErrorGuardar, "", LangFile.Aceptar);
+                    }
                 }
             
             }
             catch (HttpRequestException httpEx)
             {
+                PopUpCarga.IsOpen = false;
                 await Application.Current.MainPage.DisplayAlert(LangFile.Error, LangFile.SinConexion, "", LangFile.Aceptar);
                 return;
             }
             catch (TaskCanceledException taskEx)
             {
+                PopUpCarga.IsOpen = false;
                 await Application.Current.MainPage.DisplayAlert(LangFile.Error, LangFile.TiempoEsperaAgotado, "", LangFile.Aceptar);
                 return;
             }
             catch (Exception error)
             {
+                PopUpCarga.IsOpen = false;
                 await Application.Current.MainPage.DisplayAlert(LangFile.Error, LangFile.AlgunError, "", LangFile.Aceptar);
                 return;
             }
@@ -488,7 +505,8 @@ namespace FendaFen.Portable
                     var fileStream = await result.OpenReadAsync();
 
                     var getData = new byte[fileStream.Length];
-                    fileStream.Read(getData, 0, getData.Length);
+                    int leidos = 0, leido;
+                    while (leidos < getData.Length && (leido = fileStream.Read(getData, leidos, getData.Length - leidos)) > 0) leidos += leido;
                     fileStream.Close();
                     var convData = Convert.ToBase64String(getData);
 

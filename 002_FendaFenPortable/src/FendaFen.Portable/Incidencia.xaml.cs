@@ -26,6 +26,7 @@ namespace FendaFen.Portable
         MyComboGruposDiccionarioPerdidaList comboGrupoIncidenciaList;
         MyComboDiccionarioPerdidaList comboTipoIncidenciaList;
         MyComboList comboGravedadList;
+        readonly TaskCompletionSource<bool> combosCargados = new TaskCompletionSource<bool>();
         bool comboChanging = false;
         List<ItemOfsPiezasOperacionesPartesRutas> listaOfsPiezasOperacionesPartesRutas;
         MyComboList comboOfList;
@@ -96,7 +97,7 @@ namespace FendaFen.Portable
         public async void CargarIncidencia()
         {
             PopUpCarga.IsOpen = true;
-            await Task.Delay(300);
+            await combosCargados.Task;
 
             string relativeUri = GlobalObject.UserData.mainPath + "Incidencias/GetIncidenciaXam/" + idIncidencia;
            
@@ -240,6 +241,7 @@ namespace FendaFen.Portable
                 _ = ex;
                 await Xamarin.Forms.Application.Current.MainPage.DisplayAlert(LangFile.Error, LangFile.AlgunError, "", LangFile.Aceptar);
             }
+            combosCargados.TrySetResult(true);
         }
         public void GetComboGravedad()
         {
