@@ -15,7 +15,14 @@ namespace FendaFen.Server
             app.MapPost("/Hmi/Get_DatosTiempoReal_ejes_det", (JsonObject body) => Json(plant.Read(p => CentroMecanizado.Ejes(p, (int)body["IdMaquina"]))));
             app.MapGet("/Hmi/CargaTiempoRealImpresora_byId_Xam/{id:int}", (int id) => Json(plant.Read(p => new JsonObject { ["data"] = new JsonArray(CentroMecanizado.Ejecucion(p, id)) })));
             app.MapGet("/Hmi/CargaTiempoRealInyectora_byId_Xam/{id:int}", (int id) => Json(plant.Read(p => new JsonObject { ["ejecuciones"] = new JsonArray(CentroMecanizado.Ejecucion(p, id)) })));
-            app.MapGet("/Hmi/CargaTiempoRealHorno_byId_Xam/{id:int}", (int id) => Json(plant.Read(p => new JsonObject { ["ejecuciones"] = new JsonArray(CentroMecanizado.Ejecucion(p, id)) })));
+            // The oven's execution carries the pieces and euros per hour of its running operation, as its panel's does.
+            app.MapGet("/Hmi/CargaTiempoRealHorno_byId_Xam/{id:int}", (int id) => Json(plant.Read(p =>
+            {
+                var ejecucion = CentroMecanizado.Ejecucion(p, id);
+                var horno = XamarinHornosInduccion.Horno(p, id);
+                foreach (var campo in new[] { "piezas_hora", "porcentaje_piezas_hora", "euros_hora", "porcentaje_euros_hora" }) ejecucion[campo] = horno[campo]?.DeepClone();
+                return new JsonObject { ["ejecuciones"] = new JsonArray(ejecucion) };
+            })));
             // Quality
             app.MapPost("/Hmi/cargarPiezasSinValidarXamarin", (JsonObject r) => Json(plant.Read(p => Calidad.PiezasSinValidar(p, r))));
             app.MapPost("/Hmi/cargarPiezasSinValidarResumenXamarin", (JsonObject r) => Json(plant.Read(p => Calidad.PiezasSinValidarResumen(p, r))));

@@ -25,7 +25,7 @@ namespace FendaFen.Server
 
         // The oven as the app's HornoInduccion reads it: the machine and what runs on it, its recipe, and the pieces per
         // hour of the running operation against those its estimated time gives (and their cost).
-        static JsonObject Horno(JsonObject p, int id)
+        internal static JsonObject Horno(JsonObject p, int id)
         {
             var horno = p.DatosMaquina(id);
             foreach (var campo in CentroMecanizado.Ejecucion(p, id)) horno[campo.Key] ??= campo.Value?.DeepClone();

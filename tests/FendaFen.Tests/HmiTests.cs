@@ -126,6 +126,7 @@ namespace FendaFen.Tests
             Assert.Contains("LabelOperacion           Label                  \"TEMPLE BA-300\"", screen);
             Assert.Contains("LabelPieza               Label                  \"Brida de acero\"", screen);
             Assert.Contains("LabelOperario            Label                  \"Ana Garcia\"", screen);
+            Assert.Matches("label_PiezasHora +Label +\"3\\.\\d Piezas/h - \\d+%\"", screen);  // the pieces per hour, not the euros (12.6)
         }
 
         [Fact]

@@ -452,7 +452,7 @@ namespace FendaFen.Portable
                 }
 
                 label_EurosHora.Text = ej.euros_hora + " €/h - " + ej.porcentaje_euros_hora + "%";
-                label_PiezasHora.Text = ej.euros_hora + " " + LangFile.Piezas + "/h - " + ej.porcentaje_piezas_hora + "%";
+                label_PiezasHora.Text = ej.piezas_hora + " " + LangFile.Piezas + "/h - " + ej.porcentaje_piezas_hora + "%";
                 label_TRestCalidad.Text = ej.tRestanteCalidad;
             }
         }
