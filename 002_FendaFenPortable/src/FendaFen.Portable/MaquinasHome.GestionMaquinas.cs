@@ -137,8 +137,8 @@ namespace FendaFen.Portable
 							{ "HMI Imposoras", maq => new HMIImpresoras(maq) },
 							{ "HMI Inyectoras", maq => new HMIInyectoras(maq) },
 							{ "HMI Hornos", maq => new HMIHornos(maq) },
-							{ "HMI Instalaciones", maq => new HMIInstalaciones(new FendaFen.Portable.Models.Instalaciones.InstalacionesModel.Instalacion()) },
-							{ "HMI Atemperadores", maq => new HMIInstalaciones(new FendaFen.Portable.Models.Instalaciones.InstalacionesModel.Instalacion()) }
+							{ "HMI Instalaciones", maq => new HMIInstalaciones(new FendaFen.Portable.Models.Instalaciones.InstalacionesModel.Instalacion { id = maq.id, nombre = maq.nombre }) },
+							{ "HMI Atemperadores", maq => new HMIInstalaciones(new FendaFen.Portable.Models.Instalaciones.InstalacionesModel.Instalacion { id = maq.id, nombre = maq.nombre }) }
 						};
 
 						Func<FendaFen.Portable.Models.MaquinaModel.MaquinaModel.MaquinaData, Page> crearPagina;

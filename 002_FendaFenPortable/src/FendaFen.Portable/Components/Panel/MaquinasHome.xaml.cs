@@ -34,8 +34,8 @@ namespace FendaFen.Portable
 			{ (int)FendaFen.Portable.Models.MaquinasModel.MaquinasModel.MachineType.PrintingMachines, (maq) => { return new HMIImpresoras(maq); } },
 			{ (int)FendaFen.Portable.Models.MaquinasModel.MaquinasModel.MachineType.InjectionMachines, (maq) => { return new HMIInyectoras(maq); } },
 			{ (int)FendaFen.Portable.Models.MaquinasModel.MaquinasModel.MachineType.InductionOvens, (maq) => { return new HMIHornos(maq); } },
-			{ (int)FendaFen.Portable.Models.MaquinasModel.MaquinasModel.MachineType.Facilities, (maq) => { return new HMIInstalaciones(new Models.Instalaciones.InstalacionesModel.Instalacion()); } },
-			{ (int)FendaFen.Portable.Models.MaquinasModel.MaquinasModel.MachineType.FacilitiesWithoutProcess, (maq) => { return new HMIInstalaciones(new Models.Instalaciones.InstalacionesModel.Instalacion()); } },
+			{ (int)FendaFen.Portable.Models.MaquinasModel.MaquinasModel.MachineType.Facilities, (maq) => { return new HMIInstalaciones(new Models.Instalaciones.InstalacionesModel.Instalacion { id = maq.id, nombre = maq.nombre }); } },
+			{ (int)FendaFen.Portable.Models.MaquinasModel.MaquinasModel.MachineType.FacilitiesWithoutProcess, (maq) => { return new HMIInstalaciones(new Models.Instalaciones.InstalacionesModel.Instalacion { id = maq.id, nombre = maq.nombre }); } },
 		};
 		public MaquinasHome()
         {
