@@ -694,7 +694,7 @@ namespace FendaFen.Portable.ViewModels.DistribucionTiempos
                 datosOF.idHistoricoOperaciones = maquinaActual.idHistoricoOperaciones;
                 datosOF.esSemiautomatica = maquinaActual.semiAutomatica;
                 datosOF.piezasTerminadas = maquinaActual.piezasTerminadas;
-                datosOF.piezasAchatarradas = maquinaActual.piezasApartadas;
+                datosOF.piezasAchatarradas = maquinaActual.piezasAchatarradas;
                 datosOF.piezasApartadas = maquinaActual.piezasApartadas;
                 datosOF.nSerie = maquinaActual.numeroSerieHP;
 
