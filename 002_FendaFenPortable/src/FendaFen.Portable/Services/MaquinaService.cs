@@ -315,7 +315,11 @@ namespace FendaFen.Portable.Services
         public async Task AsignarOF_ejecutar(int idOperacionActual, int idOperacionSiguiente, string colada, string lote, string numeroSerie, Models.MaquinaModel.MaquinaModel.MaquinaData maquinaActual)
         {
             listadOF list = await getOF(maquinaActual.id.ToString());
-            var selectedOFNuevo = list.data.Where(x => int.Parse(x.idOperacion) == idOperacionSiguiente).ToList()[0];
+            var selectedOFNuevo = list.data.Where(x => int.Parse(x.idOperacion) == idOperacionSiguiente).FirstOrDefault();
+            if (selectedOFNuevo == null)
+            {
+                return;
+            }
             var siguienteOF = list.data.Where(x => int.Parse(x.idOperacion) == idOperacionActual);
 
             string paginaConsulta = GlobalObject.UserData.mainPath + "Perdidas/asignar_OF_a_operacion";

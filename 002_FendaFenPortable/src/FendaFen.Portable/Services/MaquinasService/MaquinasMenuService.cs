@@ -115,7 +115,11 @@ namespace FendaFen.Portable.Services.MaquinasService
         public async Task AsignarOF_ejecutar(int idOperacionActual, int idOperacionSiguiente, String colada, String lote, String numeroSerie, DatosMaquina maquinaActual)
         {
             listadOF ofs = await getOF(maquinaActual.id.ToString());
-            OFsResponse selectedOFNuevo = ofs.data.Where(x => int.Parse(x.idOperacion) == idOperacionSiguiente).ToList()[0];
+            OFsResponse selectedOFNuevo = ofs.data.Where(x => int.Parse(x.idOperacion) == idOperacionSiguiente).FirstOrDefault();
+            if (selectedOFNuevo == null)
+            {
+                return;
+            }
             var selectedOFActual = ofs.data.Where(x => int.Parse(x.idOperacion) == idOperacionActual);
 
             var api_asignarOF = GlobalObject.UserData.mainPath + "XamarinMenuHMI/asignar_OF_a_operacion";
