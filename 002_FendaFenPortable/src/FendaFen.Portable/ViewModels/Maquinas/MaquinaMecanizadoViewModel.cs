@@ -1372,9 +1372,9 @@ namespace FendaFen.Portable.ViewModels.Maquinas
             Popup_conteoOpen = false;
             hayPopUpAbierto = false;
             IsBusy = true;
-            int contadorEstimado = 0;
-            int contadorPiezasManuales = 0;
-            int contadorPiezasMalas = 0;
+            int contadorEstimado = Ntry_PiezasTerminadas;
+            int contadorPiezasManuales = Ntry_PiezasAchatarradas;
+            int contadorPiezasMalas = Ntry_PiezasApartadas;
             int idOperacionActual = maquinaActual.idOperacion;
             int idOperacionSiguiente = maquinaActual.existeSiguiente;
             string colada = maquinaActual.coladaHP;
