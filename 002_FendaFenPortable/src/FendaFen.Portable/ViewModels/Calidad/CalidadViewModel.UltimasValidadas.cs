@@ -41,7 +41,7 @@ namespace FendaFen.Portable.ViewModels.Calidad
                         {
                             continue;
                         }
-                        if (elegido != null && elegido.utillaje > 0)
+                        if (elegido != null && elegido.utillaje > 0 && listaUtillajes.Count > 0)
                         {
                             elegido.serieUtillaje = (listaUtillajes.Find(x => { return x.idConsumible == elegido.utillaje; })).numSerieLista;
                             elegido.mostrarUtillaje = true;
