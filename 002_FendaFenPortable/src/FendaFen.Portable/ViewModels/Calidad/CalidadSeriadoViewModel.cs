@@ -2086,6 +2086,9 @@ namespace FendaFen.Portable.ViewModels.Calidad
                     else
                     {
                         await Xamarin.Forms.Application.Current.MainPage.DisplayAlert(LangFile.Error, LangFile.ErrorValoresCalidad, LangFile.Aceptar);
+                        IsBusy = false;
+                        BotonesEnable = true;
+                        return;
                     }
                 }
                 valor.myMediaFile = null;
@@ -2183,6 +2186,9 @@ namespace FendaFen.Portable.ViewModels.Calidad
                     else
                     {
                         await Xamarin.Forms.Application.Current.MainPage.DisplayAlert(LangFile.Error, LangFile.ErrorValoresCalidad, LangFile.Aceptar);
+                        IsBusy = false;
+                        BotonesEnable = true;
+                        return;
                     }
                 }
                 valor.myMediaFile = null;
@@ -2327,6 +2333,9 @@ namespace FendaFen.Portable.ViewModels.Calidad
                                 }
                                 else {
                                     await Xamarin.Forms.Application.Current.MainPage.DisplayAlert(LangFile.Error, LangFile.ErrorValoresCalidad, LangFile.Aceptar);
+                                    IsBusy = false;
+                                    BotonesEnable = true;
+                                    return;
                                 }
                             }
                             valor.myMediaFile = null;
@@ -2383,6 +2392,9 @@ namespace FendaFen.Portable.ViewModels.Calidad
                         else
                         {
                             await Xamarin.Forms.Application.Current.MainPage.DisplayAlert(LangFile.Error, LangFile.ErrorValoresCalidad, LangFile.Aceptar);
+                            IsBusy = false;
+                            BotonesEnable = true;
+                            return;
                         }
                     }
                     valor.myMediaFile = null;

@@ -634,7 +634,12 @@ namespace FendaFen.Portable.ViewModels.Calidad
                     if (!string.IsNullOrEmpty(imagenRuta))
                         valor.foto = imagenRuta;
                     else
+                    {
                         await Application.Current.MainPage.DisplayAlert(LangFile.Error, LangFile.ErrorValoresCalidad, LangFile.Aceptar);
+                        IsBusy = false;
+                        BotonesEnable = true;
+                        return;
+                    }
                 }
                 valor.myMediaFile = null;
             }
@@ -717,7 +722,12 @@ namespace FendaFen.Portable.ViewModels.Calidad
                     if (!string.IsNullOrEmpty(imagenRuta))
                         valor.foto = imagenRuta;
                     else
+                    {
                         await Application.Current.MainPage.DisplayAlert(LangFile.Error, LangFile.ErrorValoresCalidad, LangFile.Aceptar);
+                        IsBusy = false;
+                        BotonesEnable = true;
+                        return;
+                    }
                 }
                 valor.myMediaFile = null;
             }

@@ -177,6 +177,9 @@ namespace FendaFen.Portable.ViewModels.Calidad
                                 else
                                 {
                                     await Application.Current.MainPage.DisplayAlert(LangFile.Error, LangFile.ErrorValoresCalidad, LangFile.Aceptar);
+                                    IsBusy = false;
+                                    BotonesEnable = true;
+                                    return;
                                 }
                             }
 
@@ -263,6 +266,9 @@ namespace FendaFen.Portable.ViewModels.Calidad
                         else
                         {
                             await Application.Current.MainPage.DisplayAlert(LangFile.Error, LangFile.ErrorValoresCalidad, LangFile.Aceptar);
+                            IsBusy = false;
+                            BotonesEnable = true;
+                            return;
                         }
                     }
 

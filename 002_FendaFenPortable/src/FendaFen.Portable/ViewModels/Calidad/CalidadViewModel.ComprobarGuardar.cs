@@ -905,6 +905,9 @@ namespace FendaFen.Portable.ViewModels.Calidad
                     {
                         await Application.Current.MainPage.DisplayAlert(LangFile.Error,
                         LangFile.ErrorValoresCalidad, LangFile.Aceptar);
+                        IsBusy = false;
+                        BotonesEnable = true;
+                        return;
                     }
                 }
 

@@ -91,6 +91,9 @@ namespace FendaFen.Portable.ViewModels.Calidad
                     else
                     {
                         await Application.Current.MainPage.DisplayAlert(LangFile.Error, LangFile.ErrorValoresCalidad, LangFile.Aceptar);
+                        IsBusy = false;
+                        BotonesEnable = true;
+                        return;
                     }
                 }
 
@@ -329,6 +332,9 @@ namespace FendaFen.Portable.ViewModels.Calidad
                                 else
                                 {
                                     await Application.Current.MainPage.DisplayAlert(LangFile.Error, LangFile.ErrorValoresCalidad, LangFile.Aceptar);
+                                    IsBusy = false;
+                                    BotonesEnable = true;
+                                    return;
                                 }
                             }
 
@@ -402,6 +408,9 @@ namespace FendaFen.Portable.ViewModels.Calidad
                         else
                         {
                             await Application.Current.MainPage.DisplayAlert(LangFile.Error, LangFile.ErrorValoresCalidad, LangFile.Aceptar);
+                            IsBusy = false;
+                            BotonesEnable = true;
+                            return;
                         }
                     }
 
