@@ -111,7 +111,7 @@ namespace FendaFen.Tests
         [Fact]
         public void The_operator_corrects_a_last_validated_piece_which_waits_again_for_validation()
         {
-            using var app = new AppSession();
+            using var app = new AppSession(p => p["calidadCaracteristicas"][1]["utillaje"] = 1);  // the length is measured with a tool
             OpenQuality(app, 1);
             app.Do("tap Ver últimas validadas");
             string grid = app.ScreenWhen(s => s.Contains("5. OF-24001"));
