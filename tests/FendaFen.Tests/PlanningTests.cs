@@ -194,6 +194,34 @@ namespace FendaFen.Tests
             Assert.True((bool)app.Plant.Read(p => p.Por("operaciones", 1))["terminada"]);
             Assert.Null(app.Plant.Read(p => p.OperacionActual(1)));
         }
+
+        [Fact]
+        public void Finishing_the_lathes_operation_to_start_another_on_its_time_split_saves_its_scrapped_pieces()
+        {
+            using var app = Torno(p => p.Maquina(1)["distribuirTiempoOperacion"] = true);
+            app.Do("tap Terminar operación");
+            app.ScreenWhen(s => s.Contains("Torneado exterior | "));
+            app.Do("pick listaOperaciones 1 Estado", "pick listaOperaciones 1 Terminada");
+            app.ScreenWhen(s => s.Contains("Torneado exterior | 38 | 0 | 0"));
+            // The row's boxes have no name: the scrapped pieces are the first that shows 0, before the set-aside ones.
+            app.Do("set 0 2");
+            app.ScreenWhen(s => s.Contains("Torneado exterior | 38 | 2 | 0"));
+            app.Do("tap Guardar", "answer Aceptar");
+            app.ScreenWhen(s => app.Alert?.Message == LangFile.comenzarOtraOperacion);
+            // Another operation, the threading, on the time split: accepting it ends the turning.
+            app.Do("answer Aceptar");
+            app.ScreenWhen(s => s.StartsWith("== DistribucionPreparacion") && s.Contains("| 100 |"));
+            app.Do("pick gridAsignacionMultiple 1 Frame");
+            app.ScreenWhen(s => s.StartsWith("== AsignarOF") && s.Contains("Roscado"));
+            app.Do("pick gridOF 2");
+            app.ScreenWhen(s => s.StartsWith("== DistribucionPreparacion") && s.Contains("Roscado"));
+            app.Do("tap Aceptar");
+            app.ScreenWhen(s => s.StartsWith("== Maquinas"));
+
+            // The seed's scrapped piece and the two entered.
+            Assert.Equal((50, 3), ((int)Run(app, 1)["hechas"], (int)Run(app, 1)["achatarradas"]));
+            Assert.True((bool)Run(app, 1)["terminado"]);
+        }
     
         [Fact]
         public void A_stop_without_work_order_is_given_one_from_the_losses_page()
