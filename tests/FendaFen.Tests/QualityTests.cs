@@ -69,7 +69,20 @@ namespace FendaFen.Tests
             Assert.Contains("1. Diametro exterior | 25 | 24.95 | 25.05", screen);
 
             app.Do("type RadList_ValoresPieza1 1 25.02", "type RadList_ValoresPieza1 2 120.01", "pick RadList_ValoresPieza1 3 Image",
-                "pick RadList_ValoresPieza1 3 Sí", "tap Validar");
+                "pick RadList_ValoresPieza1 3 Sí", "network off");
+            // Without network the picture does not go up: the save stops with its message, the values keep their picture to be sent again.
+            try
+            {
+                app.Do("tap Validar", "answer Continuar");
+                app.ScreenWhen(s => app.Alert != null);
+                Assert.Equal(LangFile.ErrorValoresCalidad, app.Alert?.Message);
+                app.Do("answer Aceptar");
+            }
+            finally { app.Do("network on"); }
+            Assert.Null(app.Alert?.Message);
+            Assert.DoesNotContain("ActivityIndicator", app.Platform.Screen());
+            Assert.DoesNotContain(Pieza(app, 1, "10"), v => (bool)v["validada"]);
+            app.Do("tap Validar");
             Assert.Equal(LangFile.deseaValidarValoresCalidad + " Pieza 10/50?", app.Alert?.Message);
             app.Do("answer Continuar");
             app.ScreenWhen(s => app.Alert?.Message == LangFile.ValoresCalidadGuardados);
